@@ -1,0 +1,41 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media.Animation;
+namespace Valnebex.Web.Silverlight.Core.Controls
+{
+    /// <summary>
+    /// Busy spinner. Its template must define the "Spinning" and "Normal" visual states.
+    /// </summary>
+    public class WaitAnimation : Control
+    {
+        private static Type s_thisType = typeof( WaitAnimation );
+
+        public static readonly DependencyProperty IsSpinningProperty =
+          DependencyProperty.Register("IsSpinning", typeof(bool), s_thisType, new PropertyMetadata(false, new PropertyChangedCallback(IsSpinningChanged) ));
+
+        public bool IsSpinning
+        {
+            set { this.SetValue( IsSpinningProperty, value ); }
+            get { return ( bool )this.GetValue( IsSpinningProperty ); }
+        }
+
+        private static void IsSpinningChanged( DependencyObject d, DependencyPropertyChangedEventArgs e )
+        {
+            WaitAnimation wtAnim;
+            // The property is registered on this type, so the callback only fires for
+            // WaitAnimation instances.
+            wtAnim = d as WaitAnimation;
+            // Runs on every change of IsSpinning, so setting the property is the only way to start
+            // or stop the animation.
+            if ( wtAnim.IsSpinning )
+            {
+                VisualStateManager.GoToState( wtAnim, "Spinning", true );
+            }
+            else
+            {
+                VisualStateManager.GoToState( wtAnim, "Normal", true );
+            }
+        }
+    }
+}

@@ -1,0 +1,6 @@
+using System.Xml.Serialization;
+using Valnebex.Web.Silverlight.Core.DomainModel.LiveTree;
+
+namespace Valnebex.Web.Silverlight.Core.Services.ServiceModel
+{
+}

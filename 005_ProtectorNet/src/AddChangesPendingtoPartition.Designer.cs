@@ -1,0 +1,30 @@
+using System.CodeDom.Compiler;
+using System.Data.Entity.Migrations;
+using System.Data.Entity.Migrations.Infrastructure;
+using System.Resources;
+using System.Data.Entity.Migrations.Model;
+using System.Text;
+
+namespace ProtectorNet
+{
+    [GeneratedCode("EntityFramework.Migrations", "6.1.1-30610")]
+    public sealed partial class AddChangesPendingtoPartition : DbMigration, IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(AddChangesPendingtoPartition));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "201507281929016_Add Changes Pending to Partition"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

@@ -1,0 +1,28 @@
+namespace ProtectorNet
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.1.3-40302")]
+    public sealed partial class AddUnconditionalPulsetoIOInputConfig : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(AddUnconditionalPulsetoIOInputConfig));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "201611101802513_Add Unconditional Pulse to IO Input Config"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

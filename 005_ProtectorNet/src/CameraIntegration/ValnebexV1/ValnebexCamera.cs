@@ -1,0 +1,18 @@
+using ProtectorNet.Common;
+using ProtectorNet.Db;
+using ProtectorNet.Interfaces;
+
+namespace ProtectorNet.CameraIntegration.ValnebexV1
+{
+    public class ValnebexCamera : ICameraFromIntegrator
+    {
+        public string SiteName { get; set; }
+        public string SiteUri { get; set; }
+        public string UniqueId { get; set; }
+        public string DisplayName { get; set; }
+        public string CameraType { get; set; }
+        public string ConnectionState { get; set; }
+        public string PresetList { get; set; }
+        public string Resolution { get; set; }
+    }
+}

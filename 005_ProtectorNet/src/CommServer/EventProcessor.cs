@@ -1,0 +1,1331 @@
+using System;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using ProtectorNet.Data.Extensions;
+using ProtectorNet.Data.RepO;
+using log4net;
+using DateTime = System.DateTime;
+using EventDevice = ProtectorNet.CommServer.EventDevice;
+using EventType = ProtectorNet.CommServer.EventType;
+using ProtectorNet.Linking.Server;
+namespace ProtectorNet.CommServer
+{
+    public class EventProcessor : IEventProcessor
+    {
+        private static readonly ILog log = LogManager.GetLogger(typeof(EventProcessor));
+
+        private IPanelDataManager dataManager = IOC.R<IPanelDataManager>(true);
+        private ProtectorNet.APB.IAPBManager apbManager = IOC.R<ProtectorNet.APB.IAPBManager>(true);
+        private ProtectorNet.Linking.Server.ILinkingManager linkingManager = IOC.R<ProtectorNet.Linking.Server.ILinkingManager>(true);
+
+        #region Converting Db Events to Normal Notification so Events can be streamed using SignalR
+
+        public async Task<ProtectorNet.Notifications.INotification> ToNotification(IPanelSession session, ProtectorNet.Notifications.IPanelEvent panelEvent, uint panelId)
+        {
+            var notification = await CreateNotification(session, panelEvent, panelId);
+
+            if (notification != null)
+            {
+                return await PostNotificationProcessing(session, panelEvent, notification);
+            }
+
+            return null;
+        }
+
+        private async Task<ProtectorNet.Notifications.INotification> PostNotificationProcessing(IPanelSession session, ProtectorNet.Notifications.IPanelEvent panelEvent, ProtectorNet.Notifications.INotification notification)
+        {
+            await SetCameraAssociationIfApplicable(session, notification);
+            return notification;
+        }
+
+        /// <summary>
+        /// Issue #3917
+        /// </summary>
+        /// <param name="session"></param>
+        /// <param name="notification"></param>
+        /// <returns></returns>
+        private async Task SetCameraAssociationIfApplicable(IPanelSession session, ProtectorNet.Notifications.INotification notification)
+        {
+            ICameraDeviceReturn cameraAssociation = null;
+
+            if (notification.SourceType == "Door" || notification.SourceType == "UnmanagedDoor")
+            {
+                cameraAssociation = await dataManager.HasCameraForDoor(session, notification.SourceId.Value);
+            }
+            else if (notification.SourceType == "Floor")
+            {
+                cameraAssociation = await dataManager.HasCameraForFloor(session, notification.SourceId.Value);
+            }
+            else if (notification.SourceType == "Elevator")
+            {
+                cameraAssociation = await dataManager.HasCameraForElevator(session, notification.SourceId.Value);
+            }
+            else if (notification.SourceType == "Reader")
+            {
+                cameraAssociation = await dataManager.HasCameraForReader(session, notification.SourceId.Value);
+            }
+            else if (notification.SourceType == "HardwarePanel")
+            {
+                if (notification.Actor1Type == "Reader")
+                {
+                    cameraAssociation = await dataManager.HasCameraForReader(session, notification.SourceId.Value);
+                }
+                else if (notification.Actor1Type == "Door" || notification.Actor1Type == "UnmanagedDoor")
+                {
+                    cameraAssociation = await dataManager.HasCameraForDoor(session, notification.SourceId.Value);
+                }
+                else if (notification.Actor1Type == "Elevator")
+                {
+                    cameraAssociation = await dataManager.HasCameraForElevator(session, notification.SourceId.Value);
+                }
+                else if (notification.Actor1Type == "Floor")
+                {
+                    cameraAssociation = await dataManager.HasCameraForFloor(session, notification.SourceId.Value);
+                }
+            }
+
+            if (cameraAssociation != null)
+            {
+                try
+                {
+                    notification.CameraAssociationDevice = cameraAssociation.DeviceType + "::" + cameraAssociation.DeviceId;
+
+                    // Issue #3919
+                    var clientTimeZone = SystemTimeZoneHelper.FindTimeZoneByStandardName(cameraAssociation.TimeZone);
+                    var clientTime = TimeZoneInfo.ConvertTime(notification.UtcTime, TimeZoneInfo.Utc, clientTimeZone);
+                    notification.CameraAssociationTime = clientTime.ToString("yyyy-MM-ddTHH:mm:ss.fff");
+                }
+                catch (Exception ex)
+                {
+                    log.Error("Failed to build camera assocation to notification", ex);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Main Entry to create Notification from PanelEvent
+        /// </summary>
+        /// <param name="session"></param>
+        /// <param name="panelEvent"></param>
+        /// <param name="panelId"></param>
+        /// <returns></returns>
+        private async Task<ProtectorNet.Notifications.INotification> CreateNotification(IPanelSession session, ProtectorNet.Notifications.IPanelEvent panelEvent, uint panelId)
+        {
+            switch (panelEvent.DeviceType)
+            {
+                case EventDeviceType.EventDeviceDebugUser:
+                    return await HandleUserDebugEvent(session, panelEvent);
+
+                case EventDeviceType.EventDeviceDebugDebug:
+                    return await HandleDebugEvent(session, panelEvent);
+
+                case EventDeviceType.EventDeviceDebugFlash:
+                    return await HandleDebugFlashEvent(session, panelEvent);
+
+                case EventDeviceType.EventDeviceDebugReader:
+                    return await HandleDebugReaderEvent(session, panelEvent);
+
+                case EventDeviceType.EventDeviceDebugPanel:
+                    return await HandleDebugPanelEvent(session, panelEvent);
+
+                case EventDeviceType.EventDeviceDebugDoor:
+                    return await HandleDebugDoorEvent(session, panelEvent);
+
+                case EventDeviceType.EventDeviceDebugAperio:
+                    return await HandleDebugAperioEvent(session, panelEvent);
+
+                case EventDeviceType.EventDeviceReader:
+                    return await HandleReaderEvent(session, panelEvent, (4));
+
+                case EventDeviceType.EventDeviceDoor:
+                    return await HandleDoorEvent(session, panelEvent);
+
+                case EventDeviceType.EventDevicePanel:
+                    return await HandlePanelEvent(session, panelEvent);
+
+                case EventDeviceType.EventDeviceAperio:
+                    return await HandleAperioEvent(session, panelEvent);
+
+                #region Elevator Services
+                case EventDeviceType.EventDeviceDebugElevator:
+                    return await HandleDebugElevatorEvent(session, panelEvent);
+
+                case EventDeviceType.EventDeviceFloor:
+                    return await HandleFloorEvent(session, panelEvent);
+
+                case EventDeviceType.EventDeviceDoorReaderOutside:
+                    return await HandleReaderEvent(session, panelEvent, (3));
+
+                case EventDeviceType.EventDeviceDoorReaderInside:
+                    return await HandleReaderEvent(session, panelEvent, (3));
+
+                case EventDeviceType.EventDeviceElevatorReader:
+                    return await HandleElevatorReaderEvent(session, panelEvent, (3));
+
+                case EventDeviceType.EventDeviceStandAloneReader:
+                    return await HandleReaderEvent(session, panelEvent, (3));
+
+                case EventDeviceType.EventDeviceSpecial_FloorUnlockedWithCard:
+                    return await HandleFloorUnlockedEvent(session, panelEvent);
+
+                case EventDeviceType.EventDeviceSpecial_FloorNotAllowedWithCard:
+                    return await HandleFloorNotAllowedWithCardEvent(session, panelEvent);
+                #endregion
+
+                case EventDeviceType.EventDeviceSpecial_DoorApbNewUserLocation:
+                    return await HandleAPBAreaChange(session, panelEvent, panelId);
+
+                default:
+                    return await HandleUnknownEvent(session, panelEvent);
+            }
+        }
+
+        private async Task<ProtectorNet.Notifications.INotification> HandleAPBAreaChange(IPanelSession session, ProtectorNet.Notifications.IPanelEvent panelEvent, uint panelId)
+        {
+            var areaNum = panelEvent.EventType;
+            var siteCode = panelEvent.WParam;
+            var cardNumber = panelEvent.DParam;
+
+            var panel = await dataManager.FindPanel(session, (int)panelId);
+            if (panel == null)
+            {
+                return null;
+            }
+            var site = await dataManager.FindSite(session, panel.SiteId);
+            var card = await dataManager.FindCard(session, siteCode, (int)cardNumber, true);
+            // find user
+            if (card == null || card.User == null)
+            {
+                // can't find user
+                return null;
+            }
+
+            var cards = await dataManager.FindCardsForUser(session, card.UserId.Value);
+            var area = await dataManager.FindArea(session, panel.SiteId, (int)areaNum);
+
+            apbManager.UserIn(session, panelEvent.EventDate.ToUniversalTime().DateTime, card.User, cards, site, area);
+
+            return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateUserAreaChangedNotification(panelEvent, site, panel, card.User, card, area);
+        }
+
+        /// <summary>
+        /// Creates floor not allowed with card notification
+        /// </summary>
+        /// <param name="session"></param>
+        /// <param name="panelEvent"></param>
+        /// <returns></returns>
+        private async Task<ProtectorNet.Notifications.INotification> HandleFloorNotAllowedWithCardEvent(IPanelSession session, ProtectorNet.Notifications.IPanelEvent panelEvent)
+        {
+            var realFloorNumber = (int)panelEvent.EventType;
+            var panel = await dataManager.FindPanel(session, (int)session.PanelId);
+            var elevator = await dataManager.FindElevator(session, (int)session.PanelId, realFloorNumber);
+            var floor = await dataManager.FindFloor(session, (int)session.PanelId, realFloorNumber);
+            if (panel == null || elevator == null || floor == null)
+            {
+                return null;
+            }
+            var site = await dataManager.FindSite(session, panel.SiteId);
+
+            var card = await dataManager.FindCard(session, panelEvent.WParam, (int)panelEvent.DParam, true);
+            var userFullName = (card == null || card.User == null) ? "Unknown User" : card.User.FirstName + " " + card.User.LastName;
+
+            return ProtectorNet.Notifications.NotificationFactory.ElevatorNotifications.CreateElevatorFloorNotAllowedWithCard(panelEvent, site, panel, card != null ? card.User : (ProtectorNet.Db.User)null, card, elevator, elevator.Name, floor, floor.Name, userFullName, panelEvent.WParam, (int)panelEvent.DParam);
+        }
+
+        /// <summary>
+        /// Creates floor unlocked with card event notifications
+        /// </summary>
+        /// <param name="session"></param>
+        /// <param name="panelEvent"></param>
+        /// <returns></returns>
+        private async Task<ProtectorNet.Notifications.INotification> HandleFloorUnlockedEvent(IPanelSession session, ProtectorNet.Notifications.IPanelEvent panelEvent)
+        {
+            var realFloorNumber = (int)panelEvent.EventType;
+            var panel = await dataManager.FindPanel(session, (int)session.PanelId);
+            var elevator = await dataManager.FindElevator(session, (int)session.PanelId, realFloorNumber);
+            var floor = await dataManager.FindFloor(session, (int)session.PanelId, realFloorNumber);
+            if (panel == null || elevator == null || floor == null)
+            {
+                return null;
+            }
+            var reader = await dataManager.FindReader(session, elevator.ReaderId.HasValue ? elevator.ReaderId.Value : 0);
+            var site = await dataManager.FindSite(session, panel.SiteId);
+
+            var card = await dataManager.FindCard(session, panelEvent.WParam, (int)panelEvent.DParam, true);
+            var userFullName = (card == null || card.User == null) ? "Unknown User" : card.User.FirstName + " " + card.User.LastName;
+
+            if (floor != null)
+            {
+                linkingManager.TriggerFloor(session, panelEvent, session, site, panel, floor, Linking.Triggers.FloorTriggers.Unlocked);
+            }
+
+            if (card != null)
+            {
+                linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.CardValid, card.User, card);
+            }
+
+            return ProtectorNet.Notifications.NotificationFactory.ElevatorNotifications.CreateElevatorFloorUnlockedWithCard(panelEvent, site, panel, card != null ? card.User : (ProtectorNet.Db.User)null, card, elevator, elevator.Name, floor, floor.Name, userFullName, panelEvent.WParam, (int)panelEvent.DParam);
+        }
+
+        /// <summary>
+        /// Creates elevator floor event notification
+        /// </summary>
+        /// <param name="session"></param>
+        /// <param name="panelEvent"></param>
+        /// <returns></returns>
+        private async Task<ProtectorNet.Notifications.INotification> HandleFloorEvent(IPanelSession session, ProtectorNet.Notifications.IPanelEvent panelEvent)
+        {
+            var realFloorNumber = panelEvent.WParam & 0x000000ff;
+            var panel = await dataManager.FindPanel(session, (int)session.PanelId);
+            var elevator = await dataManager.FindElevator(session, (int)session.PanelId, realFloorNumber);
+            var floor = await dataManager.FindFloor(session, (int)session.PanelId, realFloorNumber);
+            if (panel == null || elevator == null || floor == null)
+            {
+                return null;
+            }
+            var site = await dataManager.FindSite(session, panel.SiteId);
+
+            var panelName = panel == null ? "Unknown: " + panelEvent.DeviceId : panel.Name;
+            var elevatorName = elevator == null ? "Unknown: " + panelEvent.DeviceId : elevator.Name;
+            var floorName = floor == null ? "Unknown: " + panelEvent.DeviceId : floor.Name;
+            var floorEvent = (ProtectorNet.CommServer.EventFloor)(panelEvent.EventType);
+
+            switch (floorEvent)
+            {
+                case EventFloor.EventFloorFloorUnlockedWithCard:
+                case EventFloor.EventFloorFloorNotAllowedWithCard:
+                    return null;
+
+                case EventFloor.EventFloorFloorButton:
+                    var buttonStatus = (InputStatus)panelEvent.DParam;
+                    return ProtectorNet.Notifications.NotificationFactory.ElevatorNotifications.CreateElevatorFloorButtonNotification(panelEvent, site, panel, panelName, elevator, elevatorName, floor, floorName, buttonStatus);
+
+                case EventFloor.EventFloorFloorNotAllowedWithoutCard:
+                    return ProtectorNet.Notifications.NotificationFactory.ElevatorNotifications.CreateElevatorFloorNotAllowedWithoutCard(panelEvent, site, panel, panelName, elevator, elevatorName, floor, floorName);
+
+                case EventFloor.EventFloorFloorsUnlockedWithCard:
+                    return null;
+
+                case EventFloor.EventFloorFloorUnlockedWithoutCard:
+                    if (floor != null)
+                    {
+                        linkingManager.TriggerFloor(session, panelEvent, session, site, panel, floor, Linking.Triggers.FloorTriggers.Unlocked);
+                    }
+                    return ProtectorNet.Notifications.NotificationFactory.ElevatorNotifications.CreateElevatorFloorUnlockedWithoutCard(panelEvent, site, panel, panelName, elevator, elevatorName, floor, floorName);
+
+                case EventFloor.EventFloorTzModeOverrideDisabled:
+                    return ProtectorNet.Notifications.NotificationFactory.ElevatorNotifications.CreateElevatorFloorTzModeOverrideDisabled(panelEvent, site, panel, panelName, elevator, elevatorName, floor, floorName);
+
+                case EventFloor.EventFloorTzModeOverrideEnabled:
+
+                    var mode1 = (FloorTimeZoneMode)(panelEvent.DParam & 0x000000FF);
+                    uint resumeUnixTimeOverride1 = 0;
+                    if ((panelEvent.DParam & 0xFFFF0000) != 0 && (panelEvent.DParam & 0xFFFF0000) != 0xFFFF0000)
+                    {
+                        resumeUnixTimeOverride1 = panelEvent.DParam >> 16;
+                    }
+
+                    return ProtectorNet.Notifications.NotificationFactory.ElevatorNotifications.CreateElevatorFloorTzModeOverrideEnabled(panelEvent, site, panel, panelName, elevator, elevatorName, floor, floorName, mode1, resumeUnixTimeOverride1);
+
+                case EventFloor.EventFloorTzModeOverrideEnabledWithAutoResume:
+
+                    var mode2 = (FloorTimeZoneMode)(panelEvent.DParam & 0x000000FF);
+                    uint resumeUnixTimeOverride2 = 0;
+                    if ((panelEvent.DParam & 0xFFFF0000) != 0 && (panelEvent.DParam & 0xFFFF0000) != 0xFFFF0000)
+                    {
+                        resumeUnixTimeOverride2 = panelEvent.DParam >> 16;
+                    }
+                    return ProtectorNet.Notifications.NotificationFactory.ElevatorNotifications.CreateElevatorFloorTzModeOverrideEnabledWithAutoResume(panelEvent, site, panel, panelName, elevator, elevatorName, floor, floorName, mode2, resumeUnixTimeOverride2);
+                default:
+                    return await HandleUnknownEvent(session, panelEvent);
+            }
+        }
+
+        /// <summary>
+        /// Debug IO event is not used. dont use it
+        /// </summary>
+        /// <param name="session"></param>
+        /// <param name="panelEvent"></param>
+        /// <returns></returns>
+        private Task<ProtectorNet.Notifications.INotification> HandleDebugIOEvent(IPanelSession session, ProtectorNet.Notifications.IPanelEvent panelEvent)
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Created elevator debug event notification
+        /// </summary>
+        /// <param name="session"></param>
+        /// <param name="panelEvent"></param>
+        /// <returns></returns>
+        private async Task<ProtectorNet.Notifications.INotification> HandleDebugElevatorEvent(IPanelSession session, ProtectorNet.Notifications.IPanelEvent panelEvent)
+        {
+            var realFloorNumber = panelEvent.WParam & 0x000000ff;
+            var panel = await dataManager.FindPanel(session, (int)session.PanelId);
+            var elevator = await dataManager.FindElevator(session, (int)session.PanelId, realFloorNumber);
+            var floor = await dataManager.FindFloor(session, (int)session.PanelId, realFloorNumber);
+            if (panel == null || elevator == null || floor == null)
+            {
+                return null;
+            }
+            var site = await dataManager.FindSite(session, panel.SiteId);
+
+            var panelName = panel == null ? "Unknown: " + panelEvent.DeviceId : panel.Name;
+            var elevatorName = elevator == null ? "Unknown: " + panelEvent.DeviceId : elevator.Name;
+            var floorName = floor == null ? "Unknown: " + panelEvent.DeviceId : floor.Name;
+
+            var mode = (FloorTimeZoneMode)(panelEvent.DParam & 0x000000FF);
+            uint resumeUnixTimeOverride = 0;
+            if ((panelEvent.DParam & 0xFFFF0000) != 0 && (panelEvent.DParam & 0xFFFF0000) != 0xFFFF0000)
+            {
+                resumeUnixTimeOverride = panelEvent.DParam >> 16;
+            }
+
+            switch ((EventDebugElevator)panelEvent.EventType)
+            {
+                case EventDebugElevator.EventDebugElevatorFloorHTZModeChanged:
+                    return ProtectorNet.Notifications.NotificationFactory.ElevatorNotifications.CreateElevatorDebugFloorHTZModeChanged(panelEvent, site, panel, panelName, elevator, elevatorName, floor, floorName, mode, resumeUnixTimeOverride);
+
+                case EventDebugElevator.EventDebugElevatorFloorOTZModeChanged:
+                    return ProtectorNet.Notifications.NotificationFactory.ElevatorNotifications.CreateElevatorDebugFloorOTZModeChanged(panelEvent, site, panel, panelName, elevator, elevatorName, floor, floorName, mode, resumeUnixTimeOverride);
+
+                case EventDebugElevator.EventDebugElevatorFloorTZModeChanged:
+                    return ProtectorNet.Notifications.NotificationFactory.ElevatorNotifications.CreateElevatorDebugFloorTZModeChanged(panelEvent, site, panel, panelName, elevator, elevatorName, floor, floorName, mode, resumeUnixTimeOverride);
+
+                case EventDebugElevator.EventDebugElevatorFloorTZStart:
+                case EventDebugElevator.EventDebugElevatorFloorFloorUnlockedWithCard:
+                case EventDebugElevator.EventDebugElevatorFloorFloorNotAllowedWithCard:
+                    return null;
+
+                default:
+                    return await HandleUnknownEvent(session, panelEvent);
+            }
+        }
+
+        private async Task<ProtectorNet.Notifications.INotification> HandleAperioEvent(IPanelSession session, ProtectorNet.Notifications.IPanelEvent panelEvent)
+        {
+            var door = await dataManager.FindDoor(session, (int)session.PanelId, panelEvent.WParam);
+            var panel = await dataManager.FindPanel(session, (int)session.PanelId);
+            if (panel == null || door == null)
+            {
+                return null;
+            }
+            var site = await dataManager.FindSite(session, panel.SiteId);
+
+#if true// Issue #4828
+            var doorName = door == null ? "Unknown: " + panelEvent.DeviceId : door.Name;
+            var panelName = panel == null ? "Unknown: " + panelEvent.DeviceId : panel.Name; // we need panel name for more information, so we add a panelName here.
+#endif
+            var doorEvent = (EventAperio)panelEvent.EventType;
+
+            switch (doorEvent)
+            {
+                case EventAperio.DoorEvent:
+                    switch ((AperioDoorEvent)panelEvent.DParam)
+                    {
+                        case AperioDoorEvent.DoorOffline:
+                            return ProtectorNet.Notifications.NotificationFactory.AperioNotifications.CreateAperioDoorOffline(panelEvent, site, panel, panelName, door, doorName);
+                        case AperioDoorEvent.DoorOnline:
+                            return ProtectorNet.Notifications.NotificationFactory.AperioNotifications.CreateAperioDoorOnline(panelEvent, site, panel, panelName, door, doorName);
+                        case AperioDoorEvent.DoorHandleNotUSed:
+                            return ProtectorNet.Notifications.NotificationFactory.AperioNotifications.CreateAperioDoorHandleNotUsed(panelEvent, site, panel, panelName, door, doorName);
+                        case AperioDoorEvent.DoorHandleUsed:
+                            return ProtectorNet.Notifications.NotificationFactory.AperioNotifications.CreateAperioDoorHandleUsed(panelEvent, site, panel, panelName, door, doorName);
+                        case AperioDoorEvent.DoorTamperUnknown:
+                            return ProtectorNet.Notifications.NotificationFactory.AperioNotifications.CreateAperioDoorTamperUnknown(panelEvent, site, panel, panelName, door, doorName);
+                        case AperioDoorEvent.DoorTamperNot:
+                            return ProtectorNet.Notifications.NotificationFactory.AperioNotifications.CreateAperioDoorTamperNot(panelEvent, site, panel, panelName, door, doorName);
+                        case AperioDoorEvent.DoorTampered:
+                            return ProtectorNet.Notifications.NotificationFactory.AperioNotifications.CreateAperioDoorTampered(panelEvent, site, panel, panelName, door, doorName);
+                        case AperioDoorEvent.DoorActivatorUnknown:
+                            return ProtectorNet.Notifications.NotificationFactory.AperioNotifications.CreateAperioDoorActivatorUnknown(panelEvent, site, panel, panelName, door, doorName);
+                        case AperioDoorEvent.DoorActivatorNotActive:
+                            return ProtectorNet.Notifications.NotificationFactory.AperioNotifications.CreateAperioDoorActivatorNotActive(panelEvent, site, panel, panelName, door, doorName);
+                        case AperioDoorEvent.DoorActivatorActive:
+                            return ProtectorNet.Notifications.NotificationFactory.AperioNotifications.CreateAperioDoorActivatorActive(panelEvent, site, panel, panelName, door, doorName);
+                        case AperioDoorEvent.DoorStateUnknown:
+                        case AperioDoorEvent.DoorStateNotUsed:
+                        case AperioDoorEvent.DoorStateUsed:
+                            return null;
+                        default:
+                            return await HandleUnknownEvent(session, panelEvent);
+                    }
+                case EventAperio.LockEvent:
+                    switch ((AperioLockEvent)panelEvent.DParam)
+                    {
+                        case AperioLockEvent.LockUnknown:
+                            return ProtectorNet.Notifications.NotificationFactory.AperioNotifications.CreateAperioLockUnknown(panelEvent, site, panel, panelName, door, doorName);
+                        case AperioLockEvent.LockUnlocked:
+                            return ProtectorNet.Notifications.NotificationFactory.AperioNotifications.CreateAperioLockUnlocked(panelEvent, site, panel, panelName, door, doorName);
+                        case AperioLockEvent.LockLocked:
+                            return ProtectorNet.Notifications.NotificationFactory.AperioNotifications.CreateAperioLockLocked(panelEvent, site, panel, panelName, door, doorName);
+                        case AperioLockEvent.LockSecured:
+                            return ProtectorNet.Notifications.NotificationFactory.AperioNotifications.CreateAperioLockSecured(panelEvent, site, panel, panelName, door, doorName);
+                        case AperioLockEvent.LockJammed:
+                            return ProtectorNet.Notifications.NotificationFactory.AperioNotifications.CreateAperioLockJammed(panelEvent, site, panel, panelName, door, doorName);
+                        default:
+                            return await HandleUnknownEvent(session, panelEvent);
+                    }
+                case EventAperio.StateEvent:
+                    switch ((AperioStateEvent)panelEvent.DParam)
+                    {
+                        case AperioStateEvent.Restated:
+                            return ProtectorNet.Notifications.NotificationFactory.AperioNotifications.CreateAperioStateRestarted(panelEvent, site, panel, panelName, door, doorName);
+                        case AperioStateEvent.BatteryFlat:
+                            return ProtectorNet.Notifications.NotificationFactory.AperioNotifications.CreateAperioStateBatteryFlat(panelEvent, site, panel, panelName, door, doorName);
+                        case AperioStateEvent.BatteryLow:
+                            return ProtectorNet.Notifications.NotificationFactory.AperioNotifications.CreateAperioStateBatteryLow(panelEvent, site, panel, panelName, door, doorName);
+                        case AperioStateEvent.BatteryOK:
+                            return ProtectorNet.Notifications.NotificationFactory.AperioNotifications.CreateAperioStateBatteryOK(panelEvent, site, panel, panelName, door, doorName);
+                        case AperioStateEvent.DeviceOffline:
+                            return ProtectorNet.Notifications.NotificationFactory.AperioNotifications.CreateAperioStateDeviceOffline(panelEvent, site, panel, panelName, door, doorName);
+                        case AperioStateEvent.DeviceOnline:
+                            return ProtectorNet.Notifications.NotificationFactory.AperioNotifications.CreateAperioStateDeviceOnline(panelEvent, site, panel, panelName, door, doorName);
+                        case AperioStateEvent.RadioDisturbanceDetected:
+                            return ProtectorNet.Notifications.NotificationFactory.AperioNotifications.CreateAperioStateRadioDisturbanceDetected(panelEvent, site, panel, panelName, door, doorName);
+                        case AperioStateEvent.RatioDisturbanceCleared:
+                            return ProtectorNet.Notifications.NotificationFactory.AperioNotifications.CreateAperioStateDisturbanceCleared(panelEvent, site, panel, panelName, door, doorName);
+                        case AperioStateEvent.WatchDogReset:
+                            return ProtectorNet.Notifications.NotificationFactory.AperioNotifications.CreateAperioStateWatchdogReset(panelEvent, site, panel, panelName, door, doorName);
+                        default:
+                            return await HandleUnknownEvent(session, panelEvent);
+                    }
+                case EventAperio.VersionEvent:
+                    var bytes = BitConverter.GetBytes(panelEvent.DParam);
+                    var major = bytes.Length >= 1 ? bytes[0] : (byte)0;
+                    var minor = bytes.Length >= 2 ? bytes[1] : (byte)0;
+                    var build = bytes.Length >= 3 ? BitConverter.ToInt16(bytes, 2) : (short)0;
+                    return ProtectorNet.Notifications.NotificationFactory.AperioNotifications.CreateAperioVersion(panelEvent, site, panel, panelName, door, doorName, major, minor, build);
+
+                default:
+                    return await HandleUnknownEvent(session, panelEvent);
+            }
+        }
+
+        private async Task<ProtectorNet.Notifications.INotification> HandleDebugAperioEvent(IPanelSession session, ProtectorNet.Notifications.IPanelEvent panelEvent)
+        {
+            var door = await dataManager.FindDoor(session, (int)session.PanelId, panelEvent.WParam);
+            var panel = await dataManager.FindPanel(session, (int)session.PanelId);
+            if (panel == null)
+            {
+                return null;
+            }
+            var site = await dataManager.FindSite(session, panel.SiteId);
+            if (door == null)
+            {
+                return null;
+            }
+
+            var doorName = door == null ? "Unknown: " + panelEvent.DeviceId : door.Name;
+            var panelName = panel == null ? "Unknown: " + panelEvent.DeviceId : panel.Name;
+            var eventType = (EventDebugAperio)panelEvent.EventType;
+
+            switch (eventType)
+            {
+                case EventDebugAperio.ResetDoorMode:
+                    return ProtectorNet.Notifications.NotificationFactory.AperioNotifications.CreateAperioDebugEventResetDoorMode(panelEvent, site, panel, panelName, door, doorName);
+                case EventDebugAperio.SetDoorModeUnlock:
+                    return ProtectorNet.Notifications.NotificationFactory.AperioNotifications.CreateAperioDebugEventSetDoorModeUnlock(panelEvent, site, panel, panelName, door, doorName);
+                default:
+                    return await HandleUnknownEvent(session, panelEvent);
+            }
+        }
+
+        private async Task<ProtectorNet.Notifications.INotification> HandleUnknownEvent(IPanelSession session, ProtectorNet.Notifications.IPanelEvent panelEvent)
+        {
+
+            var panel = await dataManager.FindPanel(session, (int)session.PanelId);
+            if (panel == null)
+            {
+                return null;
+            }
+            return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateUnknownEventNotification(panelEvent, await dataManager.FindSite(session, panel.SiteId), panel);
+
+        }
+
+        private async Task<ProtectorNet.Notifications.INotification> HandlePanelEvent(IPanelSession session, ProtectorNet.Notifications.IPanelEvent panelEvent)
+        {
+            var panel = await dataManager.FindPanel(session, (int)session.PanelId);
+            if (panel == null)
+            {
+                return null;
+            }
+            var site = await dataManager.FindSite(session, panel.SiteId);
+
+            var panelName = panel == null ? "Unknown: " + panelEvent.DeviceId : panel.Name;
+
+            var panelEvent_status = (ProtectorNet.CommServer.EventPanel)panelEvent.EventType;
+            switch (panelEvent_status)
+            {
+                case EventPanel.EventPanelActionStarted:
+                case EventPanel.EventPanelActionFinished:
+                    return null;
+
+                case EventPanel.EventPanelSlaveDeviceOnlineStatusChanged:
+                case EventPanel.EventPanelSlaveDevicePacketError:
+                    return null;
+
+                case EventPanel.EventPanelSlaveDeviceCover:
+                    var deviceType = (DeviceType)(panelEvent.WParam >> 8);
+                    var deviceNo = (panelEvent.WParam & 0xFF) + 1;
+                    var status = panelEvent.DParam == 0;
+                    return ProtectorNet.Notifications.NotificationFactory.ElevatorNotifications.CreatePanelSlaveDeviceConvertNotification(panelEvent, site, panel, panelName, deviceType, deviceNo, status);
+
+                case EventPanel.EventPanelPowerSavingMode:
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreatePanelPowerSavingsModeNotification(panelEvent, site, panel, panelName);
+
+                case EventPanel.EventPanelNormalMode:
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreatePanelEventNormalMode(panelEvent, site, panel, panelName);
+
+                case EventPanel.EventPanelStart:
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreatePanelStartNotification(panelEvent, site, panel, panelName);
+
+                case EventPanel.EventPanelFirmwareUpdateMode:
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreatePanelFirmwareUpdateModeNotification(panelEvent, site, panel, panelName);
+
+                case EventPanel.EventPanelCover:
+                    linkingManager.TriggerPanel(session, Linking.Triggers.PanelTriggers.TamperSensor, panelEvent);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreatePanelEventCoverEventNotification(panelEvent, site, panel, panelName);
+
+                case EventPanel.EventPanelEmergencyAlarmInputChanged:
+                    InputStatus fireStatus;
+                    if (ProtectorNet.ByteTools.ByteHelpers.ExtractShiftedValues<int, InputStatus>(panelEvent.DParam, 8, out fireStatus) == 0)
+                    {
+                        linkingManager.TriggerPanel(session, Linking.Triggers.PanelTriggers.EmergencyAlarm, panelEvent);
+                    }
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreatePanelEventFireAlarmInputChanged(panelEvent, site, panel, panelName, fireStatus);
+
+                case EventPanel.EventPanelExternalAlarmStatusInputChanged:
+                    InputStatus status1;
+                    ProtectorNet.ByteTools.ByteHelpers.ExtractShiftedValues<int, InputStatus>(panelEvent.DParam, 8, out status1);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreatePanelEventPanelExternalAlarmStatusInputChanged(panelEvent, site, panel, panelName, status1);
+
+                case EventPanel.EventPanelEmergencyAlarmStatusChanged:
+                    InputStatus status2;
+                    ProtectorNet.ByteTools.ByteHelpers.ExtractShiftedValues<int, InputStatus>(panelEvent.DParam, 8, out status2);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreatePanelEventFireAlarmStatusChanged(panelEvent, site, panel, panelName, status2);
+
+                case EventPanel.EventPanelAuxInputChanged:
+                    InputStatus status3;
+                    int inputIndex = session.IsNewFormat && session.PanelModel.FirmwareDeviceType != FirmwareVersion.FirmwareDeviceType.ELEVATOR64 && session.PanelModel.FirmwareDeviceType != FirmwareVersion.FirmwareDeviceType.IO64 ? (int)(panelEvent.WParam - 63) : (int)panelEvent.WParam;
+                    ProtectorNet.ByteTools.ByteHelpers.ExtractShiftedValues<int, InputStatus>(panelEvent.DParam, 8, out status3);
+                    var input = await dataManager.FindInput(session, (int)session.PanelId, inputIndex);
+                    var inputName = ((input != null) ? input.Name : "Unknown Input: " + inputIndex);
+                    if (input != null)
+                    {
+                        var doorAssociatedWithInput = await IOC.R<IPanelDataManager>(true).FindUnmanagedDoorForInput(session, input);
+                        if (doorAssociatedWithInput == null)
+                        {
+                            switch (status3)
+                            {
+                                case InputStatus.Off:
+                                    linkingManager.TriggerInput(session, panelEvent, session, site, panel, input, Linking.Triggers.InputTriggers.Deactivated);
+                                    break;
+                                case InputStatus.On:
+                                    linkingManager.TriggerInput(session, panelEvent, session, site, panel, input, Linking.Triggers.InputTriggers.Activated);
+                                    break;
+                                case InputStatus.Short:
+                                    linkingManager.TriggerInput(session, panelEvent, session, site, panel, input, Linking.Triggers.InputTriggers.Shorted);
+                                    break;
+                                case InputStatus.NotConnected:
+                                    linkingManager.TriggerInput(session, panelEvent, session, site, panel, input, Linking.Triggers.InputTriggers.Disconnected);
+                                    break;    
+                            }
+                            return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreatePanelEventAuxInputChanged(panelEvent, site, panel, panelName, input, (input != null) ? input.Name : inputName, status3);
+                        }
+
+                        switch (status3)
+                        {
+                            case InputStatus.Off:
+                                linkingManager.TriggerDoor(session, panelEvent, session, site, panel, input, Linking.Triggers.DoorTriggers.Closed);
+                                return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateDoorEventDoorClosedNotification(panelEvent, site, panel, doorAssociatedWithInput, doorAssociatedWithInput.Name);
+                            case InputStatus.On:
+                                linkingManager.TriggerDoor(session, panelEvent, session, site, panel, input, Linking.Triggers.DoorTriggers.Open);
+                                return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateDoorEventDoorOpenNotification(panelEvent, site, panel, doorAssociatedWithInput, doorAssociatedWithInput.Name);
+                        }
+                    }
+                    return null;
+
+                case EventPanel.EventPanelRelayStatusChanged:
+                    int outputIndex = session.IsNewFormat && session.PanelModel.FirmwareDeviceType != FirmwareVersion.FirmwareDeviceType.ELEVATOR64 && session.PanelModel.FirmwareDeviceType != FirmwareVersion.FirmwareDeviceType.IO64 ? (int)(panelEvent.WParam - 64) : (int)panelEvent.WParam;
+                    var relay = await dataManager.FindRelay(session, (int)session.PanelId, outputIndex);
+                    var relayName = relay != null ? ((relay.RelayUsageVal == 5 || relay.RelayUsageVal == 16) ? relay.Name : "Output " + (relay.IndexOnPanel + 1).ToString()) : "Unknown Output: " + outputIndex;
+
+                    if (relay != null)
+                    {
+                        if (panelEvent.DParam == 0)
+                        {
+                            linkingManager.TriggerOutput(session, panelEvent, session, site, panel, relay, Linking.Triggers.OutputTriggers.Off);
+                        } 
+                        else
+                        {
+                            linkingManager.TriggerOutput(session, panelEvent, session, site, panel, relay, Linking.Triggers.OutputTriggers.On);
+                        }
+                    }
+
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreatePanelEventRelayChanged(panelEvent, site, panel, panelName, relay, relayName);
+
+                default:
+                    return await HandleUnknownEvent(session, panelEvent);
+            }
+        }
+
+        public Task<ProtectorNet.Notifications.INotification> HandleCustomPanelTimeRequestedEvent(ProtectorNet.Db.Site site, ProtectorNet.Db.HardwarePanel doorPanel, DateTime time)
+        {
+            var evt = new PanelEvent(DateTime.UtcNow, (uint)doorPanel.Id, EventDeviceType.EventDeviceDoor, 0);
+            return Task.FromResult(ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreatePanelEventReportPanelTime(evt, site, doorPanel, doorPanel.Name, time));
+        }
+
+
+
+        private async Task<ProtectorNet.Notifications.INotification> HandleDoorEvent(IPanelSession session, ProtectorNet.Notifications.IPanelEvent panelEvent)
+        {
+            var door = await dataManager.FindDoor(session, (int)session.PanelId, panelEvent.WParam);
+            if (door == null)
+            {
+                return null;
+            }
+            var panel = await dataManager.FindPanel(session, (int)session.PanelId);
+            if (panel == null)
+            {
+                return null;
+            }
+            var site = await dataManager.FindSite(session, panel.SiteId);
+            var doorName = door == null ? "Unknown: " + panelEvent.DeviceId : door.Name;
+
+            var doorEvent = (ProtectorNet.CommServer.EventDoor)panelEvent.EventType;
+            switch (doorEvent)
+            {
+                case EventDoor.EventDoorHandicapOpenRelayOn:
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateDoorEventDoorHandicapOpenRelayOnNotification(panelEvent, site, panel, door, doorName);
+
+                case EventDoor.EventDoorUnlocked:
+                    linkingManager.TriggerDoor(session, panelEvent, session, site, panel, door, Linking.Triggers.DoorTriggers.Unlocked);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateDoorEventDoorUnlockedNotification(panelEvent, site, panel, door, doorName);
+
+                case EventDoor.EventDoorClosed:
+                    linkingManager.TriggerDoor(session, panelEvent, session, site, panel, door, Linking.Triggers.DoorTriggers.Closed);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateDoorEventDoorClosedNotification(panelEvent, site, panel, door, doorName);
+
+                case EventDoor.EventDoorHandicapOpenRelayOff:
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateDoorEventDoorHandicapOpenRelayOffNotification(panelEvent, site, panel, door, doorName);
+
+                case EventDoor.EventDoorLocked:
+                    linkingManager.TriggerDoor(session, panelEvent, session, site, panel, door, Linking.Triggers.DoorTriggers.Locked);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateDoorEventDoorLockedNotification(panelEvent, site, panel, door, doorName);
+
+                case EventDoor.EventDoorHeldOpen:
+                    linkingManager.TriggerDoor(session, panelEvent, session, site, panel, door, Linking.Triggers.DoorTriggers.HeldOpen);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateDoorEventDoorHeldOpenNotification(panelEvent, site, panel, door, doorName);
+
+                case EventDoor.EventDoorOpen:
+                    linkingManager.TriggerDoor(session, panelEvent, session, site, panel, door, Linking.Triggers.DoorTriggers.Open);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateDoorEventDoorOpenNotification(panelEvent, site, panel, door, doorName);
+
+                case EventDoor.EventDoorForcedOpen:
+                    linkingManager.TriggerDoor(session, panelEvent, session, site, panel, door, Linking.Triggers.DoorTriggers.ForcedOpen);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateDoorEventDoorForcedOpenNotification(panelEvent, site, panel, door, doorName);
+
+                case EventDoor.EventDoorExitButton:
+                    InputStatus exitStatus;
+                    if (ProtectorNet.ByteTools.ByteHelpers.ExtractShiftedValues<int, InputStatus>(panelEvent.DParam, 8, out exitStatus) == 0)
+                    {
+                        if (exitStatus == InputStatus.On)
+                        {
+                            linkingManager.TriggerDoor(session, panelEvent, session, site, panel, door, Linking.Triggers.DoorTriggers.REXOn);
+                        } else
+                        {
+                            linkingManager.TriggerDoor(session, panelEvent, session, site, panel, door, Linking.Triggers.DoorTriggers.REXOff);
+                        }
+                    }
+
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateDoorEventDoorExitButtonNotification(panelEvent, site, panel, door, doorName, exitStatus);
+
+                case EventDoor.EventDoorMotion:
+                    InputStatus motionstatus;
+                    if (ProtectorNet.ByteTools.ByteHelpers.ExtractShiftedValues<int, InputStatus>(panelEvent.DParam, 8, out motionstatus) == 0)
+                    {
+                        if (motionstatus == InputStatus.On)
+                        {
+                            linkingManager.TriggerDoor(session, panelEvent, session, site, panel, door, Linking.Triggers.DoorTriggers.ExternalMotionOn);
+                        } 
+                        else
+                        {
+                            linkingManager.TriggerDoor(session, panelEvent, session, site, panel, door, Linking.Triggers.DoorTriggers.ExternalMotionOff);
+                        }
+                    }
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateDoorEventDoorMotionNotification(panelEvent, site, panel, door, doorName, motionstatus);
+
+                case EventDoor.EventDoorTzModeOverrideDisabled:
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateDoorEventDoorTzModeOverrideDisabledNotification(panelEvent, site, panel, door, doorName);
+
+                case EventDoor.EventDoorTzModeOverrideEnabled:
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateDoorEventDoorTzModeOverrideEnabledNotification(panelEvent, site, panel, door, doorName);
+
+                case EventDoor.EventDoorTzModeOverrideEnabledWithAutoResume:
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateDoorEventDoorTzModeOverrideEnabledAutoResumeNotification(panelEvent, site, panel, door, doorName);
+
+                case ProtectorNet.CommServer.EventDoor.EventDoorTzModeOverrideEnabled2:
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.DoorTzModeOverrideEnabled2(panelEvent, site, panel, door, doorName);
+
+                case ProtectorNet.CommServer.EventDoor.EventDoorDoorContact:
+                    InputStatus doorcontactstatus;
+                    ProtectorNet.ByteTools.ByteHelpers.ExtractShiftedValues<int, InputStatus>(panelEvent.DParam, 8, out doorcontactstatus);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateDoorEventDoorDoorContactNotification(panelEvent, site, panel, door, doorName, doorcontactstatus);
+
+                case ProtectorNet.CommServer.EventDoor.EventDoorAutoDoorOpenToExitButton:
+                    InputStatus status;
+                    ProtectorNet.ByteTools.ByteHelpers.ExtractShiftedValues<int, InputStatus>(panelEvent.DParam, 8, out status);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateDoorAutoDoorOpenToExitButtonNotification(panelEvent, site, panel, door, doorName, status);
+
+                case ProtectorNet.CommServer.EventDoor.EventDoorAutoDoorOpenToEnterButton:
+                    InputStatus enterstatus;
+                    ProtectorNet.ByteTools.ByteHelpers.ExtractShiftedValues<int, InputStatus>(panelEvent.DParam, 8, out enterstatus);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateDoorAutoDoorOpenToEnterButtonNotification(panelEvent, site, panel, door, doorName, enterstatus);
+
+                case ProtectorNet.CommServer.EventDoor.EventDoorForbidToUnlockInput:
+                    InputStatus forbidstatus;
+                    ProtectorNet.ByteTools.ByteHelpers.ExtractShiftedValues<int, InputStatus>(panelEvent.DParam, 8, out forbidstatus);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateDoorForbidToUnlockInputNotification(panelEvent, site, panel, door, doorName, forbidstatus);
+
+                case ProtectorNet.CommServer.EventDoor.EventDoorSecurityLevelChanged:
+                    var crisisResultCodes = new ProtectorNet.Data.Utility.Nibble();
+                    crisisResultCodes.values = (byte)panelEvent.DParam;
+
+                    byte newLevel = crisisResultCodes.GetLowValue();
+                    byte oldLevel = crisisResultCodes.GetHighValue();
+
+                    string oldLevelName = await dataManager.FindNameOfCrisisLevel(session, (int)session.PanelId, oldLevel);
+                    string newLevelName = await dataManager.FindNameOfCrisisLevel(session, (int)session.PanelId, newLevel);
+
+                    if (string.IsNullOrEmpty(oldLevelName))
+                    {
+                        oldLevelName = oldLevel.ToString();
+                    }
+
+                    if (string.IsNullOrEmpty(newLevelName))
+                    {
+                        newLevelName = newLevel.ToString();
+                    }
+
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateDoorSecurityLevelChangedNotification(panelEvent, site, panel, door, doorName, oldLevelName, newLevelName);
+
+                case ProtectorNet.CommServer.EventDoor.EventDoorEmergencyAlarmInputChanged:
+                case ProtectorNet.CommServer.EventDoor.EventDoorEmergencyAlarmTampered:
+                case ProtectorNet.CommServer.EventDoor.EventDoorEmergencyAlarmLocked:
+                case ProtectorNet.CommServer.EventDoor.EventDoorEmergencyAlarmStatusChanged:
+                case ProtectorNet.CommServer.EventDoor.EventDoorEmergencyAlarmWrongSource:
+                default:
+                    return await HandleUnknownEvent(session, panelEvent);
+            }
+
+
+        }
+
+        private async Task<ProtectorNet.Notifications.INotification> HandleReaderEvent(
+            IPanelSession session, ProtectorNet.Notifications.IPanelEvent panelEvent,
+            int readerMod)
+        {
+            var readerType = panelEvent.EventType;
+            var readerNuber = panelEvent.EventType >> readerMod & 1;
+            var reader   = await dataManager.FindReader(session, (int)panelEvent.DeviceId);
+            var panel = await dataManager.FindPanel(session, (int)session.PanelId);
+            
+            if (reader == null || panel == null) { return null; }
+
+            var door = await dataManager.FindDoorByReader(session, (int)session.PanelId, reader.Id);
+
+            var site = await dataManager.FindSite(session, panel.SiteId);
+            var readerName = reader==null?"Unknown: " + panelEvent.DeviceId:reader.Name;
+            var eventType = (byte)(panelEvent.EventType >> readerMod);
+            switch (eventType)
+            {
+                case 2:
+                    var card___ = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardName1 = (card___ == null || null == card___.User) ? "Unknown User" : card___.User.FirstName + " " + card___.User.LastName;
+
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.WrongTimeZone, card___ != null ? card___.User : null, card___);
+
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderWrongTimeZoneNotification(panelEvent, site, panel, reader, card___, (null == card___) ? null : card___.User, readerName, cardName1, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+
+                case 3: //CommServer.EventReader.EventReaderPanelCardAccessed_NoPrivilege:
+                    var card_______ = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardName2 = (card_______ == null || null == card_______.User) ? "Unknown User" : card_______.User.FirstName + " " + card_______.User.LastName;
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.WrongTimeZone, card_______ != null ? card_______.User : null, card_______);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderNoPrivilegeNotification(panelEvent, site, panel, reader, (null == card_______) ? null : card_______.User, card_______, readerName, cardName2, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+
+                case 0: //CommServer.EventReader.EventReaderPanelCardAccessError_CardInvalid:
+                    var card_ = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardName = (card_ == null || null == card_.User) ? "Unknown User" : card_.User.FirstName + " " + card_.User.LastName;
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.WrongTimeZone, card_ != null ? card_.User : null, card_);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardInvalidNotification(panelEvent, site, panel, card_ == null ? null : card_.User, card_, reader, readerName, cardName, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+
+                case 1: //CommServer.EventReader.EventReaderPanelCardAccessGranted:
+                    var card__ = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardName_card = (card__ == null || null == card__.User) ? "Unknown User" : card__.User.FirstName + " " + card__.User.LastName;
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.CardValid, card__ != null ? card__.User : null, card__);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardValidNotification(panelEvent, site, panel, reader, card__ == null ? null : card__.User, card__, readerName, cardName_card, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+
+                case 5: //CommServer.EventReader.EventReaderPanelKeypadAccessBlocked:
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderKeypadBlockedTemperatelyNotification(panelEvent, site, panel, reader, readerName);
+
+                case 4: //CommServer.EventReader.EventReaderPanelKeypadAccessError_PinInvalid:
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderPinIncorrectNotification(panelEvent, site, panel, reader, readerName);
+
+                case 6: //CommServer.EventReader.EventReaderPanelCardAccessError_WorkingDateStart:
+                    var card_____ = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardName_cardworkdsart = (card_____ == null || null == card_____.User) ? "Unknown User" : card_____.User.FirstName + " " + card_____.User.LastName;
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardStartWorkingDateInvalidNotificaiton(panelEvent, site, panel, (null == card_____) ? null : card_____.User, card_____, reader, readerName, cardName_cardworkdsart, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+
+                case 7: //CommServer.EventReader.EventReaderPanelCardAccessError_WorkingDateLast:
+                    var card______ = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardName_lastworkingday = (card______ == null || null == card______.User) ? "Unknown User" : card______.User.FirstName + " " + card______.User.LastName;
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardLastWorkingDateInvalidNotificaiton(panelEvent, site, panel, (null == card______) ? null : card______.User, card______, reader, readerName, cardName_lastworkingday, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+
+                case 8: //CommServer.EventReader.EventReaderPanelCardAccessGrantedMaster:
+                    var card_______1 = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardName_master = (card_______1 == null || null == card_______1.User) ? "Unknown User" : card_______1.User.FirstName + " " + card_______1.User.LastName;
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.CardValid, card_______1 != null ? card_______1.User : null, card_______1);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardMasterNotificaiton(panelEvent, site, panel, (null == card_______1) ? null : card_______1.User, card_______1, reader, readerName, cardName_master, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+
+                case 9: //CommServer.EventReader.EventReaderPanelCardAccessGranted_WaitingForPin:
+                    var card_______2 = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardName_waitingforpin = (card_______2 == null || null == card_______2.User) ? "Unknown User" : card_______2.User.FirstName + " " + card_______2.User.LastName;
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardExpectPinNotificaiton(panelEvent, site, panel, reader, (null == card_______2) ? null : card_______2.User, card_______2, readerName, cardName_waitingforpin);
+
+                case 10: //CommServer.EventReader.EventReaderPanelCardAccessGrantedPinValid:
+                    var card_______3 = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardName_cardpinvalid = (card_______3 == null || null == card_______3.User) ? "Unknown User" : card_______3.User.FirstName + " " + card_______3.User.LastName;
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.CardValid, card_______3 != null ? card_______3.User : null, card_______3);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardPinValidNotificaiton(panelEvent, site, panel, reader, (null == card_______3) ? null : card_______3.User, card_______3, readerName, cardName_cardpinvalid, (int)panelEvent.DParam);
+
+                case 11: case 21: //CommServer.EventReader.EventReaderPanelCardAccessGrantedFirstFirstCardInGranted:
+                    var card_______4 = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardName_card1cardin = (card_______4 == null || null == card_______4.User) ? "Unknown User" : card_______4.User.FirstName + " " + card_______4.User.LastName;
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.FirstCard, card_______4 != null ? card_______4.User : null, card_______4);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventFirstFirstCardInPrivilegeNotification(panelEvent, site, panel, (null == card_______4) ? null : card_______4.User, card_______4, reader, readerName, cardName_card1cardin, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+
+                case 12: //CommServer.EventReader.EventReaderPanelCardAccessGrantedTripleSwipe:
+                    var cardTripleSwipe = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardName_TripleSwipeActivated = (cardTripleSwipe == null || null == cardTripleSwipe.User) ? "Unknown User" : cardTripleSwipe.User.FirstName + " " + cardTripleSwipe.User.LastName;
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.Reset, cardTripleSwipe != null ? cardTripleSwipe.User : null, cardTripleSwipe);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventTripleSwipeActivated(panelEvent, site, panel, (null == cardTripleSwipe) ? null : cardTripleSwipe.User, cardTripleSwipe, reader, readerName, cardName_TripleSwipeActivated, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+
+                case 13: //CommServer.EventReader.EventReaderPanelCardAccessGrantedTripleSwipeAction:
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventTripleSwipeActionActivated(panelEvent, site, panel, reader, readerName, (ReaderSpecialActionCode)panelEvent.DParam, (ushort)panelEvent.WParam);
+
+                case 14: //Issue #4886
+                    var cardWrongSecLevel = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardNameWrongSecLevel = (cardWrongSecLevel == null || null == cardWrongSecLevel.User) ? "Unknown User" : cardWrongSecLevel.User.FirstName + " " + cardWrongSecLevel.User.LastName;
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardWrongSecurityLevelNotification(panelEvent, site, panel, (null == cardWrongSecLevel) ? null : cardWrongSecLevel.User, cardWrongSecLevel, reader, readerName, cardNameWrongSecLevel, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+
+                case 20: //Issue #4878
+                    var cardBanned = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardNameBanned = (cardBanned == null || null == cardBanned.User) ? "Unknown User" : cardBanned.User.FirstName + " " + cardBanned.User.LastName;
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderDoorBannedFromUnlockingNotification(panelEvent, site, panel, (null == cardBanned) ? null : cardBanned.User, cardBanned, reader, readerName, cardNameBanned, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+
+                case 19: //CommServer.EventReader.EventReaderPanelCardAccessGrantedApbViolatedButAllowed:
+                    var cardapbforgiven = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardnameapbforgiven = (cardapbforgiven == null || null == cardapbforgiven.User) ? "Unknown User" : cardapbforgiven.User.FirstName + " " + cardapbforgiven.User.LastName;
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.Tailgate, cardapbforgiven != null ? cardapbforgiven.User : null, cardapbforgiven);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderApbViolatedButAllowedNotification(panelEvent, site, panel, (null == cardapbforgiven) ? null : cardapbforgiven.User, cardapbforgiven, reader, readerName, cardnameapbforgiven, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+
+                case 18: //CommServer.EventReader.EventReaderPanelCardAccessGrantedApbViolatedNotAllowed:
+                    var cardApbviolatednoallowed = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardnameapbviolatednotallow = (cardApbviolatednoallowed == null || null == cardApbviolatednoallowed.User) ? "Unknown User" : cardApbviolatednoallowed.User.FirstName + " " + cardApbviolatednoallowed.User.LastName;
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.APBViolated, cardApbviolatednoallowed != null ? cardApbviolatednoallowed.User : null, cardApbviolatednoallowed);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderApbViolatedNotAllowedNotification(panelEvent, site, panel, (null == cardApbviolatednoallowed) ? null : cardApbviolatednoallowed.User, cardApbviolatednoallowed, reader, readerName, cardnameapbviolatednotallow, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+
+                case 30: //CommServer.EventReader.EventReaderPanelCardLockedCardFormatFormat:
+                    if (panel.SuppressInvalidCardFormatEvents) { return null; }
+                    var readerformatnumber = (ushort)panelEvent.WParam;
+                    var readerformatcode = (uint)panelEvent.DParam;
+                    var lockedCardFormat = string.Format("{0}-{1}", readerformatnumber, readerformatcode);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderLockedCardFormatNotification(panelEvent, site, panel, reader, readerName, lockedCardFormat);
+
+                case 31: //CommServer.EventReader.EventReaderPanelUnknownCardFormat:
+                    var isHigh = panelEvent.WParam > 0xff;
+                    var numberOfBits = panelEvent.WParam & 0xff;
+                    var hexData = panelEvent.DParam.ToString("X8");
+                    if (panel.SuppressUnknownCardFormatEvents) { return null; }                     
+                    log.WarnFormat("Unknown card format received. Number of bits: {0}, isHigh: {1}, data: {2}", numberOfBits, isHigh, hexData);
+                    if (!isHigh)
+                    {
+                        return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderUnknownCardFormat(panelEvent, site, panel, reader, readerName, numberOfBits);
+                    }
+                    return null;
+
+                default:
+                    return await HandleUnknownEvent(session, panelEvent);
+            }
+        }
+
+        /// <summary>
+        /// Creates elevator reader notifications
+        /// </summary>
+        /// <param name="session"></param>
+        /// <param name="panelEvent"></param>
+        /// <param name="readerMod"></param>
+        /// <returns></returns>
+        private async Task<ProtectorNet.Notifications.INotification> HandleElevatorReaderEvent(IPanelSession session, ProtectorNet.Notifications.IPanelEvent panelEvent, int readerMod)
+        {
+            var readerType = panelEvent.EventType;
+            var readerNuber = panelEvent.EventType >> readerMod & 1;
+            var reader = await dataManager.FindReader(session, (int)panelEvent.DeviceId);
+            var panel = await dataManager.FindPanel(session, (int)session.PanelId);
+            if (reader == null || panel == null)
+            {
+                return null;
+            }
+
+            var elevator = await dataManager.FindElevatorByReader(session, (int)session.PanelId, reader.Id);
+
+            var site = await dataManager.FindSite(session, panel.SiteId);
+            var readerName = reader == null ? "Unknown: " + panelEvent.DeviceId : reader.Name;
+            var eventType = (byte)(panelEvent.EventType >> readerMod);
+            switch (eventType)
+            {
+                case 2:
+                    var card = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardName = (card == null || null == card.User) ? "Unknown User" : card.User.FirstName + " " + card.User.LastName;
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.WrongTimeZone, card != null ? card.User : null, card);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderWrongTimeZoneNotification(panelEvent, site, panel, reader, card, (null == card) ? null : card.User, readerName, cardName, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+
+                case 3: //CommServer.EventReader.EventReaderPanelCardAccessed_NoPrivilege:
+                    var card1 = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardName1 = (card1 == null || null == card1.User) ? "Unknown User" : card1.User.FirstName + " " + card1.User.LastName;
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.WrongTimeZone, card1 != null ? card1.User : null, card1);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderNoPrivilegeNotification(panelEvent, site, panel, reader, (null == card1) ? null : card1.User, card1, readerName, cardName1, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+
+                case 0: //CommServer.EventReader.EventReaderPanelCardAccessError_CardInvalid:
+                    var card2 = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardName2 = (card2 == null || null == card2.User) ? "Unknown User" : card2.User.FirstName + " " + card2.User.LastName;
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.WrongTimeZone, card2 != null ? card2.User : null, card2);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardInvalidNotification(panelEvent, site, panel, card2 == null ? null : card2.User, card2, reader, readerName, cardName2, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+
+                case 1: //CommServer.EventReader.EventReaderPanelCardAccessGranted:
+                    var card_ = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardName_ = (card_ == null || null == card_.User) ? "Unknown User" : card_.User.FirstName + " " + card_.User.LastName;
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.CardValid, card_ != null ? card_.User : null, card_);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardValidNotification(panelEvent, site, panel, reader, card_ == null ? null : card_.User, card_, readerName, cardName_, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+
+                case 5: //CommServer.EventReader.EventReaderPanelKeypadAccessBlocked:
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderKeypadBlockedTemperatelyNotification(panelEvent, site, panel, reader, readerName);
+
+                case 4: //CommServer.EventReader.EventReaderPanelKeypadAccessError_PinInvalid:
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderPinIncorrectNotification(panelEvent, site, panel, reader, readerName);
+
+                case 6: //CommServer.EventReader.EventReaderPanelCardAccessError_WorkingDateStart:
+                    var card3 = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardName3 = (card3 == null || null == card3.User) ? "Unknown User" : card3.User.FirstName + " " + card3.User.LastName;
+
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardStartWorkingDateInvalidNotificaiton(panelEvent, site, panel, (null == card3) ? null : card3.User, card3, reader, readerName, cardName3, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+
+                case 7: //CommServer.EventReader.EventReaderPanelCardAccessError_WorkingDateLast:
+                    var card4 = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardName4 = (card4 == null || null == card4.User) ? "Unknown User" : card4.User.FirstName + " " + card4.User.LastName;
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardLastWorkingDateInvalidNotificaiton(panelEvent, site, panel, (null == card4) ? null : card4.User, card4, reader, readerName, cardName4, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+
+                case 8: //CommServer.EventReader.EventReaderPanelCardAccessGrantedMaster:
+                    var card5 = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardName5 = (card5 == null || null == card5.User) ? "Unknown User" : card5.User.FirstName + " " + card5.User.LastName;
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.CardValid, card5 != null ? card5.User : null, card5);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardMasterNotificaiton(panelEvent, site, panel, (null == card5) ? null : card5.User, card5, reader, readerName, cardName5, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+
+                case 9:
+                    var card6 = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardName6 = (card6 == null || null == card6.User) ? "Unknown User" : card6.User.FirstName + " " + card6.User.LastName;
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardExpectPinNotificaiton(panelEvent, site, panel, reader, (null == card6) ? null : card6.User, card6, readerName, cardName6);
+
+                case 10: //CommServer.EventReader.EventReaderPanelCardAccessGrantedPinValid:
+                    var card7 = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardName7 = (card7 == null || null == card7.User) ? "Unknown User" : card7.User.FirstName + " " + card7.User.LastName;
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.CardValid, card7 != null ? card7.User : null, card7);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardPinValidNotificaiton(panelEvent, site, panel, reader, (null == card7) ? null : card7.User, card7, readerName, cardName7, (int)panelEvent.DParam);
+
+                case 30: //CommServer.EventReader.EventReaderPanelCardLockedCardFormatFormat:
+                    var readerformatnumber = (ushort)panelEvent.WParam;
+                    var readerformatcode = (uint)panelEvent.DParam;
+                    if (panel.SuppressInvalidCardFormatEvents) { return null; }
+                    var lockedCardFormat = string.Format("{0}-{1}", readerformatnumber, readerformatcode);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderLockedCardFormatNotification(panelEvent, site, panel, reader, readerName, lockedCardFormat);
+
+                case 31: //CommServer.EventReader.EventReaderPanelUnknownCardFormat:
+                    var isHigh = panelEvent.WParam > 0xff;
+                    var numberOfBits = panelEvent.WParam & 0xff;
+                    var hexData = panelEvent.DParam.ToString("X8");
+                    if (panel.SuppressUnknownCardFormatEvents) { return null; }
+                    log.WarnFormat("Unknown card format received. Number of bits: {0}, isHigh: {1}, data: {2}", numberOfBits, isHigh, hexData);
+                    if (!isHigh)
+                    {
+                        return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderUnknownCardFormat(panelEvent, site, panel, reader, readerName, numberOfBits);
+                    }
+                    return null;
+
+                default:
+                    return await HandleUnknownEvent(session, panelEvent);
+            }
+        }
+
+        /// <summary>
+        /// Door debug event
+        /// </summary>
+        /// <param name="session"></param>
+        /// <param name="panelEvent"></param>
+        /// <returns></returns>
+        private async Task<ProtectorNet.Notifications.INotification> HandleDebugDoorEvent(IPanelSession session, ProtectorNet.Notifications.IPanelEvent panelEvent)
+        {
+            var door = await dataManager.FindDoor(session, (int)session.PanelId, panelEvent.WParam);
+            if (door == null)
+            {
+                return null;
+            }
+            var panel = await dataManager.FindPanel(session, (int)session.PanelId);
+            if (panel == null)
+            {
+                return null;
+            }
+            var site = await dataManager.FindSite(session, panel.SiteId);
+            var doorName = door == null ? "Unknown: " + panelEvent.DeviceId : door.Name;
+            var doorEvent = (ProtectorNet.CommServer.EventDebugDoor)panelEvent.EventType;
+            switch (doorEvent)
+            {
+                case ProtectorNet.CommServer.EventDebugDoor.EventDebugDoorHTZModeChanged:
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateDoorEventDebugDoorHTZModeChangedNotification(panelEvent, site, panel, door, doorName);
+
+                case ProtectorNet.CommServer.EventDebugDoor.EventDebugDoorTZModeChanged:
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateDoorEventDebugDoorTZModeChangedNotification(panelEvent, site, panel, door, doorName);
+
+                case ProtectorNet.CommServer.EventDebugDoor.EventDebugDoorOTZModeChanged:
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateDoorEventDebugDoorOTZModeChangedNotification(panelEvent, site, panel, door, doorName);
+
+                case ProtectorNet.CommServer.EventDebugDoor.EventDebugDoorTZStart:
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateDoorEventDebugDoorTZStartNotification(panelEvent, site, panel, door, doorName);
+
+                default:
+                    return await HandleUnknownEvent(session, panelEvent);
+            }
+        }
+
+        /// <summary>
+        /// Debug panel event
+        /// </summary>
+        /// <param name="session"></param>
+        /// <param name="panelEvent"></param>
+        /// <returns></returns>
+        private async Task<ProtectorNet.Notifications.INotification> HandleDebugPanelEvent(IPanelSession session, ProtectorNet.Notifications.IPanelEvent panelEvent)
+        {
+            var panel = await dataManager.FindPanel(session, (int)session.PanelId);
+            if (panel == null)
+            {
+                return null;
+            }
+            var site = await dataManager.FindSite(session, panel.SiteId);
+            var panelName = panel == null ? "Unknown: " + session.PanelId : panel.Name;
+            var panelEvent_status = (ProtectorNet.CommServer.EventDebugPanel)panelEvent.EventType;
+            switch (panelEvent_status)
+            {
+                case ProtectorNet.CommServer.EventDebugPanel.EventDebugPanelStart:
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreatePanelEventDebugPanelStartNotification(panelEvent, site, panel, panelName);
+
+                case ProtectorNet.CommServer.EventDebugPanel.EventDebugPanelEnd:
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreatePanelEventDebugPanelEndNotification(panelEvent, site, panel, panelName);
+
+                case ProtectorNet.CommServer.EventDebugPanel.EventDebugPanelCover:
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreatePanelEventDebugPanelCoverNotification(panelEvent, site, panel, panelName);
+
+                case ProtectorNet.CommServer.EventDebugPanel.EventDebugPanelServerCommandReceived:
+                    return null;
+
+                case EventDebugPanel.EventDebugPanelRelayTZModeChanged:
+                    var otzMode1 = (OutputTimeZoneMode)(panelEvent.DParam & 0x000000FF);
+                    
+                    var output = await dataManager.FindRelay(session, (int)session.PanelId, panelEvent.WParam);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.EventDebugPanelRelayTZModeChanged(panelEvent, site, panel, panelName, output, output != null ? output.Name : "Unknown Output: " + panelEvent.WParam, otzMode1);
+
+                case EventDebugPanel.EventDebugPanelRelayHTZModeChanged:
+                    var output1 = await dataManager.FindRelay(session, (int)session.PanelId, panelEvent.WParam);
+                    var mode1 = (OutputTimeZoneMode)(panelEvent.DParam & 0x000000FF);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.EventDebugPanelRelayHTZModeChanged(panelEvent, site, panel, panelName, output1, output1 != null ? output1.Name : "Unknown Output: " + panelEvent.WParam, mode1);
+
+                case ProtectorNet.CommServer.EventDebugPanel.EventDebugPanelRelayTZModeChangedByAction:
+                    var mode = (OutputTimeZoneMode)(panelEvent.DParam & 0x000000FF);
+                    
+                    var output2 = await dataManager.FindRelay(session, (int)session.PanelId, panelEvent.WParam);
+                    
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.EventDebugPanelRelayTZModeChangedByAction(panelEvent, site, panel, panelName, output2, output2 != null ? output2.Name : "Unknown Output: " + panelEvent.WParam, mode);
+
+                case ProtectorNet.CommServer.EventDebugPanel.EventDebugPanelInputTZModeChanged:
+                    var input2 = await dataManager.FindInput(session, (int)session.PanelId, panelEvent.WParam);
+                    var mode2 = (InputTimeZoneMode)(panelEvent.DParam & 0x000000FF);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.EventDebugPanelInputTZModeChanged(panelEvent, site, panel, panelName, input2, input2 != null ? input2.Name : "Unknown Input: " + panelEvent.WParam, mode2);
+
+                case ProtectorNet.CommServer.EventDebugPanel.EventDebugPanelInputHTZModeChanged:
+                    var input = await dataManager.FindInput(session, (int)session.PanelId, panelEvent.WParam);
+                    var mode3 = (InputTimeZoneMode)(panelEvent.DParam & 0x000000FF);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.EventDebugPanelInputHTZModeChanged(panelEvent, site, panel, panelName, input, input != null ? input.Name : "Unknown Input: " + panelEvent.WParam, mode3);
+
+                default:
+                    return await HandleUnknownEvent(session, panelEvent);
+            }
+        }
+
+        /// <summary>
+        /// Debug reader event
+        /// </summary>
+        /// <param name="session"></param>
+        /// <param name="panelEvent"></param>
+        /// <returns></returns>
+        private async Task<ProtectorNet.Notifications.INotification> HandleDebugReaderEvent(IPanelSession session, ProtectorNet.Notifications.IPanelEvent panelEvent)
+        {
+            var readerType = panelEvent.WParam & 0xF0;
+            var reader = await dataManager.FindReader(session, (int)panelEvent.DeviceId);
+            if (reader == null)
+            {
+                return null;
+            }
+            var panel = await dataManager.FindPanel(session, (int)session.PanelId);
+            if (panel == null)
+            {
+                return null;
+            }
+            var site = await dataManager.FindSite(session, panel.SiteId);
+
+            var readerName = reader == null ? "Unknown: " + panelEvent.DeviceId : reader.Name;
+            var eventEvent = (EventDebugReader)panelEvent.EventType;
+            switch (eventEvent)
+            {
+                case EventDebugReader.EventDebugReaderCorrectPassword:
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventDebugReaderCorrectPasswordNotification(panelEvent, site, panel, reader, readerName);
+
+                case EventDebugReader.EventDebugReaderKeypadNumber:
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventDebugReaderKeypadNumberNotification(panelEvent, site, panel, reader, readerName);
+
+                case EventDebugReader.EventDebugReaderWrongPassword:
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventDebugReaderWrongPasswordNotification(panelEvent, site, panel, reader, readerName);
+
+                case EventDebugReader.EventDebugReaderUnknownCardFormat:
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderUnknownCardFormat(panelEvent, site, panel,  reader, readerName);
+
+                default:
+                    return await HandleUnknownEvent(session, panelEvent);
+            }
+
+
+
+        }
+
+        /// <summary>
+        /// Debug flash event
+        /// </summary>
+        /// <param name="session"></param>
+        /// <param name="panelEvent"></param>
+        /// <returns></returns>
+        private async Task<ProtectorNet.Notifications.INotification> HandleDebugFlashEvent(IPanelSession session, ProtectorNet.Notifications.IPanelEvent panelEvent)
+        {
+            var panel = await dataManager.FindPanel(session, (int)session.PanelId);
+            if (panel == null)
+            {
+                return null;
+            }
+            var site = await dataManager.FindSite(session, panel.SiteId);
+
+            var panelName = panel == null ? "Unknown: " + panelEvent.DeviceId : panel.Name;
+            var panelEvent_status = (ProtectorNet.CommServer.EventDebugFlash)panelEvent.EventType;
+            switch (panelEvent_status)
+            {
+                case EventDebugFlash.EventDebugFlashBufferSetFreeByTimeOut:
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreatePanelEventDebugFlashBufferSetFreeByTimeOutNotification(panelEvent, site, panel, panelName);
+
+                default:
+                    return await HandleUnknownEvent(session, panelEvent);
+            }
+        }
+
+        /// <summary>
+        /// Debug event
+        /// </summary>
+        /// <param name="session"></param>
+        /// <param name="panelEvent"></param>
+        /// <returns></returns>
+        private async Task<ProtectorNet.Notifications.INotification> HandleDebugEvent(IPanelSession session, ProtectorNet.Notifications.IPanelEvent panelEvent)
+        {
+            var panel = await dataManager.FindPanel(session, (int)session.PanelId);
+            if (panel == null)
+            {
+                return null;
+            }
+            var site = await dataManager.FindSite(session, panel.SiteId);
+
+            var panelName = panel != null ? panel.Name : "Unknown: " + panelEvent.DeviceId;
+            var eventDebug = (ProtectorNet.CommServer.EventDebug)panelEvent.EventType;
+
+            switch (eventDebug)
+            {
+                default:
+                    return await HandleUnknownEvent(session, panelEvent);
+            }
+        }
+
+        /// <summary>
+        /// User debug event
+        /// </summary>
+        /// <param name="session"></param>
+        /// <param name="panelEvent"></param>
+        /// <returns></returns>
+        private async Task<ProtectorNet.Notifications.INotification> HandleUserDebugEvent(IPanelSession session, ProtectorNet.Notifications.IPanelEvent panelEvent)
+        {
+            var panel = await dataManager.FindPanel(session, (int)session.PanelId);
+            if (panel == null)
+            {
+                return null;
+            }
+            var site = await dataManager.FindSite(session, panel.SiteId);
+
+            var panelName = panel == null ? "Unknown: " + panelEvent.DeviceId : panel.Name;
+            var eventDebugUser = (ProtectorNet.CommServer.EventDebugUser)panelEvent.EventType;
+
+            switch (eventDebugUser)
+            {
+                case EventDebugUser.EventDebugUserHolidayTimeZoneMode:
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateUserEventDebugUserHolidayTimeZoneModeNotification(panelEvent, site, panel, panelName);
+
+                case EventDebugUser.EventDebugUserExpectingPin:
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateUserEventDebugUserExpectingPinNotification(panelEvent, site, panel, panelName);
+
+                case EventDebugUser.EventDebugUserHolidayGroupIndex:
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateUserEventDebugUserHolidayGroupIndexNotification(panelEvent, site, panel, panelName);
+
+                case EventDebugUser.EventDebugUserTimeZoneMode:
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateUserEventDebugUserTimeZoneModeNotification(panelEvent, site, panel, panelName);
+
+                case EventDebugUser.EventDebugUserLastWorkingDateViolation:
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateUserEventDebugUserLastWorkingDateViolationNotification(panelEvent, site, panel, panelName);
+
+                case EventDebugUser.EventDebugUserStartWorkingDateViolation:
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateUserEventDebugUserStartWorkingDateViolationNotification(panelEvent, site, panel, panelName);
+
+                case EventDebugUser.EventDebugUserIsMaster:
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateUserEventDebugUserIsMasterNotification(panelEvent, site, panel, panelName);
+
+                case EventDebugUser.EventDebugUserTimeZoneIndex:
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateUserEventDebugUserTimeZoneIndex(panelEvent, site, panel, panelName);
+
+                default:
+                    return await HandleUnknownEvent(session, panelEvent);
+            }
+        }
+
+        public enum AccessDeniedCode : byte
+        {
+            FloorUserAccessDenied_None = 0,
+            FloorUserAccessDenied_FloorRelaySettingError = 1,
+            FloorUserAccessDenied_LowSecurityLevel = 2,
+            FloorUserAccessDenied_NotSupervivsorNorSecurity = 3,
+        }
+    }
+
+    #endregion
+}

@@ -1,0 +1,168 @@
+using System.Collections.Generic;
+using System.Linq;
+using ProtectorNet.StartupHelpers;
+
+namespace ProtectorNet.CommServer
+{
+    /// <summary>
+    /// Sends a command to the panel to play a sound
+    /// </summary>
+    public class PlaySoundCommand : CommandBase
+    {
+        /// <summary>
+        /// Gets the Command identifer.
+        /// </summary>
+        public override byte CommandIdentifier
+        {
+            get
+            {
+                return (byte)this.PacketType;
+            }
+        }
+
+        /// <summary>
+        /// This is a command
+        /// </summary>
+        public override bool IsAcknowledgement
+        {
+            get
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Returns true to indicate that this command should not be considered complete until
+        /// a response from the panel and having the appropriate success or failure payload
+        /// causeSessionResult to return
+        /// </summary>
+        public override bool RequiresReponse
+        {
+            get
+            {
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// Success response is SERIAL_PANEL_PACKET_TYPE_GENERAL_COMMAND_RESPONSE if the command has no errors
+        /// </summary>
+        public override PanelPacketType? SuccessResponse
+        {
+            get
+            {
+                return PanelPacketType.GeneralCommandResponse;
+            }
+        }
+
+        /// <summary>
+        /// Failed response is null for we can't return one because of lack of CommandType (that vary)
+        /// </summary>
+        public override PanelPacketType? FailedResponse
+        {
+            get
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// This is a general command
+        /// </summary>
+        public override ServerPacketType PacketType
+        {
+            get
+            {
+                return ServerPacketType.GeneralCommand;
+            }
+        }
+        /// <summary>
+        /// Gets or sets the sound to be played on the panel
+        /// </summary>
+        public PanelSounds SoundToPlay
+        {
+            get;
+            set;
+        }
+
+        private uint panelId;
+        /// <summary>
+        /// Panel ID
+        /// </summary>
+        public override uint PanelId
+        {
+            get
+            {
+                return this.panelId;
+            }
+            set
+            {
+                this.panelId = value;
+            }
+        }
+
+        /// <summary>
+        /// All commands have ID byte
+        /// </summary>
+        public override bool HasIDByte
+        {
+            get
+            {
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// This class Constructor. Plays the Doorbell_Sound0 by default
+        /// </summary>
+        /// <param name="panelId">Panel where processing will occur</param>
+        public PlaySoundCommand(uint panelId)
+            : base(panelId)
+        {
+            this.SoundToPlay = PanelSounds.Doorbell_Sound0;
+        }
+
+        /// <summary>
+        /// This class Constructor
+        /// </summary>
+        /// <param name="panelId">Panel where processing will occur</param>
+        /// <param name="sound">Sound to be played</param>
+        public PlaySoundCommand(uint panelId, PanelSounds sound)
+            : base(panelId)
+        {
+            this.SoundToPlay = sound;
+        }
+
+        #region Methods
+
+        /// <summary>
+        /// Rerieves the Command Payload
+        /// </summary>
+        /// <param name="session">Panel session</param>
+        /// <returns>Collection of TablePackets</returns>
+        public override IEnumerable<TablePacket> GetPayloadData(IPanelSession session)
+        {
+
+            // The result is exactly one packet, with no failure packet type.
+            TablePacket panelRequest = new TablePacket(this.PanelId, this.PacketType, this.SuccessResponse, this.FailedResponse, 1);
+            byte[] commandBuffer = new byte[8];
+
+            commandBuffer[0] = 1;//SoundPlay type is always 1
+            commandBuffer[1] = 1;//Stop Mask
+            commandBuffer[2] = 0;//Stop Multiple Mask
+            // The sound goes in byte 3 and is truncated to one byte.
+            commandBuffer[3] = (byte)this.SoundToPlay;
+            // The value is cast to byte before the shift, so this byte is always 0.
+            commandBuffer[4] = (byte)((byte)this.SoundToPlay >> 8);
+            commandBuffer[5] = 0; //Stop listed panel if any
+            commandBuffer[6] = 0;
+            commandBuffer[7] = 0;
+
+            panelRequest.InitPayloadBuffer(0, (ushort)commandBuffer.Length);
+            panelRequest.SetPayload(commandBuffer);
+
+            return new TablePacket[] { panelRequest };
+        }
+        #endregion
+    }
+}

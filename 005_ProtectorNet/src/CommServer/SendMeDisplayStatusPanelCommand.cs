@@ -1,0 +1,79 @@
+using System;
+
+namespace ProtectorNet.CommServer
+{
+	public class SendMeDisplayStatusPanelCommand
+	{
+		public DateTime CurrentTime { get; private set; }
+		public ushort RelayStatusFlags { get; private set; }
+		public ushort RelayOverrideStatusFlags { get; private set; }
+		public string LcdDisplay { get; private set; }
+		public byte LEDStatus { get; set; }
+
+		private SendMeDisplayStatusPanelCommand()
+		{
+		}
+
+		public static SendMeDisplayStatusPanelCommand PopulateFieldsFromData(byte[] data)
+		{
+			SendMeDisplayStatusPanelCommand result = new SendMeDisplayStatusPanelCommand();
+
+			// Layout: bytes 0-1 override flags, 2-3 relay flags, 4-35 LCD text, 36 LED status, and
+			// time fields from 37 on.
+			result.RelayOverrideStatusFlags = BitConverter.ToUInt16(data, 0);
+			result.RelayStatusFlags = BitConverter.ToUInt16(data, 2);
+			// The 32-character display is prefilled with spaces, so stopping at a zero byte leaves
+			// the rest blank.
+			byte[] line = new byte[32];
+
+			{
+				//Set up to full of space chars
+				for(int j = 0; j < 32; j++)
+				{
+					line[j] = (byte)' ';
+				}
+				//We used to take the first 16 from panel and then the second 16 from
+				//panel and pad them, but the unit seems to be getting characters and then
+				//blanks sprinkled in the 16..32 position.
+				//So if we have anything there first we will split the characters and
+				//blank pad them.  If we don't, we will print the 16 byte lines instead of a 32 byte display.
+				for(int jj = 0; jj < 16; jj++)
+				{
+					// A zero byte ends the first 16-character half. The second half is scanned
+					// separately, starting at byte 20.
+					if(data[jj + 4] == 0)
+					{
+						break;
+					}
+					line[jj] = data[jj + 4];
+				}
+				for(int jj = 16; jj < 32; jj++)
+				{
+					if(data[jj + 4] == 0)
+					{
+						break;
+					}
+					line[jj] = data[jj + 4];
+				}
+
+			}
+			result.LEDStatus = data[36];
+
+			// BitConverter.ToString gives hyphenated hex pairs, for example "41-42", rather than
+			// the characters.
+			result.LcdDisplay = System.BitConverter.ToString(line, 0);
+			int year = BitConverter.ToInt32(data, 37);
+			int month = BitConverter.ToInt32(data, 38);
+			int day = BitConverter.ToInt32(data, 39);
+			byte dayOfWeek = data[40];
+			int hour = BitConverter.ToInt32(data, 41);
+			int minute = BitConverter.ToInt32(data, 42);
+			int second = BitConverter.ToInt32(data, 43);
+			// The last read spans bytes 43-46, so data needs at least 47 bytes.
+			result.CurrentTime = new DateTime(year, month, day, hour, minute, second);
+
+			return result;
+		}
+	}
+
+}

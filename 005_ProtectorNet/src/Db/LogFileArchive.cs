@@ -1,0 +1,11 @@
+using ServiceStack.DataAnnotations;
+
+namespace ProtectorNet.Db
+{
+	public partial class LogFileArchive
+	{
+		//runtime properties
+		[Ignore]
+		public string FileName { get; set; }		
+	}
+}

@@ -1,0 +1,10 @@
+namespace ProtectorNet.Linking.Actions
+{
+    public interface IHTTPSenderFactory
+    {
+        /// <summary>
+        /// Creates a sender per use.
+        /// </summary>
+        IHTTPSender Create();
+    }
+}

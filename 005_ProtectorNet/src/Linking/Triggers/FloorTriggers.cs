@@ -1,0 +1,13 @@
+using System;
+
+namespace ProtectorNet.Linking.Triggers
+{
+    /// <summary>
+    /// Only one state is defined, but Flags leaves room for more bits.
+    /// </summary>
+    [Flags]
+    public enum FloorTriggers : byte
+    {
+        Unlocked = 0x01
+    }
+}

@@ -1,0 +1,28 @@
+namespace ProtectorNet
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.1.3-40302")]
+    public sealed partial class MakeAPBTimeoutOptional : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(MakeAPBTimeoutOptional));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "201606201343003_Make APB Timeout Optional"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

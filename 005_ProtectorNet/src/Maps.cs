@@ -1,0 +1,29 @@
+using System.CodeDom.Compiler;
+using System.Data.Entity.Infrastructure.Annotations;
+using System.Data.Entity.Migrations;
+using System.Data.Entity.Migrations.Infrastructure;
+using System.Resources;
+
+namespace ProtectorNet
+{
+    [GeneratedCode("EntityFramework.Migrations", "6.1.3-40302")]
+    public sealed partial class Maps : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof (Maps));
+
+        string IMigrationMetadata.Id
+        {
+            get { return "201702091459388_Maps"; }
+        }
+
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

@@ -1,0 +1,28 @@
+namespace ProtectorNet
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.1.1-30610")]
+    public sealed partial class Movecredentialfield : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(Movecredentialfield));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "201602121543511_Move credential field"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace ProtectorNet {
+    /// <summary>
+    /// Which device a reader belongs to and on which side of the door it sits.
+    /// </summary>
+    public enum ReaderLinkedDevice : byte {
+        Reader_Linked_None          = 0x00,
+        Reader_Linked_Door_Outside  = 0x01,
+        Reader_Linked_Door_Inside   = 0x02,
+        Reader_Linked_Elevator      = 0x03,
+        Reader_Linked_StandAlone    = 0x04,
+    }    
+}

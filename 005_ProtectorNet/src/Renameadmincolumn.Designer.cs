@@ -1,0 +1,27 @@
+namespace ProtectorNet
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.0.0-rc1-20726")]
+    public sealed partial class Renameadmincolumn : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(Renameadmincolumn));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "201309231546057_Rename admin column"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

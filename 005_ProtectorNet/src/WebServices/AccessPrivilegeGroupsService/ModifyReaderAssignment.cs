@@ -1,0 +1,38 @@
+using System.ComponentModel;
+using System.ComponentModel.DataAnnotations;
+using ProtectorNet.Db;
+using ServiceStack.ServiceHost;
+
+namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
+{
+    //
+    // ModifyReaderAssignment
+    //
+
+    /// <summary>
+    /// Modify reader assignment
+    /// </summary>
+    [Route("/api/AccessPrivilegeGroups/{Id}/Readers/{ReaderId}/{TimeZoneId}", "PUT")]
+    public class ModifyReaderAssignment
+    {
+        /// <summary>
+        /// Unique id of the access privilege group
+        /// </summary>
+        [Required]
+        [Description("Unique id of the access privilege group")]
+        public int Id { get; set; }
+
+        /// <summary>
+        /// Unique id of the time zone assumed based on route
+        /// </summary>
+        [Required]
+        public int TimeZoneId { get; set; }
+
+        /// <summary>
+        /// Unique id of the reader
+        /// </summary>
+        [Required]
+        [Description("Unique id of the reader")]
+        public int ReaderId { get; set; }
+    }
+}

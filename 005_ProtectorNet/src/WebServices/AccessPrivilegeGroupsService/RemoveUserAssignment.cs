@@ -1,0 +1,32 @@
+using System.ComponentModel;
+using System.ComponentModel.DataAnnotations;
+using ProtectorNet.Db;
+using ServiceStack.ServiceHost;
+
+namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
+{
+    //
+    // RemoveUserAssignment
+    //
+
+    /// <summary>
+    /// Remove user assignment
+    /// </summary>
+    [Route("/api/AccessPrivilegeGroups/{Id}/Users/{UserId}", "DELETE")]
+    public class RemoveUserAssignment
+    {
+        /// <summary>
+        /// Unique id of the access privilege group
+        /// </summary>
+        [Required]
+        [Description("Unique id of the access privilege group")]
+        public int Id { get; set; }
+
+        /// <summary>
+        /// Unique id of the user
+        /// </summary>
+        [Required]
+        [Description("Unique id of the user")]
+        public int UserId { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using ProtectorNet.WebServices.WebServices.Output;
+using ServiceStack.ServiceHost;
+
+namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
+{
+    // ReSharper disable once InconsistentNaming
+    [Route("/api/OutputHolidayTimeZones/{Id}", HttpMethods.Get)]
+   public class FindOutputHolidayTimeZones : GenericFindRequest
+   {
+   }
+}

@@ -1,0 +1,24 @@
+using System.Collections.Generic;
+using System.ComponentModel;
+using ProtectorNet.Db;
+using ServiceStack.ServiceInterface.ServiceModel;
+
+
+namespace ProtectorNet.WebServices.PanelsService
+{
+    public class QueryPanelInputsResponse
+    {
+        /// <summary>
+        /// Panel configurations
+        /// </summary>
+        [Description("Input Configuration Results")]
+        public List<PanelInputConfiguration> Results { get; set; }
+
+        /// <summary>
+        /// ServiceStack fills a property named ResponseStatus with error details when the request
+        /// fails.
+        /// </summary>
+        [Description("Response Status")]
+        public ResponseStatus ResponseStatus { get; set; }
+    }
+}

@@ -1,0 +1,27 @@
+namespace ProtectorNet.WebServices.ReportsService
+{
+    /// <summary>
+    /// One entry per floor, with elevator, panel, partition and site fields repeated on each.
+    /// ReaderId is nullable, so a floor may have no reader.
+    /// </summary>
+    public class ElevatorConfigurationEntry
+    {
+        public int ElevatorId { get; set; }
+        public string ElevatorName { get; set; }
+        public string FloorHolidayGroup { get; set; }
+        public int FloorHolidayGroupId { get; set; }
+        public int FloorId { get; set; }
+        public string FloorName { get; set; }
+        public int FloorNumber { get; set; }
+        public string FloorTimeZone { get; set; }
+        public int FloorTimeZoneId { get; set; }
+        public int PanelId { get; set; }
+        public string PanelName { get; set; }
+        public int PartitionId { get; set; }
+        public string PartitionName { get; set; }
+        public int? ReaderId { get; set; }
+        public string ReaderName { get; set; }
+        public int SiteId { get; set; }
+        public string SiteName { get; set; }
+    }
+}

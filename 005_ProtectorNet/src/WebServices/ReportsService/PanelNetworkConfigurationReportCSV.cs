@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+using ServiceStack.ServiceHost;
+
+namespace ProtectorNet.WebServices.ReportsService
+{
+    /// <summary>
+    /// Derives from ReportBase directly, so PartitionIds is declared again here.
+    /// </summary>
+    [Route("/api/Reports/DeviceConfiguration/Panels/CSV", "GET")]
+    [LiceningBlockedGetRequestFilter]
+    [DataContract]
+    public class PanelNetworkConfigurationReportCSV : ReportBase
+    {
+        [DataMember(Order = 1)]
+        public List<int> PartitionIds { get; set; }
+    }
+}
