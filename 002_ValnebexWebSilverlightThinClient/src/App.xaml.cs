@@ -15,7 +15,7 @@ namespace Valnebex.Web.Silverlight.ThinClient
         {
             this.Startup += this.Application_Startup;
             this.Exit += this.Application_Exit;
-            this.UnhandledException += this.Application_UnhandledException;
+            this.UnhandledException += new EventHandler<ApplicationUnhandledExceptionEventArgs>(this.Application_UnhandledException);
 
             InitializeComponent();
 

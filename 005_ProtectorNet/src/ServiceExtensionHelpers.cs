@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Web;
 using ProtectorNet.Db;
 using System.Data.Entity;

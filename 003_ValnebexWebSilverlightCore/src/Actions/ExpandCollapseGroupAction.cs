@@ -7,7 +7,6 @@ using Valnebex.Web.Silverlight.Core.Interactivity;
 using Valnebex.Web.Silverlight.Core.Localization;
 using Valnebex.Web.Silverlight.Core.Services;
 using Valnebex.Web.Silverlight.Core.Services.GroupsTree;
-using Valnebex.Web.Silverlight.Core.System;
 
 namespace Valnebex.Web.Silverlight.Core.Actions
 {

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Valnebex.Web.Silverlight.Core.DomainModel.LiveTree;
 using Valnebex.Web.Silverlight.Core.Services.LiveTree;
-using Valnebex.Web.Silverlight.Core.System;
 using System.Windows.Threading;
 using Valnebex.Web.Silverlight.Core.Interactivity;
 using Valnebex.Web.Silverlight.Core.Data;

@@ -5,7 +5,6 @@ using Valnebex.Web.Silverlight.Core.DomainModel;
 using Valnebex.Web.Silverlight.Core.DomainModel.Playback;
 using Valnebex.Web.Silverlight.Core.Interactivity;
 using Valnebex.Web.Silverlight.Core.Services.PlaybackTree;
-using Valnebex.Web.Silverlight.Core.System;
 
 namespace Valnebex.Web.Silverlight.Core.Actions
 {

@@ -1,9 +1,7 @@
 using System.Windows.Controls;
 using Valnebex.Web.Silverlight.Core.Interactivity;
 using Valnebex.Web.Silverlight.Core.Services.Logs;
-using Valnebex.Web.Silverlight.Core.System;
 using System.IO;
-using Valnebex.Web.Silverlight.Core.Log;
 
 namespace Valnebex.Web.Silverlight.Core.Actions
 {

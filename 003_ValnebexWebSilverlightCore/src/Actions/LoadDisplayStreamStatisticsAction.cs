@@ -1,16 +1,12 @@
 using System;
 using System.Windows.Controls;
 using Valnebex.Web.Silverlight.Core.Data;
-using Valnebex.Web.Silverlight.Core.DomainModel.Streams;
 using Valnebex.Web.Silverlight.Core.DomainModel.Video;
 using Valnebex.Web.Silverlight.Core.Interactivity;
 using Valnebex.Web.Silverlight.Core.Localization;
 using Valnebex.Web.Silverlight.Core.Services;
-using Valnebex.Web.Silverlight.Core.Services.LiveStreaming;
-using Valnebex.Web.Silverlight.Core.System;
 using Valnebex.Web.Silverlight.Core.Streams;
 using V = Valnebex.Web.Silverlight.Core.DomainModel.Video;
-using Valnebex.Web.Silverlight.Core.System.Cookies;
 
 namespace Valnebex.Web.Silverlight.Core.Actions
 {

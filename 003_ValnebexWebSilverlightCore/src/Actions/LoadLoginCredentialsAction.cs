@@ -3,8 +3,6 @@ using System.Windows.Controls;
 using Valnebex.Web.Silverlight.Core.AppModel;
 using Valnebex.Web.Silverlight.Core.Data;
 using Valnebex.Web.Silverlight.Core.Interactivity;
-using Valnebex.Web.Silverlight.Core.System;
-using Valnebex.Web.Silverlight.Core.System.Cookies;
 using Valnebex.Web.Silverlight.Core.Services.Login;
 using Valnebex.Web.Silverlight.Core.Localization;
 

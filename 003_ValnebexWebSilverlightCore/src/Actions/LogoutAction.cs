@@ -4,13 +4,11 @@ using System.Windows.Threading;
 using Valnebex.Web.Silverlight.Core.AppModel;
 using Valnebex.Web.Silverlight.Core.Events;
 using Valnebex.Web.Silverlight.Core.Interactivity;
-using Valnebex.Web.Silverlight.Core.Legacy;
 using Valnebex.Web.Silverlight.Core.Localization;
 using Valnebex.Web.Silverlight.Core.Services;
 using Valnebex.Web.Silverlight.Core.Services.Ack;
 using Valnebex.Web.Silverlight.Core.Services.Logout;
 using Valnebex.Web.Silverlight.Core.Streams;
-using Valnebex.Web.Silverlight.Core.System;
 
 namespace Valnebex.Web.Silverlight.Core.Actions
 {

@@ -11,6 +11,7 @@ using Valnebex.Web.Silverlight.Core.Services;
 using Valnebex.Web.Silverlight.Core.Services.Logs;
 using Valnebex.Web.Silverlight.Core.Streams;
 using System.Windows.Browser;
+using Stream = System.IO.Stream;
 
 namespace Valnebex.Web.Silverlight.Core.Events
 {
@@ -281,14 +282,14 @@ namespace Valnebex.Web.Silverlight.Core.Events
 
                 while (_bRunning)
                 {
-                    // Restart is triggered either by the size threshold or by more than
+                    // Restart is triggered either by the size threshold (where the stream tells its position) or by more than
                     // MAX_ERRORS_TO_BREAK consecutive errors. It is requested once, and reading
                     // continues on the old stream until the reply starts a new worker.
-                    if (_responseStream.Position >= _positionToRestartSession || _nReadErrors > MAX_ERRORS_TO_BREAK)
+                    if ((_responseStream.CanSeek && _responseStream.Position >= _positionToRestartSession) || _nReadErrors > MAX_ERRORS_TO_BREAK)
                     {
                         if (!_bRestarting)
                         {
-                            LogService.LogErrorInfo(string.Format("EventsManager::EventsProc: Restarting the session after {0} bytes received and {1} errors", _responseStream.Position, _nReadErrors));
+                            LogService.LogErrorInfo(string.Format("EventsManager::EventsProc: Restarting the session after {0} bytes received and {1} errors", _responseStream.CanSeek ? _responseStream.Position : -1, _nReadErrors));
                             RestartSession();
                         }
                         else if (_nReadErrors > MAX_ERRORS_TO_BREAK)

@@ -203,7 +203,10 @@ namespace Valnebex.Web.Silverlight.Core.Services
             Response response = null;
             try
             {
-                Stream stream = webResponse.GetResponseStream();
+                // Read whole into memory first (as Silverlight buffers a reply), so it can be rewound below.
+                Stream stream = new MemoryStream();
+                webResponse.GetResponseStream().CopyTo(stream);
+                stream.Position = 0;
                 StreamReader reader = new StreamReader(stream);
 
                 char[] testBuffer = new char[2];
@@ -245,7 +248,10 @@ namespace Valnebex.Web.Silverlight.Core.Services
             HeaderedResponse response = null;
             try
             {
-                Stream stream = webResponse.GetResponseStream();
+                // Read whole into memory first (as Silverlight buffers a reply), so it can be rewound below.
+                Stream stream = new MemoryStream();
+                webResponse.GetResponseStream().CopyTo(stream);
+                stream.Position = 0;
                 StreamReader reader = new StreamReader(stream);
 
                 char[] testBuffer = new char[2];

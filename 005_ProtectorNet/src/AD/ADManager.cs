@@ -11,7 +11,6 @@ using System.Threading;
 using System.Data.SqlClient;
 using System.Data.Entity;
 using ProtectorNet.Licensing;
-using ProtectorNet.Log;
 using ProtectorNet.Helpers;
 
 namespace ProtectorNet.AD

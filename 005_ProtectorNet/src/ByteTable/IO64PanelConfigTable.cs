@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.ComponentModel.DataAnnotations;
-using DataAnnotationsExtensions;
 using ProtectorNet.Common;
 using System.ComponentModel;
-using ProtectorNet.Common.Utility;
-using ProtectorNet.Common.Exceptions;
 using ProtectorNet.Data;
 
 
@@ -239,7 +236,7 @@ namespace ProtectorNet.ByteTable
 
                 System.Net.IPAddress panelIPAddress;
 
-                if ((string.IsNullOrEmpty(this.PanelIpAddress)) || (!System.Net.IPAddress.TryParse(PanelIpAddress.RemoveLeadingZerosOnIP(), out panelIPAddress)))
+                if ((string.IsNullOrEmpty(this.PanelIpAddress)) || (!System.Net.IPAddress.TryParse(MacAndIPFormatter.RemoveLeadingZerosOnIP(PanelIpAddress), out panelIPAddress)))
                 {
                     errorReport.Add(new ValidationResult("Invalid Panel IP Address", new List<string> { "PanelIpAddress" }));
                 }

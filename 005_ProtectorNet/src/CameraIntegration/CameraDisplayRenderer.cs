@@ -29,7 +29,7 @@ namespace ProtectorNet.CameraIntegration
                     // switch, or it will only log a warning.
                     switch (integrator.IntegratorType)
                     {
-                        case CameraIntegratorType.ValnebexV1:
+                        case CameraIntegratorType.ValnebexNet:
                             renderer = new ValnebexV1.ValnebexV1CameraRenderer();
                             break;
                         default:

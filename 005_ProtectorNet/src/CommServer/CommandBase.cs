@@ -6,14 +6,10 @@ using System.IO;
 using System.Text;
 using System.Runtime.Serialization;
 using ProtectorNet.Db;
-using ProtectorNet.Utilities;
-using ProtectorNet.Comms.Data;
 using log4net;
 
 using System.Data.Entity;
-using ProtectorNet.Settings;
 
-using EntityExtended = ProtectorNet.EntityExtended;
 namespace ProtectorNet.CommServer
 {
     public abstract class CommandBase: ICommand,IDisposable

@@ -1,5 +1,4 @@
 using System;
-using ProtectorNet.Model;
 
 namespace ProtectorNet.CommServer
 {

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ProtectorNet.Domain.Ent;
 using System.IO;
 using ProtectorNet.ByteTools;
-using ProtectorNet.Services;
 using ProtectorNet.Db;
 
 namespace ProtectorNet.CommServer

@@ -12,7 +12,6 @@ using ProtectorNet.CommonDataStructures;
 using ProtectorNet.Db;
 using ProtectorNet.Linking.Server;
 using ProtectorNet.Linking.Triggers;
-using ProtectorNet.Machine;
 using ProtectorNet.Notifications;
 using ProtectorNet.Resources;
 using ProtectorNet.BiDirectionalLink;

@@ -1,5 +1,4 @@
 using ProtectorNet.Db;
-using ProtectorNet.Utilities;
 namespace ProtectorNet.CommServer
 {
     /// <summary>

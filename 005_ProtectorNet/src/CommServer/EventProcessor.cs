@@ -2,13 +2,8 @@ using System;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
-using System.Windows.Forms;
-using ProtectorNet.Data.Extensions;
-using ProtectorNet.Data.RepO;
 using log4net;
 using DateTime = System.DateTime;
-using EventDevice = ProtectorNet.CommServer.EventDevice;
-using EventType = ProtectorNet.CommServer.EventType;
 using ProtectorNet.Linking.Server;
 namespace ProtectorNet.CommServer
 {

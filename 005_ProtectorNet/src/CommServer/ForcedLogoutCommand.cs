@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using ProtectorNet.Db;
-using ProtectorNet.Utilities;
 namespace ProtectorNet.CommServer
 {
     /// <summary>

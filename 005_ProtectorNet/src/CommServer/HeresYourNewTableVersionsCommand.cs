@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ProtectorNet.Db;
-using ProtectorNet.Utilities;
 
 namespace ProtectorNet.CommServer
 {

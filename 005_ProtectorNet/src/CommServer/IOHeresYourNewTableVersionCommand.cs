@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ProtectorNet.Db;
-using ProtectorNet.Utilities;
 
 using ProtectorNet.ByteTable;
 namespace ProtectorNet.CommServer

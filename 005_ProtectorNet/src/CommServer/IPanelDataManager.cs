@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using ProtectorNet.Db;
-using ProtectorNet.Interfaces;
 using ProtectorNet.Notifications;
 
 namespace ProtectorNet.CommServer

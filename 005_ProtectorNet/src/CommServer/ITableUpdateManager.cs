@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Threading.Tasks;
 using ProtectorNet.ByteTable;
-using ProtectorNet.CommServer.Packets;
 
 namespace ProtectorNet.CommServer
 {

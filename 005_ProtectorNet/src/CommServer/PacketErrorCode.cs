@@ -1,4 +1,3 @@
-using ServiceStack.DataAnnotations;
 
 
 namespace ProtectorNet.CommServer

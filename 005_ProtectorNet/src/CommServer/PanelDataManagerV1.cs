@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Dapper;
 using log4net;
 using ProtectorNet.Db;
-using ProtectorNet.Interfaces;
 using ProtectorNet.Notifications;
 using ServiceStack.CacheAccess;
 using ServiceStack.OrmLite;

@@ -4,7 +4,6 @@ using ProtectorNet.APB;
 using ProtectorNet.ByteTable;
 using ProtectorNet.ByteTools;
 using ProtectorNet.Common;
-using ProtectorNet.CommServer.Handlers.CommandHandlerLocators;
 using ProtectorNet.Db;
 using ProtectorNet.Linking.Server;
 using ProtectorNet.Linking.Triggers;

@@ -1,5 +1,4 @@
 using ProtectorNet.Common.Data;
-using ServiceStack.DataAnnotations;
 
 namespace ProtectorNet.CommServer {
     // Kind of errors ocurring on server type when a disconnection is requested.

@@ -61,7 +61,7 @@ namespace ProtectorNet.CommServer
         public override IEnumerable<TablePacket> GetPayloadData(IPanelSession session)
         {
             // One packet is built whatever the branch; only its payload differs.
-            TablePacket packet = new TablePacket(this.PanelId, this.PacketType, this.SuccessResponse, this.FailedResponse, tablePacketCount: 1);
+            TablePacket packet = new TablePacket(this.PanelId, this.PacketType, this.SuccessResponse, this.FailedResponse, packetNumber: 1);
             // A new identity takes precedence: when NewId is set, TimeToReconnect is ignored and
             // no delay is sent.
             if (NewId != null)
@@ -74,7 +74,7 @@ namespace ProtectorNet.CommServer
                 data[1] = (byte) (value >> 8);
                 data[2] = (byte) (value >> 16);
                 data[3] = (byte) (value >> 24);
-                packet.InitPayloadBuffer(0, length: data.Length);
+                packet.InitPayloadBuffer(0, payloadSize: data.Length);
                 packet.SetPayload(data);
             }
             else if (TimeToReconnect != null)
@@ -91,7 +91,7 @@ namespace ProtectorNet.CommServer
                 // Only the low byte of the delay is sent, so values above 255 wrap: 300 goes out
                 // as 44.
                 data[4] = (byte)value;
-                packet.InitPayloadBuffer(0, length: data.Length);
+                packet.InitPayloadBuffer(0, payloadSize: data.Length);
                 packet.SetPayload(data);
             }
             else
@@ -105,7 +105,7 @@ namespace ProtectorNet.CommServer
                 data[2] = (byte)(session.PanelId >> 16);
                 data[3] = (byte)(session.PanelId >> 24);
 
-                packet.InitPayloadBuffer(0, length: data.Length);
+                packet.InitPayloadBuffer(0, payloadSize: data.Length);
                 packet.SetPayload(data);
             }
             return new List<TablePacket>() { packet };

@@ -130,8 +130,8 @@ namespace ProtectorNet.CommServer
             data[1] = (byte)TimoutInMinutes;
 
             // Built after the guard, so a None request creates no packet.
-            TablePacket packet = new TablePacket(this.PanelId, this.PacketType, this.SuccessResponse, this.FailedResponse, tablePacketCount: 1);
-            packet.InitPayloadBuffer(Index: 0, length: data.Length);
+            TablePacket packet = new TablePacket(this.PanelId, this.PacketType, this.SuccessResponse, this.FailedResponse, packetNumber: 1);
+            packet.InitPayloadBuffer(payloadHeaderSize: 0, payloadSize: data.Length);
             packet.SetPayload(data);
             return new List<TablePacket>() { packet };
         }

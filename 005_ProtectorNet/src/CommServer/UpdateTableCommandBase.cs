@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ProtectorNet.Db.Model;
 using ProtectorNet.Db;
-using ProtectorNet.Db.Model.Tables;
 
 namespace ProtectorNet.CommServer
 {

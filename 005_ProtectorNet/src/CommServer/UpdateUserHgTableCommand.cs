@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using ProtectorNet.Db.Model;
-using ProtectorNet.Db.Model.Tables;
 using ProtectorNet.Db;
 
 namespace ProtectorNet.CommServer

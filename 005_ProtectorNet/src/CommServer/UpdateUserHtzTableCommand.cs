@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using ProtectorNet.Db.Model;
 using ProtectorNet.Db;
-using ProtectorNet.Db.Model.Tables;
 
 namespace ProtectorNet.CommServer
 {

@@ -10,7 +10,6 @@ using System.Data.Entity.Core;
 using ProtectorNet.Db;
 using ProtectorNet.Data;
 using ProtectorNet.Resources;
-using ProtectorNet.Security;
 
 namespace ProtectorNet.Data
 {

@@ -1,7 +1,5 @@
 using DataAnnotationsExtensions;
-using ProtectorNet.AsyncTcpServer;
 using ProtectorNet.Common.Data;
-using ProtectorNet.Common.Utility;
 using ProtectorNet.Db.ModelBinder;
 using ProtectorNet.Db.Validators;
 using ProtectorNet.PanelChangeTracker;

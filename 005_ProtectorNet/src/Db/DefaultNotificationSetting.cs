@@ -3,7 +3,6 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Runtime.Serialization;
 using log4net;
-using ProtectorNet.Misc;
 using ProtectorNet.Notifications;
 using Newtonsoft.Json;
 

@@ -7,12 +7,10 @@ using System.Linq;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Serialization;
 using System.Web;
-using ProtectorNet.Common.ApiHelpers;
 using ProtectorNet.Common.Data;
 using ProtectorNet.Data;
 using ProtectorNet.Db.ModelBinder;
 using ProtectorNet.Db.Validators;
-using ProtectorNet.Properties;
 using ProtectorNet.Resources;
 using ServiceStack.DataAnnotations;
 

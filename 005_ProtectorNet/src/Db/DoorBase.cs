@@ -1,5 +1,4 @@
 using ProtectorNet.Common.Data;
-using ProtectorNet.Common.TimeUtil;
 using ProtectorNet.Db.ModelBinder;
 using ProtectorNet.Db.Validators;
 using ProtectorNet.PanelChangeTracker;

@@ -18,6 +18,8 @@ namespace ProtectorNet.Db
 	public class DoorOneTimeRunTimeZone : ISoftDeletable, IAmVersioned, IValidatableObject, IActor,
 		IBelongToAPartition, IAffectPanelChanges
 	{
+		public const int MAX_PER_DOOR = 32;
+
 		[Ignore, NotMapped, IgnoreDataMember]
 		public PanelChangeTracker.PanelChangeAffectsMethod AffectsChanges
 		{

@@ -11,7 +11,6 @@ using ProtectorNet.Common.Data;
 using ProtectorNet.PanelChangeTracker;
 using ProtectorNet.Db.Validators;
 using ProtectorNet.Db.ModelBinder;
-using ProtectorNet.localization;
 using ProtectorNet.Resources;
 using ServiceStack.DataAnnotations;
 

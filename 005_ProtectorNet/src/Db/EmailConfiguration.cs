@@ -9,7 +9,6 @@ using System.Text;
 using DataAnnotationsExtensions;
 using ServiceStack.DataAnnotations;
 using log4net;
-using ProtectorNet.Misc;
 using DataRequired = System.ComponentModel.DataAnnotations.RequiredAttribute;
 
 namespace ProtectorNet.Db

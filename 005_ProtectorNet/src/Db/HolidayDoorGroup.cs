@@ -7,7 +7,6 @@ using System.Runtime.Serialization;
 using ProtectorNet.Common.Data;
 using ProtectorNet.PanelChangeTracker;
 using ProtectorNet.Db.ModelBinder;
-using ProtectorNet.localization;
 using ProtectorNet.Db.Validators;
 using ProtectorNet.Resources;
 using ServiceStack.DataAnnotations;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Data.Entity.ModelConfiguration;
-using ProtectorNet.ChangeTracking;
 using ProtectorNet.Common;
 
 namespace ProtectorNet.Db

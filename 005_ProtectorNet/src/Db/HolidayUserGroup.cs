@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Runtime.Serialization;
-using ProtectorNet.AdditionalValidation;
 using ProtectorNet.Common.Data;
 using ProtectorNet.Db.ModelBinder;
 using ProtectorNet.Db.Validators;

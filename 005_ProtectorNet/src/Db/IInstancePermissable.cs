@@ -1,4 +1,3 @@
-using ProtectorNet.Server.Models;
 using System.ComponentModel.DataAnnotations;
 
 namespace ProtectorNet.Db

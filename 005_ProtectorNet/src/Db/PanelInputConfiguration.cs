@@ -7,15 +7,8 @@ using System.Data;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using ProtectorNet.Api.Security;
 using ProtectorNet.Common.Data;
 using ProtectorNet.Db;
-using ProtectorNet.Db.Control;
-using ProtectorNet.Common.Logging;
-using ProtectorNet.Common.Extension;
-using ProtectorNet.Db.Audit;
-using ProtectorNet.Common.Utilities;
-using ProtectorNet.Db.Control.PanelStats;
 using ProtectorNet.PanelChangeTracker;
 using ProtectorNet.Resources;
 using ServiceStack.DataAnnotations;
@@ -46,7 +39,7 @@ namespace ProtectorNet.Db
             get
             {
                 // type of changes that affect parent
-                return PanelChangeAffectsMethod.Create | PanelChangeAffectsMethod.Delete | PanelChangeAffectsMethod.Edit;
+                return PanelChangeAffectsMethod.Add | PanelChangeAffectsMethod.Delete | PanelChangeAffectsMethod.Modify;
             }
         }
         
@@ -94,6 +87,24 @@ namespace ProtectorNet.Db
 
 
         protected Nullable<Int32> inputActionCode = 0xFF;
+
+        [DisplayName("InputActionCode")]
+        [Column("InputActionCode")]
+        [DataMember]
+        public Nullable<Int32> InputActionCodeVal
+        {
+            get { return inputActionCode; }
+            set { inputActionCode = value; }
+        }
+
+        [DisplayName("DefaultInputUsage")]
+        [Column("DefaultInputUsage")]
+        [DataMember]
+        public Nullable<Int32> DefaultInputUsageVal
+        {
+            get { return inputDefaultUsage; }
+            set { inputDefaultUsage = value; }
+        }
 
         /// <summary>Sets if events related to this input should be reported</summary>
         [DataMember]

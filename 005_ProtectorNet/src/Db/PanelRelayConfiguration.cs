@@ -5,17 +5,10 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Data;
 using System.Linq;
-using ProtectorNet.Api.Security;
 using ProtectorNet.Common.Data;
 using ProtectorNet.Db;
-using ProtectorNet.Db.Control;
 using ProtectorNet.Db.ModelBinder;
 using ProtectorNet.Common;
-using ProtectorNet.Common.Logging;
-using ProtectorNet.Common.Extension;
-using ProtectorNet.Db.Audit;
-using ProtectorNet.Common.Utilities;
-using ProtectorNet.Db.Control.PanelStats;
 using ProtectorNet.PanelChangeTracker;
 using ProtectorNet.Resources;
 using ServiceStack.DataAnnotations;
@@ -45,7 +38,7 @@ namespace ProtectorNet.Db
             get
             {
                 // type of changes that affect parent
-                return PanelChangeAffectsMethod.Create | PanelChangeAffectsMethod.Delete | PanelChangeAffectsMethod.Edit;
+                return PanelChangeAffectsMethod.Add | PanelChangeAffectsMethod.Delete | PanelChangeAffectsMethod.Modify;
             }
         }
 

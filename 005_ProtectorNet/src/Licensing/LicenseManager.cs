@@ -1,6 +1,5 @@
 using ProtectorNet.CommServer;
 using ProtectorNet.Db;
-using ProtectorNet.Licensing.Validation;
 
 namespace ProtectorNet.Licensing
 {
@@ -48,6 +47,10 @@ namespace ProtectorNet.Licensing
         /// <summary>
         /// Either the grace period is about to end or it's already ended.
         /// </summary>
-        ExpiredGracePeriod
+        ExpiredGracePeriod,
+        /// <summary>
+        /// No licence has been granted.
+        /// </summary>
+        NotLicensed
     }
 }

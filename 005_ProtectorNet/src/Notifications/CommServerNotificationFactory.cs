@@ -2,10 +2,8 @@ using System;
 using System.Linq;
 using System.Net;
 using ProtectorNet.CommServer;
-using ProtectorNet.Dao;
 using ProtectorNet.Db;
 using ProtectorNet.Resources;
-using ProtectorNet.WebServices.Dtos;
 
 namespace ProtectorNet.Notifications
 {
@@ -78,7 +76,7 @@ namespace ProtectorNet.Notifications
             String message = String.Format(Resources.Notifications.InvalidPanelType, macAddress);
             var notification = new Notification(DateTime.UtcNow, ComponentType.CommunicationServer,
                                 NotificationCategory.Status, NotificationType.PanelInvalidPanelType,
-                                NotificationLevel.Warning, Resources.Notifications.InvalidPanelTypeTitle, message);
+                                NotificationLevel.Warning, Resources.Notifications.InvalidPanelTypeTitle, message, null, 0, null);
             return notification;
         }
 
@@ -92,7 +90,7 @@ namespace ProtectorNet.Notifications
             String message = String.Format(Resources.Notifications.CommPanelInvalidConnectionAttempt, macAddress);
             var notification = new Notification(DateTime.UtcNow, ComponentType.CommunicationServer, NotificationCategory.Status,
                                                 NotificationType.PanelInvalidConnectionAttempt,
-                                                NotificationLevel.Warning, title, message);
+                                                NotificationLevel.Warning, title, message, null, 0, null);
             notification.Data1 = macAddress;
 
             // Data2 stays unset when the model is unknown, so readers must tolerate a null value.
@@ -101,7 +99,7 @@ namespace ProtectorNet.Notifications
                 notification.Data2 = panelModelId.ToString();
             }
 
-            if (connectionMode.HasValue && connectionMode.Value == TCPConnectionMode.Dynamic)
+            if (connectionMode.HasValue && connectionMode.Value == TCPConnectionMode.DHCP)
             {
                 var data = new[] { panelIP == null ? "N/A" : panelIP.ToString(), 
                                    subnet == null ? "N/A" : subnet.ToString(), 

@@ -313,8 +313,8 @@ namespace ProtectorNet.Notifications
         }
 
         /// <summary>
-        /// Reports a panel start. WParam 0 selects the cold-start message and the StartUpCold
-        /// level; any other value gives the warm variants.
+        /// Reports a panel start. WParam 0 selects the cold-start message; any other value gives
+        /// the warm one.
         /// </summary>
         internal INotification CreatePanelStartNotification(IPanelEvent panelEvent, Site site, HardwarePanel panel, string panelName)
         {
@@ -322,7 +322,7 @@ namespace ProtectorNet.Notifications
             {
 				var title = string.Format(Resources.Notifications.PanelNotificationTitlePanelStarted, panelName);
 				var message = string.Format(panelEvent.WParam == 0 ? Resources.Notifications.PanelNotificationStartedCold : Resources.Notifications.PanelNotificationStartedWarm, panelName);
-				var level = panelEvent.WParam == 0 ? NotificationLevel.StartUpCold : NotificationLevel.StartUpWarm;
+				var level = NotificationLevel.SystemStatus;
 
 				var n = new Notification(
 					panelEvent.EventDate,

@@ -6,8 +6,6 @@ using System.Threading.Tasks;
 using ProtectorNet.CommServer;
 using log4net;
 using System.Threading;
-using ProtectorNet.EF.Entities.PanelEntites;
-using ProtectorNet.Shared.Dependency;
 
 namespace ProtectorNet.StatusManager
 {

@@ -5,7 +5,6 @@ using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
 using Dapper;
-using ProtectorNet.Shared.Dependency;
 using ServiceStack.OrmLite;
 
 namespace ProtectorNet.TaskManager

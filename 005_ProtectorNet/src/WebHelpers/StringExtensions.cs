@@ -1,4 +1,3 @@
-using ProtectorNet.Driver.Elevator;
 using ProtectorNet.Dao;
 using System;
 

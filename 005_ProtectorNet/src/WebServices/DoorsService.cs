@@ -7,10 +7,8 @@ using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface;
 using ServiceStack.ServiceInterface.ServiceModel;
 using System.Security.Cryptography;
-using ProtectorNet.Hadware;
 using ProtectorNet.Db;
 using ProtectorNet;
-using ProtectorNet.Db.Extensions;
 using System.Data.SqlClient;
 using System.ComponentModel.DataAnnotations;
 using ProtectorNet.Common.Data;
@@ -18,7 +16,6 @@ using System.Collections;
 using ProtectorNet.Resources;
 using log4net;
 using ProtectorNet.Db.Validators;
-using ProtectorNet.Db.Identity;
 
 namespace ProtectorNet.WebServices
 {

@@ -4,7 +4,6 @@ using System.Configuration;
 using System.DirectoryServices;
 using System.Linq;
 using System.Text;
-using Cyvonix.time.Helpers;
 using log4net;
 using ProtectorNet.AD;
 using ProtectorNet.Data;
@@ -17,8 +16,6 @@ using ServiceStack.ServiceInterface;
 using ServiceStack.ServiceInterface.Auth;
 using System.Net;
 using ServiceStack.ServiceHost;
-using ProtectorNet.Db.Helpers;
-using ProtectorNet.Db.Repository;
 
 namespace ProtectorNet.WebServices
 {

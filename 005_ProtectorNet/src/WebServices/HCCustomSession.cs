@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Security.Principal;
 using ProtectorNet.Db;
-using ProtectorNet.Dtos;
 using ServiceStack.ServiceInterface.Auth;
 
 namespace ProtectorNet.WebServices

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using ProtectorNet.Db.ModelBinder;
 using ProtectorNet.Db;
-using ProtectorNet.Db.Authorization;
 using ServiceStack.ServiceInterface;
 using ServiceStack.ServiceHost;
 using System.ComponentModel.DataAnnotations;
@@ -148,6 +147,15 @@ namespace ProtectorNet.WebServices
             res.WriteToResponse(req, rslt);
             res.Close();
             return null;
+        }
+
+        /// <summary>
+        /// The name of the property the expression selects, e.g. NameOf&lt;T&gt;(a => a.Name) gives "Name".
+        /// </summary>
+        public string NameOf<T>(Expression<Func<T, object>> property)
+        {
+            var body = property.Body is UnaryExpression ? ((UnaryExpression)property.Body).Operand : property.Body;
+            return ((MemberExpression)body).Member.Name;
         }
 
         public virtual IQueryable<T> BindCustomer<T>(IQueryable<T> query, int customerId) where T : class, IBelongToACustomer

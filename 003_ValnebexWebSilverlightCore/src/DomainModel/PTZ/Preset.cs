@@ -1,5 +1,4 @@
 using System;
-using Valnebex.Web.Silverlight.Core.CORBA.Video;
 using Valnebex.Web.Silverlight.Core.Localization;
 
 namespace Valnebex.Web.Silverlight.Core.DomainModel.PTZ

@@ -1,4 +1,3 @@
-using Valnebex.Web.Silverlight.Core.Extensions;
 using Valnebex.Web.Silverlight.Core.Localization;
 
 namespace Valnebex.Web.Silverlight.Core.DomainModel.Playback

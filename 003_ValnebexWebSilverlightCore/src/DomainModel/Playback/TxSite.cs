@@ -1,8 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using Valnebex.Web.Silverlight.Core.Common;
-using Valnebex.Web.Silverlight.Core.Extensions;
-using Valnebex.Web.Silverlight.Core.SyncServer;
 
 namespace Valnebex.Web.Silverlight.Core.DomainModel.Playback
 {

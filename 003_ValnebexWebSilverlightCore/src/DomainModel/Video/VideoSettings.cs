@@ -1,5 +1,4 @@
 using System;
-using Valnebex.Web.Silverlight.Core.Extensions;
 
 namespace Valnebex.Web.Silverlight.Core.DomainModel.Video
 {

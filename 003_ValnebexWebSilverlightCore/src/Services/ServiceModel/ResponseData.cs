@@ -1,10 +1,8 @@
 using System.Xml.Serialization;
 using Valnebex.Web.Silverlight.Core.DomainModel;
 using Valnebex.Web.Silverlight.Core.DomainModel.Alarms;
-using Valnebex.Web.Silverlight.Core.DomainModel.Devices;
 using Valnebex.Web.Silverlight.Core.DomainModel.Groups;
 using Valnebex.Web.Silverlight.Core.DomainModel.LiveTree;
-using Valnebex.Web.Silverlight.Core.DomainModel.PlaybackTree;
 
 namespace Valnebex.Web.Silverlight.Core.Services.ServiceModel
 {

@@ -18,10 +18,7 @@ using Valnebex.Web.Silverlight.Core.Services.ServiceModel;
 using Valnebex.Web.Silverlight.Core.Services.Settings;
 using Valnebex.Web.Silverlight.Core.Streams.Audio;
 using Valnebex.Web.Silverlight.Core.Utilities.HTTP;
-using Valnebex.Web.Silverlight.Core.Utilities.Time;
 using Size = System.Windows.Size;
-using Valnebex.Web.Silverlight.Core.Services.Statistics;
-using Valnebex.Web.Silverlight.Core.Windows;
 using System.Windows;
 
 namespace Valnebex.Web.Silverlight.Core.Streams.Video

@@ -159,6 +159,12 @@ namespace Valnebex.Web.Silverlight.Core.Streams.Video
             return new List<ulong> { ((PlaybackDevice)Device).ContextId };
         }
 
+        public override bool ChangeParams(VideoActivateParams videoParams)
+        {
+            // Playback is changed through its speed and pause requests.
+            return false;
+        }
+
         #endregion
 
         #region Protected methods

@@ -1,6 +1,5 @@
 using ProtectorNet.Common;
 using ProtectorNet.Db;
-using ProtectorNet.Interfaces;
 
 namespace ProtectorNet.CameraIntegration.ValnebexV1
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using ProtectorNet.Common;
-using ProtectorNet.Common.Configuration;
 using ProtectorNet.Db;
 
 namespace ProtectorNet.CameraIntegration.ValnebexV1

@@ -41,7 +41,7 @@ namespace ProtectorNet.Db.ModelBinder
         /// the runtime type of model. An unknown name, an unsupported type or a failed check
         /// throws, and changes applied before it stay applied.
         /// </summary>
-        public static void Bind<T>(T model, IEnumerable<PatchPropertyUpdate> changes,MainDatabaseContext context=null,params ModelBinderCustomCheck<T>[] customChecks)
+        public static void Bind<T>(this T model, IEnumerable<PatchPropertyUpdate> changes,MainDatabaseContext context=null,params ModelBinderCustomCheck<T>[] customChecks)
         {
             var props = model.GetType().GetProperties().Where(a=>a.GetCustomAttributes(typeof(SupportsModelBindingAttribute), true).Any());
             foreach (var change in changes)

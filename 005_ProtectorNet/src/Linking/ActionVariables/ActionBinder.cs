@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using ProtectorNet.Linking.Actions;
-using ProtectorNet.Utilities;
 
 namespace ProtectorNet.Linking.ActionVariables
 {

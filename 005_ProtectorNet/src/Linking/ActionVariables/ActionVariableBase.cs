@@ -1,6 +1,5 @@
 using System;
 using System.Text.RegularExpressions;
-using ProtectorNet.Utilities;
 using Jint;
 
 namespace ProtectorNet.Linking.ActionVariables

@@ -1,4 +1,3 @@
-using ProtectorNet.Types;
 
 namespace ProtectorNet.Linking.ActionVariables
 {

@@ -7,7 +7,6 @@ using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using ProtectorNet.Linking.ActionVariables;
 using ProtectorNet.Resources;
-using ProtectorNet.Linking.HTTP;
 
 namespace ProtectorNet.Linking.Actions
 {

@@ -88,9 +88,9 @@ namespace ProtectorNet.Linking.Actions
 				// The session is disposed on every path, including when resolving Action throws.
 				using ( var connection = await IOC.Resolve<ProtectorNet.Linking.PanelCommunicator.IPanelCommunicator>().GetSession( tenant, context, reader.PanelMacAddress ) )
 				{
-					// Only Default and TDM firmware accept reader overrides. Other panels get the
+					// Only ODM and TDM firmware accept reader overrides. Other panels get the
 					// not-supported error, and no command is sent.
-					if ( connection.PanelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.Default ||
+					if ( connection.PanelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.ODM ||
 						 connection.PanelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.TDM )
 					{
 						// Action is resolved only here, after the session is open. DeviceIndex is

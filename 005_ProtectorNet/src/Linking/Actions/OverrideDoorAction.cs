@@ -67,7 +67,7 @@ namespace ProtectorNet.Linking.Actions
         /// Builds Execution function delegate
         /// </summary>
         /// <returns>Execution function delegate</returns>
-        protected override System.Func<Linking.Actions.IActionContext, System.Threading.Tasks.Task<ActionResult>> BuildExecutionFunction()
+        protected override System.Func<Linking.IActionContext, System.Threading.Tasks.Task<ActionResult>> BuildExecutionFunction()
         {
             return async context =>
             {

@@ -44,9 +44,9 @@ namespace ProtectorNet.Linking.Actions
         public OverrideInputAction(System.Collections.Generic.Dictionary<string, object> parameters)
             : base(parameters)
         {
-            // Seeded before parsing, so an action whose parameters omit the mode sends Inactive
+            // Seeded before parsing, so an action whose parameters omit the mode sends NotAllowed
             // rather than a null variable.
-            Mode = new PrimitiveActionVariable<InputOverrideType>(InputOverrideType.Inactive);
+            Mode = new PrimitiveActionVariable<InputOverrideType>(InputOverrideType.NotAllowed);
 
             // Must run after the default is set; parsed values then replace the default.
             ParseParameters(parameters);
@@ -56,7 +56,7 @@ namespace ProtectorNet.Linking.Actions
         /// Builds Execution function delegate
         /// </summary>
         /// <returns>Execution function delegate</returns>
-        protected override System.Func<Linking.Actions.IActionContext, System.Threading.Tasks.Task<ActionResult>> BuildExecutionFunction()
+        protected override System.Func<Linking.IActionContext, System.Threading.Tasks.Task<ActionResult>> BuildExecutionFunction()
         {
             return async context =>
             {

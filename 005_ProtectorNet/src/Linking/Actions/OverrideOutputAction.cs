@@ -49,7 +49,7 @@ namespace ProtectorNet.Linking.Actions
 
 		public OverrideOutputAction(Dictionary<string, object> parameters) : base(parameters)
 		{
-			this.Mode = new PrimitiveActionVariable<RelayOverrideType>(RelayOverrideType.Active);
+			this.Mode = new PrimitiveActionVariable<RelayOverrideType>(RelayOverrideType.Activate);
 			this.ParseParameters(parameters);
 		}
 

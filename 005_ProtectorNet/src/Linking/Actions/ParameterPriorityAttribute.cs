@@ -21,6 +21,11 @@ namespace ProtectorNet.Linking.Actions
         public bool Visible { get; set; }
 
         /// <summary>
+        /// Gets or sets a value indicating whether parameter requires a value
+        /// </summary>
+        public bool RequiresValue { get; set; }
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="ParameterPriorityAttribute" /> class. invisible parameter with no priority
         /// </summary>
         public ParameterPriorityAttribute() { }

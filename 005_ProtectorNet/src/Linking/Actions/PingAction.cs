@@ -77,7 +77,7 @@ namespace ProtectorNet.Linking.Actions
         /// Builds Execution function delegate
         /// </summary>
         /// <returns>Execution function delegate</returns>
-        protected override Func<Linking.Actions.IActionContext, Task<ActionResult>> BuildExecutionFunction()
+        protected override Func<Linking.IActionContext, Task<ActionResult>> BuildExecutionFunction()
         {
             return async context =>
             {

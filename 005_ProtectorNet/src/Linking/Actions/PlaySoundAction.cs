@@ -56,7 +56,7 @@ namespace ProtectorNet.Linking.Actions
                 {
                     // Same firmware gate as StopSoundAction. Keep the two lists in step so play
                     // and stop are supported on the same panels.
-                    if (session.PanelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.EliteAudit || session.PanelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.TDM)
+                    if (session.PanelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.ODM || session.PanelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.TDM)
                     {
                         // The sound is resolved from the context at send time, so a bound value
                         // can pick a different sound on each run.

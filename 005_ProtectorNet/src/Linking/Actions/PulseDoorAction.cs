@@ -41,7 +41,7 @@ namespace ProtectorNet.Linking.Actions
         /// Executes the Pulse Door Action
         /// </summary>
         /// <returns>Result of the door pulse</returns>
-        protected override System.Func<Linking.Actions.IActionContext, System.Threading.Tasks.Task<ActionResult>> BuildExecutionFunction()
+        protected override System.Func<Linking.IActionContext, System.Threading.Tasks.Task<ActionResult>> BuildExecutionFunction()
         {
             return async context =>
             {                

@@ -62,7 +62,7 @@ namespace ProtectorNet.Linking.Actions
 			// Defaults apply only when the parameters dictionary has no value for the property;
 			// ParseParameters runs afterwards so supplied values replace them.
 			this.PanelId = new PrimitiveActionVariable<int>(0);
-			this.ActionCode = new PrimitiveActionVariable<InputActionCodeOld>(InputActionCodeOld.EmergencyAlarmMode);
+			this.ActionCode = new PrimitiveActionVariable<InputActionCodeOld>(InputActionCodeOld.Fire_Unlock_All_Doors_With_Buzzer);
 			this.ParseParameters(parameters);
 		}
 

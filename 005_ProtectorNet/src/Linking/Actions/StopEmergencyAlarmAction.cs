@@ -6,7 +6,6 @@ using ProtectorNet.CommServer;
 using ProtectorNet.Db;
 using ProtectorNet.Linking.ActionVariables;
 using ProtectorNet.Linking.PanelCommunicator;
-using ProtectorNet.Utility;
 
 namespace ProtectorNet.Linking.Actions
 {

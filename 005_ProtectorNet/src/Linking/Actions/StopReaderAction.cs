@@ -76,9 +76,9 @@ namespace ProtectorNet.Linking.Actions
 				// The session is disposed on every path, including both returns and any exception.
 				using ( var connection = await IOC.Resolve<ProtectorNet.Linking.PanelCommunicator.IPanelCommunicator>().GetSession( tenant, context, reader.PanelMacAddress ) )
 				{
-					// Only Default and TDM firmware accept the override. Other panels get the
+					// Only ODM and TDM firmware accept the override. Other panels get the
 					// not-supported error, and no command is sent.
-					if ( connection.PanelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.Default ||
+					if ( connection.PanelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.ODM ||
 						 connection.PanelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.TDM )
 					{
 						// DeviceIndex is cast to byte without a check, so values above 255 are

@@ -51,9 +51,9 @@ namespace ProtectorNet.Linking.Actions
                 // the block exits, on both the success and the error path.
                 using (var session = await IOC.Resolve<IPanelCommunicator>().GetSession(context.Tenant, context, (uint)this.PanelId.GetValue(context)))
                 {
-                    // Only EliteAudit and TDM panels get the command. Others fail with an error
+                    // Only ODM and TDM panels get the command. Others fail with an error
                     // result and nothing is sent.
-                    if(session.PanelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.EliteAudit || session.PanelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.TDM)
+                    if(session.PanelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.ODM || session.PanelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.TDM)
                     {
                         session.SendCommand(new StopSoundCommand(session.PanelId));
                         return ActionResult.Success();

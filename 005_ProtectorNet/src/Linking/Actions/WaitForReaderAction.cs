@@ -52,7 +52,7 @@ namespace ProtectorNet.Linking.Actions
 
 		public WaitForReaderAction(Dictionary<string, object> parameters) : base(parameters)
 		{
-			this.State = new PrimitiveActionVariable<ReaderTriggers>(ReaderTriggers.Access);
+			this.State = new PrimitiveActionVariable<ReaderTriggers>(ReaderTriggers.AccessGranted);
 			this.ReaderId = new PrimitiveActionVariable<int>(0);
 			this.UserId = new PrimitiveActionVariable<int>(0);
 			this.ParseParameters(parameters);

@@ -54,7 +54,7 @@ namespace ProtectorNet.Linking.Actions
 
 		public WaitForReaderWithAPGAction(Dictionary<string, object> parameters) : base(parameters)
 		{
-			this.State = new PrimitiveActionVariable<ReaderTriggers>(ReaderTriggers.Access);
+			this.State = new PrimitiveActionVariable<ReaderTriggers>(ReaderTriggers.AccessGranted);
 			this.ReaderId = new PrimitiveActionVariable<int>(0);
 			this.AccessPrivilegeGroupId = new PrimitiveActionVariable<int>(0);
 			this.ParseParameters(parameters);

@@ -5,7 +5,6 @@ using ProtectorNet.CommServer;
 using ProtectorNet.Db;
 using ProtectorNet.Linking.Actions;
 using ProtectorNet.Notifications;
-using ProtectorNet.Logging;
 
 namespace ProtectorNet.Linking.Logging
 {

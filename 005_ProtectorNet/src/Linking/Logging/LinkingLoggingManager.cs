@@ -34,7 +34,7 @@ namespace ProtectorNet.Linking.Logging
             if (msg.Length > 512)
                 msg = msg.Substring(0, 512);
             //Send the notification
-            var n = new Notification(DateTime.UtcNow, ComponentType.CommunicationServer, NotificationCategory.System, NotificationType.ActionPlanError, NotificationLevel.Error, "Action Plan Error", msg, invalidPlan.Name,0);
+            var n = new Notification(DateTime.UtcNow, ComponentType.CommunicationServer, NotificationCategory.System, NotificationType.ActionPlanError, NotificationLevel.Error, "Action Plan Error", msg, invalidPlan.Name,0, null);
             // SourceType, SourceId and Data1 tie the notification back to the plan by name and id
             // so it can be grouped per plan.
             n.SourceType = "ActionPlan";
@@ -57,7 +57,7 @@ namespace ProtectorNet.Linking.Logging
                 var msg = message;
                 if (msg.Length > 512)
                     msg = msg.Substring(0, 512);
-                var n = new Notification(DateTime.UtcNow, ComponentType.CommunicationServer, NotificationCategory.System, NotificationType.ActionPlanMessage, NotificationLevel.Debug, "Action Plan Message", msg, context.Plan.Name, 0);
+                var n = new Notification(DateTime.UtcNow, ComponentType.CommunicationServer, NotificationCategory.System, NotificationType.ActionPlanMessage, NotificationLevel.Debug, "Action Plan Message", msg, context.Plan.Name, 0, null);
                 n.SourceType = "ActionPlan";
                 n.SourceId = context.Plan.Id;
                 n.Data1 = context.Plan.Name;
@@ -77,7 +77,7 @@ namespace ProtectorNet.Linking.Logging
                 var msg = message;
                 if (msg.Length > 512)
                     msg = msg.Substring(0, 512);
-                var n = new Notification(DateTime.UtcNow, ComponentType.CommunicationServer, NotificationCategory.System, NotificationType.ActionPlanMessage, NotificationLevel.Info, "Action Plan Message", msg, context.Plan.Name, 0);
+                var n = new Notification(DateTime.UtcNow, ComponentType.CommunicationServer, NotificationCategory.System, NotificationType.ActionPlanMessage, NotificationLevel.Info, "Action Plan Message", msg, context.Plan.Name, 0, null);
                 n.SourceType = "ActionPlan";
                 n.SourceId = context.Plan.Id;
                 n.Data1 = context.Plan.Name;
@@ -98,7 +98,7 @@ namespace ProtectorNet.Linking.Logging
                 var msg = message;
                 if (msg.Length > 512)
                     msg = msg.Substring(0, 512);
-                var n = new Notification(DateTime.UtcNow, ComponentType.CommunicationServer, NotificationCategory.System, NotificationType.ActionPlanMessage, NotificationLevel.Info, "Action Plan Message", msg, context.Plan.Name, 0);
+                var n = new Notification(DateTime.UtcNow, ComponentType.CommunicationServer, NotificationCategory.System, NotificationType.ActionPlanMessage, NotificationLevel.Info, "Action Plan Message", msg, context.Plan.Name, 0, null);
                 n.SourceType = "ActionPlan";
                 n.SourceId = context.Plan.Id;
                 n.Data1 = context.Plan.Name;
@@ -120,7 +120,7 @@ namespace ProtectorNet.Linking.Logging
             var msg = message;
             if (msg.Length > 512)
                 msg = msg.Substring(0, 512);
-            var n = new Notification(DateTime.UtcNow, ComponentType.CommunicationServer, NotificationCategory.System, NotificationType.ActionPlanError, NotificationLevel.Error, "Action Plan Error", msg, context.Plan.Name, 0);
+            var n = new Notification(DateTime.UtcNow, ComponentType.CommunicationServer, NotificationCategory.System, NotificationType.ActionPlanError, NotificationLevel.Error, "Action Plan Error", msg, context.Plan.Name, 0, null);
             n.SourceType = "ActionPlan";
             n.SourceId = context.Plan.Id;
             n.Data1 = context.Plan.Name;
@@ -139,7 +139,7 @@ namespace ProtectorNet.Linking.Logging
                 var msg = String.Format(LinkingMessages.ActionPlanStarted, context.Plan.Name);
                 if (msg.Length > 512)
                     msg = msg.Substring(0, 512);
-                var n = new Notification(DateTime.UtcNow, ComponentType.CommunicationServer, NotificationCategory.System, NotificationType.ActionPlanStarted, NotificationLevel.Info, "Action Plan Started", msg, context.Plan.Name, 0);
+                var n = new Notification(DateTime.UtcNow, ComponentType.CommunicationServer, NotificationCategory.System, NotificationType.ActionPlanStarted, NotificationLevel.Info, "Action Plan Started", msg, context.Plan.Name, 0, null);
                 n.SourceType = "ActionPlan";
                 n.SourceId = context.Plan.Id;
                 n.Data1 = context.Plan.Name;
@@ -158,7 +158,7 @@ namespace ProtectorNet.Linking.Logging
                 var msg = String.Format(LinkingMessages.ActionPlanFinished, context.Plan.Name);
                 if (msg.Length > 512)
                     msg = msg.Substring(0, 512);
-                var n = new Notification(DateTime.UtcNow, ComponentType.CommunicationServer, NotificationCategory.System, NotificationType.ActionPlanFinished, NotificationLevel.Info, "Action Plan Finished", msg, context.Plan.Name, 0);
+                var n = new Notification(DateTime.UtcNow, ComponentType.CommunicationServer, NotificationCategory.System, NotificationType.ActionPlanFinished, NotificationLevel.Info, "Action Plan Finished", msg, context.Plan.Name, 0, null);
                 n.SourceType = "ActionPlan";
                 n.SourceId = context.Plan.Id;
                 n.Data1 = context.Plan.Name;

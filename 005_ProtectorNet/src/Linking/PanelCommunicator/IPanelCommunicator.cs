@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using ProtectorNet.CommServer;
-using ProtectorNet.CommServer.Packets;
 using ProtectorNet.Db;
 
 namespace ProtectorNet.Linking.PanelCommunicator

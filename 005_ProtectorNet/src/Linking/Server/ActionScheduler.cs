@@ -4,20 +4,10 @@ using System.Configuration;
 using System.Linq;
 using ProtectorNet.CommServer;
 using ProtectorNet.Linking.Actions;
-using ProtectorNet.Linking.Actions.Builder;
-using ProtectorNet.Linking.Actions.SystemActions;
-using ProtectorNet.Linking.Conditions;
-using ProtectorNet.Linking.Conditions.Server.Storage.DataServices;
-using ProtectorNet.Linking.Contracts;
-using ProtectorNet.Linking.Contracts.ServiceModel;
 using ProtectorNet.Linking.Logging;
 using ProtectorNet.Linking.Triggers;
-using ProtectorNet.Linking.Utilities;
 using ProtectorNet.Linking.Util;
 using log4net;
-using ProtectorNet.Serialization;
-using ProtectorNet.Server.Utilities;
-using ProtectorNet.SharedModel;
 using System.Threading.Tasks;
 
 namespace ProtectorNet.Linking.Server

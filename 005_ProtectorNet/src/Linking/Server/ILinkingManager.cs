@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using ProtectorNet.CommServer;
 using ProtectorNet.Db;
-using ProtectorNet.Linking.Assemblers.Managers;
 using ProtectorNet.Linking.Triggers;
 using ProtectorNet.Notifications;
 

@@ -4,7 +4,6 @@ using ProtectorNet.CommServer;
 using ProtectorNet.Db;
 using ProtectorNet.Linking.Triggers;
 using ProtectorNet.Notifications;
-using ProtectorNet.Shared.Data;
 
 namespace ProtectorNet.Linking.Server
 {

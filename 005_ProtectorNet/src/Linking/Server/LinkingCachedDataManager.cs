@@ -277,8 +277,7 @@ namespace ProtectorNet.Linking.Server
 
                 var results = await dataManager.FindOutputTriggers(tenant, partitionId, siteId, panelId, deviceId);
                 ProcessTriggerResults(results);
-                // This Set takes no tenant, unlike the Get above, which is given the tenant.
-                outputCacheManager.Set(cacheId, results);
+                outputCacheManager.Set(tenant, cacheId, results);
 
 
                 return results;
@@ -297,8 +296,7 @@ namespace ProtectorNet.Linking.Server
                 var authorisedParitions = administrator.PartitionPrivileges.GroupBy(e => e.PartitionId).Select(f => f.First().PartitionId).ToList();
                 var results = await dataManager.FindLoginTriggers(tenant, administrator.SystemAdmin, authorisedParitions);
                 ProcessTriggerResults(results);
-                // This Set takes no tenant, unlike the Get above, which is given the tenant.
-                loginCacheManager.Set(cacheId, results);
+                loginCacheManager.Set(tenant, cacheId, results);
 
                 return results;
             }

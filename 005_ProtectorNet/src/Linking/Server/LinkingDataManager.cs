@@ -1,8 +1,5 @@
 using ProtectorNet.CommServer;
-using ProtectorNet.Core.Linking.SharedMemory;
 using ProtectorNet.Db;
-using ProtectorNet.Linking.Shared.Actions;
-using ProtectorNet.Logging;
 using ServiceStack.OrmLite;
 using System;
 using System.Collections.Generic;
@@ -13,8 +10,6 @@ using System.Data.Entity.Validation;
 using System.Linq;
 using System.Threading.Tasks;
 using Dapper;
-using ProtectorNet.Shared;
-using ProtectorNet.Linking.Server.Intercoms;
 
 namespace ProtectorNet.Linking.Server
 {
@@ -29,9 +24,9 @@ namespace ProtectorNet.Linking.Server
         /// These services are resolved from the container once, when each instance is created, not
         /// on every call.
         /// </summary>
-        IMultiTenantConfigurationManager multiTenantConfigurationManager = IOC.R<Core.ConfigurationManager.IMultiTenantConfigurationManager>(byPassCheck: true);
-        IDbConnectionFactory connectionFactory = IOC.R<ServiceStack.OrmLite.IDbConnectionFactory>(byPassCheck: true);
-        ITenantCacheClient cacheClient = IOC.R<ITenantCacheClient>(byPassCheck: true);
+        IMultiTenantConfigurationManager multiTenantConfigurationManager = IOC.R<IMultiTenantConfigurationManager>(false);
+        IDbConnectionFactory connectionFactory = IOC.R<ServiceStack.OrmLite.IDbConnectionFactory>(false);
+        ITenantCacheClient cacheClient = IOC.R<ITenantCacheClient>(false);
         #endregion
 
         #region Device Data (and associated helpers)

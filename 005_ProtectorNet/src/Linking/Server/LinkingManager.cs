@@ -9,7 +9,6 @@ using ProtectorNet.Linking.Actions;
 using ProtectorNet.Linking.Logging;
 using ProtectorNet.Linking.Triggers;
 using ProtectorNet.Notifications;
-using Utility;
 
 namespace ProtectorNet.Linking.Server
 {

@@ -9,6 +9,7 @@ namespace ProtectorNet.Linking.Triggers
     [Flags]
     public enum DoorTriggers
     {
+        Undefined=0x0000,
         Open=0x0001, //Door opened
         Closed=0x0002, //Door has been closed
         Unlocked=0x0004, //Door has been unlocked

@@ -8,6 +8,7 @@ namespace ProtectorNet.Linking.Triggers
     [Flags]
     public enum FloorTriggers : byte
     {
+        Undefined = 0x00,
         Unlocked = 0x01
     }
 }

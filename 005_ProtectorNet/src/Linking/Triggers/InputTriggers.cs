@@ -8,6 +8,7 @@ namespace ProtectorNet.Linking.Triggers
     [Flags]
     public enum InputTriggers : byte
     {
+        Undefined = 0x00,
         Activated = 0x01,
         Deactivated = 0x02,
         Shorted=0x04,

@@ -8,6 +8,7 @@ namespace ProtectorNet.Linking.Triggers
     [Flags]
     public enum OutputTriggers : byte
     {
+        Undefined = 0x00,
         On = 0x01,
         Off = 0x02,
     }

@@ -3,9 +3,7 @@ namespace ProtectorNet.Linking.Triggers
     using System;
     using System.Data.SqlClient;
     using Db;
-    using ProtectorNet.Actions;
     using CommServer;
-    using ProtectorNet.Fw;
 
     /// <summary>
     /// Event data for a controller panel event, taken from the session when the trigger is created.

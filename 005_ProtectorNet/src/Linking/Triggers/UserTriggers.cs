@@ -1,9 +1,7 @@
 namespace ProtectorNet.Linking.Triggers
 {
     using System.Data.SqlClient;
-    using ProtectorNet.Actions;
     using Db;
-    using ProtectorNet.Fw;
  
     /// <summary>
     /// Event data for a user being added. Only the id is copied, so later changes to the User

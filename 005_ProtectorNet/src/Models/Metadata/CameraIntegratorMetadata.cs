@@ -1,5 +1,6 @@
 using ProtectorNet.Resources;
 using System;
+using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Web;
 

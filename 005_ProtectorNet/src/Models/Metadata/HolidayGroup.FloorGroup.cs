@@ -1,4 +1,5 @@
 using ProtectorNet.Resources;
+using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Web;
 

@@ -1,5 +1,6 @@
 using ProtectorNet.Resources;
 using System;
+using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Web;
 
@@ -71,5 +72,15 @@ namespace ProtectorNet.Models.Metadata
         public int TimeZone { get; set; }
 
         public int NetworkType { get; set; }
+    }
+}
+
+namespace ProtectorNet.Models.Metadata
+{
+    /// <summary>
+    /// InitialConfiguration carries its attributes itself, so its metadata class adds none.
+    /// </summary>
+    public class InitialConfigurationMetadata
+    {
     }
 }

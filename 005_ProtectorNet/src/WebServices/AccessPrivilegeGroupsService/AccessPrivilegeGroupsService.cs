@@ -35,7 +35,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
         public object Get(QueryAccessPrivilegeGroups request)
         {
             var session = AdminSession;
-            var permission = request.Permission ?? Permissions.Administrator;
+            var permission = request.Permission ?? Permissions.Manage_Access_Privilege_Groups;
 
             using (var dc = new MainDatabaseContext(session, -1))
             {

@@ -1,8 +1,5 @@
 using System.Collections.Generic;
 using ProtectorNet.Common;
-using ProtectorNet.Db.Repository;
-using ProtectorNet.Db.Repository.Main;
-using ProtectorNet.Db.Scopes;
 using ProtectorNet.Db;
 using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface.ServiceModel;

@@ -10,10 +10,7 @@ using Dapper;
 using log4net;
 using ProtectorNet.Db;
 using ProtectorNet.Licensing;
-using ProtectorNet.Security;
 using ProtectorWeb.Helpers;
-using ProtectorWeb.Security;
-using ProtectorWeb.Services;
 using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface;
 

@@ -6,7 +6,6 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
     using System.ComponentModel;
     using System.ComponentModel.DataAnnotations;
     using ProtectorNet.Common.Data;
-    using ProtectorNet.Common.Modeling;
     using ProtectorNet.Db.Validators;
     using ProtectorNet.CameraIntegration;
     using ProtectorNet.Resources;

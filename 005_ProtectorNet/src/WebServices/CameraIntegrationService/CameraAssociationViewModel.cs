@@ -1,6 +1,5 @@
 namespace ProtectorNet.WebServices.CameraIntegrationService
 {
-    using ProtectorNet.Common.Modeling;
     using ProtectorNet.CameraIntegration;
     using ServiceStack.ServiceInterface.ServiceModel;
 

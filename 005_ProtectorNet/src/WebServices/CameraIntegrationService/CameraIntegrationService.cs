@@ -4,7 +4,6 @@ using ProtectorNet.Data;
 using ProtectorNet.Db;
 using ProtectorNet.Db.ModelBinder;
 using ProtectorNet.Licensing;
-using ProtectorNet.Logging;
 using ServiceStack;
 using ServiceStack.ServiceInterface;
 using System;

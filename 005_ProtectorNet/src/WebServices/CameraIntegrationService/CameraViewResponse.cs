@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 namespace ProtectorNet.WebServices.CameraIntegrationService
 {
-    using ProtectorNet.Common.Modeling;
     using ProtectorNet.CameraIntegration;
     using ServiceStack.ServiceInterface.ServiceModel;
 

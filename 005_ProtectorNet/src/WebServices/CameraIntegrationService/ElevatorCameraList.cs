@@ -1,15 +1,10 @@
-using ProtectorNet.Common.Modeling;
 using ProtectorNet.Db;
-using ProtectorNet.Db.EntityTypes;
 using ProtectorNet.Db.Validators;
-using ProtectorNet.Db.Session;
 using ProtectorNet.CameraIntegration;
 using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface;
 using ServiceStack.ServiceInterface.ServiceModel;
 using System.ComponentModel.DataAnnotations;
-using ProtectorNet.EntityTypes;
-using ProtectorNet.Events.CorePipeManagement;
 
 namespace ProtectorNet.WebServices.CameraIntegrationService
 {

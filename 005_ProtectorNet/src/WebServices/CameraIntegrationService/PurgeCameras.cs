@@ -1,8 +1,5 @@
-using ProtectorNet.Common.Modeling;
 using ProtectorNet.Db;
-using ProtectorNet.Db.EntityTypes;
 using ProtectorNet.Db.Validators;
-using ProtectorNet.Db.Session;
 using ProtectorNet.CameraIntegration;
 using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface;

@@ -1,4 +1,3 @@
-using ProtectorNet.Common.Modeling;
 using ProtectorNet.Db.Validators;
 using ProtectorNet.Common.Data;
 using ProtectorNet.CameraIntegration;

@@ -6,7 +6,6 @@ using ServiceStack.ServiceInterface;
 using ProtectorNet.Db;
 using ProtectorNet.Data;
 using System.ComponentModel;
-using ProtectorNet.Contracts.Models;
 using System.ComponentModel.DataAnnotations;
 
 

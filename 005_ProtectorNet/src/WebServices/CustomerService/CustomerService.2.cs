@@ -5,41 +5,15 @@ using System.Linq;
 using System.Xml.Linq;
 using log4net;
 using ProtectorNet.Db;
-using ProtectorNet.Shared;
-using ProtectorNet.Shared.ServiceInterfaces.CustomerService;
-using ProtectorNet.Shared.Utilities;
 using ServiceStack;
 using ServiceStack.ServiceHost;
-using ProtectorNet.WebServices.RemoteSupportSignalRHubs;
-using ProtectorNet.Shared.Objects;
-using ProtectorNet.Server;
 using HC = ProtectorNet.Shared.Constants.HttpConstants;
 using System.Data.Entity;
-using ProtectorNet.Shared.Services;
 using Microsoft.AspNet.SignalR;
-using ProtectorNet.ClientOperations;
-using ProtectorNet.WebServices.RemoteSupportSignalRHubs.Remote;
-using ProtectorNet.Db.DbUtil;
-using ProtectorNet.WebServices.ProtectorService;
-using ProtectorNet._3rdParty;
-using ProtectorNet.Shared.Serialization;
-using ProtectorNet.Server.Cloud;
-using ProtectorNet.Server.Http;
 using System.Xml.Serialization;
-using ProtectorNet.Shared.ServiceModels;
-using ProtectorNet.Shared.Constants;
-using ProtectorNet.Server.ThirdParty.Lenel;
-using ProtectorNet.Server.NativeUtils;
 
 //Cloud Sync
-using ProtectorNet.Server.CloudSyncService;
-using ProtectorNet.Db.Extensions;
-using ProtectorNet.Db.CloudStore;
-using ProtectorNet.Server.NotificationHistorian;
-using FirmwareVersion;
 using System.Data.Entity.SqlServer;
-using ProtectorNet.Db.Metadata;
-using ProtectorNet.WebServices.DBManager;
 
 namespace ProtectorNet.WebServices.CustomerService
 {

@@ -13,23 +13,15 @@ using DataAnnotationsExtensions;
 using log4net;
 using Microsoft.AspNet.SignalR;
 using ProtectorNet.Db;
-using ProtectorNet.SignalR;
-using ProtectorNet.SignalR.Hubs;
-using ServiceStack.Caching;
-using ServiceStack.Common.Extensions;
 using ServiceStack.OrmLite;
-using ServiceStack.OrmLite.SqlServer;
 using ServiceStack.ServiceHost;
-using ServiceStack.ServiceInterface.Cors;
 using ServiceStack.ServiceInterface.ServiceModel;
-using Signal;
 using Dapper;
 using ServiceStack.Common.Web;
 using System.Data.Entity;
 using System.Data.Entity.SqlServer;
 using System.Data.SqlClient;
 using System.Web.UI.WebControls;
-using FirmwareVersion;
 using Newtonsoft.Json;
 
 namespace ProtectorNet.WebServices.CustomerService {

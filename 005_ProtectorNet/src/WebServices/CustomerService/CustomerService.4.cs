@@ -2,20 +2,12 @@ using Microsoft.AspNet.SignalR;
 using Newtonsoft.Json;
 using ProtectorNet.WebServices.CustomerService;
 using ProtectorNet.Db;
-using ProtectorNet.AdminApi;
-using ProtectorNet.Lib;
-using ProtectorNet.Lib.Alerts;
-using ProtectorNet.Lib.FileAccess;
-using ProtectorNet.Lib.Managers;
-using ProtectorNet.Services;
 
 using ServiceStack.Common.Web;
 using ServiceStack.OrmLite;
 using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface;
 using ServiceStack.ServiceInterface.ServiceModel;
-using ServiceStack.Service;
-using ServiceStack.Text;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,10 +15,7 @@ using System.Transactions;
 using System.Linq.Expressions;
 using Dapper;
 using DataAnnotationsExtensions;
-using ProtectorNet.WebServices.GlobalService;
 using Log = ProtectorNet.Db.Log;
-using ProtectorNet.LogAnalysis;
-using FirmwareVersion;
 
 namespace ProtectorNet.WebServices.CustomerService
 {

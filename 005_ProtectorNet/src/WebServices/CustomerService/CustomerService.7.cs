@@ -10,18 +10,14 @@ using DataAnnotationsExtensions;
 using Newtonsoft.Json;
 using ProtectorNet.AD;
 using ProtectorNet.Common.Data;
-using ProtectorNet.Db.Converters;
 using ProtectorNet.Db.Validators;
-using ProtectorNet.Managers;
 using ProtectorNet.PanelChangeTracker;
 using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface;
 using ServiceStack.ServiceInterface.ServiceModel;
 using ProtectorNet.Db;
 using ProtectorNet.Db.ModelBinder;
-using ProtectorNet.DMS;
 using ProtectorNet.Helpers;
-using ProtectorNet.Services;
 using ServiceStack.Common.Web;
 
 namespace ProtectorNet.WebServices.CustomerService

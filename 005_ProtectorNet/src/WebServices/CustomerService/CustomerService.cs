@@ -17,6 +17,7 @@ using ProtectorNet.Licensing;
 using ProtectorNet.PanelChangeTracker;
 using ProtectorNet.StartupHelpers;
 using ProtectorNet.StatusManager;
+using StatusDeviceType = ProtectorNet.StatusManager.StatusDeviceType;
 using ProtectorWeb.Helpers;
 using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface;
@@ -29,14 +30,14 @@ namespace ProtectorNet.WebServices.CustomerService
 {
 
     [ServiceDescription("Customer Service", "Manage options that affect the customer (global object). These options are shared accross all partitions")]
-    public class CustomerService : HCServiceBase
+    public partial class CustomerService : HCServiceBase
     {
 
-        private ILicenseManager licenseManager;
+        private ILicenseManager licenseManager = IOC.R<ILicenseManager>();
 
-        private IPanelChangeTracker changeTracker;
+        private IPanelChangeTracker changeTracker = IOC.R<IPanelChangeTracker>();
 
-        private IByteTableManager byteTableManager;
+        private IByteTableManager byteTableManager = IOC.R<IByteTableManager>();
 
         [RequiresSysAdmin]
         [ServiceStack.ServiceInterface.Authenticate]
@@ -274,7 +275,7 @@ namespace ProtectorNet.WebServices.CustomerService
 
             var session = this.AdminSession;
 
-            Permissions accessNeeded = request.Permission ?? (Permissions.All_Provision | Permissions.All_Status);
+            Permissions accessNeeded = request.Permission ?? Permissions.View_Status;
 
             using (MainDatabaseContext context = new MainDatabaseContext(session, -1))
             {

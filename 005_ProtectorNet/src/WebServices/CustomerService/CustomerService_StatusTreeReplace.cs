@@ -1,17 +1,13 @@
 using System.Web;
 using ServiceStack.ServiceInterface;
-using ServiceStack.Text;
 using ServiceStack.WebHost.Endpoints;
 using ServiceStack.ServiceInterface.Auth;
-using ProtectorNet.WsDto.Admin.CustomerService;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity.SqlServer;
 using ProtectorNet;
 using ProtectorNet.Db;
-using ProtectorNet.WsDto;
-using ProtectorNet.WsDto.Admin;
 using System.Linq;
 
 namespace ProtectorNet.WebServices.CustomerService

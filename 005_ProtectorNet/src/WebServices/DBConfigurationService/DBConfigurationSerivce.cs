@@ -2,7 +2,6 @@ using EntityFramework.Extensions;
 using ProtectorNet.Data;
 using ProtectorNet.Db;
 using ProtectorNet.Db.Validators;
-using ProtectorNet.Managers;
 using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface;
 using ServiceStack.ServiceInterface.ServiceModel;

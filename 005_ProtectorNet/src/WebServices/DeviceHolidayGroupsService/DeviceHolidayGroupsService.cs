@@ -25,8 +25,8 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
         public object Get(QueryDeviceHolidayGroups request)
         {
             IAdminSession session = this.AdminSession;
-            // With no permission in the route, View_Device_Holiday_Groups is required.
-            var requiredPermissions = request.Permission ?? Permissions.View_Device_Holiday_Groups;
+            // With no permission in the route, Manage_Device_Holiday_Groups is required.
+            var requiredPermissions = request.Permission ?? Permissions.Manage_Device_Holiday_Groups;
 
             using (var db = new MainDatabaseContext(session))
             {

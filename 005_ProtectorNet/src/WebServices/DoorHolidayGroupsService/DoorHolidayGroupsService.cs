@@ -3,7 +3,6 @@ using ProtectorNet.Data;
 using ProtectorNet.Db;
 using ProtectorNet.Db.ModelBinder;
 using ProtectorNet.Db.Validators;
-using ProtectorNet.Managers;
 using ProtectorNet.Resources;
 using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface;
@@ -32,7 +31,7 @@ namespace ProtectorNet.WebServices.DoorHolidayGroupsService
             var session = AdminSession;
             // Callers may pick which permission gates the listing. With none given, View is
             // enough, which is a lower bar than the Manage permission the other endpoints require.
-            var permission = request.Permission == null ? Permissions.View_Door_Holiday_Groups : (Permissions)request.Permission;
+            var permission = request.Permission == null ? Permissions.Manage_Door_Holiday_Groups : (Permissions)request.Permission;
             using (var db = new MainDatabaseContext(session))
             {
                 // The partition filter has to run before paging so that totals and page counts

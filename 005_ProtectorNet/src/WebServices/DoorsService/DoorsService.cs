@@ -2,7 +2,6 @@ using log4net;
 using ProtectorNet.Data;
 using ProtectorNet.Db;
 using ProtectorNet.Db.ModelBinder;
-using ProtectorNet.Db.QueryProcessing;
 using ProtectorNet.Licensing;
 using ServiceStack.ServiceInterface;
 using ServiceStack.ServiceInterface.ServiceModel;
@@ -40,9 +39,7 @@ namespace ProtectorNet.WebServices.DoorsService
         public Object Get(QueryDoors request)
         {
             var session = AdminSession;
-            // When the caller gives no permission level, doors are listed only from partitions
-            // where the session holds at least Edit.
-            var minPerm = request.Permission ?? Permissions.Edit;
+            var minPerm = request.Permission ?? Permissions.Manage_Doors;
             using (var db = new MainDatabaseContext(session))
             {
                 // Lazy loading is turned off so that serializing the paged result does not pull in

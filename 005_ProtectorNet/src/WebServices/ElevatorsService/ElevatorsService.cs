@@ -29,9 +29,9 @@ namespace ProtectorNet.WebServices.ElevatorsService
 		public object Get(QueryFloors request)
 		{
 			var session = AdminSession;
-		    // When the request names no permission, View_Site_Elevator is required on the
+		    // When the request names no permission, Manage_Elevators is required on the
 		    // partition.
-		    var permission = request.Permission ?? Permissions.View_Site_Elevator;
+		    var permission = request.Permission ?? Permissions.Manage_Elevators;
 			using (var db = new MainDatabaseContext(session))
 			{
 				// Lazy loading is off, so the response carries only what each query selects or
@@ -80,7 +80,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
 		public object Get(QueryElevators request)
 		{
 			var session = AdminSession;
-		    var permission = request.Permission ?? Permissions.View_Site_Elevator;
+		    var permission = request.Permission ?? Permissions.Manage_Elevators;
 			using (var db = new MainDatabaseContext(session))
 			{
 				db.Configuration.LazyLoadingEnabled = false;

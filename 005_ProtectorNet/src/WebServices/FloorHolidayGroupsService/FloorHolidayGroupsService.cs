@@ -1,7 +1,6 @@
 using ProtectorNet.Common.Data;
 using ProtectorNet.Data;
 using ProtectorNet.Db;
-using ProtectorNet.Db.Models;
 using ProtectorNet.Db.ModelBinder;
 using ProtectorNet.Resources;
 using ServiceStack.ServiceInterface;

@@ -9,7 +9,6 @@ using ProtectorNet.Common.Data;
 using ProtectorNet.Data;
 using ProtectorNet.Db;
 using ProtectorNet.Db.ModelBinder;
-using ProtectorNet.Db.View.PartitionSchedule;
 using ProtectorNet.Resources;
 using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface;

@@ -8,14 +8,8 @@ using ProtectorNet.Common;
 using ProtectorNet.Common.Data;
 using ProtectorNet.Data;
 using ProtectorNet.Db;
-using ProtectorNet.Db.CustomTypes;
-using ProtectorNet.Db.Entity.CustomTypes;
 using ProtectorNet.Db.ModelBinder;
-using ProtectorNet.Db.Utility;
 using ProtectorNet.Db.Validators;
-using ProtectorNet.Extensions;
-using ProtectorNet.WebServices.Debug;
-using Scheduler;
 using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface;
 
@@ -35,9 +29,8 @@ namespace ProtectorNet.WebServices.FloorTimeZonesService
         {
             var admin = AdminSession;
             // The caller may choose which permission the partition filter uses. When none is given
-            // it falls back to View_Floor_TimeZones, so the list is wider than what the other
-            // methods allow, which require Manage.
-            Permissions client = request.Permission ?? Permissions.View_Floor_TimeZones;
+            // it falls back to Manage_Floor_TimeZones.
+            Permissions client = request.Permission ?? Permissions.Manage_Floor_TimeZones;
             using (var db = new MainDatabaseContext(admin))
             {
                 var query = db.FloorTimeZones

@@ -5,7 +5,6 @@ using ProtectorNet.Data;
 using ProtectorNet.Db;
 using ProtectorNet.Db.ModelBinder;
 using ServiceStack.ServiceInterface;
-using ProtectorNet.WebServices.Descriptors;
 namespace ProtectorNet.WebServices.HolidaysService
 {
     /// <summary>

@@ -4,15 +4,9 @@ using System.ComponentModel.DataAnnotations;
 using System.Data.SqlClient;
 using ProtectorNet.Data;
 using ProtectorNet.Db;
-using ProtectorNet.WebServices.ModelBindingRules;
-using ProtectorNet.WebServices.ModelBinder;
-using ProtectorNet.WebServices.OActivity;
-using ProtectorNet.WebServices.Validators;
 using ServiceStack.ServiceInterface;
 using ServiceStack.ServiceInterface.ServiceModel;
 using System.Data.Entity;
-using ServiceStack.Text;
-using ProtectorNet.Calendar;
 using System.Xml.Serialization;
 
 namespace ProtectorNet.WebServices.IOService
@@ -28,8 +22,8 @@ namespace ProtectorNet.WebServices.IOService
         public object Get(QueryInputs request)
         {
             IAdminSession session = this.AdminSession;
-            // With no permission in the route, View_Panels is required.
-            var requiredPermissions = request.Permission ?? Permissions.View_Panels;
+            // With no permission in the route, Manage_Panels is required.
+            var requiredPermissions = request.Permission ?? Permissions.Manage_Panels;
             
             using (var db = new MainDatabaseContext(session))
             {
@@ -84,8 +78,8 @@ namespace ProtectorNet.WebServices.IOService
         public object Get(QueryOutputs request)
         {
             IAdminSession session = this.AdminSession;
-            // With no permission in the route, View_Panels is required.
-            var requiredPermissions = request.Permission ?? Permissions.View_Panels;
+            // With no permission in the route, Manage_Panels is required.
+            var requiredPermissions = request.Permission ?? Permissions.Manage_Panels;
             
             using (var db = new MainDatabaseContext(session))
             {

@@ -4,14 +4,9 @@ using System.Linq.Expressions;
 using ProtectorNet.Data;
 using ProtectorNet.Db;
 using ProtectorNet.Db.ModelBinder;
-using ProtectorNet.WebServices.ModelBindingRules;
-using ProtectorNet.WebServices.ModelBinder;
-using ProtectorNet.WebServices.OActivity;
-using ProtectorNet.WebServices.Validators;
 using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface;
 using ServiceStack.ServiceInterface.ServiceModel;
-using ProtectorNet.WebServices.CommonUpdateService;
 
 #region IO Service Messages
 
@@ -19,7 +14,7 @@ namespace ProtectorNet.WebServices.IOService
 {
     /// <summary>
     /// The ByPrivilege route puts a caller-chosen permission in Permission; the plain route leaves
-    /// it null and the service falls back to View_Panels.
+    /// it null and the service falls back to Manage_Panels.
     /// </summary>
     [Route("/api/Inputs", "GET")]
     [Route("/api/Inputs/ByPrivilege/{Permission}", "GET")]

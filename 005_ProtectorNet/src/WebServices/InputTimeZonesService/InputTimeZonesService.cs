@@ -20,7 +20,7 @@ namespace ProtectorNet.WebServices.InputTimeZonesService
 		public object Get(QueryInputTimeZones request)
 		{
             IAdminSession session = this.AdminSession;
-            var permission = request.Permission ?? Permissions.Configure_Inputs; 
+            var permission = request.Permission ?? Permissions.Manage_Input_TimeZones; 
 			using (var db = new MainDatabaseContext(session))
 			{
                 var items = db.InputTimeZones

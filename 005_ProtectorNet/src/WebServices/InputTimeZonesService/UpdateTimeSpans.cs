@@ -3,7 +3,6 @@ using ProtectorNet.Common.Data;
 using ProtectorNet.Db;
 using ProtectorNet.Resources;
 using ServiceStack.ServiceHost;
-using ServiceStack.ServiceInterface.Validation;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -7,7 +7,6 @@ using ProtectorNet.Db;
 using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface.ServiceModel;
 using ProtectorNet.WebServices.LDAPService;
-using ProtectorNet.WebServices.Validators;
 using ProtectorNet.WebServices;
 
 

@@ -3,14 +3,10 @@ using ProtectorNet.Db;
 using ServiceStack.ServiceInterface.ServiceModel;
 using ServiceStack.ServiceHost;
 using ProtectorNet.WebServices.LDAPService;
-using ProtectorNet.WebServices.Validators;
 using ProtectorNet.WebServices;
 using System.ComponentModel.DataAnnotations;
 using System.Data.Entity;
-using ProtectorNet.WebServices.ModelBindingRules;
-using ProtectorNet.WebServices.ModelBinder;
 using ProtectorNet.Db.ModelBinder;
-using ProtectorNet.WebServices.OActivity;
 
 #region Declarations
 

@@ -2,7 +2,6 @@ using ProtectorNet.Db;
 using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface.ServiceModel;
 using ProtectorNet.WebServices.LDAPService;
-using ProtectorNet.WebServices.Validators;
 using ProtectorNet.WebServices;
 using System.ComponentModel.DataAnnotations;
 using System.Data.Entity;

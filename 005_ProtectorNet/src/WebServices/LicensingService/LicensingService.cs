@@ -10,7 +10,6 @@ using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface;
 using ServiceStack.ServiceInterface.Auth;
 using ServiceStack.ServiceInterface.ServiceModel;
-using ProtectorNet.WebServices.CommonDocumentation;
 
 namespace ProtectorNet.WebServices.LicensingService
 {
@@ -66,7 +65,7 @@ namespace ProtectorNet.WebServices.LicensingService
                     cu.SKey = System.Text.Encoding.ASCII.GetBytes(request.Responsekey.Trim());
                 // The status is computed from the candidate SKey, so the checks below test the
                 // license being requested, not the current one.
-                LicenseInfo current  = RequestLic.GetLicStatus(cu.OriginalLicenseStartDate, cu.AccountNumber, cu.LKey, cu.DKey, cu.FKey, cu.SKey);
+                LicenseInfo current  = RequestLic.GetLicStatus(cu.OriginalLicenseStartDate, cu.AccountNumber, cu.LKey, cu.DKey, cu.FKey, cu.SKey, cu.LUL);
 
                 // Only doors that are not soft-deleted count against the licensed door limit. For
                 // example, 12 active doors with 10 supported makes the request fail.

@@ -6,12 +6,10 @@ using System.Linq;
 using ProtectorNet.Data;
 using ProtectorNet.Db;
 using ProtectorNet.Db.ModelBinder;
-using ProtectorNet.Db.QueryModel.Filter;
 using ProtectorNet.Linking.DocGenerator;
 using ProtectorNet.Linking.Server;
 using ProtectorNet.Linking.Parsers;
 using ProtectorNet.TaskManager;
-using ProtectorNetLib;
 using ServiceStack.ServiceInterface;
 
 namespace ProtectorNet.WebServices.LinkingService

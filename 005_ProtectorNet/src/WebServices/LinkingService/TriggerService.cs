@@ -1,7 +1,5 @@
 using ProtectorNet.Db;
-using ProtectorNet.Dictionaries;
 using ProtectorNet.Linking.Logging;
-using ProtectorNet.Query;
 using ProtectorNet.Resources;
 using ProtectorNet.WebServices;
 using ServiceStack.FluentValidation;

@@ -5,8 +5,6 @@ using ProtectorNet.Db;
 using ServiceStack.ServiceHost;
 using DataAnnotationsExtensions;
 using ProtectorNet.Common.Data;
-using ProtectorNet.Common.Utils;
-using ProtectorNet.Common.Messages;
 using ProtectorNet.Enums;
 using ProtectorNet.Resources;
 

@@ -562,5 +562,51 @@ namespace ProtectorNet.WebServices.MapsService
         }
 
         #endregion
+
+        /// <summary>
+        /// Each map object with the name, description, parent and live status key of the item it
+        /// stands for; the status keys follow the status overview ("MAC::Door::index").
+        /// </summary>
+        private IQueryable<ObjectResult> BuildMapObjectQuery(MainDatabaseContext db, IQueryable<MapObject> query)
+        {
+            return query.Select(o => new ObjectResult
+            {
+                Id = o.Id,
+                Type = o.Type,
+                Data = o.Data,
+                MapId = o.MapId,
+                X = o.X,
+                Y = o.Y,
+                Z = o.Z,
+                ObjectId = o.DoorId ?? o.FloorId ?? o.CameraId ?? o.InputId ?? o.OutputId ?? o.AreaId ?? 0,
+                Name = o.DoorId != null ? db.AllDoors.Where(a => a.Id == o.DoorId).Select(a => a.Name).FirstOrDefault()
+                    : o.FloorId != null ? db.Floors.Where(a => a.Id == o.FloorId).Select(a => a.Name).FirstOrDefault()
+                    : o.CameraId != null ? db.Cameras.Where(a => a.Id == o.CameraId).Select(a => a.Name).FirstOrDefault()
+                    : o.InputId != null ? db.InputConfigurationItems.Where(a => a.Id == o.InputId).Select(a => a.Name).FirstOrDefault()
+                    : o.OutputId != null ? db.RelayConfigurationItems.Where(a => a.Id == o.OutputId).Select(a => a.Name).FirstOrDefault()
+                    : db.Areas.Where(a => a.Id == o.AreaId).Select(a => a.Name).FirstOrDefault(),
+                Description = o.DoorId != null ? db.AllDoors.Where(a => a.Id == o.DoorId).Select(a => a.Description).FirstOrDefault()
+                    : o.AreaId != null ? db.Areas.Where(a => a.Id == o.AreaId).Select(a => a.Description).FirstOrDefault()
+                    : null,
+                ParentId = o.DoorId != null ? db.AllDoors.Where(a => a.Id == o.DoorId).Select(a => a.ParentPanelId).FirstOrDefault()
+                    : o.FloorId != null ? db.Floors.Where(a => a.Id == o.FloorId).Select(a => a.Parent.ParentPanelId).FirstOrDefault()
+                    : o.CameraId != null ? db.Cameras.Where(a => a.Id == o.CameraId).Select(a => a.CameraIntegratorId).FirstOrDefault()
+                    : o.InputId != null ? db.InputConfigurationItems.Where(a => a.Id == o.InputId).Select(a => a.ParentPanelId).FirstOrDefault()
+                    : o.OutputId != null ? db.RelayConfigurationItems.Where(a => a.Id == o.OutputId).Select(a => a.ParentPanelId).FirstOrDefault()
+                    : db.Areas.Where(a => a.Id == o.AreaId).Select(a => a.SiteId).FirstOrDefault(),
+                ParentName = o.DoorId != null ? db.AllDoors.Where(a => a.Id == o.DoorId).Select(a => a.ParentPanel.Name).FirstOrDefault()
+                    : o.FloorId != null ? db.Floors.Where(a => a.Id == o.FloorId).Select(a => a.Parent.ParentPanel.Name).FirstOrDefault()
+                    : o.CameraId != null ? db.CameraIntegrators.Where(b => db.Cameras.Any(a => a.Id == o.CameraId && a.CameraIntegratorId == b.Id)).Select(b => b.Name).FirstOrDefault()
+                    : o.InputId != null ? db.InputConfigurationItems.Where(a => a.Id == o.InputId).Select(a => a.ParentPanel.Name).FirstOrDefault()
+                    : o.OutputId != null ? db.RelayConfigurationItems.Where(a => a.Id == o.OutputId).Select(a => a.ParentPanel.Name).FirstOrDefault()
+                    : db.Areas.Where(a => a.Id == o.AreaId).Select(a => a.Site.Name).FirstOrDefault(),
+                StatusId = o.Type == MapObjectType.Door ? db.Doors.Where(a => a.Id == o.DoorId).Select(a => a.ParentPanel.PanelMacAddress + "::Door::" + System.Data.Entity.SqlServer.SqlFunctions.StringConvert((double)a.IndexOnPanel).Trim()).FirstOrDefault()
+                    : o.Type == MapObjectType.UnmanagedDoor ? db.AllDoors.Where(a => a.Id == o.DoorId).Select(a => a.ParentPanel.PanelMacAddress + "::UnmanagedDoor::" + System.Data.Entity.SqlServer.SqlFunctions.StringConvert((double)a.Id).Trim()).FirstOrDefault()
+                    : o.FloorId != null ? db.Floors.Where(a => a.Id == o.FloorId).Select(a => a.Parent.ParentPanel.PanelMacAddress + "::Floor::" + System.Data.Entity.SqlServer.SqlFunctions.StringConvert((double)((a.ExpanderIndex - 1) * 8 + (a.RelayIndex - 1))).Trim()).FirstOrDefault()
+                    : o.InputId != null ? db.InputConfigurationItems.Where(a => a.Id == o.InputId).Select(a => a.ParentPanel.PanelMacAddress + "::Input::" + System.Data.Entity.SqlServer.SqlFunctions.StringConvert((double)a.IndexOnPanel).Trim()).FirstOrDefault()
+                    : o.OutputId != null ? db.RelayConfigurationItems.Where(a => a.Id == o.OutputId).Select(a => a.ParentPanel.PanelMacAddress + "::Output::" + System.Data.Entity.SqlServer.SqlFunctions.StringConvert((double)a.IndexOnPanel).Trim()).FirstOrDefault()
+                    : null
+            });
+        }
     }
 }

@@ -6,12 +6,10 @@ using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface.ServiceModel;
 using ProtectorNet.Common;
 using ProtectorNet.Common.Data;
-using ServiceStack.Common.Extensions;
 using System.ComponentModel;
 using ProtectorNet.Db.Validators;
 using System.Runtime.Serialization;
 using ProtectorNet.Resources;
-using ProtectorNet.WebServices.CommonDocumentation;
 
 namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
 {

@@ -2,12 +2,6 @@ using ProtectorNet.Db;
 using DataAnnotationsExtensions;
 using ProtectorNet.Data;
 using ProtectorNet.Db.ModelBinder;
-using ProtectorNet.Db.Models.Appearance;
-using ProtectorNet.Db.Models.LogicItems;
-using ProtectorNet.Db.Models.LogicItems.Functions;
-using ProtectorNet.Db.Models.Paging;
-using ProtectorNet.Db.Models.Rules;
-using ProtectorNet.Db.Permissions;
 using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface;
 using System;
@@ -16,7 +10,6 @@ using System.Data.Entity;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Data.Entity.Infrastructure;
-using ProtectorNet.Db.Models.Macros;
 
 namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
 {

@@ -1,6 +1,5 @@
 using ProtectorNet.Db;
 using ProtectorNet.Db.Validators;
-using ProtectorNet.WebServices.WebServices.Output;
 using ServiceStack.ServiceHost;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,10 +1,7 @@
 using ProtectorNet.Data;
 using ProtectorNet.Db;
-using ProtectorNet.Db.Extensions.Linq;
 using ProtectorNet.Db.ModelBinder;
 using ProtectorNet.Db.Validators;
-using ProtectorNet.WebServices.Extensions.Linq;
-using ProtectorNet.WebServices.WebServices.OutputHolidayTimeZones;
 using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface;
 using System;
@@ -27,9 +24,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
         public object Get(QueryOutputHolidayTimeZones request)
         {
             IAdminSession thisSession = AdminSession;
-            // When the caller names no permission, any of View, Manage or
-            // Manage_Output_Holiday_TimeZones is passed to the partition filter.
-            Permissions permission = request.Permission ?? Permissions.View | Permissions.Manage | Permissions.Manage_Output_Holiday_TimeZones;
+            Permissions permission = request.Permission ?? Permissions.Manage_Output_Holiday_TimeZones;
             using (MainDatabaseContext db = new MainDatabaseContext(thisSession))
             {
                 // Soft-deleted zones are filtered out here, so a deleted zone never shows in a
@@ -214,7 +209,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
         [ServiceReturnType(typeof(GenericAddResponse))]
         public object Post(AddOutputHolidayTimeZone request)
         {
-            Permissions permission = Permissions.Manage | Permissions.Manage_Output_Holiday_TimeZones;
+            Permissions permission = Permissions.Manage_Output_Holiday_TimeZones;
             permission.ToString();
 
             IAdminSession thisSession = AdminSession;

@@ -1,5 +1,4 @@
 using ProtectorNet.Db;
-using ProtectorNet.WebServices.WebServices.Output;
 using ServiceStack.ServiceHost;
 
 namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService

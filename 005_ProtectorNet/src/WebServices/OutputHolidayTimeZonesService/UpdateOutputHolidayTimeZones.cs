@@ -1,4 +1,3 @@
-using ProtectorNet.WebServices.WebServices.Output;
 using ServiceStack.ServiceHost;
 
 namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService

@@ -2,7 +2,6 @@ using ProtectorNet.Common.Data;
 using ProtectorNet.Db;
 using ProtectorNet.Resources;
 using ServiceStack.ServiceHost;
-using ServiceStack.ServiceInterface.Validation;
 using System;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;

@@ -28,7 +28,7 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService
             var session = AdminSession;
             // Without an explicit permission, view rights are enough for listing, while other
             // actions need Manage_Output_TimeZones.
-            Permissions permission = request.Permission ?? Permissions.View_Output_Relay_Configuration;
+            Permissions permission = request.Permission ?? Permissions.Manage_Output_TimeZones;
             using (var db = new MainDatabaseContext(session))
             {
                 // Soft-deleted zones are dropped before paging, so counts only include live zones.

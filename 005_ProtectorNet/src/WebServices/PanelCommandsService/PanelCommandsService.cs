@@ -16,14 +16,9 @@ using ServiceStack.ServiceHost;
 
 using ProtectorNet.Db;
 using ProtectorNet.ByteTable;
-using ProtectorNet.Shared;
 using ProtectorNet.BiDirectionalLink;
 using ProtectorNet.CommServer;
 using ProtectorNet.StatusManager;
-using ProtectorNet.Utility;
-using ProtectorNet.RestrictedProcess;
-using ProtectorNet.DatabaseGateway;
-using ProtectorNet.Exceptions;
 using ProtectorNet.Data;
 
 using Microsoft.AspNet.SignalR;
@@ -1063,7 +1058,8 @@ namespace ProtectorNet.WebServices.PanelCommandsService
         /// </summary>
         private void TableUpdateRealtimeNotification(HardwarePanel panel, string message, bool isError = false)
         {
-            RealtimeContext.Clients.Groups(new List<string>() { "partition::" + panel.PartitionId, "customer::" + panel.CustomerId }).tableUpdateStatus(panel.PanelMacAddress.ToUpper(), message);
+            var groupName = "tenant::" + AdminSession.TenantId + "::";
+            RealtimeContext.Clients.Groups(new List<string>() { groupName + "partition::" + panel.PartitionId, groupName + "customer::" + panel.CustomerId }).tableUpdateStatus(panel.PanelMacAddress.ToUpper(), message);
         }
 
         /// <summary>

@@ -13,7 +13,6 @@ namespace ProtectorNet.WebServices.PanelsService
     using ServiceStack.ServiceHost;
     using ServiceStack.ServiceInterface;
     using ServiceStack.ServiceInterface.ServiceModel;
-    using ServiceStack.Text;
 
     [Route("/api/Panels/{PanelId}/IO", "PUT")]
     public class UpdateIO : IValidatableObject

@@ -11,14 +11,12 @@ namespace ProtectorNet.WebServices.PanelsService
     using System.Text.RegularExpressions;
     using ProtectorNet.BiDirectionalLink;
     using ProtectorNet.ByteTable;
-    using ProtectorNet.ClientSync;
     using ProtectorNet.CommServer;
     using ProtectorNet.Data;
     using ProtectorNet.Db;
     using ProtectorNet.Db.ModelBinder;
     using ProtectorNet.Licensing;
     using ProtectorNet.PanelChangeTracker;
-    using ProtectorNet.WebServices.DatabaseImportService.Response;
     using ServiceStack.ServiceInterface;
 
     [Authenticate] [ServiceDescription("Panels Service", "Manage panels")]

@@ -6,13 +6,13 @@ using ServiceStack.ServiceInterface.ServiceModel;
 
 namespace ProtectorNet.WebServices.PanelsService
 {
-    public class QueryPanelInputsResponse
+    public class QueryPanelInputsResponse<T>
     {
         /// <summary>
         /// Panel configurations
         /// </summary>
         [Description("Input Configuration Results")]
-        public List<PanelInputConfiguration> Results { get; set; }
+        public List<T> Results { get; set; }
 
         /// <summary>
         /// ServiceStack fills a property named ResponseStatus with error details when the request

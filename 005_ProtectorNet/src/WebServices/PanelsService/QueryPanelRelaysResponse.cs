@@ -6,13 +6,13 @@ using ServiceStack.ServiceInterface.ServiceModel;
 
 namespace ProtectorNet.WebServices.PanelsService
 {
-    public class QueryPanelRelaysResponse
+    public class QueryPanelRelaysResponse<T>
     {
         /// <summary>
         /// Panel relay configurations
         /// </summary>
         [Description("Relay Configuration Results")]
-        public List<PanelRelayConfiguration> Results { get; set; }
+        public List<T> Results { get; set; }
 
         /// <summary>
         /// ServiceStack fills a property named ResponseStatus with error details when the request

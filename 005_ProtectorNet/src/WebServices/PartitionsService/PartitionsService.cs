@@ -1,14 +1,12 @@
 using ProtectorNet.Data;
 using ProtectorNet.Db;
 using ProtectorNet.Db.ModelBinder;
-using ProtectorNet.Logic;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Web;
 using ProtectorNet.ByteTable;
-using ProtectorNet.Db.Linking;
 using ProtectorNet.TaskManager;
 using ProtectorNet.Linking.Triggers;
 using ProtectorNet.CommServer;

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ProtectorNet.Common.Util;
 using ProtectorNet.Db;
-using ProtectorNet.WebServices.ServiceHostExtensions;
 using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface;
 using ServiceStack.ServiceInterface.ServiceModel;

@@ -1,5 +1,3 @@
-using ProtectorNet.ServiceStack;
-using ProtectorNet.WebServices.ProtectorNetServices;
 using ServiceStack.ServiceHost;
 using System.Collections.Generic;
 using System.Web;

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.ComponentModel;
-using ProtectorNet.ServiceStack;
-using ProtectorNet.WebServices.ProtectorNetServices;
 using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface;
 

@@ -1,7 +1,5 @@
 using System;
-using ProtectorNet.Common.DataAccess;
 using ProtectorNet.Db;
-using ProtectorNet.WebServices.ServiceHostExtensions;
 using ServiceStack.ServiceInterface;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel;

@@ -1,16 +1,12 @@
-using ProtectorNet.Data.CompressedModel.DE2210;
 using ProtectorNet.Data.Models;
 using ProtectorNet.Data.Helpers;
 using ProtectorNet.Notifications;
-using ProtectorNet.ServiceStack;
-using ProtectorNet.WebServices.ProtectorNetServices;
 using ServiceStack.Common.Web;
 using ServiceStack.OrmLite;
 using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface;
 using System.Collections.Generic;
 using System.ComponentModel;
-using ServiceStack.Text;
 
 namespace ProtectorNet.WebServices.ReportsService
 {

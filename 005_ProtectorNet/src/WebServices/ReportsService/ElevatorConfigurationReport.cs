@@ -1,13 +1,10 @@
 using System.Collections.Generic;
 using System.Data.Entity;
-using ProtectorNet.Common.Services;
-using ProtectorNet.Common.Util;
 using ProtectorNet.Db;
 using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface;
 using ServiceStack.ServiceInterface.ServiceModel;
 using System.ComponentModel.DataAnnotations;
-using ProtectorNet.Common.DataAccess;
 
 namespace ProtectorNet.WebServices.ReportsService
 {

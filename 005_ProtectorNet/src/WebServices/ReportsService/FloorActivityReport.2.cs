@@ -1,8 +1,5 @@
-using ProtectorNet.Data.CompressedModel.DE2210;
 using ProtectorNet.Data.Models;
 using ProtectorNet.Notifications;
-using ProtectorNet.ServiceStack;
-using ProtectorNet.WebServices.ProtectorNetServices;
 using ServiceStack.Common.Web;
 using ServiceStack.OrmLite;
 using ServiceStack.ServiceHost;

@@ -1,6 +1,4 @@
 using System.Data.Entity;
-using ProtectorNet.Common.DataAccess;
-using ProtectorNet.Common.Util;
 using ProtectorNet.Db;
 using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface;

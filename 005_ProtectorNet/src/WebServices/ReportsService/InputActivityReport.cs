@@ -1,12 +1,8 @@
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq.Expressions;
-using ProtectorNet.Common.DataAccess;
-using ProtectorNet.Common.Util;
-using ProtectorNet.Common.Util.Extensions;
 using ProtectorNet.Db;
 using ProtectorNet.Notifications;
-using ProtectorNet.WebServices.ServiceHostExtensions;
 using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface;
 using ServiceStack.ServiceInterface.ServiceModel;

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Data.Entity;
-using ProtectorNet.Common.Services;
-using ProtectorNet.Common.Util;
 using ProtectorNet.Db;
 using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface;

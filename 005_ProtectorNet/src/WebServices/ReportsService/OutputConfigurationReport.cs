@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using ServiceStack.ServiceHost;
-using ProtectorNet.WebServices.SessionService;
 
 namespace ProtectorNet.WebServices.ReportsService
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ProtectorNet.WebServices.LiceningService;
 using ServiceStack.ServiceHost;
 
 namespace ProtectorNet.WebServices.ReportsService

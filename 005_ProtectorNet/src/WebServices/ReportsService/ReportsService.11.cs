@@ -12,21 +12,17 @@ using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface;
 using ServiceStack.ServiceInterface.ServiceModel;
 using ServiceStack.OrmLite;
-using ProtectorNet.WebServices.CSV;
 
 namespace ProtectorNet.WebServices.ReportsService
 {
-    [Authenticate]
-    [ServiceDescription("Reports Service", "View and run reports")]
-    public class ReportsService : HCServiceBase
+    public partial class ReportsService : HCServiceBase
     {
-        IEnumerable<NotificationType> elevatorNotificationTypes;
 
         private IQueryable<AccessHistory> BuildFloorAcitivtyQuery(FloorActivityReport request, IAdminSession session, MainDatabaseContext db, List<int> notificationTypes = null)
         {
             if (notificationTypes == null)
             {
-                elevatorNotificationTypes.Select(a => (int)a).ToList();
+                notificationTypes = elevatorNotificationTypes.Select(a => (int)a).ToList();
             }
 
             var queryableFloors = db.Sites

@@ -2,7 +2,6 @@ using ProtectorNet.Db;
 using ServiceStack.CacheAccess;
 using ServiceStack.ServiceInterface;
 using ServiceStack.ServiceInterface.Auth;
-using ServiceStack.Text;
 using System;
 using System.Data;
 using System.Data.Entity;

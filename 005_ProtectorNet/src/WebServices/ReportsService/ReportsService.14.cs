@@ -6,8 +6,6 @@ using System.Data.SqlClient;
 
 namespace ProtectorNet.WebServices.ReportsService
 {
-	[Authenticate]
-	[ServiceDescription("Reports Service", "View and run reports")]
 	public partial class ReportsService : HCServiceBase
 	{
 	}

@@ -3,23 +3,14 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Dapper;
-using Protector;
-using ProtectorDateTime;
 using ProtectorNet.Db;
-using ProtectorNet.Db.Customisation;
-using ProtectorNet.Db.Utils;
 using log4net;
-using ProtectorNet.WebServices.Extensions;
-using ProtectorNet.WebServices.Helpers;
 using ServiceStack.ServiceInterface;
 using ServiceStack.OrmLite;
-using ProtectorNet.WebServices.Models;
-using ProtectorNet.WebServices.Models.Executables;
 using ServiceStack.Common.Web;
 using ServiceStack.ServiceInterface.ServiceModel;
 using Microsoft.SqlServer.Server;
 using Newtonsoft.Json;
-using ProtectorNet.WebServices.Operations;
 
 namespace ProtectorNet.WebServices.ReportsService
 {

@@ -13,10 +13,7 @@ using System.Data.SqlClient;
 using System.Transactions;
 using System.IO;
 using Jint.Parser.Ast;
-using ProtectorNet.Db.Extensions;
-using ProtectorNet.Db.DefaultData;
 using System.Dynamic;
-using ServiceStack.Text;
 
 #endregion
 

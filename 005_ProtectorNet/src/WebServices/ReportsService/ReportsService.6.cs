@@ -13,9 +13,6 @@ using System.Data;
 using System.Diagnostics;
 using ServiceStack.Common.Web;
 using ProtectorNet.Db;
-using ProtectorNet.WebServices.KeySignatureService;
-using ProtectorNet.Utilities;
-using ProtectorNet.WebServices.ReportsService.Data;
 using ServiceStack.Common;
 
 namespace ProtectorNet.WebServices.ReportsService

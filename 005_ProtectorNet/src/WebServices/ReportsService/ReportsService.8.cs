@@ -8,9 +8,7 @@ using log4net;
 using ProtectorNet.Db;
 using ProtectorNet.Notifications;
 using ServiceStack.Common;
-using ServiceStack.Service;
 using ServiceStack.ServiceHost;
-using ProtectorNet.Multicast;
 using ServiceStack.ServiceInterface;
 
 #endregion

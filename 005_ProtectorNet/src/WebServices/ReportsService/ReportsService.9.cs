@@ -1,8 +1,5 @@
 using ProtectorNet.Db;
-using ProtectorNet.Localization;
-using ProtectorNet.Net.APIs;
 using ProtectorNet.Notifications;
-using ProtectorNet.WebServices.EmployeeService;
 using ServiceStack.OrmLite;
 using ServiceStack.ServiceInterface;
 using ServiceStack.ServiceInterface.ServiceModel;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
-using ProtectorNet.Cache;
 using ProtectorNet.Db;
 using ProtectorNet.Notifications;
 using ServiceStack.Common.Web;

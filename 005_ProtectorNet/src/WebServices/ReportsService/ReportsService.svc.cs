@@ -8,13 +8,8 @@ using System.Data.Entity.SqlServer;
 using System.Linq;
 using Microsoft.AspNet.SignalR;
 using ProtectorNet.Db;
-using ProtectorNet.Db.Views;
-using ProtectorNet.WebServices.AdminService;
-using ProtectorNet.WebServices.Security;
-using ProtectorNet.WebServices.WebHelperServices;
 using ServiceStack.ServiceInterface;
 using ServiceStack.ServiceInterface.ServiceModel;
-using ProtectorNet.Reports;
 
 
 

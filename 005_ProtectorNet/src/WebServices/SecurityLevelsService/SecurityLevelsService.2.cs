@@ -6,14 +6,11 @@ using ProtectorNet.Data;
 using ProtectorNet.Db;
 using ProtectorNet.Db.ModelBinder;
 using log4net;
-using ProtectorNetInterfaces.RequestType;
 using RestMethods = ProtectorNetInterfaces.RequestType.RestMethods;
 using ServiceStack.Common;
-using ServiceStack.Service;
 using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface;
 using ServiceStack.ServiceInterface.ServiceModel;
-using ServiceStack.Text;
 using ServiceStack.WebHost.Endpoints;
 
 namespace ProtectorNet.WebServices.SecurityLevelsService

@@ -74,9 +74,7 @@ namespace ProtectorNet.WebServices.UserHolidayGroupsService
         public object Get(QueryUserHolidayGroups request)
         {
             var session = AdminSession;
-            // A query without a Permission segment is filtered by View_Group_Report, not the
-            // Manage permission set in the constructor.
-            var perm = request.Permission ?? Permissions.View_Group_Report;
+            var perm = request.Permission ?? Permissions.Manage_User_Holiday_Groups;
 
             using (var db = new MainDatabaseContext(session))
             {

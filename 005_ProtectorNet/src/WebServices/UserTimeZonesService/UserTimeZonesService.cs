@@ -10,9 +10,6 @@ using ProtectorNet.Db;
 using ProtectorNet.Db.ModelBinder;
 using ProtectorNet.Db.Validators;
 using ProtectorNet.Resources;
-using ProtectorNet.WebServices.ParentChildService;
-using ProtectorNet.WebServices.UserService;
-using ProtectorNet.WebServices.VerificationService;
 using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface;
 
@@ -33,7 +30,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 
             // When the request gives no permission, listing falls back to the list permission. A
             // caller-supplied permission decides which partitions are visible.
-            var permission = request.Permission ?? Permissions.Access_List_of_User_TimeZones;
+            var permission = request.Permission ?? Permissions.Manage_User_TimeZones;
 
             using (var db = new MainDatabaseContext(session))
             {

@@ -4,27 +4,14 @@ using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Runtime.Serialization;
-using ProtectorNet.Account;
-using ProtectorNet.AccessControl;
 using ProtectorNet.Common.Data;
 using ProtectorNet.Db;
-using ProtectorNet.Db.Queries;
 using ProtectorNet.Db.Validators;
-using ProtectorNet.Hid;
-using ProtectorNet.WebServices.AccessGroupsService;
-using ProtectorNet.WebServices.AdapterService;
-using ProtectorNet.WebServices.CommonService.Requests;
-using ProtectorNet.WebServices.CommonService.Responses;
 using ProtectorNet.WebServices.PartitionsService;
 using ProtectorNet.Resources;
-using ProtectorNet.WebServices.StatusService;
-using ProtectorNet.WebServices.SystemService;
-using ProtectorNet.WebServices.SystemService.Responses;
-using ProtectorNet.Db.Helpers;
 using ProtectorNet.WebServices.UsersService;
 using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface.ServiceModel;
-using ServiceStack.Text;
 
 namespace ProtectorNet.WebServices.UsersService
 {

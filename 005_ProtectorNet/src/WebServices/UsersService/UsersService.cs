@@ -21,7 +21,6 @@ using ProtectorNet.Db.ModelBinder;
 using ProtectorNet.Linking.Server;
 using ProtectorNet.Linking.Triggers;
 using ProtectorNet.WebServices.AccessPrivilegeGroupsService;
-using ProtectorNetLib.WebServices;
 using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface;
 using ServiceStack.WebHost.Endpoints;
@@ -39,9 +38,9 @@ namespace ProtectorNet.WebServices.UsersService
         [ServiceReturnType(typeof(GenericPagedResponse<User>))]
         public object Get(QueryUsers request)
         {
-            // The permission defaults to View_Users. Passing Manage_Users switches to the full
-            // User projection below.
-            var perm = (request.Permission ?? Permissions.View_Users).ToString();
+            // The permission defaults to Manage_Users, which switches to the full User projection
+            // below.
+            var perm = (request.Permission ?? Permissions.Manage_Users).ToString();
             var session = AdminSession;
             using (var db = new MainDatabaseContext(session))
             {

@@ -1,9 +1,7 @@
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Data.Entity;
 using System.Runtime.Serialization;
-using LogExecutionTime;
 using ProtectorNet.Db;
-using ProtectorNet.Common.Ioc;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel;
 using System.Xml.Serialization;

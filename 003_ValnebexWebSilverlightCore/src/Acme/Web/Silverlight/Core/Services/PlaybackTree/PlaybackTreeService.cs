@@ -3,13 +3,13 @@ using System.IO;
 using System.Net;
 using System.Xml.Serialization;
 using System.Windows.Threading;
-using Acme.Web.Silverlight.Core.Services.ServiceModel;
-using Acme.Web.Silverlight.Core.Utilities.HTTP;
-using Acme.Web.Silverlight.Core.DomainModel;
-using Acme.Web.Silverlight.Core.DomainModel.Playback;
-using HttpUtil = Acme.Web.Silverlight.Core.Utilities.HTTP.HttpUtil;
+using Valnebex.Web.Silverlight.Core.Services.ServiceModel;
+using Valnebex.Web.Silverlight.Core.Utilities.HTTP;
+using Valnebex.Web.Silverlight.Core.DomainModel;
+using Valnebex.Web.Silverlight.Core.DomainModel.Playback;
+using HttpUtil = Valnebex.Web.Silverlight.Core.Utilities.HTTP.HttpUtil;
 
-namespace Acme.Web.Silverlight.Core.Services.PlaybackTree
+namespace Valnebex.Web.Silverlight.Core.Services.PlaybackTree
 {
     /// <summary>
     /// Static service for the playback tree. Sites come from the server, while databases,

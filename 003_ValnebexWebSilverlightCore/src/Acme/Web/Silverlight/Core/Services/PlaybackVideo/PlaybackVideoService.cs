@@ -1,11 +1,11 @@
 using System;
 using System.Net;
 using System.Windows.Threading;
-using Acme.Web.Silverlight.Core.Services.ServiceModel;
-using Acme.Web.Silverlight.Core.Utilities.HTTP;
-using HttpUtil = Acme.Web.Silverlight.Core.Utilities.HTTP.HttpUtil;
+using Valnebex.Web.Silverlight.Core.Services.ServiceModel;
+using Valnebex.Web.Silverlight.Core.Utilities.HTTP;
+using HttpUtil = Valnebex.Web.Silverlight.Core.Utilities.HTTP.HttpUtil;
 
-namespace Acme.Web.Silverlight.Core.Services.PlaybackVideo
+namespace Valnebex.Web.Silverlight.Core.Services.PlaybackVideo
 {
     /// <summary>
     /// Asks the server to change the state of a recorded stream. It uses a PUT to

@@ -1,0 +1,226 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using ProtectorNet.CommServer;
+using ProtectorNet.Db;
+using ProtectorNet.Linking;
+using ProtectorNet.Linking.Actions;
+using ProtectorNet.Linking.DocGenerator;
+using ProtectorNet.Linking.Logging;
+using ProtectorNet.Linking.Parsers;
+using ProtectorNet.Linking.Server;
+using ProtectorNet.Notifications;
+using Xunit;
+
+namespace ProtectorNet.Tests
+{
+    /// <summary>
+    /// Registers the plan logging (the real LinkingLoggingManager over a notification manager that
+    /// keeps what it is sent) once for all linking tests.
+    /// </summary>
+    internal static class LinkingSetup
+    {
+        internal static readonly CapturingNotificationManager Sent = new CapturingNotificationManager();
+
+        static LinkingSetup()
+        {
+            Register<INotificationManager>(Sent);
+            Register<ILinkingLoggingManager>(new LinkingLoggingManager());
+        }
+
+        internal static void Ensure() { }
+
+        internal static void Register<T>(T obj)
+        {
+            typeof(IOC).GetMethod("ManualRegister", BindingFlags.NonPublic | BindingFlags.Static)
+                .MakeGenericMethod(typeof(T)).Invoke(null, new object[] { obj });
+        }
+
+        internal static IExecutableActionPlan Parse(string json, int id = 1)
+        {
+            return new JsonActionPlanParser().Parse(new ActionPlan { Id = id, Name = "Plan" + id, Contents = json });
+        }
+    }
+
+    internal class CapturingNotificationManager : INotificationManager
+    {
+        public readonly ConcurrentQueue<Tuple<int, INotification>> Notifications = new ConcurrentQueue<Tuple<int, INotification>>();
+
+        public Task SendNotifications(IPanelSession session, HardwarePanel panel, params INotification[] notifications) { return Task.FromResult(0); }
+
+        public Task SendNotifications(ITenantConfig tenant, IExecutableActionPlan actionPlan, params INotification[] notifications)
+        {
+            foreach (var n in notifications) Notifications.Enqueue(Tuple.Create(actionPlan.Id, n));
+            return Task.FromResult(0);
+        }
+
+        public Task SendNotifications(ITenantConfig tenant, ActionPlan actionPlan, params INotification[] notifications) { return Task.FromResult(0); }
+
+        public Task Broadcast(IPanelSession session, INotification notification) { return Task.FromResult(0); }
+
+        public Task LDAPConflictMessage(int customerId, int conflictCount) { return Task.FromResult(0); }
+
+        public List<string> Messages(int planId)
+        {
+            return Notifications.Where(a => a.Item1 == planId && a.Item2.NotificationIdentifier == NotificationType.ActionPlanMessage)
+                .Select(a => a.Item2.Message).ToList();
+        }
+    }
+
+    public class LinkingTests
+    {
+        public LinkingTests()
+        {
+            LinkingSetup.Ensure();
+        }
+
+        [Fact]
+        public void Parser_builds_then_fail_and_always_branches()
+        {
+            var plan = LinkingSetup.Parse(@"{
+                ""Action"": { ""_Type"": ""If"", ""Parameters"": { ""Expression"": ""1 > 0"" },
+                    ""Then"": { ""_Type"": ""Log"", ""Parameters"": { ""Message"": ""yes"" },
+                        ""Then"": { ""_Type"": ""Timer"", ""Parameters"": { ""Delay"": 100 }, ""TimeOut"": 5 } },
+                    ""Fail"": { ""_Type"": ""SetVariable"", ""Parameters"": { ""a"": ""b"" } },
+                    ""Always"": { ""_Type"": ""HttpRequest"", ""Parameters"": { ""Address"": ""http://127.0.0.1/"" } } },
+                ""InitVar"": { ""x"": ""5"" } }");
+
+            var start = plan.StartingAction;
+            Assert.Equal(typeof(IfAction), start.ActionType);
+            Assert.Equal(typeof(LogAction), start.Then.ActionType);
+            Assert.Equal(typeof(TimerAction), start.Then.Then.ActionType);
+            Assert.Equal(5, start.Then.Then.UnderlyingAction.Timeout);
+            Assert.Equal(typeof(SetVariableAction), start.Fail.ActionType);
+            Assert.Equal(typeof(HttpRequestAction), start.Always.ActionType);
+            Assert.Null(start.Then.Fail);
+            Assert.Equal("5", plan.InitialVariables["x"]);
+        }
+
+        [Theory]
+        [InlineData(@"{ ""Action"": { ""_Type"": ""Teleport"" } }", "Unknown Action Teleport")]
+        [InlineData(@"{ ""Action"": { ""_Type"": ""Log"", ""Then"": { ""_Type"": ""Nope"" } } }", "Unknown Action Nope")]
+        [InlineData(@"{ }", "No starting action defined")]
+        public void Parser_refuses_unknown_actions_and_empty_plans(string json, string message)
+        {
+            var ex = Assert.Throws<InvalidActionPlanDefinitionException>(() => LinkingSetup.Parse(json));
+            Assert.Equal(message, ex.Message);
+        }
+
+        [Theory]
+        [InlineData(@"{ ""Action"": { ""_Type"": ""Log"", ""Parameters"": { ""Level"": ""Info"" } } }", "Message")]
+        [InlineData(@"{ ""Action"": { ""_Type"": ""HttpRequest"", ""Parameters"": { ""Method"": ""GET"" } } }", "Address")]
+        [InlineData(@"{ ""Action"": { ""_Type"": ""Email"", ""Parameters"": { ""To"": ""a@b.c"" } } }", "Subject")]
+        public async Task Parsed_action_refuses_to_run_without_a_required_parameter(string json, string member)
+        {
+            var plan = LinkingSetup.Parse(json);
+            var context = new ActionContext(null, plan, null, plan.InitialVariables);
+
+            var ex = await Assert.ThrowsAsync<ActionValidationException>(() => plan.StartingAction.Action(context));
+            Assert.Contains(ex.ValidationErrors, a => a.MemberNames.Contains(member));
+        }
+
+        [Fact]
+        public async Task Scheduler_runs_a_plan_passing_variables_between_actions()
+        {
+            var plan = LinkingSetup.Parse(@"{
+                ""Action"": { ""_Type"": ""SetVariable"", ""Parameters"": { ""count"": ""@{Session.start}"", ""door"": ""Front"" },
+                    ""Then"": { ""_Type"": ""If"", ""Parameters"": { ""Expression"": ""@{Session.count} * 2 > 5"" },
+                        ""Then"": { ""_Type"": ""Timer"", ""Parameters"": { ""Delay"": 100 },
+                            ""Then"": { ""_Type"": ""Each"", ""Parameters"": { ""Items"": [ ""north"", ""south"" ] },
+                                ""Then"": { ""_Type"": ""Log"", ""Parameters"": { ""Message"": ""@{Session.door} @{LastResult.Index}:@{LastResult.Item}"" } } } },
+                        ""Fail"": { ""_Type"": ""Log"", ""Parameters"": { ""Message"": ""too small @{Session.count}"" } } },
+                    ""Always"": { ""_Type"": ""Log"", ""Parameters"": { ""Message"": ""always"" } } },
+                ""InitVar"": { ""start"": ""3"" } }", 101);
+            var small = LinkingSetup.Parse(@"{
+                ""Action"": { ""_Type"": ""If"", ""Parameters"": { ""Expression"": ""@{Session.start} > 5"" },
+                    ""Then"": { ""_Type"": ""Log"", ""Parameters"": { ""Message"": ""big"" } },
+                    ""Fail"": { ""_Type"": ""Log"", ""Parameters"": { ""Message"": ""small @{Session.start}"" } } },
+                ""InitVar"": { ""start"": ""2"" } }", 102);
+
+            var scheduler = new ActionScheduler();
+            scheduler.Start();
+            try
+            {
+                await scheduler.ScheduleAction(null, plan, new ActionContext(null, plan, null, plan.InitialVariables));
+                await scheduler.ScheduleAction(null, small, new ActionContext(null, small, null, small.InitialVariables));
+
+                var messages = await WaitForMessages(101, 3);
+                Assert.Equal(new[] { "Front 0:north", "Front 1:south", "always" }, messages.OrderBy(a => a).ToArray());
+                Assert.Equal(new[] { "small 2" }, await WaitForMessages(102, 1));
+            }
+            finally
+            {
+                scheduler.Stop();
+            }
+        }
+
+        private static async Task<string[]> WaitForMessages(int planId, int count)
+        {
+            for (int i = 0; i < 100 && LinkingSetup.Sent.Messages(planId).Count < count; i++)
+            {
+                await Task.Delay(50);
+            }
+            await Task.Delay(100);
+            return LinkingSetup.Sent.Messages(planId).ToArray();
+        }
+
+        [Fact]
+        public void DocGenerator_lists_an_actions_parameters_and_result()
+        {
+            var http = new Generator().Generate().Single(a => a.Name == "HttpRequest");
+
+            Assert.Equal(new[] { "Address", "Method", "Headers", "Body", "ContentType", "BypassCertificateValidation", "UseCookieContainer" },
+                http.Parameters.Select(a => a.Name).ToArray());
+            var address = http.Parameters[0];
+            Assert.True(address.Required);
+            Assert.True(address.Visible);
+            Assert.Equal("string", address.Type);
+            Assert.Equal(new[] { "url" }, address.UIHints);
+            Assert.Equal("GET", http.Parameters[1].DefaultValue);
+            Assert.Equal("object", http.Parameters[2].Type);
+            Assert.Equal("boolean", http.Parameters[5].Type);
+            Assert.True(http.SupportsFail);
+            Assert.Equal(new[] { "StatusCode", "Content" }, http.Result.Variables.Select(a => a.Name).ToArray());
+        }
+
+        private class PanelEvent : IPanelEvent
+        {
+            public uint DeviceId { get; set; }
+            public EventDeviceType DeviceType { get; set; }
+            public uint DParam { get; set; }
+            public DateTimeOffset EventDate { get; set; }
+            public uint EventType { get; set; }
+            public uint PanelId { get; set; }
+            public ushort WParam { get; set; }
+        }
+
+        [Theory]
+        [InlineData(0, "PanelNotificationStartedCold")]
+        [InlineData(1, "PanelNotificationStartedWarm")]
+        public void Panel_start_event_becomes_a_notification(ushort wParam, string messageKey)
+        {
+            var panelEvent = new PanelEvent { WParam = wParam, EventDate = new DateTimeOffset(2024, 5, 6, 7, 8, 9, TimeSpan.Zero) };
+            var site = new Site { Id = 4, Name = "North" };
+            var panel = new HardwarePanel { Id = 9, Name = "Panel 9" };
+
+            var method = typeof(PanelEventNotificationFactory).GetMethod("CreatePanelStartNotification", BindingFlags.NonPublic | BindingFlags.Instance);
+            var n = (INotification)method.Invoke(NotificationFactory.PanelEventNotifications, new object[] { panelEvent, site, panel, "Front panel" });
+
+            var resources = new System.Resources.ResourceManager("ProtectorNet.Resources.Notifications", typeof(INotification).Assembly);
+            Assert.Equal(NotificationType.EventPanelStart, n.NotificationIdentifier);
+            Assert.Equal(string.Format(resources.GetString(messageKey), "Front panel"), n.Message);
+            Assert.Equal(string.Format(resources.GetString("PanelNotificationTitlePanelStarted"), "Front panel"), n.Title);
+            Assert.Equal(panelEvent.EventDate.UtcDateTime, n.UtcTime);
+            Assert.Equal("North", n.SiteName);
+            Assert.Equal(4, n.SiteId);
+            Assert.Equal(9, n.SourceId);
+            Assert.Equal("Panel 9", n.SourceName);
+            Assert.Equal("HardwarePanel", n.SourceType);
+            Assert.Equal("EventPanelStart", n.PanelEvent);
+        }
+    }
+}

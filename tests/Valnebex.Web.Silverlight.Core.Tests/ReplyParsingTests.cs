@@ -1,0 +1,220 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Valnebex.Web.Silverlight.Core.DomainModel;
+using Valnebex.Web.Silverlight.Core.DomainModel.Alarms;
+using Valnebex.Web.Silverlight.Core.Events;
+using Valnebex.Web.Silverlight.Core.Services;
+using Valnebex.Web.Silverlight.Core.Services.ServiceModel;
+using Valnebex.Web.Silverlight.Core.Streams;
+using Valnebex.Web.Silverlight.Core.Utilities.HTTP;
+using Xunit;
+
+namespace Valnebex.Web.Silverlight.Core.Tests
+{
+    /// <summary>
+    /// The client's reading of server replies: the XML replies of the HTTP layer and the parts of
+    /// the media channel, served from 127.0.0.1.
+    /// </summary>
+    public class ReplyParsingTests
+    {
+        private const string GoodLoginReply =
+            "<?xml version=\"1.0\" encoding=\"utf-8\"?><Response><Header><Result>0</Result><Description>OK</Description><Context>0</Context></Header>" +
+            "<Data><User>admin</User><ServerTime>2026-12-13</ServerTime><ValnebexId>abc123</ValnebexId></Data></Response>";
+
+        [Theory]
+        [InlineData(GoodLoginReply, true, "abc123")]
+        [InlineData("<Response><Header><Result>0</Result></Head", false, null)]
+        public void LoginReplyIsReadThroughHttpUtil(string body, bool ok, string expectedId)
+        {
+            using (var server = new ReplyServer(body, keepOpen: false))
+            {
+                HeaderedResponse response = null;
+                var done = new ManualResetEvent(false);
+                HttpUtil.RequestGetWebResponse(server.BaseUrl + "session?type=webclient", HttpUtil.POST, null, (webResponse, state) =>
+                {
+                    response = ResponseHelper.GetResponseFromWebResponse(webResponse, typeof(GetLoginResponseData));
+                    done.Set();
+                }, null);
+
+                Assert.True(done.WaitOne(10000));
+                Assert.Equal(ok, ResponseHelper.IsResponseOk(response));
+                var login = Assert.IsType<GetLoginResponseData>(response);
+                if (ok)
+                {
+                    Assert.Equal(expectedId, login.Data.ValnebexId);
+                }
+                else
+                {
+                    Assert.Equal((int)ReportResults.Failed, login.Header.Result);
+                }
+            }
+        }
+
+        [Fact]
+        public void MediaChannelDeliversFramesAndAlarms()
+        {
+            byte[] jpeg = { 0xFF, 0xD8, 0x01, 0x02, 0xFF, 0xD9 };
+            string body = FramePart("MJPEG", 12, 1000, 320, 240, jpeg) +
+                "--myboundry\r\nContentType=ALARM\r\nAlarmType=4\r\nAlarmValue=1\r\nTimeZone=0\r\nGmtTime=0\r\nLocalTime=0\r\n" +
+                "SiteName=Site A\r\nDeviceName=Camera 1\r\nSiteUri=s1\r\nDeviceUri=d1\r\n\r\n";
+
+            var handler = RunMediaChannel(body, h => h.Frames.Count >= 1 && h.Alarms.Count >= 1);
+
+            var frame = Assert.Single(handler.Frames);
+            Assert.Equal(jpeg, frame.Bytes);
+            Assert.Equal(VideoFormat.JPEG, frame.Format);
+            Assert.Equal(1000UL, frame.TimeStamp);
+            Assert.Equal(320, frame.Width);
+            Assert.Equal(240, frame.Height);
+            var alarm = Assert.Single(handler.Alarms);
+            Assert.Equal(AlarmType.AlarmVideoLoss, alarm.AlarmType);
+            Assert.Equal("Camera 1", alarm.DeviceName);
+        }
+
+        [Fact]
+        public void MediaChannelSkipsAMalformedPartAndReadsTheNextOne()
+        {
+            byte[] good = { 1, 2, 3 };
+            string malformed = "--myboundry\r\nContentType=MJPEG\r\nContext=12\r\nTimeStamp=not-a-number\r\nWidth=1\r\nHeight=1\r\nSampleRate=0\r\nLength=4\r\n\r\nAQID\r\n";
+            string body = malformed + FramePart("MJPEG", 12, 2000, 1, 1, good) + FramePart("MJPEG", 99, 3000, 1, 1, good);
+
+            var handler = RunMediaChannel(body, h => h.Frames.Count >= 1);
+            Thread.Sleep(200);
+
+            // Only the well-formed part for the handler's own context arrives.
+            var frame = Assert.Single(handler.Frames);
+            Assert.Equal(2000UL, frame.TimeStamp);
+            Assert.Equal(good, frame.Bytes);
+        }
+
+        private static string FramePart(string contentType, int context, ulong timeStamp, int width, int height, byte[] payload)
+        {
+            string base64 = Convert.ToBase64String(payload);
+            return string.Format("--myboundry\r\nContentType={0}\r\nContext={1}\r\nTimeStamp={2}\r\nWidth={3}\r\nHeight={4}\r\nSampleRate=0\r\nLength={5}\r\n\r\n{6}\r\n",
+                contentType, context, timeStamp, width, height, base64.Length, base64);
+        }
+
+        private static RecordingHandler RunMediaChannel(string body, Func<RecordingHandler, bool> until)
+        {
+            var handler = new RecordingHandler(12);
+            using (var server = new ReplyServer(body, keepOpen: true))
+            {
+                string previous = SourceHost.BasicUrl;
+                SourceHost.BasicUrl = server.BaseUrl;
+                try
+                {
+                    EventsManager.Instance.Register((IFrameHandler)handler);
+                    EventsManager.Instance.Register((IEventHandler)handler);
+                    Assert.True(EventsManager.Instance.Initialize("abc123"));
+                    DateTime deadline = DateTime.UtcNow.AddSeconds(10);
+                    while (!handler.Check(until) && DateTime.UtcNow < deadline)
+                    {
+                        Thread.Sleep(20);
+                    }
+                    Assert.Equal("/media?valnebex_id=abc123", server.LastPathAndQuery);
+                }
+                finally
+                {
+                    EventsManager.Destroy();
+                    SourceHost.BasicUrl = previous;
+                }
+            }
+            return handler;
+        }
+
+        private sealed class RecordingHandler : IFrameHandler, IEventHandler
+        {
+            private readonly ulong _context;
+            public readonly List<(byte[] Bytes, VideoFormat Format, ulong TimeStamp, int Width, int Height)> Frames = new List<(byte[], VideoFormat, ulong, int, int)>();
+            public readonly List<Alarm> Alarms = new List<Alarm>();
+
+            public RecordingHandler(ulong context) { _context = context; }
+
+            public bool Check(Func<RecordingHandler, bool> condition) { lock (this) return condition(this); }
+
+            public IEnumerable<ulong> GetContextIds() { return new[] { _context }; }
+            public void HandleNewVideoFrame(byte[] aFrameBytes, VideoFormat format, ulong timeStamp, int width, int height)
+            {
+                lock (this) Frames.Add((aFrameBytes, format, timeStamp, width, height));
+            }
+            public void HandleNewAlarm(Alarm alarm) { lock (this) Alarms.Add(alarm); }
+            public void HandleNewAudioFrame(byte[] aFrameBytes, int sampleRate, ulong timeStamp) { }
+            public void OnEventEndOfFile(ulong nContextId) { }
+            public void OnEventEndOfPlaybackChunk(ulong nContextId) { }
+            public void OnEventEndOfStream(ulong nContextId) { }
+            public void OnEventNoPlaybackRecord(ulong nContextId) { }
+            public void OnEventUnsupportedResolution(ulong nContextId) { }
+            public void OnEventUnsupportedFormat(ulong nContextId) { }
+            public void OnEventUnauthorizedAction(ulong nContextId) { }
+        }
+
+        /// <summary>
+        /// Answers every request on 127.0.0.1 (a free port) with the body; keepOpen leaves the
+        /// reply open after it, as the media channel's is, until disposed.
+        /// </summary>
+        private sealed class ReplyServer : IDisposable
+        {
+            private readonly HttpListener _listener = new HttpListener();
+            private readonly List<HttpListenerResponse> _open = new List<HttpListenerResponse>();
+
+            public ReplyServer(string body, bool keepOpen)
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                BaseUrl = "http://127.0.0.1:" + port + "/";
+                _listener.Prefixes.Add(BaseUrl);
+                _listener.Start();
+                new Thread(() =>
+                {
+                    try
+                    {
+                        while (_listener.IsListening)
+                        {
+                            HttpListenerContext context = _listener.GetContext();
+                            LastPathAndQuery = context.Request.Url.PathAndQuery;
+                            byte[] bytes = Encoding.UTF8.GetBytes(body);
+                            if (keepOpen)
+                            {
+                                context.Response.SendChunked = true;
+                                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                                context.Response.OutputStream.Flush();
+                                lock (_open) _open.Add(context.Response);
+                            }
+                            else
+                            {
+                                context.Response.ContentLength64 = bytes.Length;
+                                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                                context.Response.Close();
+                            }
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        // The listener was stopped.
+                    }
+                }) { IsBackground = true }.Start();
+            }
+
+            public string BaseUrl { get; private set; }
+            public string LastPathAndQuery { get; private set; }
+
+            public void Dispose()
+            {
+                lock (_open)
+                {
+                    foreach (var response in _open)
+                    {
+                        try { response.Abort(); } catch (Exception) { }
+                    }
+                }
+                _listener.Close();
+            }
+        }
+    }
+}
