@@ -33,18 +33,18 @@ namespace ProtectorNet
 				a => a.Name,
 				new[] {
 							// IP Doors
-							new PanelModel("VAX-1D", "Over The Door Module with POE Power", PanelClassification.Door, FirmwareVersion.FirmwareDeviceType.PanelDoor1D, false, false, 1, 2, 4, 3, 0, 0),							
-                            new PanelModel("VAX-1D-REX", "Over The Door Module with POE Power and Integrated Motion", PanelClassification.Door, FirmwareVersion.FirmwareDeviceType.PanelDoor1D, true, false, 1, 2, 4, 3, 0, 0),
-							new PanelModel("VAX-2D", "Two Door Module with POE Power", PanelClassification.Door, FirmwareVersion.FirmwareDeviceType.PanelDoor2D, false, false, 2, 2, 4, 3, 0, 0),
-							new PanelModel("VAX-APERIO-2", "Aperio 2 Door Module", PanelClassification.Door, FirmwareVersion.FirmwareDeviceType.PanelDoor2Aperio, false, false, 2, 2, 4, 3, 0, 0),
-							new PanelModel("VAX-APERIO-4", "Aperio 4 Door Module", PanelClassification.Door, FirmwareVersion.FirmwareDeviceType.PanelDoor4Aperio, false, false, 4, 4, 4, 3, 0, 0),
-							new PanelModel("VAX-APERIO-8", "Aperio 8 Door Module", PanelClassification.Door, FirmwareVersion.FirmwareDeviceType.PanelDoor8Aperio, false, false, 8, 8, 4, 3, 0, 0),
+							new PanelModel("VAX-1D", "Over The Door Module with POE Power", PanelClassification.Door, FirmwareVersion.FirmwareDeviceType.ODM, false, false, 1, 2, 4, 3, 0, 0),							
+                            new PanelModel("VAX-1D-REX", "Over The Door Module with POE Power and Integrated Motion", PanelClassification.Door, FirmwareVersion.FirmwareDeviceType.ODM, true, false, 1, 2, 4, 3, 0, 0),
+							new PanelModel("VAX-2D", "Two Door Module with POE Power", PanelClassification.Door, FirmwareVersion.FirmwareDeviceType.TDM, false, false, 2, 2, 4, 3, 0, 0),
+							new PanelModel("VAX-APERIO-2", "Aperio 2 Door Module", PanelClassification.Door, FirmwareVersion.FirmwareDeviceType.APERIO2, false, false, 2, 2, 4, 3, 0, 0),
+							new PanelModel("VAX-APERIO-4", "Aperio 4 Door Module", PanelClassification.Door, FirmwareVersion.FirmwareDeviceType.APERIO4, false, false, 4, 4, 4, 3, 0, 0),
+							new PanelModel("VAX-APERIO-8", "Aperio 8 Door Module", PanelClassification.Door, FirmwareVersion.FirmwareDeviceType.APERIO8, false, false, 8, 8, 4, 3, 0, 0),
 
                             // IP Elevators
-							new PanelModel("VAX-ELV-STR", "Elevator", PanelClassification.Elevator, FirmwareVersion.FirmwareDeviceType.PanelElevator, false, false, 0, 2, 8, 8, 8, 4),
+							new PanelModel("VAX-ELV-STR", "Elevator", PanelClassification.Elevator, FirmwareVersion.FirmwareDeviceType.ELEVATOR64, false, false, 0, 2, 8, 8, 8, 4),
 
                             // IP I/O
-                            new PanelModel("VAX-IO-STR", "I/O Panel", PanelClassification.IO, FirmwareVersion.FirmwareDeviceType.PanelIO, false, false, 0, 2, 8, 8, 8, 0)
+                            new PanelModel("VAX-IO-STR", "I/O Panel", PanelClassification.IO, FirmwareVersion.FirmwareDeviceType.IO64, false, false, 0, 2, 8, 8, 8, 0)
 						}
 				);
 

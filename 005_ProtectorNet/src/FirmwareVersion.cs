@@ -25,6 +25,10 @@ namespace ProtectorNet
             APERIO8 = 6,
             ELEVATOR64 = 7,
             IO64 = 8,
+            // Named only by SystemLimitations; no seeded panel model has these types.
+            IOHub = 9,
+            IO8 = 10,
+            Aperio = 11,
         }
 
         public const int MaxMajorVersion = 7;

@@ -28,7 +28,7 @@ namespace ProtectorNet
 
             foreach( var sortOrder in orderBy )
             {
-                if( sortOrder.Direction == OrderByDirection.ASC )
+                if( sortOrder.Direction == OrderByDirection.Asc )
                 {
                     orderedQueryable = first ? query.OrderBy( sortOrder.PropertyName ) : orderedQueryable.ThenBy( sortOrder.PropertyName );
                 }

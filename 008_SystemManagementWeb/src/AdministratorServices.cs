@@ -5,7 +5,6 @@ using System.Runtime.Serialization;
 using ProtectorNet;
 using ServiceStack.FluentValidation;
 using ServiceStack.ServiceHost;
-using ServiceStack.Text;
 using ServiceStack.ServiceInterface;
 using ServiceStack.ServiceInterface.Auth;
 
@@ -70,7 +69,8 @@ namespace SystemManagementWeb
             if (admin == null)
                 throw new InvalidOperationException("Unable to find admin user.");
 
-            auth.ChangePassword(admin, request.CurrentPassword, request.NewPassword);
+            if (!auth.ChangePassword(admin, request.CurrentPassword, request.NewPassword))
+                throw new ArgumentException("Current password is incorrect.");
             return new GenericResponse();
         }
 

@@ -9,6 +9,15 @@ using ServiceStack.ServiceHost;
 
 namespace SystemManagementWeb
 {
+    /// <summary>
+    /// The settings to save, for the shared file or (TenantId) a tenant's file.
+    /// </summary>
+    [Route("/api/BackupSettings", "POST")]
+    [Route("/api/BackupSettings/{TenantId}", "POST")]
+    public class UpdateBackupSettings : BackupRunnerSettings
+    {
+    }
+
     public class UpdateBackupSettingsResponse
     {
         public ResponseStatus ResponseStatus { get; set; }
@@ -186,9 +195,8 @@ namespace SystemManagementWeb
             }
 
             settings.TenantId = tenant.Id;
-            // Spaces are removed from the tenant name, e.g. "North Site" gives the prefix
-            // "NorthSite_".
-            settings.OutputFileName = tenant.Name.Replace(" ", "") + "_";
+            // The same prefix as EnableMultiTenant gives, e.g. "North Site" gives "northsite_".
+            settings.OutputFileName = TenantService.Sanitize(tenant.Name) + "_";
             Save(settings);
             // Runs only after Save returns, so the shared file is not removed if writing the
             // tenant file throws.

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Web;
 using Microsoft.Win32.TaskScheduler;
 using ProtectorNet;
-using ProtectorNet.Repositories;
 using ServiceStack;
 using ServiceStack.ServiceHost;
 
@@ -71,9 +70,9 @@ namespace SystemManagementWeb
                     td.Actions.Clear();
                 }
 
-                // With interval None the task keeps its action but gets no trigger, so it only
+                // With interval Disabled the task keeps its action but gets no trigger, so it only
                 // runs when started by hand through RunTask.
-                if (backupTask.BackupInterval != BackupIntervalMode.None)
+                if (backupTask.BackupInterval != BackupIntervalMode.Disabled)
                 {
                     SetupBackupTrigger(backupTask, td);
                 }

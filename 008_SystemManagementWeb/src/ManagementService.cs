@@ -5,9 +5,9 @@ using ServiceStack.WebHost.Endpoints;
 using Funq;
 using ServiceStack.ServiceInterface.Auth;
 using ServiceStack.ServiceInterface;
-using ServiceStack.Configuration;
 using ServiceStack.CacheAccess;
 using ServiceStack.CacheAccess.Providers;
+using ServiceStack.ServiceInterface.Validation;
 
 
 namespace SystemManagementWeb
@@ -40,6 +40,14 @@ namespace SystemManagementWeb
             public override void Configure(Funq.Container container)
             {
                 this.Routes.Add<NetworkingConfig>("/api/NetworkConfig");
+                this.Plugins.Add(new AuthFeature(() => new AuthUserSession(), new IAuthProvider[] { new HCAuthProvider() }));
+                container.Register<ICacheClient>(new MemoryCacheClient());
+                this.Plugins.Add(new ValidationFeature());
+                // The DataAnnotations of the request DTOs (Required, StringLength, MayNotContainValidator).
+                this.Plugins.Add(new ProtectorNet.WebServices.AttributeValidationPlugin());
+                container.RegisterValidators(typeof(AppHost).Assembly);
+                // The web root is the program's folder.
+                this.CatchAllHandlers.Add((httpMethod, pathInfo, filePath) => CompressedStaticFileHandler.Factory(AppDomain.CurrentDomain.BaseDirectory, "/", pathInfo));
             }
         }
 
@@ -55,8 +63,14 @@ namespace SystemManagementWeb
             this.appHost.Init();
             this.appHost.Start(addr);
             Console.WriteLine("AppHost Created at {0}, listening on {1}", DateTime.Now, addr);
-            // Blocks OnStart waiting for a key press.
-            Console.ReadKey();
+        }
+
+        /// <summary>
+        /// Starts the host as the service would, for a run in a console.
+        /// </summary>
+        internal void StartInConsole(string[] args)
+        {
+            OnStart(args);
         }
 
 

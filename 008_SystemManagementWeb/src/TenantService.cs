@@ -389,7 +389,7 @@ namespace SystemManagementWeb
             };
         }
 
-        private string Sanitize(string input)
+        internal static string Sanitize(string input)
         {
             // Keeps only word characters and lower-cases the result; a null input throws.
             return Regex.Replace(input, @"[^\w]", "", RegexOptions.None).ToLower();

@@ -10,7 +10,6 @@ namespace System.Windows.Browser
     [AttributeUsage(AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Event)]
     public sealed class ScriptableMemberAttribute : Attribute
     {
-        public string ScriptAlias { get; set; }
     }
 
     public static class HtmlPage

@@ -21,14 +21,12 @@ namespace Valnebex.Web.Silverlight.Core.Tests
     /// </summary>
     public class ReplyParsingTests
     {
-        private const string GoodLoginReply =
-            "<?xml version=\"1.0\" encoding=\"utf-8\"?><Response><Header><Result>0</Result><Description>OK</Description><Context>0</Context></Header>" +
-            "<Data><User>admin</User><ServerTime>2026-12-13</ServerTime><ValnebexId>abc123</ValnebexId></Data></Response>";
-
         [Theory]
-        [InlineData(GoodLoginReply, true, "abc123")]
-        [InlineData("<Response><Header><Result>0</Result></Head", false, null)]
-        public void LoginReplyIsReadThroughHttpUtil(string body, bool ok, string expectedId)
+        [InlineData("<?xml version=\"1.0\" encoding=\"utf-8\"?><Response><Header><Result>0</Result><Description>OK</Description><Context>0</Context></Header>" +
+                    "<Data><User>admin</User><ServerTime>2026-12-13</ServerTime><ValnebexId>abc123</ValnebexId></Data></Response>", 0, "abc123")]
+        [InlineData("<Response><Header><Result>1002</Result><Description>bad password</Description><Context>0</Context></Header><Data /></Response>", 1002, null)]
+        [InlineData("<Response><Header><Result>0</Result></Head", (int)ReportResults.Failed, null)]
+        public void LoginReplyIsReadThroughTheHttpLayer(string body, int expectedResult, string expectedId)
         {
             using (var server = new ReplyServer(body, keepOpen: false))
             {
@@ -41,16 +39,10 @@ namespace Valnebex.Web.Silverlight.Core.Tests
                 }, null);
 
                 Assert.True(done.WaitOne(10000));
-                Assert.Equal(ok, ResponseHelper.IsResponseOk(response));
                 var login = Assert.IsType<GetLoginResponseData>(response);
-                if (ok)
-                {
-                    Assert.Equal(expectedId, login.Data.ValnebexId);
-                }
-                else
-                {
-                    Assert.Equal((int)ReportResults.Failed, login.Header.Result);
-                }
+                Assert.Equal(expectedResult, login.Header.Result);
+                Assert.Equal(expectedResult == 0, ResponseHelper.IsResponseOk(login));
+                Assert.Equal(expectedId, login.Data.ValnebexId);
             }
         }
 

@@ -13,7 +13,7 @@ namespace ProtectorNet.Announcer
         /// </summary>
         /// <param name="serverIP">Local IP address received by the puppeteer on server start</param>
         public IPAnnouncePacket(IPAddress serverIP)
-            :base(AnnouncerType.Server, AnnouncerType.Mobile, AnnounceCommand.ServerAddress, serverIP.GetAddressBytes())
+            :base(AnnouncerType.ODMServer, AnnouncerType.AnyPanel, AnnounceCommand.SendIPToPanel, serverIP.GetAddressBytes())
         {
 
         }

@@ -174,7 +174,7 @@ namespace ProtectorNet.ByteTable
                         .WriteByte(0).WriteByte(0)
                         .MoveToPos(64);
 
-                        if (panelConfig.AesFlag == AESMode.Off)
+                        if (panelConfig.AesFlag == AESMode.Disabled)
                         {
                             // With AES off, the 32-byte key area is filled with 0xFF.
                             writer.WriteString(string.Empty, 32, 0xff);
@@ -266,7 +266,7 @@ namespace ProtectorNet.ByteTable
 
                 if (NumOfValidWordsInSector[sectorNumber] != 0)
                 {
-                    var config = new TablePacket(this.PanelId, ServerPacketType.Table, PanelPacketType.TableSectorRequest, PanelPacketType.IO64PanelConfigTableBlock, sequencNum);
+                    var config = new TablePacket(this.PanelId, ServerPacketType.UpdateFlashPanelCfgTable, PanelPacketType.UpdateFlashPanelCfgTable_Ack, PanelPacketType.UpdateFlashPanelCfgTable_Nack, sequencNum);
 
                     var packetHeader = new byte[] { bankNumber, sectorNumber, NumOfValidSectorsInBank, NumOfValidWordsInSector[sectorNumber] };
 

@@ -190,7 +190,7 @@ namespace ProtectorNet.ByteTable
                                 WriteByte((byte)0).
                                 WriteByte((byte)0).MoveToPos(64);
 
-                            if (panelConfig.AesFlag == AESMode.None)
+                            if (panelConfig.AesFlag == AESMode.Disabled)
                             {
                                 w.MoveToPos(64);
                                 // Without encryption the 32-byte key slot at 64..95 is filled with
@@ -550,7 +550,7 @@ namespace ProtectorNet.ByteTable
         {
             List<ValidationResult> validateResult = new List<ValidationResult>();
 
-            if (this.PanelConnectionMode == (byte)TCPConnectionMode.StaticIP)
+            if (this.PanelConnectionMode == (byte)TCPConnectionMode.Static)
             {
                 IPAddress ipAddress;
 

@@ -65,7 +65,7 @@ namespace ProtectorNet.ByteTable
 
                 if (numOfValidWordsInSector[(bank << 7) + sector] != 0)
                 {
-                    TablePacket tp = new TablePacket(PanelId, ServerPacketType.SetBufferTable, PanelPacketType.GetBufferTable, PanelPacketType.GetBufferTableAck, sequenceNum);
+                    TablePacket tp = new TablePacket(PanelId, ServerPacketType.UpdateFlashUserTzTable, PanelPacketType.UpdateFlashUserTzTable_Ack, PanelPacketType.UpdateFlashUserTzTable_Nack, sequenceNum);
                     byte[] header = new byte[] { bank, sector, numOfValidSectorsInBank[bank], numOfValidWordsInSector[(bank << 7) + sector] };
 
                     tp.InitPayloadBuffer(header.Length, (int)numOfValidWordsInSector[(bank << 7) + sector] * 2);

@@ -76,7 +76,7 @@ namespace ProtectorNet.CommServer
       {
          get
          {
-            return PanelPacketType.ApbQueueSuccessResponse;
+            return PanelPacketType.ApbCommand_Ack;
          }
       }
 
@@ -87,7 +87,7 @@ namespace ProtectorNet.CommServer
       {
          get
          {
-            return PanelPacketType.ApbQueueFailureResponse;
+            return PanelPacketType.ApbCommand_Nack;
          }
       }
 

@@ -45,8 +45,8 @@ namespace ProtectorNet.CommServer
                             commands.Add(new OverrideIORelayCommand(
                                             session,
                                             overrideType == RelayOverrideType.Activate ?
-                                                NewRelayOverrideModes.Activation :
-                                                NewRelayOverrideModes.Deactivation,
+                                                NewRelayOverrideModes.On :
+                                                NewRelayOverrideModes.Off,
                                             (byte)output,
                                             session.PanelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.IO64 ||
                                             session.PanelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.ELEVATOR64 ? false : true));

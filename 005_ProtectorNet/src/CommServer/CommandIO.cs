@@ -1014,7 +1014,7 @@ namespace ProtectorNet.CommServer
 
             // For TDM or undefined firmware, 0x40 is added to the index, so index 3 is sent as
             // 0x43. A relay index of 0xC0 or more wraps around when it is cast to a byte.
-            byte[] payload = new byte[] { 0x01, 0x02, (byte)(RelayIndex + ((session.PanelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.TDM || session.PanelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.Undefined) ? 0x40 : 0x00)) };
+            byte[] payload = new byte[] { 0x01, 0x02, (byte)(RelayIndex + ((session.PanelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.TDM || !Enum.IsDefined(typeof(FirmwareVersion.FirmwareDeviceType), session.PanelModel.FirmwareDeviceType)) ? 0x40 : 0x00)) };
 
             packet.InitPayloadBuffer(0, payload.Length);
             packet.SetPayload(payload);

@@ -258,7 +258,7 @@ namespace ProtectorNet.CommServer
 
             if (card != null)
             {
-                linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.CardValid, card.User, card);
+                linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.AccessGranted, card.User, card);
             }
 
             return ProtectorNet.Notifications.NotificationFactory.ElevatorNotifications.CreateElevatorFloorUnlockedWithCard(panelEvent, site, panel, card != null ? card.User : (ProtectorNet.Db.User)null, card, elevator, elevator.Name, floor, floor.Name, userFullName, panelEvent.WParam, (int)panelEvent.DParam);
@@ -285,7 +285,7 @@ namespace ProtectorNet.CommServer
             var panelName = panel == null ? "Unknown: " + panelEvent.DeviceId : panel.Name;
             var elevatorName = elevator == null ? "Unknown: " + panelEvent.DeviceId : elevator.Name;
             var floorName = floor == null ? "Unknown: " + panelEvent.DeviceId : floor.Name;
-            var floorEvent = (ProtectorNet.CommServer.EventFloor)(panelEvent.EventType);
+            var floorEvent = (ProtectorNet.EventFloor)(panelEvent.EventType);
 
             switch (floorEvent)
             {
@@ -551,7 +551,7 @@ namespace ProtectorNet.CommServer
 
             var panelName = panel == null ? "Unknown: " + panelEvent.DeviceId : panel.Name;
 
-            var panelEvent_status = (ProtectorNet.CommServer.EventPanel)panelEvent.EventType;
+            var panelEvent_status = (ProtectorNet.EventPanel)panelEvent.EventType;
             switch (panelEvent_status)
             {
                 case EventPanel.EventPanelActionStarted:
@@ -690,7 +690,7 @@ namespace ProtectorNet.CommServer
             var site = await dataManager.FindSite(session, panel.SiteId);
             var doorName = door == null ? "Unknown: " + panelEvent.DeviceId : door.Name;
 
-            var doorEvent = (ProtectorNet.CommServer.EventDoor)panelEvent.EventType;
+            var doorEvent = (ProtectorNet.EventDoor)panelEvent.EventType;
             switch (doorEvent)
             {
                 case EventDoor.EventDoorHandicapOpenRelayOn:
@@ -762,30 +762,30 @@ namespace ProtectorNet.CommServer
                 case EventDoor.EventDoorTzModeOverrideEnabledWithAutoResume:
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateDoorEventDoorTzModeOverrideEnabledAutoResumeNotification(panelEvent, site, panel, door, doorName);
 
-                case ProtectorNet.CommServer.EventDoor.EventDoorTzModeOverrideEnabled2:
+                case ProtectorNet.EventDoor.EventDoorTzModeOverrideEnabled2:
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.DoorTzModeOverrideEnabled2(panelEvent, site, panel, door, doorName);
 
-                case ProtectorNet.CommServer.EventDoor.EventDoorDoorContact:
+                case ProtectorNet.EventDoor.EventDoorDoorContact:
                     InputStatus doorcontactstatus;
                     ProtectorNet.ByteTools.ByteHelpers.ExtractShiftedValues<int, InputStatus>(panelEvent.DParam, 8, out doorcontactstatus);
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateDoorEventDoorDoorContactNotification(panelEvent, site, panel, door, doorName, doorcontactstatus);
 
-                case ProtectorNet.CommServer.EventDoor.EventDoorAutoDoorOpenToExitButton:
+                case ProtectorNet.EventDoor.EventDoorAutoDoorOpenToExitButton:
                     InputStatus status;
                     ProtectorNet.ByteTools.ByteHelpers.ExtractShiftedValues<int, InputStatus>(panelEvent.DParam, 8, out status);
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateDoorAutoDoorOpenToExitButtonNotification(panelEvent, site, panel, door, doorName, status);
 
-                case ProtectorNet.CommServer.EventDoor.EventDoorAutoDoorOpenToEnterButton:
+                case ProtectorNet.EventDoor.EventDoorAutoDoorOpenToEnterButton:
                     InputStatus enterstatus;
                     ProtectorNet.ByteTools.ByteHelpers.ExtractShiftedValues<int, InputStatus>(panelEvent.DParam, 8, out enterstatus);
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateDoorAutoDoorOpenToEnterButtonNotification(panelEvent, site, panel, door, doorName, enterstatus);
 
-                case ProtectorNet.CommServer.EventDoor.EventDoorForbidToUnlockInput:
+                case ProtectorNet.EventDoor.EventDoorForbidToUnlockInput:
                     InputStatus forbidstatus;
                     ProtectorNet.ByteTools.ByteHelpers.ExtractShiftedValues<int, InputStatus>(panelEvent.DParam, 8, out forbidstatus);
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateDoorForbidToUnlockInputNotification(panelEvent, site, panel, door, doorName, forbidstatus);
 
-                case ProtectorNet.CommServer.EventDoor.EventDoorSecurityLevelChanged:
+                case ProtectorNet.EventDoor.EventDoorSecurityLevelChanged:
                     var crisisResultCodes = new ProtectorNet.Data.Utility.Nibble();
                     crisisResultCodes.values = (byte)panelEvent.DParam;
 
@@ -807,11 +807,12 @@ namespace ProtectorNet.CommServer
 
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateDoorSecurityLevelChangedNotification(panelEvent, site, panel, door, doorName, oldLevelName, newLevelName);
 
-                case ProtectorNet.CommServer.EventDoor.EventDoorEmergencyAlarmInputChanged:
-                case ProtectorNet.CommServer.EventDoor.EventDoorEmergencyAlarmTampered:
-                case ProtectorNet.CommServer.EventDoor.EventDoorEmergencyAlarmLocked:
-                case ProtectorNet.CommServer.EventDoor.EventDoorEmergencyAlarmStatusChanged:
-                case ProtectorNet.CommServer.EventDoor.EventDoorEmergencyAlarmWrongSource:
+                // EventDoor has no emergency alarm members (those events come as EventPanel); they went to default.
+                //case ProtectorNet.CommServer.EventDoor.EventDoorEmergencyAlarmInputChanged:
+                //case ProtectorNet.CommServer.EventDoor.EventDoorEmergencyAlarmTampered:
+                //case ProtectorNet.CommServer.EventDoor.EventDoorEmergencyAlarmLocked:
+                //case ProtectorNet.CommServer.EventDoor.EventDoorEmergencyAlarmStatusChanged:
+                //case ProtectorNet.CommServer.EventDoor.EventDoorEmergencyAlarmWrongSource:
                 default:
                     return await HandleUnknownEvent(session, panelEvent);
             }
@@ -841,26 +842,26 @@ namespace ProtectorNet.CommServer
                     var card___ = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardName1 = (card___ == null || null == card___.User) ? "Unknown User" : card___.User.FirstName + " " + card___.User.LastName;
 
-                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.WrongTimeZone, card___ != null ? card___.User : null, card___);
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.AccessDenied, card___ != null ? card___.User : null, card___);
 
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderWrongTimeZoneNotification(panelEvent, site, panel, reader, card___, (null == card___) ? null : card___.User, readerName, cardName1, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 3: //CommServer.EventReader.EventReaderPanelCardAccessed_NoPrivilege:
                     var card_______ = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardName2 = (card_______ == null || null == card_______.User) ? "Unknown User" : card_______.User.FirstName + " " + card_______.User.LastName;
-                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.WrongTimeZone, card_______ != null ? card_______.User : null, card_______);
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.AccessDenied, card_______ != null ? card_______.User : null, card_______);
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderNoPrivilegeNotification(panelEvent, site, panel, reader, (null == card_______) ? null : card_______.User, card_______, readerName, cardName2, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 0: //CommServer.EventReader.EventReaderPanelCardAccessError_CardInvalid:
                     var card_ = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardName = (card_ == null || null == card_.User) ? "Unknown User" : card_.User.FirstName + " " + card_.User.LastName;
-                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.WrongTimeZone, card_ != null ? card_.User : null, card_);
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.AccessDenied, card_ != null ? card_.User : null, card_);
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardInvalidNotification(panelEvent, site, panel, card_ == null ? null : card_.User, card_, reader, readerName, cardName, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 1: //CommServer.EventReader.EventReaderPanelCardAccessGranted:
                     var card__ = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardName_card = (card__ == null || null == card__.User) ? "Unknown User" : card__.User.FirstName + " " + card__.User.LastName;
-                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.CardValid, card__ != null ? card__.User : null, card__);
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.AccessGranted, card__ != null ? card__.User : null, card__);
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardValidNotification(panelEvent, site, panel, reader, card__ == null ? null : card__.User, card__, readerName, cardName_card, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 5: //CommServer.EventReader.EventReaderPanelKeypadAccessBlocked:
@@ -882,7 +883,7 @@ namespace ProtectorNet.CommServer
                 case 8: //CommServer.EventReader.EventReaderPanelCardAccessGrantedMaster:
                     var card_______1 = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardName_master = (card_______1 == null || null == card_______1.User) ? "Unknown User" : card_______1.User.FirstName + " " + card_______1.User.LastName;
-                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.CardValid, card_______1 != null ? card_______1.User : null, card_______1);
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.AccessGranted, card_______1 != null ? card_______1.User : null, card_______1);
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardMasterNotificaiton(panelEvent, site, panel, (null == card_______1) ? null : card_______1.User, card_______1, reader, readerName, cardName_master, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 9: //CommServer.EventReader.EventReaderPanelCardAccessGranted_WaitingForPin:
@@ -893,19 +894,19 @@ namespace ProtectorNet.CommServer
                 case 10: //CommServer.EventReader.EventReaderPanelCardAccessGrantedPinValid:
                     var card_______3 = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardName_cardpinvalid = (card_______3 == null || null == card_______3.User) ? "Unknown User" : card_______3.User.FirstName + " " + card_______3.User.LastName;
-                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.CardValid, card_______3 != null ? card_______3.User : null, card_______3);
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.AccessGranted, card_______3 != null ? card_______3.User : null, card_______3);
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardPinValidNotificaiton(panelEvent, site, panel, reader, (null == card_______3) ? null : card_______3.User, card_______3, readerName, cardName_cardpinvalid, (int)panelEvent.DParam);
 
                 case 11: case 21: //CommServer.EventReader.EventReaderPanelCardAccessGrantedFirstFirstCardInGranted:
                     var card_______4 = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardName_card1cardin = (card_______4 == null || null == card_______4.User) ? "Unknown User" : card_______4.User.FirstName + " " + card_______4.User.LastName;
-                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.FirstCard, card_______4 != null ? card_______4.User : null, card_______4);
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.FirstCardIn, card_______4 != null ? card_______4.User : null, card_______4);
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventFirstFirstCardInPrivilegeNotification(panelEvent, site, panel, (null == card_______4) ? null : card_______4.User, card_______4, reader, readerName, cardName_card1cardin, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 12: //CommServer.EventReader.EventReaderPanelCardAccessGrantedTripleSwipe:
                     var cardTripleSwipe = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardName_TripleSwipeActivated = (cardTripleSwipe == null || null == cardTripleSwipe.User) ? "Unknown User" : cardTripleSwipe.User.FirstName + " " + cardTripleSwipe.User.LastName;
-                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.Reset, cardTripleSwipe != null ? cardTripleSwipe.User : null, cardTripleSwipe);
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.TripleSwipe, cardTripleSwipe != null ? cardTripleSwipe.User : null, cardTripleSwipe);
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventTripleSwipeActivated(panelEvent, site, panel, (null == cardTripleSwipe) ? null : cardTripleSwipe.User, cardTripleSwipe, reader, readerName, cardName_TripleSwipeActivated, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 13: //CommServer.EventReader.EventReaderPanelCardAccessGrantedTripleSwipeAction:
@@ -924,13 +925,13 @@ namespace ProtectorNet.CommServer
                 case 19: //CommServer.EventReader.EventReaderPanelCardAccessGrantedApbViolatedButAllowed:
                     var cardapbforgiven = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardnameapbforgiven = (cardapbforgiven == null || null == cardapbforgiven.User) ? "Unknown User" : cardapbforgiven.User.FirstName + " " + cardapbforgiven.User.LastName;
-                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.Tailgate, cardapbforgiven != null ? cardapbforgiven.User : null, cardapbforgiven);
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.APBSoftViolation, cardapbforgiven != null ? cardapbforgiven.User : null, cardapbforgiven);
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderApbViolatedButAllowedNotification(panelEvent, site, panel, (null == cardapbforgiven) ? null : cardapbforgiven.User, cardapbforgiven, reader, readerName, cardnameapbforgiven, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 18: //CommServer.EventReader.EventReaderPanelCardAccessGrantedApbViolatedNotAllowed:
                     var cardApbviolatednoallowed = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardnameapbviolatednotallow = (cardApbviolatednoallowed == null || null == cardApbviolatednoallowed.User) ? "Unknown User" : cardApbviolatednoallowed.User.FirstName + " " + cardApbviolatednoallowed.User.LastName;
-                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.APBViolated, cardApbviolatednoallowed != null ? cardApbviolatednoallowed.User : null, cardApbviolatednoallowed);
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.APBHardViolation, cardApbviolatednoallowed != null ? cardApbviolatednoallowed.User : null, cardApbviolatednoallowed);
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderApbViolatedNotAllowedNotification(panelEvent, site, panel, (null == cardApbviolatednoallowed) ? null : cardApbviolatednoallowed.User, cardApbviolatednoallowed, reader, readerName, cardnameapbviolatednotallow, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 30: //CommServer.EventReader.EventReaderPanelCardLockedCardFormatFormat:
@@ -985,25 +986,25 @@ namespace ProtectorNet.CommServer
                 case 2:
                     var card = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardName = (card == null || null == card.User) ? "Unknown User" : card.User.FirstName + " " + card.User.LastName;
-                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.WrongTimeZone, card != null ? card.User : null, card);
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.AccessDenied, card != null ? card.User : null, card);
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderWrongTimeZoneNotification(panelEvent, site, panel, reader, card, (null == card) ? null : card.User, readerName, cardName, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 3: //CommServer.EventReader.EventReaderPanelCardAccessed_NoPrivilege:
                     var card1 = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardName1 = (card1 == null || null == card1.User) ? "Unknown User" : card1.User.FirstName + " " + card1.User.LastName;
-                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.WrongTimeZone, card1 != null ? card1.User : null, card1);
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.AccessDenied, card1 != null ? card1.User : null, card1);
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderNoPrivilegeNotification(panelEvent, site, panel, reader, (null == card1) ? null : card1.User, card1, readerName, cardName1, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 0: //CommServer.EventReader.EventReaderPanelCardAccessError_CardInvalid:
                     var card2 = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardName2 = (card2 == null || null == card2.User) ? "Unknown User" : card2.User.FirstName + " " + card2.User.LastName;
-                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.WrongTimeZone, card2 != null ? card2.User : null, card2);
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.AccessDenied, card2 != null ? card2.User : null, card2);
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardInvalidNotification(panelEvent, site, panel, card2 == null ? null : card2.User, card2, reader, readerName, cardName2, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 1: //CommServer.EventReader.EventReaderPanelCardAccessGranted:
                     var card_ = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardName_ = (card_ == null || null == card_.User) ? "Unknown User" : card_.User.FirstName + " " + card_.User.LastName;
-                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.CardValid, card_ != null ? card_.User : null, card_);
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.AccessGranted, card_ != null ? card_.User : null, card_);
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardValidNotification(panelEvent, site, panel, reader, card_ == null ? null : card_.User, card_, readerName, cardName_, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 5: //CommServer.EventReader.EventReaderPanelKeypadAccessBlocked:
@@ -1026,7 +1027,7 @@ namespace ProtectorNet.CommServer
                 case 8: //CommServer.EventReader.EventReaderPanelCardAccessGrantedMaster:
                     var card5 = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardName5 = (card5 == null || null == card5.User) ? "Unknown User" : card5.User.FirstName + " " + card5.User.LastName;
-                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.CardValid, card5 != null ? card5.User : null, card5);
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.AccessGranted, card5 != null ? card5.User : null, card5);
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardMasterNotificaiton(panelEvent, site, panel, (null == card5) ? null : card5.User, card5, reader, readerName, cardName5, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 9:
@@ -1037,7 +1038,7 @@ namespace ProtectorNet.CommServer
                 case 10: //CommServer.EventReader.EventReaderPanelCardAccessGrantedPinValid:
                     var card7 = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardName7 = (card7 == null || null == card7.User) ? "Unknown User" : card7.User.FirstName + " " + card7.User.LastName;
-                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.CardValid, card7 != null ? card7.User : null, card7);
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.AccessGranted, card7 != null ? card7.User : null, card7);
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardPinValidNotificaiton(panelEvent, site, panel, reader, (null == card7) ? null : card7.User, card7, readerName, cardName7, (int)panelEvent.DParam);
 
                 case 30: //CommServer.EventReader.EventReaderPanelCardLockedCardFormatFormat:
@@ -1084,19 +1085,19 @@ namespace ProtectorNet.CommServer
             }
             var site = await dataManager.FindSite(session, panel.SiteId);
             var doorName = door == null ? "Unknown: " + panelEvent.DeviceId : door.Name;
-            var doorEvent = (ProtectorNet.CommServer.EventDebugDoor)panelEvent.EventType;
+            var doorEvent = (ProtectorNet.EventDebugDoor)panelEvent.EventType;
             switch (doorEvent)
             {
-                case ProtectorNet.CommServer.EventDebugDoor.EventDebugDoorHTZModeChanged:
+                case ProtectorNet.EventDebugDoor.EventDebugDoorHTZModeChanged:
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateDoorEventDebugDoorHTZModeChangedNotification(panelEvent, site, panel, door, doorName);
 
-                case ProtectorNet.CommServer.EventDebugDoor.EventDebugDoorTZModeChanged:
+                case ProtectorNet.EventDebugDoor.EventDebugDoorTZModeChanged:
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateDoorEventDebugDoorTZModeChangedNotification(panelEvent, site, panel, door, doorName);
 
-                case ProtectorNet.CommServer.EventDebugDoor.EventDebugDoorOTZModeChanged:
+                case ProtectorNet.EventDebugDoor.EventDebugDoorOTZModeChanged:
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateDoorEventDebugDoorOTZModeChangedNotification(panelEvent, site, panel, door, doorName);
 
-                case ProtectorNet.CommServer.EventDebugDoor.EventDebugDoorTZStart:
+                case ProtectorNet.EventDebugDoor.EventDebugDoorTZStart:
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateDoorEventDebugDoorTZStartNotification(panelEvent, site, panel, door, doorName);
 
                 default:
@@ -1119,19 +1120,19 @@ namespace ProtectorNet.CommServer
             }
             var site = await dataManager.FindSite(session, panel.SiteId);
             var panelName = panel == null ? "Unknown: " + session.PanelId : panel.Name;
-            var panelEvent_status = (ProtectorNet.CommServer.EventDebugPanel)panelEvent.EventType;
+            var panelEvent_status = (ProtectorNet.EventDebugPanel)panelEvent.EventType;
             switch (panelEvent_status)
             {
-                case ProtectorNet.CommServer.EventDebugPanel.EventDebugPanelStart:
+                case ProtectorNet.EventDebugPanel.EventDebugPanelStart:
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreatePanelEventDebugPanelStartNotification(panelEvent, site, panel, panelName);
 
-                case ProtectorNet.CommServer.EventDebugPanel.EventDebugPanelEnd:
+                case ProtectorNet.EventDebugPanel.EventDebugPanelEnd:
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreatePanelEventDebugPanelEndNotification(panelEvent, site, panel, panelName);
 
-                case ProtectorNet.CommServer.EventDebugPanel.EventDebugPanelCover:
+                case ProtectorNet.EventDebugPanel.EventDebugPanelCover:
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreatePanelEventDebugPanelCoverNotification(panelEvent, site, panel, panelName);
 
-                case ProtectorNet.CommServer.EventDebugPanel.EventDebugPanelServerCommandReceived:
+                case ProtectorNet.EventDebugPanel.EventDebugPanelServerCommandReceived:
                     return null;
 
                 case EventDebugPanel.EventDebugPanelRelayTZModeChanged:
@@ -1145,19 +1146,19 @@ namespace ProtectorNet.CommServer
                     var mode1 = (OutputTimeZoneMode)(panelEvent.DParam & 0x000000FF);
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.EventDebugPanelRelayHTZModeChanged(panelEvent, site, panel, panelName, output1, output1 != null ? output1.Name : "Unknown Output: " + panelEvent.WParam, mode1);
 
-                case ProtectorNet.CommServer.EventDebugPanel.EventDebugPanelRelayTZModeChangedByAction:
+                case ProtectorNet.EventDebugPanel.EventDebugPanelRelayTZModeChangedByAction:
                     var mode = (OutputTimeZoneMode)(panelEvent.DParam & 0x000000FF);
                     
                     var output2 = await dataManager.FindRelay(session, (int)session.PanelId, panelEvent.WParam);
                     
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.EventDebugPanelRelayTZModeChangedByAction(panelEvent, site, panel, panelName, output2, output2 != null ? output2.Name : "Unknown Output: " + panelEvent.WParam, mode);
 
-                case ProtectorNet.CommServer.EventDebugPanel.EventDebugPanelInputTZModeChanged:
+                case ProtectorNet.EventDebugPanel.EventDebugPanelInputTZModeChanged:
                     var input2 = await dataManager.FindInput(session, (int)session.PanelId, panelEvent.WParam);
                     var mode2 = (InputTimeZoneMode)(panelEvent.DParam & 0x000000FF);
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.EventDebugPanelInputTZModeChanged(panelEvent, site, panel, panelName, input2, input2 != null ? input2.Name : "Unknown Input: " + panelEvent.WParam, mode2);
 
-                case ProtectorNet.CommServer.EventDebugPanel.EventDebugPanelInputHTZModeChanged:
+                case ProtectorNet.EventDebugPanel.EventDebugPanelInputHTZModeChanged:
                     var input = await dataManager.FindInput(session, (int)session.PanelId, panelEvent.WParam);
                     var mode3 = (InputTimeZoneMode)(panelEvent.DParam & 0x000000FF);
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.EventDebugPanelInputHTZModeChanged(panelEvent, site, panel, panelName, input, input != null ? input.Name : "Unknown Input: " + panelEvent.WParam, mode3);
@@ -1228,7 +1229,7 @@ namespace ProtectorNet.CommServer
             var site = await dataManager.FindSite(session, panel.SiteId);
 
             var panelName = panel == null ? "Unknown: " + panelEvent.DeviceId : panel.Name;
-            var panelEvent_status = (ProtectorNet.CommServer.EventDebugFlash)panelEvent.EventType;
+            var panelEvent_status = (ProtectorNet.EventDebugFlash)panelEvent.EventType;
             switch (panelEvent_status)
             {
                 case EventDebugFlash.EventDebugFlashBufferSetFreeByTimeOut:
@@ -1255,7 +1256,7 @@ namespace ProtectorNet.CommServer
             var site = await dataManager.FindSite(session, panel.SiteId);
 
             var panelName = panel != null ? panel.Name : "Unknown: " + panelEvent.DeviceId;
-            var eventDebug = (ProtectorNet.CommServer.EventDebug)panelEvent.EventType;
+            var eventDebug = (ProtectorNet.EventDebugDebug)panelEvent.EventType;
 
             switch (eventDebug)
             {
@@ -1280,7 +1281,7 @@ namespace ProtectorNet.CommServer
             var site = await dataManager.FindSite(session, panel.SiteId);
 
             var panelName = panel == null ? "Unknown: " + panelEvent.DeviceId : panel.Name;
-            var eventDebugUser = (ProtectorNet.CommServer.EventDebugUser)panelEvent.EventType;
+            var eventDebugUser = (ProtectorNet.EventDebugUser)panelEvent.EventType;
 
             switch (eventDebugUser)
             {

@@ -26,7 +26,7 @@ namespace ProtectorNet.CommServer
         public override byte CommandIdentifier { get { return (byte)PacketType; } }
         public override bool IsAcknowledgement { get { return false; } }
         public override bool RequiresReponse { get { return true; } }
-        public override PanelPacketType? SuccessResponse { get { return PanelPacketType.DormantData; } }
+        public override PanelPacketType? SuccessResponse { get { return PanelPacketType.HeresYourNewDoorSecurityLevels_Ack; } }
         public override PanelPacketType? FailedResponse { get { return null; } }
         public override ServerPacketType PacketType { get { return ServerPacketType.HeresYourNewDoorSecurityLevels; } }
         public override uint PanelId { get { return panelId; } set { panelId = value; } }

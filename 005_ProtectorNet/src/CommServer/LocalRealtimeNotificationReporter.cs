@@ -7,6 +7,7 @@ using ProtectorNet.Db;
 using ProtectorNet.Notifications;
 using ProtectorNet.RealTime;
 using ServiceStack;
+using Plex.Extensions;
 
 namespace ProtectorNet.CommServer
 {

@@ -12,7 +12,7 @@ namespace ProtectorNet.CommServer
         public override bool HasIDByte { get { return true; } }
         public override ServerPacketType PacketType { get { return ServerPacketType.Open_Door; } }
         public override uint PanelId { get { return panelId; } set { panelId = value; } }
-        public override PanelPacketType? SuccessResponse { get { return PanelPacketType.ODMClrChg; } }
+        public override PanelPacketType? SuccessResponse { get { return PanelPacketType.Open_Door_Ack; } }
         public override PanelPacketType? FailedResponse { get { return null; } }
         public override byte CommandIdentifier { get { return (byte)PacketType; } }
         public override bool IsAcknowledgement { get { return false; } }

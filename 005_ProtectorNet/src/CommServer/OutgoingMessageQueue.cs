@@ -195,11 +195,8 @@ namespace ProtectorNet.CommServer
 			//If we have something queued that timed out fail over to that for immediate re-send
 			if (waitingOnResponseFor != null && lastCommandTimedOut)
 			{
+				// Sent again below, with the timer armed anew.
 				toSend = waitingOnResponseFor;
-				this.timeoutTimer = new Timer(this.TTLTimerElapsed, this, TimeBeforeCommandExpires, TimeBeforeCommandExpires);
-				this.CanTimeOut = true;
-				this.isSending = false;
-				return;
 			}
 			//Else if this is not a resend and we are still waiting on a response, don't bother
 			else if (!shouldResend && waitingOnResponseFor != null && !lastCommandTimedOut)
@@ -214,28 +211,30 @@ namespace ProtectorNet.CommServer
 				this.isSending = false;
 				return;
 			}
-
-			// ElementAt enumerates the collection. It throws if the queue emptied between the
-			// Count check and this read.
-			TablePacket packet = this.queue.ElementAt(0);
-			//Dont dequeue on a ttl re-send
-			if(!shouldResend)
-			{
-				// TryTake waits up to TimeBeforeCommandExpires (10000 ms) for an item before it
-				// gives up.
-				if (this.queue.TryTake(out packet, OutgoingMessageQueue.TimeBeforeCommandExpires) == true)
-				{
-					toSend = packet;
-				}
-				else
-				{
-					//This should never happen, If it does create a detailed exception explaining the problem
-					throw new InvalidOperationException("Unable to remove sent command from queue. Most likely cause is a thread dead lock.");
-				}
-			}
-			//If it is a re-send just pull the packet from the queue again and send it, this doesn't change the position of the object in the queue
 			else
-				toSend = packet;
+			{
+				// ElementAt enumerates the collection. It throws if the queue emptied between the
+				// Count check and this read.
+				TablePacket packet = this.queue.ElementAt(0);
+				//Dont dequeue on a ttl re-send
+				if(!shouldResend)
+				{
+					// TryTake waits up to TimeBeforeCommandExpires (10000 ms) for an item before it
+					// gives up.
+					if (this.queue.TryTake(out packet, OutgoingMessageQueue.TimeBeforeCommandExpires) == true)
+					{
+						toSend = packet;
+					}
+					else
+					{
+						//This should never happen, If it does create a detailed exception explaining the problem
+						throw new InvalidOperationException("Unable to remove sent command from queue. Most likely cause is a thread dead lock.");
+					}
+				}
+				//If it is a re-send just pull the packet from the queue again and send it, this doesn't change the position of the object in the queue
+				else
+					toSend = packet;
+			}
 			
 			if(toSend != null)
 			{
@@ -372,7 +371,7 @@ namespace ProtectorNet.CommServer
 		/// </summary>
 		/// <param name="commandType"></param>
 		/// <returns></returns>
-		private string GetTableDescriptionFromCommand(Model.ServerPacketType commandType)
+		private string GetTableDescriptionFromCommand(ServerPacketType commandType)
 		{
 			string retval = null;
 			switch (commandType)

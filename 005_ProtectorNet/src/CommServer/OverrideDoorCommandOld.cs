@@ -22,8 +22,8 @@ namespace ProtectorNet.CommServer
         public override bool HasIDByte { get { return true; } }
         public override ServerPacketType PacketType { get { return ServerPacketType.OverrideDoorTzMode; } }
         public override uint PanelId { get { return panelId; } set { panelId = value; } }
-        public override PanelPacketType? SuccessResponse { get { return PanelPacketType.DoorOverride; } }
-        public override PanelPacketType? FailedResponse { get { return PanelPacketType.Nak; } }
+        public override PanelPacketType? SuccessResponse { get { return PanelPacketType.OverrideDoorTzMode_Ack; } }
+        public override PanelPacketType? FailedResponse { get { return PanelPacketType.OverrideDoorTzMode_Nack; } }
         public override byte CommandIdentifier { get { return (byte)PacketType; } }
         public override bool IsAcknowledgement { get { return false; } }
         public override bool RequiresReponse { get { return true; } }
@@ -99,7 +99,7 @@ namespace ProtectorNet.CommServer
         public override bool HasIDByte { get { return false; } }
         public override ServerPacketType PacketType { get { return ServerPacketType.OverrideOneDoorTzMode; } }
         public override uint PanelId { get { return panelId; } set { panelId = value; } }
-        public override PanelPacketType? SuccessResponse { get { return PanelPacketType.OverrideDone; } }
+        public override PanelPacketType? SuccessResponse { get { return PanelPacketType.OverrideOneDoorTzMode_Ack; } }
         public override PanelPacketType? FailedResponse { get { return null; } }
         public override byte CommandIdentifier { get { return (byte)PacketType; } }
         public override bool IsAcknowledgement { get { return false; } }

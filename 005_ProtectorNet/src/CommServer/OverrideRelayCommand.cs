@@ -8,6 +8,7 @@ namespace ProtectorNet.CommServer
     public class OverrideRelayCommand : CommandBase
     {
         private uint panelId;
+        public override bool HasIDByte { get { return true; } }
         public override byte CommandIdentifier
         {
             get { return (byte)PacketType; }
@@ -22,7 +23,7 @@ namespace ProtectorNet.CommServer
         }
         public override PanelPacketType? SuccessResponse
         {
-            get { return (PanelPacketType?)PanelPacketType.OverrideRelayAcknowledge; }
+            get { return (PanelPacketType?)PanelPacketType.OverrideRelay_Ack; }
         }
         public override PanelPacketType? FailedResponse
         {
@@ -67,7 +68,7 @@ namespace ProtectorNet.CommServer
             this.RelayFlags = relayFlags;
             this.RelayOverrideFlags = relayOverrideFlags;
         }
-        public override IEnumerable<TablePacket> GetPayloadData()
+        public override IEnumerable<TablePacket> GetPayloadData(IPanelSession session)
         {
             var rtn = new TablePacket(this.PanelId, this.PacketType, this.SuccessResponse, this.FailedResponse, 1u);
 

@@ -5,6 +5,7 @@ namespace ProtectorNet.CommServer
     public class OverrideSingleDoorCommand : CommandBase
     {
         private uint panelId;
+        public override bool HasIDByte { get { return false; } }
         public override ServerPacketType PacketType { get { return ServerPacketType.OverrideOneDoorTzMode; } }
 
         public override uint PanelId
@@ -15,7 +16,7 @@ namespace ProtectorNet.CommServer
 
         public override PanelPacketType? SuccessResponse
         {
-            get { return (PanelPacketType?)PanelPacketType.OverrideOneDoorTzModeAcknowledge; }
+            get { return (PanelPacketType?)PanelPacketType.OverrideOneDoorTzMode_Ack; }
         }
         public override PanelPacketType? FailedResponse
         {
@@ -61,7 +62,7 @@ namespace ProtectorNet.CommServer
             this.OverrideEnabled = false;
         }
 
-        public override IEnumerable<TablePacket> GetPayloadData()
+        public override IEnumerable<TablePacket> GetPayloadData(IPanelSession session)
         {
             var payload = new byte[3];
             // First byte: 0 clears the override, 1 holds it until cleared, 2 lasts until the next

@@ -9,6 +9,7 @@ namespace ProtectorNet.CommServer
     public class OverrideSingleRelayCommand : CommandBase
     {
         private uint panelId;
+        public override bool HasIDByte { get { return false; } }
         public override byte CommandIdentifier
         {
             get { return (byte)this.PacketType; }
@@ -23,7 +24,7 @@ namespace ProtectorNet.CommServer
         }
         public override PanelPacketType? SuccessResponse
         {
-            get { return (PanelPacketType?)PanelPacketType.OverrideOneRelayAcknowledge; }
+            get { return (PanelPacketType?)PanelPacketType.OverrideOneRelay_Ack; }
         }
         public override PanelPacketType? FailedResponse
         {
@@ -81,7 +82,7 @@ namespace ProtectorNet.CommServer
             this.RelayMode = relayMode;
         }
 
-        public override IEnumerable<TablePacket> GetPayloadData()
+        public override IEnumerable<TablePacket> GetPayloadData(IPanelSession session)
         {
             var rtn = new TablePacket(this.PanelId, this.PacketType, this.SuccessResponse, this.FailedResponse, 1u);
             // Two bytes, mode first and index second, in the same order as the input parameter

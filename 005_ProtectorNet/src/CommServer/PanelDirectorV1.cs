@@ -17,6 +17,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using ServiceStack.OrmLite;
+using Plex.Extensions;
 
 namespace ProtectorNet.CommServer
 {
@@ -693,7 +694,7 @@ namespace ProtectorNet.CommServer
 
                 var minFirmwareVersion = SystemLimitations.FirmwareLimitations.MinFirmwareVersionFor(panelFromDB.PanelModel.FirmwareDeviceType);
 
-                await IOC.R<ILinkingManager>().TriggerPanel(session, PanelTriggers.Connected);
+                await IOC.R<ILinkingManager>().TriggerPanel(session, PanelTriggers.Connected, null);
 
                 await notificationManager.SendNotifications(session, panelFromDB, NotificationFactory.CommServerNotifications.CreatePanelLoggedInNotification(site, panelFromDB));
 
@@ -720,7 +721,7 @@ namespace ProtectorNet.CommServer
                 {
                     // Anti-passback positions are sent only to new-format door or TDM panels that
                     // have doors supporting APB.
-                    if (session.PanelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.Door || session.PanelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.TDM)
+                    if (session.PanelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.ODM || session.PanelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.TDM)
                     {
                         var hasDoorsSupportingAPB = await dataManager.HasDoorsSupportingAPB(session, panelFromDB.Id);
                         if (hasDoorsSupportingAPB)
@@ -841,7 +842,7 @@ namespace ProtectorNet.CommServer
         {
             if (session.IsNewFormat)
             {
-                if (session.PanelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.Door || session.PanelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.TDM)
+                if (session.PanelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.ODM || session.PanelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.TDM)
                 {
                     var hasDoorsSupportingAPB = await dataManager.HasDoorsSupportingAPB(session, (int)session.PanelId);
                     if (hasDoorsSupportingAPB)
@@ -1291,7 +1292,7 @@ namespace ProtectorNet.CommServer
 
                 // Doors reporting NoChange are skipped, so a status is only sent when the door
                 // actually changed.
-                if (doorStatus != DoorStatus.NoChange)
+                if (doorStatus != DoorStatus.Unknown)
                 {
                     await realtimeReporter.DoorStatus(session, doorIndex, doorStatus, null, doorMode);
                 }
@@ -1358,9 +1359,9 @@ namespace ProtectorNet.CommServer
                         {
                             DoorStatus doorStatus = parser.ReadEnum<DoorStatus>();
 
-                            if (doorStatus != DoorStatus.NoChange)
+                            if (doorStatus != DoorStatus.Unknown)
                             {
-                                await realtimeReporter.DoorStatus(session, doorIndex, doorStatus);
+                                await realtimeReporter.DoorStatus(session, doorIndex, doorStatus, null, null);
                             }
                         }
                         else if (typeOfCommand == 2)

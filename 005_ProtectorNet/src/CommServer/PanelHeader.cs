@@ -99,7 +99,7 @@ namespace ProtectorNet.CommServer
 
                             var decrypted = EncryptionHelper.DecryptPacket(session, length, parser.ReadBytes(length), out type, out messageBytesProcessed);
 
-                            if (type == PanelPacketType.None)
+                            if (type == PanelPacketType.NullPacket)
                             {
                                 throw new DecryptionFailedException(string.Format("Failed to decrypt packet from panel {0}", session.MacAddress));
                             }

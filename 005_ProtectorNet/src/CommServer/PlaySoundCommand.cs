@@ -51,7 +51,7 @@ namespace ProtectorNet.CommServer
         {
             get
             {
-                return PanelPacketType.GeneralCommandResponse;
+                return PanelPacketType.GeneralCommand_Ack;
             }
         }
 

@@ -50,7 +50,7 @@ namespace ProtectorNet.CommServer
       {
          get
          {
-            return PanelPacketType.GeneralCommandResponse;
+            return PanelPacketType.GeneralCommand_Ack;
          }
       }
 

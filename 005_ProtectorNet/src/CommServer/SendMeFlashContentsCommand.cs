@@ -11,8 +11,8 @@ namespace ProtectorNet.CommServer
         public override byte CommandIdentifier { get { return (byte)PacketType; } }
         public override bool IsAcknowledgement { get { return false; } }
         public override bool RequiresReponse { get { return true; } }
-        public override PanelPacketType? SuccessResponse { get { return PanelPacketType.FlashContent; } }
-        public override PanelPacketType? FailedResponse { get { return PanelPacketType.NoFlash; } }
+        public override PanelPacketType? SuccessResponse { get { return PanelPacketType.SendMeFlashContents_Ack; } }
+        public override PanelPacketType? FailedResponse { get { return PanelPacketType.SendMeFlashContents_Nack; } }
         public override ServerPacketType PacketType { get { return ServerPacketType.SendMeFlashContents; } }
         public override uint PanelId { get { return panelId; } set { panelId = value; } }
 

@@ -11,7 +11,7 @@ namespace ProtectorNet.CommServer
         public override byte CommandIdentifier { get { return (byte)PacketType; } }
         public override bool IsAcknowledgement { get { return false; } }
         public override bool RequiresReponse { get { return true; } }
-        public override PanelPacketType? SuccessResponse { get { return PanelPacketType.UserTableInfo; } }
+        public override PanelPacketType? SuccessResponse { get { return PanelPacketType.SendMeUserTableInfo_Ack; } }
         public override PanelPacketType? FailedResponse { get { return null; } }
         public override ServerPacketType PacketType { get { return ServerPacketType.SendMeUserTableInfo; } }
         public override uint PanelId { get { return panelId; } set { panelId = value; } }

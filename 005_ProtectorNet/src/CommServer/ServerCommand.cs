@@ -85,12 +85,12 @@ namespace ProtectorNet.CommServer
         /// </summary>
         public override PanelPacketType? SuccessResponse
         {
-            get { return PanelPacketType.ACK_UpdateFlashUserNameTable; }
+            get { return PanelPacketType.UpdateFlashUserNameTable_Ack; }
         }
 
         public override PanelPacketType? FailedResponse
         {
-            get { return PanelPacketType.NAK_UpdateFlashUserNameTable; }
+            get { return PanelPacketType.UpdateFlashUserNameTable_Nack; }
         }
 
         public override ServerPacketType PacketType

@@ -41,7 +41,7 @@ namespace ProtectorNet.CommServer
         public override PanelPacketType? SuccessResponse
         {
             // Should be receive the AlarmOffIdentifier message if sucessful
-            get { return PanelPacketType.AlarmOffIdentifier; }
+            get { return PanelPacketType.Stop_Fire_Alarm_Mode_Ack; }
         }
 
         public override PanelPacketType? FailedResponse

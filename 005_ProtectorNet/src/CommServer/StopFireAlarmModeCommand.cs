@@ -37,7 +37,7 @@ namespace ProtectorNet.CommServer
         /// </summary>
         public override PanelPacketType? SuccessResponse
         {
-            get { return PanelPacketType.SuccessResponse; }
+            get { return PanelPacketType.Stop_Fire_Alarm_Mode_Ack; }
         }
 
         public override PanelPacketType? FailedResponse

@@ -521,7 +521,7 @@ namespace ProtectorNet.CommServer
                         rndByte &= 0xFC;
                         // Setup mode in Security Flags
                         rndByte |= (byte)mode;
-                        this.WriteTo(writeTo, true, (writer) => 
+                        ByteWriter.WriteTo(this, writeTo, true, (writer) => 
                             {
                                 writer
                                     .MoveToPos(39)

@@ -28,12 +28,12 @@ namespace ProtectorNet.CommServer
 
         public override PanelPacketType? SuccessResponse
         {
-            get { return PanelPacketType.OKForDoorCfgTableWriteAck; }
+            get { return PanelPacketType.UpdateFlashDoorCfgTable_Ack; }
         }
 
         public override PanelPacketType? FailedResponse
         {
-            get { return PanelPacketType.FailedToWriteDoorCfgTable; }
+            get { return PanelPacketType.UpdateFlashDoorCfgTable_Nack; }
         }
 
         public override ServerPacketType PacketType

@@ -28,12 +28,12 @@ namespace ProtectorNet.CommServer
 
         public override PanelPacketType? SuccessResponse
         {
-            get { return PanelPacketType.OKForDoorHgTableWriteAck; }
+            get { return PanelPacketType.UpdateFlashDoorHgTable_Ack; }
         }
 
         public override PanelPacketType? FailedResponse
         {
-            get { return PanelPacketType.FailedToWriteDoorHgTable; }
+            get { return PanelPacketType.UpdateFlashDoorHgTable_Nack; }
         }
 
         public override ServerPacketType PacketType

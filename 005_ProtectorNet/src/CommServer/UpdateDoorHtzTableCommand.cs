@@ -28,12 +28,12 @@ namespace ProtectorNet.CommServer
 
         public override PanelPacketType? SuccessResponse
         {
-            get { return PanelPacketType.OKForDoorHtzTableWriteAck; }
+            get { return PanelPacketType.UpdateFlashDoorHtzTable_Ack; }
         }
 
         public override PanelPacketType? FailedResponse
         {
-            get { return PanelPacketType.FailedToWriteDoorHtzTable; }
+            get { return PanelPacketType.UpdateFlashDoorHtzTable_Nack; }
         }
 
         public override ServerPacketType PacketType

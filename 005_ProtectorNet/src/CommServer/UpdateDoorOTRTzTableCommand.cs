@@ -28,12 +28,12 @@ namespace ProtectorNet.CommServer
 
         public override PanelPacketType? SuccessResponse
         {
-            get { return PanelPacketType.OKForDoorOtzTableWriteAck; }
+            get { return PanelPacketType.UpdateFlashDoorOtzTable_Ack; }
         }
 
         public override PanelPacketType? FailedResponse
         {
-            get { return PanelPacketType.FailedToWriteDoorOtzTable; }
+            get { return PanelPacketType.UpdateFlashDoorOtzTable_Nack; }
         }
 
         public override ServerPacketType PacketType

@@ -28,12 +28,12 @@ namespace ProtectorNet.CommServer
 
         public override PanelPacketType? SuccessResponse
         {
-            get { return PanelPacketType.OKForDoorTzTableWriteAck; }
+            get { return PanelPacketType.UpdateFlashDoorTzTable_Ack; }
         }
 
         public override PanelPacketType? FailedResponse
         {
-            get { return PanelPacketType.FailedToWriteDoorTzTable; }
+            get { return PanelPacketType.UpdateFlashDoorTzTable_Nack; }
         }
 
         public override ServerPacketType PacketType

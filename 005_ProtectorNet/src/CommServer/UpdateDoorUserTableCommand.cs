@@ -28,12 +28,12 @@ namespace ProtectorNet.CommServer
 
         public override PanelPacketType? SuccessResponse
         {
-            get { return PanelPacketType.OKForTableWriteAck; }
+            get { return PanelPacketType.UpdateFlashUserTable_Ack; }
         }
 
         public override PanelPacketType? FailedResponse
         {
-            get { return PanelPacketType.FailedToWriteTable; }
+            get { return PanelPacketType.UpdateFlashUserTable_Nack; }
         }
 
         public override ServerPacketType PacketType

@@ -25,7 +25,7 @@ namespace ProtectorNet.CommServer
 
         public override PanelPacketType? SuccessResponse
         {
-            get { return PanelPacketType.UpdateACK; }
+            get { return PanelPacketType.UpdateFirmware_Ack; }
         }
 
         public override PanelPacketType? FailedResponse

@@ -27,12 +27,12 @@ namespace ProtectorNet.CommServer
 
         public override PanelPacketType? SuccessResponse
         {
-            get { return PanelPacketType.OKForIOCfgTableWriteAck; }
+            get { return PanelPacketType.UpdateFlashIOCfgTable_Ack; }
         }
 
         public override PanelPacketType? FailedResponse
         {
-            get { return PanelPacketType.FailedToWriteIOCfgTable; }
+            get { return PanelPacketType.UpdateFlashIOCfgTable_Nack; }
         }
 
         public override ServerPacketType PacketType

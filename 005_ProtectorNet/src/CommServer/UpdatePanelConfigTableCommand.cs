@@ -28,12 +28,12 @@ namespace ProtectorNet.CommServer
 
         public override PanelPacketType? SuccessResponse
         {
-            get { return PanelPacketType.OKForPanelCfgTableWriteAck; }
+            get { return PanelPacketType.UpdateFlashPanelCfgTable_Ack; }
         }
 
         public override PanelPacketType? FailedResponse
         {
-            get { return PanelPacketType.FailedToWritePanelCfgTable; }
+            get { return PanelPacketType.UpdateFlashPanelCfgTable_Nack; }
         }
 
         public override ServerPacketType PacketType

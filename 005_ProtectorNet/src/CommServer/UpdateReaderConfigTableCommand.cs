@@ -28,12 +28,12 @@ namespace ProtectorNet.CommServer
 
         public override PanelPacketType? SuccessResponse
         {
-            get { return PanelPacketType.OKForReaderCfgTableWriteAck; }
+            get { return PanelPacketType.UpdateFlashReaderCfgTable_Ack; }
         }
 
         public override PanelPacketType? FailedResponse
         {
-            get { return PanelPacketType.FailedToWriteReaderCfgTable; }
+            get { return PanelPacketType.UpdateFlashReaderCfgTable_Nack; }
         }
 
         public override ServerPacketType PacketType

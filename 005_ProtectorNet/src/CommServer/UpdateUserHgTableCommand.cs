@@ -28,12 +28,12 @@ namespace ProtectorNet.CommServer
 
         public override PanelPacketType? SuccessResponse
         {
-            get { return PanelPacketType.OKForUserHgTableWriteAck; }
+            get { return PanelPacketType.UpdateFlashUserHgTable_Ack; }
         }
 
         public override PanelPacketType? FailedResponse
         {
-            get { return PanelPacketType.FailedToWriteUserHgTable; }
+            get { return PanelPacketType.UpdateFlashUserHgTable_Nack; }
         }
 
         public override ServerPacketType PacketType

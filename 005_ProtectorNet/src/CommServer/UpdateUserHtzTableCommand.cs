@@ -28,12 +28,12 @@ namespace ProtectorNet.CommServer
 
         public override PanelPacketType? SuccessResponse
         {
-            get { return PanelPacketType.OKForUserHtzTableWriteAck; }
+            get { return PanelPacketType.UpdateFlashUserHtzTable_Ack; }
         }
 
         public override PanelPacketType? FailedResponse
         {
-            get { return PanelPacketType.FailedToWriteUserHtzTable; }
+            get { return PanelPacketType.UpdateFlashUserHtzTable_Nack; }
         }
 
         public override ServerPacketType PacketType

@@ -28,12 +28,12 @@ namespace ProtectorNet.CommServer
 
         public override PanelPacketType? SuccessResponse
         {
-            get { return PanelPacketType.OKForUserTzTableWriteAck; }
+            get { return PanelPacketType.UpdateFlashUserTzTable_Ack; }
         }
 
         public override PanelPacketType? FailedResponse
         {
-            get { return PanelPacketType.FailedToWriteUserTzTable; }
+            get { return PanelPacketType.UpdateFlashUserTzTable_Nack; }
         }
 
         public override ServerPacketType PacketType

@@ -25,7 +25,7 @@ namespace ProtectorNet.CommServer
 
         public override PanelPacketType? SuccessResponse
         {
-            get { return PanelPacketType.DoorSecurityLevels; }
+            get { return PanelPacketType.WhatsYourDoorSecurityLevels_Ack; }
         }
 
         public override PanelPacketType? FailedResponse

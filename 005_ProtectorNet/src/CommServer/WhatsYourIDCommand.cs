@@ -28,7 +28,7 @@ namespace ProtectorNet.CommServer
 
         public override PanelPacketType? SuccessResponse
         {
-            get { return PanelPacketType.CurrentFirmwareId; }
+            get { return PanelPacketType.WhatsYourID_Ack; }
         }
 
         public override PanelPacketType? FailedResponse

@@ -25,7 +25,7 @@ namespace ProtectorNet.CommServer
 
         public override PanelPacketType? SuccessResponse
         {
-            get { return PanelPacketType.CurrentPanelTime; }
+            get { return PanelPacketType.WhatsYourTime_Ack; }
         }
 
         public override PanelPacketType? FailedResponse

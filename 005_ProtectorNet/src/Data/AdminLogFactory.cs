@@ -43,7 +43,7 @@ namespace ProtectorNet.Data
             return logEntry;
         }
 
-        public static AdministrativeLogEntry UserActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, User user, DbEntityEntry<User> changes, Card card = null)
+        public static AdministrativeLogEntry UserActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, User user, DbEntityEntry<User> changes = null, Card card = null)
         {
             var logEntry = CreateNewLogItem(dbContext, admin, user, changes);
 
@@ -67,7 +67,7 @@ namespace ProtectorNet.Data
             return logEntry;
         }
 
-        public static AdministrativeLogEntry HolidayActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, Holiday holiday, DbEntityEntry<Holiday> changes)
+        public static AdministrativeLogEntry HolidayActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, Holiday holiday, DbEntityEntry<Holiday> changes = null)
         {
             var logEntry = CreateNewLogItem(dbContext, admin, holiday, changes);
 
@@ -120,7 +120,7 @@ namespace ProtectorNet.Data
             return logEntry;
         }
 
-        public static AdministrativeLogEntry HolidayUserGroupAssignmentActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, HolidayUserGroup group, Holiday holiday, HolidayUserGroupTimeZone tz)
+        public static AdministrativeLogEntry HolidayUserGroupAssignmentActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, HolidayUserGroup group, Holiday holiday, HolidayUserGroupTimeZone tz = null)
         {
             var logEntry = CreateNewLogItem(dbContext, admin, group);
 
@@ -137,7 +137,7 @@ namespace ProtectorNet.Data
             return logEntry;
         }
 
-        public static AdministrativeLogEntry HolidayFloorGroupAssignmentActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, HolidayFloorGroup group, Holiday holiday, HolidayFloorGroupTimeZone tz)
+        public static AdministrativeLogEntry HolidayFloorGroupAssignmentActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, HolidayFloorGroup group, Holiday holiday, HolidayFloorGroupTimeZone tz = null)
         {
             var logEntry = CreateNewLogItem(dbContext, admin, group);
 
@@ -203,7 +203,7 @@ namespace ProtectorNet.Data
             return logEntry;
         }
 
-        public static AdministrativeLogEntry HolidayDoorGroupAssignmentActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, HolidayDoorGroup group, Holiday holiday, HolidayDoorGroupTimeZone tz)
+        public static AdministrativeLogEntry HolidayDoorGroupAssignmentActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, HolidayDoorGroup group, Holiday holiday, HolidayDoorGroupTimeZone tz = null)
         {
             var logEntry = CreateNewLogItem(dbContext, admin, group);
 
@@ -258,7 +258,7 @@ namespace ProtectorNet.Data
             return logEntry;
         }
 
-        public static AdministrativeLogEntry AdministratorActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession session, Administrator administrator, DbEntityEntry<Administrator> changes)
+        public static AdministrativeLogEntry AdministratorActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession session, Administrator administrator, DbEntityEntry<Administrator> changes = null)
         {
             var logEntry = CreateNewLogItem(dbContext, session.CustomerId, session.AdministratorId, administrator, changes);
 
@@ -353,7 +353,7 @@ namespace ProtectorNet.Data
         /// DisconnectAll and UpdateAll still need a panel for the source, even though the message
         /// does not name it.
         /// </summary>
-        public static AdministrativeLogEntry PanelActivity<T>(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, T panel, DbEntityEntry<T> changes) where T : HardwarePanel
+        public static AdministrativeLogEntry PanelActivity<T>(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, T panel, DbEntityEntry<T> changes = null) where T : HardwarePanel
         {
             var logEntry = CreateNewLogItem(dbContext, admin, panel, changes);
             
@@ -372,7 +372,7 @@ namespace ProtectorNet.Data
             return logEntry;
         }
 
-        public static AdministrativeLogEntry FloorActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, Floor floor, DbEntityEntry<Floor> changes)
+        public static AdministrativeLogEntry FloorActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, Floor floor, DbEntityEntry<Floor> changes = null)
         {
             var logEntry = CreateNewLogItem(dbContext, admin, floor, changes);
 
@@ -387,7 +387,7 @@ namespace ProtectorNet.Data
             return logEntry;
         }
 
-        public static AdministrativeLogEntry ElevatorActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, Elevator elevator, DbEntityEntry<Elevator> changes)
+        public static AdministrativeLogEntry ElevatorActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, Elevator elevator, DbEntityEntry<Elevator> changes = null)
         {
             var logEntry = CreateNewLogItem(dbContext, admin, elevator, changes);
 
@@ -406,7 +406,7 @@ namespace ProtectorNet.Data
         /// Generic over the door subtype so that the change tracker entry type matches the entity
         /// passed in.
         /// </summary>
-        public static AdministrativeLogEntry DoorActivity<DT>(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, DT door, DbEntityEntry<DT> changes) where DT : DoorBase
+        public static AdministrativeLogEntry DoorActivity<DT>(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, DT door, DbEntityEntry<DT> changes = null) where DT : DoorBase
         {
             var logEntry = CreateNewLogItem(dbContext, admin, door, changes);
 
@@ -421,7 +421,7 @@ namespace ProtectorNet.Data
             return logEntry;
         }
 
-        public static AdministrativeLogEntry HolidayUserGroupActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, HolidayUserGroup holidayUserGroup, DbEntityEntry<HolidayUserGroup> changes)
+        public static AdministrativeLogEntry HolidayUserGroupActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, HolidayUserGroup holidayUserGroup, DbEntityEntry<HolidayUserGroup> changes = null)
         {
             var logEntry = CreateNewLogItem(dbContext, admin, holidayUserGroup, changes);
 
@@ -436,7 +436,7 @@ namespace ProtectorNet.Data
             return logEntry;
         }
 
-        public static AdministrativeLogEntry HolidayDeviceGroupActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, HolidayIOGroup holidayDeviceGroup, DbEntityEntry<HolidayIOGroup> changes)
+        public static AdministrativeLogEntry HolidayDeviceGroupActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, HolidayIOGroup holidayDeviceGroup, DbEntityEntry<HolidayIOGroup> changes = null)
         {
             var logEntry = CreateNewLogItem(dbContext, admin, holidayDeviceGroup, changes);
 
@@ -451,7 +451,7 @@ namespace ProtectorNet.Data
             return logEntry;
         }
 
-        public static AdministrativeLogEntry HolidayOutputGroupActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, HolidayIOGroup holidayOutputGroup, DbEntityEntry<HolidayIOGroup> changes)
+        public static AdministrativeLogEntry HolidayOutputGroupActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, HolidayIOGroup holidayOutputGroup, DbEntityEntry<HolidayIOGroup> changes = null)
         {
             var logEntry = CreateNewLogItem(dbContext, admin, holidayOutputGroup, changes);
 
@@ -466,7 +466,7 @@ namespace ProtectorNet.Data
             return logEntry;
         }
 
-        public static AdministrativeLogEntry HolidayFloorGroupActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, HolidayFloorGroup holidayFloorGroup, DbEntityEntry<HolidayFloorGroup> changes)
+        public static AdministrativeLogEntry HolidayFloorGroupActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, HolidayFloorGroup holidayFloorGroup, DbEntityEntry<HolidayFloorGroup> changes = null)
         {
             var logEntry = CreateNewLogItem(dbContext, admin, holidayFloorGroup, changes);
 
@@ -481,7 +481,7 @@ namespace ProtectorNet.Data
             return logEntry;
         }
 
-        public static AdministrativeLogEntry HolidayDoorGroupActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, HolidayDoorGroup holidayDoorGroup, DbEntityEntry<HolidayDoorGroup> changes)
+        public static AdministrativeLogEntry HolidayDoorGroupActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, HolidayDoorGroup holidayDoorGroup, DbEntityEntry<HolidayDoorGroup> changes = null)
         {
             var logEntry = CreateNewLogItem(dbContext, admin, holidayDoorGroup, changes);
 
@@ -496,7 +496,7 @@ namespace ProtectorNet.Data
             return logEntry;
         }
 
-        public static AdministrativeLogEntry CameraIntegratorActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, CameraIntegrator integrator, DbEntityEntry<CameraIntegrator> changes)
+        public static AdministrativeLogEntry CameraIntegratorActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, CameraIntegrator integrator, DbEntityEntry<CameraIntegrator> changes = null)
         {
             var logEntry = CreateNewLogItem(dbContext, admin, integrator, changes);
 
@@ -511,7 +511,7 @@ namespace ProtectorNet.Data
             return logEntry;
         }
 
-        public static AdministrativeLogEntry HolidayUserTimeZoneActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, HolidayUserGroupTimeZone holidayUserTimeZone, DbEntityEntry<HolidayUserGroupTimeZone> changes)
+        public static AdministrativeLogEntry HolidayUserTimeZoneActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, HolidayUserGroupTimeZone holidayUserTimeZone, DbEntityEntry<HolidayUserGroupTimeZone> changes = null)
         {
             var logEntry = CreateNewLogItem(dbContext, admin, holidayUserTimeZone, changes);
 
@@ -526,7 +526,7 @@ namespace ProtectorNet.Data
             return logEntry;
         }
 
-        public static AdministrativeLogEntry HolidayOutputTimeZoneActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, HolidayOutputGroupTimeZone holidayOutputTimeZone, DbEntityEntry<HolidayOutputGroupTimeZone> changes)
+        public static AdministrativeLogEntry HolidayOutputTimeZoneActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, HolidayOutputGroupTimeZone holidayOutputTimeZone, DbEntityEntry<HolidayOutputGroupTimeZone> changes = null)
         {
             var logEntry = CreateNewLogItem(dbContext, admin, holidayOutputTimeZone, changes);
 
@@ -541,7 +541,7 @@ namespace ProtectorNet.Data
             return logEntry;
         }
 
-        public static AdministrativeLogEntry HolidayInputTimeZoneActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, HolidayInputGroupTimeZone holidayInputTimeZone, DbEntityEntry<HolidayInputGroupTimeZone> changes)
+        public static AdministrativeLogEntry HolidayInputTimeZoneActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, HolidayInputGroupTimeZone holidayInputTimeZone, DbEntityEntry<HolidayInputGroupTimeZone> changes = null)
         {
             var logEntry = CreateNewLogItem(dbContext, admin, holidayInputTimeZone, changes);
 
@@ -556,7 +556,7 @@ namespace ProtectorNet.Data
             return logEntry;
         }
 
-        public static AdministrativeLogEntry HolidayFloorTimeZoneActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, HolidayFloorGroupTimeZone holidayFloorTimeZone, DbEntityEntry<HolidayFloorGroupTimeZone> changes)
+        public static AdministrativeLogEntry HolidayFloorTimeZoneActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, HolidayFloorGroupTimeZone holidayFloorTimeZone, DbEntityEntry<HolidayFloorGroupTimeZone> changes = null)
         {
             var logEntry = CreateNewLogItem(dbContext, admin, holidayFloorTimeZone, changes);
 
@@ -571,7 +571,7 @@ namespace ProtectorNet.Data
             return logEntry;
         }
 
-        public static AdministrativeLogEntry HolidayDoorTimeZoneActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, HolidayDoorGroupTimeZone holidayDoorTimeZone, DbEntityEntry<HolidayDoorGroupTimeZone> changes)
+        public static AdministrativeLogEntry HolidayDoorTimeZoneActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, HolidayDoorGroupTimeZone holidayDoorTimeZone, DbEntityEntry<HolidayDoorGroupTimeZone> changes = null)
         {
             var logEntry = CreateNewLogItem(dbContext, admin, holidayDoorTimeZone, changes);
 
@@ -586,7 +586,7 @@ namespace ProtectorNet.Data
             return logEntry;
         }
 
-        public static AdministrativeLogEntry UserTimeZoneActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, UserTimeZone userTimeZone, DbEntityEntry<UserTimeZone> changes)
+        public static AdministrativeLogEntry UserTimeZoneActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, UserTimeZone userTimeZone, DbEntityEntry<UserTimeZone> changes = null)
         {
             var logEntry = CreateNewLogItem(dbContext, admin, userTimeZone, changes);
 
@@ -601,7 +601,7 @@ namespace ProtectorNet.Data
             return logEntry;
         }
 
-        public static AdministrativeLogEntry OutputTimeZoneActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, OutputTimeZone outputTimeZone, DbEntityEntry<OutputTimeZone> changes)
+        public static AdministrativeLogEntry OutputTimeZoneActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, OutputTimeZone outputTimeZone, DbEntityEntry<OutputTimeZone> changes = null)
         {
             var logEntry = CreateNewLogItem(dbContext, admin, outputTimeZone, changes);
 
@@ -616,7 +616,7 @@ namespace ProtectorNet.Data
             return logEntry;
         }
 
-        public static AdministrativeLogEntry InputTimeZoneActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, InputTimeZone inputTimeZone, DbEntityEntry<InputTimeZone> changes)
+        public static AdministrativeLogEntry InputTimeZoneActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, InputTimeZone inputTimeZone, DbEntityEntry<InputTimeZone> changes = null)
         {
             var logEntry = CreateNewLogItem(dbContext, admin, inputTimeZone, changes);
 
@@ -631,7 +631,7 @@ namespace ProtectorNet.Data
             return logEntry;
         }
 
-        public static AdministrativeLogEntry FloorTimeZoneActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, FloorTimeZone floorTimeZone, DbEntityEntry<FloorTimeZone> changes)
+        public static AdministrativeLogEntry FloorTimeZoneActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, FloorTimeZone floorTimeZone, DbEntityEntry<FloorTimeZone> changes = null)
         {
             var logEntry = CreateNewLogItem(dbContext, admin, floorTimeZone, changes);
 
@@ -646,7 +646,7 @@ namespace ProtectorNet.Data
             return logEntry;
         }
 
-        public static AdministrativeLogEntry DoorTimeZoneActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, DoorTimeZone doorTimeZone, DbEntityEntry<DoorTimeZone> changes)
+        public static AdministrativeLogEntry DoorTimeZoneActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, DoorTimeZone doorTimeZone, DbEntityEntry<DoorTimeZone> changes = null)
         {
             var logEntry = CreateNewLogItem(dbContext, admin, doorTimeZone, changes);
 
@@ -661,7 +661,7 @@ namespace ProtectorNet.Data
             return logEntry;
         }
 
-        public static AdministrativeLogEntry PartitionActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, Partition record, DbEntityEntry<Partition> changes)
+        public static AdministrativeLogEntry PartitionActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, Partition record, DbEntityEntry<Partition> changes = null)
         {
             var logEntry = CreateNewLogItem(dbContext, admin, record, changes);
 
@@ -718,7 +718,7 @@ namespace ProtectorNet.Data
         /// Only Add and Delete produce a specific message. The deviceName and time zone parameters
         /// are not used by any case.
         /// </summary>
-        public static AdministrativeLogEntry AccessPrivilegeGroupActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, AccessPrivilegeGroup accessPrivilegeGroup, DbEntityEntry<AccessPrivilegeGroup> changes, string deviceName = null, string oldTimeZoneName = null, string newTimeZoneName = null)
+        public static AdministrativeLogEntry AccessPrivilegeGroupActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, AccessPrivilegeGroup accessPrivilegeGroup, DbEntityEntry<AccessPrivilegeGroup> changes = null, string deviceName = null, string oldTimeZoneName = null, string newTimeZoneName = null)
         {
             var logEntry = CreateNewLogItem(dbContext, admin, accessPrivilegeGroup, changes);
 
@@ -732,7 +732,7 @@ namespace ProtectorNet.Data
             return logEntry;
         }
 
-        public static AdministrativeLogEntry UserDescriptionFieldActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, UserDescriptionField userDescriptionField, DbEntityEntry<UserDescriptionField> changes)
+        public static AdministrativeLogEntry UserDescriptionFieldActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, UserDescriptionField userDescriptionField, DbEntityEntry<UserDescriptionField> changes = null)
         {
             var logEntry = CreateNewLogItem(dbContext, admin, userDescriptionField, changes);
 
@@ -751,7 +751,7 @@ namespace ProtectorNet.Data
         /// Only Add and Delete are handled. A Modify gets the unknown-operation message, even
         /// though the value columns are filled in.
         /// </summary>
-        public static AdministrativeLogEntry UserDescriptionOptionActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, UserDescriptionFieldOption userDescriptionFieldOption, DbEntityEntry<UserDescriptionFieldOption> changes)
+        public static AdministrativeLogEntry UserDescriptionOptionActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, UserDescriptionFieldOption userDescriptionFieldOption, DbEntityEntry<UserDescriptionFieldOption> changes = null)
         {
             var logEntry = CreateNewLogItem(dbContext, admin, userDescriptionFieldOption, changes);
 
@@ -765,7 +765,7 @@ namespace ProtectorNet.Data
             return logEntry;
         }
 
-        public static AdministrativeLogEntry AreaActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, Area area, DbEntityEntry<Area> changes)
+        public static AdministrativeLogEntry AreaActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, Area area, DbEntityEntry<Area> changes = null)
         {
             var logEntry = CreateNewLogItem(dbContext, admin, area, changes);
 
@@ -780,7 +780,7 @@ namespace ProtectorNet.Data
             return logEntry;
         }
 
-        public static AdministrativeLogEntry SiteActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, Site site, DbEntityEntry<Site> changes)
+        public static AdministrativeLogEntry SiteActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, Site site, DbEntityEntry<Site> changes = null)
         {
             var logEntry = CreateNewLogItem(dbContext, admin, site, changes);
 
@@ -795,7 +795,7 @@ namespace ProtectorNet.Data
             return logEntry;
         }
 
-        public static AdministrativeLogEntry ReaderActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, Reader reader, DbEntityEntry<Reader> changes)
+        public static AdministrativeLogEntry ReaderActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, Reader reader, DbEntityEntry<Reader> changes = null)
         {
             var logEntry = CreateNewLogItem(dbContext, admin, reader, changes);
 
@@ -810,7 +810,7 @@ namespace ProtectorNet.Data
             return logEntry;
         }
 
-        public static AdministrativeLogEntry OneTimeRunTimeZoneActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, FloorOneTimeRunTimeZone otr, DbEntityEntry<FloorOneTimeRunTimeZone> changes)
+        public static AdministrativeLogEntry OneTimeRunTimeZoneActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, FloorOneTimeRunTimeZone otr, DbEntityEntry<FloorOneTimeRunTimeZone> changes = null)
         {
             var logEntry = CreateNewLogItem(dbContext, admin, otr, changes);
 
@@ -829,7 +829,7 @@ namespace ProtectorNet.Data
             return logEntry;
         }
 
-        public static AdministrativeLogEntry OneTimeRunTimeZoneActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, DoorOneTimeRunTimeZone otr, DbEntityEntry<DoorOneTimeRunTimeZone> changes)
+        public static AdministrativeLogEntry OneTimeRunTimeZoneActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, DoorOneTimeRunTimeZone otr, DbEntityEntry<DoorOneTimeRunTimeZone> changes = null)
         {
             var logEntry = CreateNewLogItem(dbContext, admin, otr, changes);
 
@@ -848,7 +848,7 @@ namespace ProtectorNet.Data
             return logEntry;
         }
 
-        public static AdministrativeLogEntry CustomerActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, Customer Customer, DbEntityEntry<Customer> changes)
+        public static AdministrativeLogEntry CustomerActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, Customer Customer, DbEntityEntry<Customer> changes = null)
         {
             var logEntry = CreateNewLogItem(dbContext, admin, Customer, changes);
 
@@ -863,7 +863,7 @@ namespace ProtectorNet.Data
             return logEntry;
         }
 
-        public static AdministrativeLogEntry ActionPlanActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, ActionPlan actionPlan, DbEntityEntry<ActionPlan> changes)
+        public static AdministrativeLogEntry ActionPlanActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, ActionPlan actionPlan, DbEntityEntry<ActionPlan> changes = null)
         {
             // The action plan's Contents field is masked in both the before and after values, so
             // its body is never copied into the log. Any other field that changed is logged as it
@@ -882,7 +882,7 @@ namespace ProtectorNet.Data
             return logEntry;
         }
 
-        public static AdministrativeLogEntry ActionPlanTriggerActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, ActionPlanTrigger actionPlanTrigger, DbEntityEntry<ActionPlanTrigger> changes)
+        public static AdministrativeLogEntry ActionPlanTriggerActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, ActionPlanTrigger actionPlanTrigger, DbEntityEntry<ActionPlanTrigger> changes = null)
         {
             var logEntry = CreateNewLogItem(dbContext, admin, actionPlanTrigger, changes);
 
@@ -897,7 +897,7 @@ namespace ProtectorNet.Data
             return logEntry;
         }
 
-        public static AdministrativeLogEntry SecurityLevelActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, SecurityLevel securityLevel, DbEntityEntry<SecurityLevel> changes)
+        public static AdministrativeLogEntry SecurityLevelActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, SecurityLevel securityLevel, DbEntityEntry<SecurityLevel> changes = null)
         {
             var logEntry = CreateNewLogItem(dbContext, admin, securityLevel, changes);
 
@@ -911,7 +911,7 @@ namespace ProtectorNet.Data
             return logEntry;
         }
 
-        public static AdministrativeLogEntry PanelInputConfigurationActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, PanelInputConfiguration panelInputConfiguration, DbEntityEntry<PanelInputConfiguration> changes)
+        public static AdministrativeLogEntry PanelInputConfigurationActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, PanelInputConfiguration panelInputConfiguration, DbEntityEntry<PanelInputConfiguration> changes = null)
         {
             var logEntry = CreateNewLogItem(dbContext, admin, panelInputConfiguration, changes);
 
@@ -942,7 +942,7 @@ namespace ProtectorNet.Data
             return logEntry;
         }
 
-        public static AdministrativeLogEntry PanelRelayConfigurationActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, PanelRelayConfiguration panelRelayConfiguration, DbEntityEntry<PanelRelayConfiguration> changes)
+        public static AdministrativeLogEntry PanelRelayConfigurationActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, PanelRelayConfiguration panelRelayConfiguration, DbEntityEntry<PanelRelayConfiguration> changes = null)
         {
             var logEntry = CreateNewLogItem(dbContext, admin, panelRelayConfiguration, changes);
 
@@ -976,7 +976,7 @@ namespace ProtectorNet.Data
         /// <summary>
         /// Covers Add, Modify and Delete only. The mapObject parameter is not read here.
         /// </summary>
-        public static AdministrativeLogEntry MapActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, Map map, DbEntityEntry<Map> changes, MapObject mapObject = null)
+        public static AdministrativeLogEntry MapActivity(this MainDatabaseContext dbContext, ActivityType type, IAdminSession admin, Map map, DbEntityEntry<Map> changes = null, MapObject mapObject = null)
         {
             var logEntry = CreateNewLogItem(dbContext, admin, map, changes);
 

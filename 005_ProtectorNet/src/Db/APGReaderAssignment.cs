@@ -14,6 +14,9 @@ namespace ProtectorNet.Db
 		[DataMember]
 		public int Id { get; set; }
 
+		[IgnoreDataMember]
+		public virtual AccessPrivilegeGroup AccessPrivilegeGroup { get; set; }
+
 		[DataMember]
 		[ForeignKey("Reader")]
 		public int ReaderId { get; set; }

@@ -126,6 +126,15 @@ namespace ProtectorNet.Db
             Credentials = new Credential { Username = username };
             SystemAdmin = systemAdmin;
         }
+
+        /// <summary>
+        /// Sets the local password hash and the salt it was made with.
+        /// </summary>
+        public void SetCredentialInfo(string password, int salt)
+        {
+            Credentials.SetPassword(password);
+            Credentials.Salt = salt;
+        }
     }
 
     /// <summary>

@@ -32,7 +32,7 @@ namespace ProtectorNet.Db
         public int CardNumber { get; set; }
 
         [DataMember]
-        public string PinNumber { get; set; }
+        public int PinNumber { get; set; }
 
         [DataMember]
         public bool PinOnly { get; set; }
@@ -56,7 +56,7 @@ namespace ProtectorNet.Db
         [DataMember]
         public string FullDisplay
         {
-            get { return PinOnly ? PinNumber : string.Format("{0}-{1}", SiteCode, CardNumber); }
+            get { return PinOnly ? PinNumber.ToString() : string.Format("{0}-{1}", SiteCode, CardNumber); }
         }
 
         [IgnoreDataMember]
@@ -85,14 +85,14 @@ namespace ProtectorNet.Db
         /// <summary>
         /// A PIN-only credential.
         /// </summary>
-        public Card(int customerId, string pin)
+        public Card(int customerId, int pin)
         {
             CustomerId = customerId;
             PinNumber = pin;
             PinOnly = true;
         }
 
-        public Card(int customerId, int siteCode, int cardNumber, string pin)
+        public Card(int customerId, int siteCode, int cardNumber, int pin)
         {
             CustomerId = customerId;
             SiteCode = siteCode;

@@ -17,6 +17,7 @@ namespace ProtectorNet.Db
     /// </summary>
     public enum TriggerType
     {
+        NotSet = 0,
         Timer = 1,
         Door = 2,
         Reader = 3,

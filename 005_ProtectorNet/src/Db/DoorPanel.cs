@@ -298,14 +298,14 @@ namespace ProtectorNet.Db
                     // Action codes that must drive an Aux output. They apply only when an Aux_In
                     // input has a non-null target.
                     var nonDoorErrorNeeded = new[] {
-                        InputActionCodeOld.FaultShow,
-                        InputActionCodeOld.MonitorShow,
-                        InputActionCodeOld.TamperShow,
-                        InputActionCodeOld.SupervisoryShow,
-                        InputActionCodeOld.FaultNoShow,
-                        InputActionCodeOld.MonitorNoShow,
-                        InputActionCodeOld.TamperNoShow,
-                        InputActionCodeOld.SupervisoryNoShow
+                        InputActionCodeOld.Relay_on_Aux_Out,
+                        InputActionCodeOld.Relay_off_Aux_Out,
+                        InputActionCodeOld.Relay_toggle_Aux_Out,
+                        InputActionCodeOld.Relay_pulse_Aux_Out,
+                        InputActionCodeOld.Relay_on_Aux_Out_with_Sound,
+                        InputActionCodeOld.Relay_off_Aux_Out_with_Sound,
+                        InputActionCodeOld.Relay_toggle_Aux_Out_with_Sound,
+                        InputActionCodeOld.Relay_pulse_Aux_Out_with_Sound
                     };
 
                     // The target is matched against IndexOnPanel across all outputs. If no output

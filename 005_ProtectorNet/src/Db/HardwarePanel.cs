@@ -686,9 +686,9 @@ namespace ProtectorNet.Db
 					ret.Add(new ValidationResult("Wifi SSID Is Required", new [] { "WifiSSID" }));	
 				}
 				
-				// Every security type other than Open requires a passphrase. An SSID is required
+				// Every security type other than None (open) requires a passphrase. An SSID is required
 				// whatever the security type.
-				if (WifiSecurityType != WifiSecurityType.Open) {
+				if (WifiSecurityType != WifiSecurityType.None) {
 					//For all secured types we need to require key
 					if(string.IsNullOrEmpty(WifiPassphrase)) {
 						ret.Add(new ValidationResult("Wifi Passphrase Is Required", new [] { "WifiPassphrase" }));	

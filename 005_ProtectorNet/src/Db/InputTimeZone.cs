@@ -28,7 +28,7 @@ namespace ProtectorNet.Db {
 		[IgnoreDataMember]
 		[NotMapped]
 		public PanelChangeAffectsMethod AffectsChanges {
-			get { return PanelChangeAffectsMethod.OnlyInputTimeZones; }
+			get { return PanelChangeAffectsMethod.AllSettings; }
 		}
 
 		[Key]

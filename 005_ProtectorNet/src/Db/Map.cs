@@ -70,11 +70,14 @@ namespace ProtectorNet.Db
 	/// is set.
 	/// </summary>
 	[DataContract]
-	public class MapObject
+	public class MapObject : IActor
 	{
 		[Key]
 		[DataMember]
 		public int Id { get; set; }
+
+		[DataMember]
+		public string Name { get; set; }
 
 		[DataMember]
 		public MapObjectType Type { get; set; }

@@ -28,4 +28,15 @@ namespace ProtectorNet.Db
 			Input = input;
 		}
 	}
+	/// <summary>
+	/// An unmanaged door read with its contact input's index on the panel (PanelIndex); a query
+	/// result, not a table.
+	/// </summary>
+	[NotMapped]
+	public class UnmanagedDoorWithPanelConfig : UnmanagedDoor
+	{
+		public int PanelIndex { get; set; }
+
+		public int AssociatedInputId { get; set; }
+	}
 }

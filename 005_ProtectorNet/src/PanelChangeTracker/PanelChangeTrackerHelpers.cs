@@ -22,7 +22,7 @@ namespace ProtectorNet.PanelChangeTracker
         public static async Task<bool> TrackChangesInContextAsync(this MainDatabaseContext context)
         {
             log.Info("Attempting to track changes in database context. Async Mode");
-            var changeTracker = IOC.R<IPanelChangeTracker>(throwErrorIfMissing: false);
+            var changeTracker = IOC.R<IPanelChangeTracker>(throwExceptionOnNotFound: false);
             if (changeTracker == null)
             {
                 log.WarnFormat("Change Tracker not loaded, changes will not be processed");
@@ -73,7 +73,7 @@ namespace ProtectorNet.PanelChangeTracker
         {
             log.Info("Attempting to track changes in database context. Sync Mode");
 
-            var changeTracker = IOC.R<IPanelChangeTracker>(throwErrorIfMissing: false);
+            var changeTracker = IOC.R<IPanelChangeTracker>(throwExceptionOnNotFound: false);
             if (changeTracker == null)
             {
                 log.WarnFormat("Change Tracker not loaded, changes will not be processed");
@@ -116,7 +116,7 @@ namespace ProtectorNet.PanelChangeTracker
 
         public static void TriggerChangeTracker(this MainDatabaseContext context, Partition partition)
         {
-            var changeTracker = IOC.R<IPanelChangeTracker>(throwErrorIfMissing: false);
+            var changeTracker = IOC.R<IPanelChangeTracker>(throwExceptionOnNotFound: false);
             if (changeTracker == null)
             {
                 return;
@@ -132,7 +132,7 @@ namespace ProtectorNet.PanelChangeTracker
         /// </summary>
         public static void TriggerChangeTracker(this MainDatabaseContext context, int partitionId)
         {
-            var changeTracker = IOC.R<IPanelChangeTracker>(throwErrorIfMissing: true);
+            var changeTracker = IOC.R<IPanelChangeTracker>(throwExceptionOnNotFound: true);
 
             if (changeTracker == null)
             {

@@ -165,6 +165,7 @@ namespace ProtectorNet.Resources
         public static string Customer_LDAPAddress_Description { get { return GetString(); } }
         public static string Customer_LDAPAddress_Label { get { return GetString(); } }
         public static string Customer_LDAPAddress_PlaceHolder { get { return GetString(); } }
+        public static string DeviceHolidayGroup_Description_Label { get { return GetString(); } }
         public static string DeviceHolidayGroup_Name_Label { get { return GetString(); } }
         public static string DeviceHolidayGroup_Name_PlaceHolder { get { return GetString(); } }
         public static string Door_AllowedHeldOpenTime_Description { get { return GetString(); } }
@@ -389,6 +390,7 @@ namespace ProtectorNet.Resources
         public static string DoorPanel_ResetAPBAtMidnight_Description { get { return GetString(); } }
         public static string DoorPanel_ResetAPBAtMidnight_Label { get { return GetString(); } }
         public static string DoorPanel_ResetAPBAtMidnight_PlaceHolder { get { return GetString(); } }
+        public static string DoorPanel_ResetAPBDaily_Label { get { return GetString(); } }
         public static string DoorPanel_RunningMode_Description { get { return GetString(); } }
         public static string DoorPanel_RunningMode_Label { get { return GetString(); } }
         public static string DoorPanel_RunningMode_PlaceHolder { get { return GetString(); } }
@@ -559,6 +561,7 @@ namespace ProtectorNet.Resources
         public static string HolidayFloorGroupTimeZone_Name_Description { get { return GetString(); } }
         public static string HolidayFloorGroupTimeZone_Name_Label { get { return GetString(); } }
         public static string HolidayFloorGroupTimeZone_Name_PlaceHolder { get { return GetString(); } }
+        public static string HolidayInputGroupTimeZone_Description_Label { get { return GetString(); } }
         public static string HolidayInputGroup_Description_Description { get { return GetString(); } }
         public static string HolidayInputGroup_Description_Label { get { return GetString(); } }
         public static string HolidayInputGroup_Description_PlaceHolder { get { return GetString(); } }
@@ -617,6 +620,7 @@ namespace ProtectorNet.Resources
         public static string InitialConfiguration_Username_Description { get { return GetString(); } }
         public static string InitialConfiguration_Username_Label { get { return GetString(); } }
         public static string InitialConfiguration_Username_PlaceHolder { get { return GetString(); } }
+        public static string InputTimeZone_Description_Label { get { return GetString(); } }
         public static string InputTimeZone_Name_Label { get { return GetString(); } }
         public static string InputTimeZone_Name_PlaceHolder { get { return GetString(); } }
         public static string Map_Description_Description { get { return GetString(); } }
@@ -664,6 +668,7 @@ namespace ProtectorNet.Resources
         public static string OneTimeRunTimeZone_TimeSpanState_Description { get { return GetString(); } }
         public static string OneTimeRunTimeZone_TimeSpanState_Label { get { return GetString(); } }
         public static string OneTimeRunTimeZone_TimeSpanState_PlaceHolder { get { return GetString(); } }
+        public static string OutputTimeZone_Description_Label { get { return GetString(); } }
         public static string OutputTimeZone_Name_Label { get { return GetString(); } }
         public static string OutputTimeZone_Name_PlaceHolder { get { return GetString(); } }
         public static string Panel_EnableTamperSensor_Description { get { return GetString(); } }
@@ -853,6 +858,7 @@ namespace ProtectorNet.Resources
         public static string Trigger_StartTime_Description { get { return GetString(); } }
         public static string Trigger_StartTime_Label { get { return GetString(); } }
         public static string Trigger_StartTime_PlaceHolder { get { return GetString(); } }
+        public static string Trigger_TimeZone_Label { get { return GetString(); } }
         public static string Trigger_TriggerType_Description { get { return GetString(); } }
         public static string Trigger_TriggerType_Label { get { return GetString(); } }
         public static string User_CanDisengageEmergencyAlarm_Description { get { return GetString(); } }

@@ -367,22 +367,22 @@ namespace ProtectorNet.StatusManager
 				// asked for. Unknown types send None.
 				SendMeAllChangesCommand.RealtimeChangeModes modesToSend = SendMeAllChangesCommand.RealtimeChangeModes.None;
 
-				if (panel.PanelModel.FirmwareDeviceType == EF.Entities.PanelEntites.FirmwareVersion.FirmwareDeviceType.APERIO2 || 
-					panel.PanelModel.FirmwareDeviceType == EF.Entities.PanelEntites.FirmwareVersion.FirmwareDeviceType.APERIO4 ||
-					panel.PanelModel.FirmwareDeviceType == EF.Entities.PanelEntites.FirmwareVersion.FirmwareDeviceType.APERIO8)
+				if (panel.PanelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.APERIO2 || 
+					panel.PanelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.APERIO4 ||
+					panel.PanelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.APERIO8)
 				{
 					modesToSend = SendMeAllChangesCommand.RealtimeChangeModes.Door_Mode | SendMeAllChangesCommand.RealtimeChangeModes.Input_Door | SendMeAllChangesCommand.RealtimeChangeModes.Relay_Door;
 				}
-				else if (panel.PanelModel.FirmwareDeviceType == EF.Entities.PanelEntites.FirmwareVersion.FirmwareDeviceType.H50 || 
-					panel.PanelModel.FirmwareDeviceType == EF.Entities.PanelEntites.FirmwareVersion.FirmwareDeviceType.TDM)
+				else if (panel.PanelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.ODM || 
+					panel.PanelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.TDM)
 				{
 					modesToSend = SendMeAllChangesCommand.RealtimeChangeModes.Door_Mode | SendMeAllChangesCommand.RealtimeChangeModes.Input_Door | SendMeAllChangesCommand.RealtimeChangeModes.Relay_Door;
 				}
-				else if (panel.PanelModel.FirmwareDeviceType == EF.Entities.PanelEntites.FirmwareVersion.FirmwareDeviceType.ELEVATOR64)
+				else if (panel.PanelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.ELEVATOR64)
 				{
 					modesToSend = SendMeAllChangesCommand.RealtimeChangeModes.Floor_Mode;
 				}
-				else if (panel.PanelModel.FirmwareDeviceType == EF.Entities.PanelEntites.FirmwareVersion.FirmwareDeviceType.IO64)
+				else if (panel.PanelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.IO64)
 				{
 					modesToSend = SendMeAllChangesCommand.RealtimeChangeModes.Input_Mode | SendMeAllChangesCommand.RealtimeChangeModes.Input_All | SendMeAllChangesCommand.RealtimeChangeModes.Relay_All;
 				}

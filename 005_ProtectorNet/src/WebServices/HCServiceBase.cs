@@ -128,7 +128,7 @@ namespace ProtectorNet.WebServices
         /// Like the one above, but the request's type argument may differ from the row type, so an
         /// ordering can be applied to a projected query.
         /// </summary>
-        public object DefaultPagedResponse<T,RT>(IQueryable<T> query, IPagedRequest<RT> request, params OrderByDefinition[] defaultOrderBy)
+        public object DefaultProjectedPagedResponse<T,RT>(IQueryable<T> query, IPagedRequest<RT> request, params OrderByDefinition[] defaultOrderBy)
         {
             return new GenericPagedResponse<T>(new PagedResultSet<T>(query.Count(), query,
                 (request.PageNumber <= 0) ? 1 : request.PageNumber,

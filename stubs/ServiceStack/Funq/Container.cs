@@ -11,6 +11,7 @@ namespace Funq
 	{
 		private readonly Dictionary<Type, Func<Container, object>> factories = new Dictionary<Type, Func<Container, object>>();
 		private readonly Dictionary<Type, object> singletons = new Dictionary<Type, object>();
+		private readonly List<object> created = new List<object>();
 		private readonly object sync = new object();
 
 		public void Register<TService>(TService instance)
@@ -98,9 +99,14 @@ namespace Funq
 			{
 				object existing;
 				if (this.singletons.TryGetValue(type, out existing))
+				{
 					instance = existing;
+				}
 				else
+				{
 					this.singletons[type] = instance;
+					this.created.Add(instance);
+				}
 			}
 			return true;
 		}
@@ -137,19 +143,18 @@ namespace Funq
 			}
 		}
 
+		/// <summary>Disposes what the container's factories made; instances registered as given stay with their owner.</summary>
 		public void Dispose()
 		{
 			List<object> instances;
 			lock (this.sync)
 			{
-				instances = this.singletons.Values.ToList();
+				instances = this.created.ToList();
+				this.created.Clear();
 				this.singletons.Clear();
 			}
 			foreach (var disposable in instances.OfType<IDisposable>())
-			{
-				if (!ReferenceEquals(disposable, this))
-					disposable.Dispose();
-			}
+				disposable.Dispose();
 		}
 	}
 

@@ -60,10 +60,13 @@ namespace Valnebex.Web.Silverlight.Core.Utilities.HTTP
             else {
                 request.Method = method;
             }
+            // No body: a POST says so, or the server refuses it (411).
+            if(request.Method == POST)
+                request.ContentLength = 0;
 
             // Setting WebApiVersion to null or empty drops the versioned Accept header entirely.
             if(!string.IsNullOrEmpty(WebApiVersion))
-                request.Headers[HttpRequestHeader.Accept] = "application/vnd.valnebex.viconmobile-v" + WebApiVersion;
+                request.Accept = "application/vnd.valnebex.viconmobile-v" + WebApiVersion;
 
             if (headers != null)
             {
@@ -134,7 +137,7 @@ namespace Valnebex.Web.Silverlight.Core.Utilities.HTTP
             }
 
             if(!string.IsNullOrEmpty(WebApiVersion))
-                request.Headers[HttpRequestHeader.Accept] = "application/vnd.valnebex.viconmobile-v" + WebApiVersion;
+                request.Accept = "application/vnd.valnebex.viconmobile-v" + WebApiVersion;
 
             // Only a null body sets a zero length; an empty string body leaves the length unset.
             if(body == null) {

@@ -381,7 +381,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                 dc.AccessPrivilegeGroups.Add(grp);
                 // The activity is logged before SaveChanges, so the log entry and the new group
                 // are committed together.
-                AdminLogFactory.AccessPrivilegeGroupActivity(dc, ActivityType.Add, session, grp);
+                AdminLogFactory.AccessPrivilegeGroupActivity(dc, ActivityType.Add, session, grp, changes: null);
                 dc.SaveChanges();
 
                 var resp = new AddAccessPrivilegeGroupResponse();
@@ -415,7 +415,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                 else
                 {
                     group.DoSoftDelete();
-                    AdminLogFactory.AccessPrivilegeGroupActivity(dc, ActivityType.Delete, session, group);
+                    AdminLogFactory.AccessPrivilegeGroupActivity(dc, ActivityType.Delete, session, group, changes: null);
                     dc.SaveChanges();
                     // The user links are removed with raw SQL after SaveChanges, so they run
                     // outside the tracked change set. The group row is only soft-deleted, so
@@ -468,7 +468,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
 
                 // Changes are gathered after binding but before saving, so the log records the
                 // pending differences.
-                AdminLogFactory.AccessPrivilegeGroupActivity(dc, ActivityType.Modify, session, rec, this.FindChanges(dc, rec.Id, a => a.Entity.Id));
+                AdminLogFactory.AccessPrivilegeGroupActivity(dc, ActivityType.Modify, session, rec, this.FindChanges<AccessPrivilegeGroup, int>(dc, rec.Id, a => a.Entity.Id));
 
 
                 if (Validate(rec))
@@ -592,7 +592,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                     };
                 }
 
-                AdminLogFactory.AccessPrivilegeGroupFloorAssignmentActivity(dc, ActivityType.RemoveFloor, session, rec, floor: floor.Floor);
+                AdminLogFactory.AccessPrivilegeGroupFloorAssignmentActivity(dc, ActivityType.RemoveFloor, session, rec, floor: floor.Floor, changes: null);
                 dc.APGFloorAssignments.Remove(floor);
                 int rc = dc.SaveChanges();
                 return new GenericUpdateResponse
@@ -633,7 +633,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                     };
                 }
 
-                AdminLogFactory.AccessPrivilegeGroupReaderAssignmentActivity(dc, ActivityType.RemoveReader, session, rec, reader: reader.Reader);
+                AdminLogFactory.AccessPrivilegeGroupReaderAssignmentActivity(dc, ActivityType.RemoveReader, session, rec, reader: reader.Reader, changes: null);
                 dc.APGReaderAssignments.Remove(reader);
                 int rc = dc.SaveChanges();
                 return new GenericUpdateResponse
@@ -708,7 +708,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                             AccessPrivilegeGroup = rec
                         }
                         );
-                    AdminLogFactory.AccessPrivilegeGroupFloorAssignmentActivity(dc, ActivityType.AddFloorWithUserTimeZone, session, rec, floor: floor, newValue: timeZone.Name);
+                    AdminLogFactory.AccessPrivilegeGroupFloorAssignmentActivity(dc, ActivityType.AddFloorWithUserTimeZone, session, rec, floor: floor, newTimeZoneName: timeZone.Name, changes: null);
                     int ch = dc.SaveChanges();
                     return new GenericUpdateResponse
                     {
@@ -811,7 +811,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                         }
                         );
 
-                    AdminLogFactory.AccessPrivilegeGroupReaderAssignmentActivity(dc, ActivityType.AddReaderWithUserTimeZone, session, rec, reader: reader, newValue: timeZone.Name);
+                    AdminLogFactory.AccessPrivilegeGroupReaderAssignmentActivity(dc, ActivityType.AddReaderWithUserTimeZone, session, rec, reader: reader, newTimeZoneName: timeZone.Name, changes: null);
                     int ch = dc.SaveChanges();
                     return new GenericUpdateResponse
                     {
@@ -838,7 +838,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                         UserTimeZone = timeZone,
                         AccessPrivilegeGroup = rec
                     });
-                    AdminLogFactory.AccessPrivilegeGroupReaderAssignmentActivity(dc, ActivityType.ModifyReaderUserTimeZone, session, rec, reader: oldReader, oldValue: oldTimeZone, newValue: timeZone.Name);
+                    AdminLogFactory.AccessPrivilegeGroupReaderAssignmentActivity(dc, ActivityType.ModifyReaderUserTimeZone, session, rec, reader: oldReader, oldTimeZoneName: oldTimeZone, newTimeZoneName: timeZone.Name, changes: null);
 
                     int rc = dc.SaveChanges();
                     return new GenericUpdateResponse

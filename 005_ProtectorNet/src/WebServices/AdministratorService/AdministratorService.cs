@@ -260,7 +260,7 @@ namespace ProtectorNet.WebServices.AdministratorService
 
                 // The log entry is added before SaveChanges so that it is saved in the same unit
                 // as the new administrator.
-                AdminLogFactory.AdministratorActivity(db, ActivityType.Add, session, newAdministrator);
+                AdminLogFactory.AdministratorActivity(db, ActivityType.Add, session, newAdministrator, changes: null);
 
                 db.SaveChanges();
 
@@ -446,7 +446,7 @@ namespace ProtectorNet.WebServices.AdministratorService
                 // Changes are gathered from the tracked entity before SaveChanges, while the
                 // original and new values can both still be read.
                 AdminLogFactory.AdministratorActivity(db, ActivityType.Modify, session,
-                    administrator, FindChanges(db, administrator.Id, (a) => a.Entity.Id));
+                    administrator, FindChanges<Administrator, int>(db, administrator.Id, (a) => a.Entity.Id));
 
                 // Save
                 if (Validate(administrator))
@@ -507,7 +507,7 @@ namespace ProtectorNet.WebServices.AdministratorService
                 administrator.Credentials.Salt = saltValue;
 
                 AdminLogFactory.AdministratorActivity(db, ActivityType.ChangePassword, session,
-                    administrator);
+                    administrator, changes: null);
 
                 db.SaveChanges();
 
@@ -555,7 +555,7 @@ namespace ProtectorNet.WebServices.AdministratorService
                 // FilterSoftDeleted stops returning it.
                 admin.DoSoftDelete();
 
-                AdminLogFactory.AdministratorActivity(db, ActivityType.Delete, session, admin);
+                AdminLogFactory.AdministratorActivity(db, ActivityType.Delete, session, admin, changes: null);
 
                 db.SaveChanges();
 

@@ -327,7 +327,7 @@ namespace ProtectorNet.WebServices.AreasService {
 							SiteId = a.SiteId
 						});
 
-				return DefaultPagedResponse<AreaDefinition, Area>(result, request,
+				return DefaultProjectedPagedResponse<AreaDefinition, Area>(result, request,
 																				  new OrderByDefinition(OrderByDirection.Asc, "Name"));
 			}
 		}
@@ -405,7 +405,7 @@ namespace ProtectorNet.WebServices.AreasService {
 				}
 
 				
-				dbc.DoSoftDelete(area);
+				area.DoSoftDelete();
 				
 				// remove any map object that may have been orphanded by the delete
 				dbc.Database.ExecuteSqlCommand("DELETE FROM MapObjects WHERE AreaId = @p0", area.Id);

@@ -10,6 +10,7 @@ using Dapper;
 using log4net;
 using ProtectorNet.Db;
 using ProtectorNet.Licensing;
+using ProtectorNet.Linking.Server;
 using ProtectorWeb.Helpers;
 using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface;

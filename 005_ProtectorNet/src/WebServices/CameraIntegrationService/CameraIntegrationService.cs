@@ -710,7 +710,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 
                 db.CameraIntegrators.Remove(dbCameraIn);
 
-                AdminLogFactory.CameraIntegratorActivity(db, ActivityType.Delete, session, dbCameraIn);
+                AdminLogFactory.CameraIntegratorActivity(db, ActivityType.Delete, session, dbCameraIn, changes: null);
 
                 db.SaveChanges();
 
@@ -1104,7 +1104,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
                 }
 
                 dbCamera.Enable = request.Enabled;
-                AdminLogFactory.CameraIntegratorActivity(db, ActivityType.Modify, session, dbCamera.CameraIntegrator);
+                AdminLogFactory.CameraIntegratorActivity(db, ActivityType.Modify, session, dbCamera.CameraIntegrator, changes: null);
                 db.SaveChanges();
 
                 return new SetCameraStateResponse();
@@ -1153,7 +1153,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 
                     db.CameraIntegrators.Add(record);
 
-                    Data.AdminLogFactory.CameraIntegratorActivity(db, ActivityType.Add, session, record);
+                    Data.AdminLogFactory.CameraIntegratorActivity(db, ActivityType.Add, session, record, changes: null);
 
                     db.SaveChanges();
 
@@ -1204,7 +1204,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
                     }
                 }
 
-                var bindResult = ModelBinder.Bind(dbCameraIn, request.Properties.Where(a => !a.Name.Equals("Password", StringComparison.CurrentCultureIgnoreCase)).ToArray(), db);
+                ModelBinder.Bind(dbCameraIn, request.Properties.Where(a => !a.Name.Equals("Password", StringComparison.CurrentCultureIgnoreCase)).ToArray(), db);
                 
                 AdminLogFactory.CameraIntegratorActivity(db, ActivityType.Modify, session, dbCameraIn, FindChanges<CameraIntegrator, int>(db, dbCameraIn.Id, a=>a.Entity.Id));
 
@@ -1254,7 +1254,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
                     db.Database.ExecuteSqlCommand("DELETE FROM MapObjects WHERE CameraId = @p0", camera.Id);
                 }
 
-                AdminLogFactory.CameraIntegratorActivity(db, ActivityType.Modify, session, dbCameraIn);
+                AdminLogFactory.CameraIntegratorActivity(db, ActivityType.Modify, session, dbCameraIn, changes: null);
 
                 db.SaveChanges();
 
@@ -1357,7 +1357,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
                         new ValidationResult[] { new ValidationResult("No Camera Integrator Found", new string[] { "Id" }) });
                 }
 
-                if (dbCameraIn.IntegratorType != CameraIntegratorType.Internal && string.IsNullOrEmpty(dbCameraIn.Password))
+                if (dbCameraIn.IntegratorType != CameraIntegratorType.ValnebexNet && string.IsNullOrEmpty(dbCameraIn.Password))
                 {
                     return ReturnValidationError(base.Request, base.Response, request,
                         new ValidationResult[] { new ValidationResult("No password is set for the selected integrator. " +
@@ -1416,7 +1416,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
                     dcameras.Add(cam);
                 }
 
-                AdminLogFactory.CameraIntegratorActivity(db, ActivityType.Modify, session, dbCameraIn);
+                AdminLogFactory.CameraIntegratorActivity(db, ActivityType.Modify, session, dbCameraIn, changes: null);
                 db.SaveChanges();
 
                 return new SyncronizeCamerasResponse

@@ -229,7 +229,7 @@ namespace ProtectorNet.WebServices.CustomFieldsService
                         new ValidationResult("No Custom Field Found"));
                 }
                 field.DoSoftDelete();
-                AdminLogFactory.UserDescriptionFieldActivity(db, ActivityType.Delete, admin, field);
+                AdminLogFactory.UserDescriptionFieldActivity(db, ActivityType.Delete, admin, field, changes: null);
                 db.SaveChanges();
                 return new GenericDeleteResponse();
             }
@@ -254,7 +254,7 @@ namespace ProtectorNet.WebServices.CustomFieldsService
                 }
 
                 ProtectorNet.Db.ModelBinder.ModelBinder.Bind(field, request.Properties);
-                AdminLogFactory.UserDescriptionFieldActivity(db, ActivityType.Modify, admin, field, FindChanges(db, field.Id, a => a.Entity.Id));
+                AdminLogFactory.UserDescriptionFieldActivity(db, ActivityType.Modify, admin, field, FindChanges<UserDescriptionField, int>(db, field.Id, a => a.Entity.Id));
 
                 if (!Validate(field))
                 {
@@ -308,7 +308,7 @@ namespace ProtectorNet.WebServices.CustomFieldsService
                 }
 
                 db.UserDescriptionFields.Add(field);
-                AdminLogFactory.UserDescriptionFieldActivity(db, ActivityType.Add, admin, field);
+                AdminLogFactory.UserDescriptionFieldActivity(db, ActivityType.Add, admin, field, changes: null);
                 db.SaveChanges();
 
                 return new GenericAddResponse { Id = field.Id };
@@ -341,7 +341,7 @@ namespace ProtectorNet.WebServices.CustomFieldsService
                 }
                 var option = new UserDescriptionFieldOption { DescriptionFieldId = request.Id, Name = request.Name };
                 db.UserDescriptionFieldOptions.Add(option);
-                AdminLogFactory.UserDescriptionOptionActivity(db, ActivityType.AddFieldOption, this.AdminSession, option);
+                AdminLogFactory.UserDescriptionOptionActivity(db, ActivityType.AddFieldOption, this.AdminSession, option, changes: null);
                 db.SaveChanges();
 
                 return new GenericAddResponse { Id = option.Id };
@@ -365,7 +365,7 @@ namespace ProtectorNet.WebServices.CustomFieldsService
                 }
 
                 db.Entry(option).State = System.Data.Entity.EntityState.Deleted;
-                AdminLogFactory.UserDescriptionOptionActivity(db, ProtectorNet.Data.ActivityType.Delete, this.AdminSession, option);
+                AdminLogFactory.UserDescriptionOptionActivity(db, ProtectorNet.Data.ActivityType.Delete, this.AdminSession, option, changes: null);
 
                 db.SaveChanges();
                 return new GenericDeleteResponse { Id = option.Id };

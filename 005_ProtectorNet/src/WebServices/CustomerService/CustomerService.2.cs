@@ -7,7 +7,6 @@ using log4net;
 using ProtectorNet.Db;
 using ServiceStack;
 using ServiceStack.ServiceHost;
-using HC = ProtectorNet.Shared.Constants.HttpConstants;
 using System.Data.Entity;
 using Microsoft.AspNet.SignalR;
 using System.Xml.Serialization;

@@ -36,7 +36,7 @@ namespace ProtectorNet.WebServices.CustomerService {
         /// upper-cased before the lookup.
         /// </summary>
         private static StatusTree BuildInputStatusQuery(Db.Permissions permission, IAdminSession session, MainDatabaseContext db, List<string> onlineMac, List<int> partitionIds, bool onlyIO = false) {
-            // Input usage codes differ by panel family: IONIC panels mark the relevant inputs with
+            // Input usage codes differ by panel family: IO64 panels mark the relevant inputs with
             // 16, all other panel types with 5.
             var inputFilter = 16;
             var inputFilterODM = 5;
@@ -67,10 +67,10 @@ namespace ProtectorNet.WebServices.CustomerService {
                         Online = onlineMac.Contains(c.PanelMacAddress.ToUpper()),
                         FirmwareDeviceType = c.PanelModel.FirmwareDeviceType,
                         FirmwareOutOfDate = c.FirmwareOutOfDate,
-                        Nodes = c.InputConfigurationItems.Where(e => ((int)c.PanelModel.FirmwareDeviceType == (int)FirmwareVersion.FirmwareDeviceType.IONIC &&
+                        Nodes = c.InputConfigurationItems.Where(e => ((int)c.PanelModel.FirmwareDeviceType == (int)FirmwareVersion.FirmwareDeviceType.IO64 &&
                            (int)e.InputUsageVal == inputFilter) ||
                            (
-                           (int)c.PanelModel.FirmwareDeviceType != (int)FirmwareVersion.FirmwareDeviceType.IONIC &&
+                           (int)c.PanelModel.FirmwareDeviceType != (int)FirmwareVersion.FirmwareDeviceType.IO64 &&
                            (int)e.InputUsageVal == inputFilterODM)).OrderBy(e=>e.Name).Select(d => new {
                                 Id = d.Id,
                                 Name = d.Name,

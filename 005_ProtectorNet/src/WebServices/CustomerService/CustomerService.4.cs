@@ -15,7 +15,6 @@ using System.Transactions;
 using System.Linq.Expressions;
 using Dapper;
 using DataAnnotationsExtensions;
-using Log = ProtectorNet.Db.Log;
 
 namespace ProtectorNet.WebServices.CustomerService
 {

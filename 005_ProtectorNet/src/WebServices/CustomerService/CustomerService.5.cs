@@ -28,7 +28,7 @@ namespace ProtectorNet.WebServices.CustomerService {
       
       // Only I/O-panel inputs with this usage are listed as unmanaged doors; other inputs on those
       // panels are left out.
-      var inputType = (int)InputUsage.DoorContact;
+      var inputType = (int)IOInputUsage.Door_Contact;
       var query = db.Sites
         .FilterSoftDeleted()
         .FilterByPartitionAccess(session, permission);

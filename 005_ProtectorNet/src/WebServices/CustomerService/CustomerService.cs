@@ -14,6 +14,7 @@ using ProtectorNet.Data;
 using ProtectorNet.Db;
 using ProtectorNet.Db.ModelBinder;
 using ProtectorNet.Licensing;
+using ProtectorNet.Dao;
 using ProtectorNet.PanelChangeTracker;
 using ProtectorNet.StartupHelpers;
 using ProtectorNet.StatusManager;
@@ -127,7 +128,7 @@ namespace ProtectorNet.WebServices.CustomerService
                     byteTableManager.ClearTableData();
                 }
 
-                AdminLogFactory.CustomerActivity(context, ActivityType.Modify, session, customer, this.FindChanges(context, customer.Id, e => e.Entity.Id));
+                AdminLogFactory.CustomerActivity(context, ActivityType.Modify, session, customer, this.FindChanges<Customer, int>(context, customer.Id, e => e.Entity.Id));
 
                 if (this.Validate(customer))
                 {

@@ -115,7 +115,7 @@ namespace ProtectorNet.WebServices.DoorHolidayGroupsService
                 result.DoSoftDelete();
                 // The log entry is added to the same context, so it is written in the same
                 // SaveChanges call as the delete.
-                AdminLogFactory.HolidayDoorGroupActivity(db, ActivityType.Delete, session, result);
+                AdminLogFactory.HolidayDoorGroupActivity(db, ActivityType.Delete, session, result, changes: null);
                 db.SaveChanges();
                 return new GenericDeleteResponse();
             }
@@ -223,7 +223,7 @@ namespace ProtectorNet.WebServices.DoorHolidayGroupsService
                             PartitionId = partId
                         };
                         db.HolidayDoorGroups.Add(model);
-                        AdminLogFactory.HolidayDoorGroupActivity(db, ActivityType.Add, session, model);
+                        AdminLogFactory.HolidayDoorGroupActivity(db, ActivityType.Add, session, model, changes: null);
                     }
 
                     // All groups and their log entries are committed together in this single save.

@@ -68,12 +68,12 @@ namespace ProtectorNet.WebServices.DoorsService
                 // unmanaged doors together, and every branch sorts by Name.
                 if (request.DoorType == DoorType.Managed)
                 {
-                    return DefaultPagedResponse<Door, DoorBase>(resp.OfType<Door>(), request, new OrderByDefinition(OrderByDirection.Asc, "Name"));
+                    return DefaultProjectedPagedResponse<Door, DoorBase>(resp.OfType<Door>(), request, new OrderByDefinition(OrderByDirection.Asc, "Name"));
                 }
 
                 if (request.DoorType == DoorType.Unmanaged)
                 {
-                    return DefaultPagedResponse<UnmanagedDoor, DoorBase>(resp.OfType<UnmanagedDoor>(), request, new OrderByDefinition(OrderByDirection.Asc, "Name"));                    
+                    return DefaultProjectedPagedResponse<UnmanagedDoor, DoorBase>(resp.OfType<UnmanagedDoor>(), request, new OrderByDefinition(OrderByDirection.Asc, "Name"));                    
                 }
 
                 return DefaultPagedResponse(resp, request, new OrderByDefinition(OrderByDirection.Asc, "Name"));
@@ -325,7 +325,7 @@ namespace ProtectorNet.WebServices.DoorsService
 
                     // The activity log entry is added before SaveChanges so that the door and its
                     // log entry are written in the same save.
-                    AdminLogFactory.DoorActivity(db, ActivityType.Add, session, newDoor);
+                    AdminLogFactory.DoorActivity(db, ActivityType.Add, session, newDoor, changes: null);
                     db.SaveChanges();
 
                     return new GenericAddResponse() { Id = newDoor.Id };
@@ -512,7 +512,7 @@ namespace ProtectorNet.WebServices.DoorsService
                 }
 
                 // The log entry is added to the same save as the deletions.
-                AdminLogFactory.DoorActivity(db, ActivityType.Delete, session, result);
+                AdminLogFactory.DoorActivity(db, ActivityType.Delete, session, result, changes: null);
 
                 db.SaveChanges();
                 return new GenericDeleteResponse();
@@ -561,7 +561,7 @@ namespace ProtectorNet.WebServices.DoorsService
 
                 // The log entry is created before the soft delete, so it records the reader as it
                 // was.
-                AdminLogFactory.ReaderActivity(db, ActivityType.Delete, session, reader);
+                AdminLogFactory.ReaderActivity(db, ActivityType.Delete, session, reader, changes: null);
                 
                 reader.DoSoftDelete();
                 // The reader's group assignment rows are hard-removed, while the reader itself is
@@ -618,10 +618,10 @@ namespace ProtectorNet.WebServices.DoorsService
                 if (result.InsideReaderId != null) existingIds.Add(result.InsideReaderId.Value);
                 if (result.OutsideReaderId != null) existingIds.Add(result.OutsideReaderId.Value);
                 var current = result.ParentPanel.Readers.Where(a => a.DeletedOn == null && existingIds.Contains(a.Id) == false).Count();
-                // On a PX5 door panel with integrated motion enabled, at most one reader may exist
+                // On an ODM door panel with integrated motion enabled, at most one reader may exist
                 // besides this door's own. For example, if one other door on the panel already has
                 // a reader, current is 1 and the request is refused.
-                if (result.ParentPanel.PanelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.PX5 &&
+                if (result.ParentPanel.PanelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.ODM &&
                     result.ParentPanel is DoorPanel)
                 {
                     const uint max = 1;
@@ -638,7 +638,7 @@ namespace ProtectorNet.WebServices.DoorsService
                     reader = new Reader() { CustomerId = result.CustomerId, ParentPanelId = result.ParentPanelId };
                     db.Readers.Add(reader);
 
-                    AdminLogFactory.ReaderActivity(db, ActivityType.Add, session, reader);
+                    AdminLogFactory.ReaderActivity(db, ActivityType.Add, session, reader, changes: null);
 
                     if (insideReader)
                     {
@@ -1108,7 +1108,7 @@ namespace ProtectorNet.WebServices.DoorsService
                     case ReaderSpecialActionCode.Relay_toggle_Aux_Out0:
                     case ReaderSpecialActionCode.Relay_pulse_Aux_Out0:
                         {
-                            if (db.Panels.OfType<DoorPanel>().Select(p => p.RelayConfigurationItems.Cast<PanelRelayConfiguration>()).SelectMany(p => p, (p, r) => new { p = p, r = r }).Where(a => a.p.Id == reader.ParentPanelId && a.r.RelayUsageVal == relayUsageVal && a.r.IndexOnPanel == (int)PanelRelayConfiguration.RelayType.AUX1).Select(a => a.r).Any() == false)
+                            if (db.Panels.OfType<DoorPanel>().SelectMany(p => p.RelayConfigurationItems.Cast<PanelRelayConfiguration>(), (p, r) => new { p = p, r = r }).Where(a => a.p.Id == reader.ParentPanelId && a.r.RelayUsageVal == relayUsageVal && a.r.IndexOnPanel == (int)PanelRelayConfiguration.RelayType.AUX1).Select(a => a.r).Any() == false)
                                 return new ValidationResult("No aux output is configured on this panel. The aux action may not be used", new[] { prop.Name });
                             break;
                         }
@@ -1121,7 +1121,7 @@ namespace ProtectorNet.WebServices.DoorsService
                         {
                             int auxVal1 = (int)ProtectorNet.Db.PanelRelayConfiguration.RelayUsage.AuxRelayOutput;
 
-                            if (db.Panels.OfType<DoorPanel>().Select(p => p.RelayConfigurationItems.Cast<PanelRelayConfiguration>()).SelectMany(p => p, (p, r) => new { p = p, r = r }).Where(a => a.p.Id == reader.ParentPanelId && a.r.RelayUsageVal == auxVal1 && a.r.IndexOnPanel == 0).Select(a => a.r).Any() == false)
+                            if (db.Panels.OfType<DoorPanel>().SelectMany(p => p.RelayConfigurationItems.Cast<PanelRelayConfiguration>(), (p, r) => new { p = p, r = r }).Where(a => a.p.Id == reader.ParentPanelId && a.r.RelayUsageVal == auxVal1 && a.r.IndexOnPanel == 0).Select(a => a.r).Any() == false)
                                 return new ValidationResult("No aux output is configured on port 1 an aux action may not be used", new[] { prop.Name });
                             break;
                         }
@@ -1132,7 +1132,7 @@ namespace ProtectorNet.WebServices.DoorsService
                         {
                             int auxVal2 = (int)ProtectorNet.Db.PanelRelayConfiguration.RelayUsage.AuxRelayOutput;
 
-                            if (db.Panels.OfType<DoorPanel>().Select(p => p.RelayConfigurationItems.Cast<PanelRelayConfiguration>()).SelectMany(p => p, (p, r) => new { p = p, r = r }).Where(a => a.p.Id == reader.ParentPanelId && a.r.RelayUsageVal == auxVal2 && a.r.IndexOnPanel == 1).Select(a => a.r).Any() == false)
+                            if (db.Panels.OfType<DoorPanel>().SelectMany(p => p.RelayConfigurationItems.Cast<PanelRelayConfiguration>(), (p, r) => new { p = p, r = r }).Where(a => a.p.Id == reader.ParentPanelId && a.r.RelayUsageVal == auxVal2 && a.r.IndexOnPanel == 1).Select(a => a.r).Any() == false)
                                 return new ValidationResult("No aux output is configured on port 2 an aux action may not be used", new[] { prop.Name });
                             break;
                         }
@@ -1143,7 +1143,7 @@ namespace ProtectorNet.WebServices.DoorsService
                         {
                             int auxVal3 = (int)ProtectorNet.Db.PanelRelayConfiguration.RelayUsage.AuxRelayOutput;
 
-                            if (db.Panels.OfType<DoorPanel>().Select(p => p.RelayConfigurationItems.Cast<PanelRelayConfiguration>()).SelectMany(p => p, (p, r) => new { p = p, r = r }).Where(a => a.p.Id == reader.ParentPanelId && a.r.RelayUsageVal == auxVal3 && a.r.IndexOnPanel == 2).Select(a => a.r).Any() == false)
+                            if (db.Panels.OfType<DoorPanel>().SelectMany(p => p.RelayConfigurationItems.Cast<PanelRelayConfiguration>(), (p, r) => new { p = p, r = r }).Where(a => a.p.Id == reader.ParentPanelId && a.r.RelayUsageVal == auxVal3 && a.r.IndexOnPanel == 2).Select(a => a.r).Any() == false)
                                 return new ValidationResult("No aux output is configured on port 3 an aux action may not be used", new[] { prop.Name });
 
                             break;
@@ -1156,7 +1156,7 @@ namespace ProtectorNet.WebServices.DoorsService
                         {
                             int alarmUsageVal = (int)ProtectorNet.Db.PanelRelayConfiguration.RelayUsage.AlarmDynamic;
 
-                            if (db.Panels.OfType<DoorPanel>().Select(p => p.RelayConfigurationItems.Cast<PanelRelayConfiguration>()).SelectMany(p => p, (p, r) => new { p = p, r = r }).Where(a => a.p.Id == reader.ParentPanelId && a.r.RelayUsageVal == alarmUsageVal).Select(a => a.r).Any() == false)
+                            if (db.Panels.OfType<DoorPanel>().SelectMany(p => p.RelayConfigurationItems.Cast<PanelRelayConfiguration>(), (p, r) => new { p = p, r = r }).Where(a => a.p.Id == reader.ParentPanelId && a.r.RelayUsageVal == alarmUsageVal).Select(a => a.r).Any() == false)
                                 return new ValidationResult("No alarm output is configured on this panel. The alarm action may not be used", new[] { prop.Name });
 
                             break;

@@ -102,7 +102,7 @@ namespace ProtectorNet.WebServices.FloorHolidayGroupsService
                 result.DoSoftDelete();
 
                 // log the delete
-                AdminLogFactory.HolidayFloorGroupActivity(db, ActivityType.Delete, session, result);
+                AdminLogFactory.HolidayFloorGroupActivity(db, ActivityType.Delete, session, result, changes: null);
 
                 // save
                 db.SaveChanges();
@@ -214,7 +214,7 @@ namespace ProtectorNet.WebServices.FloorHolidayGroupsService
                         db.HolidayFloorGroups.Add(newGroup);
 
                         // log it
-                        AdminLogFactory.HolidayFloorGroupActivity(db, ActivityType.Add, session, newGroup);
+                        AdminLogFactory.HolidayFloorGroupActivity(db, ActivityType.Add, session, newGroup, changes: null);
                     }
 
                     // save

@@ -102,7 +102,7 @@ namespace ProtectorNet.WebServices.FloorTimeZonesService
 
                 // The log entry is added to the same context before SaveChanges, so the delete and
                 // its log row are written together.
-                AdminLogFactory.FloorTimeZoneActivity(db, ActivityType.Delete, admin, result);
+                AdminLogFactory.FloorTimeZoneActivity(db, ActivityType.Delete, admin, result, changes: null);
                 db.SaveChanges();
 
                 return new GenericDeleteResponse();
@@ -134,7 +134,7 @@ namespace ProtectorNet.WebServices.FloorTimeZonesService
 
                 // Changes are gathered after binding but before SaveChanges, while the context
                 // still tracks both the original and the new values.
-                AdminLogFactory.FloorTimeZoneActivity(db, ActivityType.Modify, admin, result, FindChanges(db, result.Id, m => m.Entity.Id));
+                AdminLogFactory.FloorTimeZoneActivity(db, ActivityType.Modify, admin, result, FindChanges<FloorTimeZone, int>(db, result.Id, m => m.Entity.Id));
 
                 // Nothing is saved unless the bound entity passes validation.
                 if (Validate(result))
@@ -260,7 +260,7 @@ namespace ProtectorNet.WebServices.FloorTimeZonesService
 
                         db.FloorTimeZones.Add(newRecord);
 
-                        AdminLogFactory.FloorTimeZoneActivity(db, ActivityType.Add, admin, newRecord);
+                        AdminLogFactory.FloorTimeZoneActivity(db, ActivityType.Add, admin, newRecord, changes: null);
                     }
 
                     // One SaveChanges writes all the new zones and their log entries together.

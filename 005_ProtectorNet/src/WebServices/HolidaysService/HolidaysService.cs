@@ -210,7 +210,7 @@ namespace ProtectorNet.WebServices.HolidaysService
                 holidays.DoSoftDelete();
                 // The log entry is added before SaveChanges so the deletion and its log are
                 // written together.
-                AdminLogFactory.HolidayActivity(context, ActivityType.Delete, session, holidays);
+                AdminLogFactory.HolidayActivity(context, ActivityType.Delete, session, holidays, changes: null);
                 context.SaveChanges();
                 return new GenericDeleteResponse();
             }
@@ -585,7 +585,7 @@ namespace ProtectorNet.WebServices.HolidaysService
                 }
                 // Changes are read after Bind, so they describe this request's edits. Nothing is
                 // logged when no property actually changed.
-                var changes = FindChanges(context, holiday.Id, a => a.Entity.Id);
+                var changes = FindChanges<Holiday, int>(context, holiday.Id, a => a.Entity.Id);
                 if (changes.CurrentValues.PropertyNames.Count() > 0)
                 {
                     AdminLogFactory.HolidayActivity(context, ActivityType.Modify, session, holiday, changes);
@@ -743,7 +743,7 @@ namespace ProtectorNet.WebServices.HolidaysService
                         return ReturnValidationError(Request, Response, request, new[] { new ValidationResult("Duplicate Holiday found within same parititon for " + hol.InitialDate.ToString("yyyy-MM-dd"), new[] { "InitialDate" }) });
                     }
                     context.Holidays.Add(hol);
-                    AdminLogFactory.HolidayActivity(context, ActivityType.Add, session, hol);
+                    AdminLogFactory.HolidayActivity(context, ActivityType.Add, session, hol, changes: null);
                 }
                 // A request with all four group lists empty builds no holidays, saves nothing and
                 // still returns an add response.

@@ -137,7 +137,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
                 result.DoSoftDelete();
                 // The activity log entry is added to the same context before SaveChanges, so the
                 // delete and its log entry are saved together.
-                AdminLogFactory.HolidayInputTimeZoneActivity(db, ActivityType.Delete, session, result);
+                AdminLogFactory.HolidayInputTimeZoneActivity(db, ActivityType.Delete, session, result, changes: null);
                 // ReSharper disable once AccessToDisposedClosure
                 db.SaveChanges();
                 return new GenericDeleteResponse();
@@ -182,7 +182,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
                 // Changes are collected and logged before SaveChanges, while the context still
                 // holds both the original and the current values.
                 AdminLogFactory.HolidayInputTimeZoneActivity(db, ActivityType.Modify, session, toUpdate,
-                                                             FindChanges(db, toUpdate.Id, a => a.Entity.Id));
+                                                             FindChanges<HolidayInputGroupTimeZone, int>(db, toUpdate.Id, a => a.Entity.Id));
                 // When validation fails, nothing is saved and the method returns null. The
                 // validation response is left to Validate.
                 if (Validate(toUpdate))
@@ -331,7 +331,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
                         // Each new record is logged through the context as it is added. The single
                         // SaveChanges below writes all partitions and their log entries together.
                         db.HolidayInputGroupTimeZones.Add(newRec);
-                        AdminLogFactory.HolidayInputTimeZoneActivity(db, ActivityType.Add, session, newRec);
+                        AdminLogFactory.HolidayInputTimeZoneActivity(db, ActivityType.Add, session, newRec, changes: null);
                     }
                     // GenericAddResponse carries no ids, even when several records were created.
                     db.SaveChanges();

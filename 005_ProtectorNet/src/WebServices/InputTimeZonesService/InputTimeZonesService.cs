@@ -115,7 +115,7 @@ namespace ProtectorNet.WebServices.InputTimeZonesService
 					ModelBinderCustomCheck<InputTimeZone>.Create(a => a.Name, ValidateUniqueName)
 					);
 
-				AdminLogFactory.InputTimeZoneActivity(db, ActivityType.Modify, session, record, FindChanges(db, record.Id, a => a.Entity.Id));
+				AdminLogFactory.InputTimeZoneActivity(db, ActivityType.Modify, session, record, FindChanges<InputTimeZone, int>(db, record.Id, a => a.Entity.Id));
 
 				if (this.Validate(record))
 				{

@@ -80,9 +80,9 @@ namespace ProtectorNet.WebServices.LDAPService
         public object Post(LDAPForceSyncRequest request)
         {
             var adminSession = this.AdminSession;
-            // Synchronous mode, so the request blocks until one complete sync finishes. The reply
-            // object is the refresh response type, not the sync type named in the attribute.
-            adManager.Synchronize(ADSyncMode.SynchronousCompleteOnce);
+            // Starts one full sync without waiting for it. The reply object is the refresh
+            // response type, not the sync type named in the attribute.
+            adManager.Synchronize(ADSyncMode.FullSync);
             return new LDAPForceRefreshResponse();
         }
 

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text;
 using ProtectorNet.Db;
 using ProtectorNet.Licensing;
+using ProtectorNet.Dao;
 using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface;
 using ServiceStack.ServiceInterface.Auth;

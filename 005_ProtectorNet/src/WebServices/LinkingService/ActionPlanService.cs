@@ -357,7 +357,7 @@ namespace ProtectorNet.WebServices.LinkingService
 
                 // FindChanges is read before SaveChanges, while the tracker still holds both the
                 // old and the new values.
-                AdminLogFactory.ActionPlanActivity(ctx, ActivityType.Modify, session, item, FindChanges(ctx, item.Id, a => a.Entity.Id));
+                AdminLogFactory.ActionPlanActivity(ctx, ActivityType.Modify, session, item, FindChanges<ActionPlan, int>(ctx, item.Id, a => a.Entity.Id));
 
                 ctx.SaveChanges();
                 linkingCacheClient.ActionPlans.ClearById(session, session.CustomerId, item.Id);
@@ -564,7 +564,7 @@ namespace ProtectorNet.WebServices.LinkingService
                                          (trigger.Interval == null || trigger.Interval <= 0)
                                              ? TimeSpan.Zero
                                              : TimeSpan.FromMinutes(trigger.Interval.Value),
-                                         TaskType.Recurring,
+                                         TaskType.Linking,
                                          handle =>
                                          IOC.R<ILinkingManager>(true)
                                             .TriggerSystem(session,
@@ -644,7 +644,7 @@ namespace ProtectorNet.WebServices.LinkingService
                                                           ActivityType.Modify,
                                                           session,
                                                           item,
-                                                          FindChanges(ctx, item.Id, a => a.Entity.Id));
+                                                          FindChanges<ActionPlanTrigger, int>(ctx, item.Id, a => a.Entity.Id));
 
                 ctx.SaveChanges();
                 // Both the new and the old type are processed. For example, changing Door to Timer
@@ -699,7 +699,7 @@ namespace ProtectorNet.WebServices.LinkingService
                                                  (item.Interval == null || item.Interval <= 0)
                                                      ? TimeSpan.Zero
                                                      : TimeSpan.FromMinutes(item.Interval.Value),
-                                                 TaskType.Recurring,
+                                                 TaskType.Linking,
                                                  handle =>
                                                  IOC.R<ILinkingManager>(true)
                                                     .TriggerSystem(session,

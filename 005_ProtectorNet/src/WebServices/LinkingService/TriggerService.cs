@@ -1,4 +1,5 @@
 using ProtectorNet.Db;
+using ProtectorNet.Common.Data;
 using ProtectorNet.Linking.Logging;
 using ProtectorNet.Resources;
 using ProtectorNet.WebServices;

@@ -45,7 +45,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
                         } );
                 // When the request gives no ordering, results are sorted by Name in ascending
                 // order.
-                return DefaultPagedResponse( query, request, new OrderByDefinition( OrderByDirection.Asc, "Name" ));
+                return DefaultProjectedPagedResponse( query, request, new OrderByDefinition( OrderByDirection.Asc, "Name" ));
             }
         }
 
@@ -78,7 +78,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
                     } );
                 // When the request gives no ordering, results are sorted by Name in ascending
                 // order.
-                return DefaultPagedResponse( query, request, new OrderByDefinition( OrderByDirection.Asc, "Name" ));
+                return DefaultProjectedPagedResponse( query, request, new OrderByDefinition( OrderByDirection.Asc, "Name" ));
             }
         }
 

@@ -93,7 +93,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
                 result.DoSoftDelete();
                 // The log entry is added before SaveChanges so that it is written in the same save
                 // as the soft delete.
-                AdminLogFactory.HolidayOutputTimeZoneActivity(db, ActivityType.Delete, thisSession, result);
+                AdminLogFactory.HolidayOutputTimeZoneActivity(db, ActivityType.Delete, thisSession, result, changes: null);
                 db.SaveChanges();
                 return new GenericDeleteResponse();
 
@@ -124,7 +124,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
                 // The changes are logged before validation runs; if validation fails, nothing is
                 // saved and the log entry is not saved either.
                 AdminLogFactory.HolidayOutputTimeZoneActivity(db, ActivityType.Modify, thisSession, hotz,
-                    FindChanges(db, hotz.Id, a => a.Entity.Id));
+                    FindChanges<HolidayOutputGroupTimeZone, int>(db, hotz.Id, a => a.Entity.Id));
                 if (Validate(hotz))
                 {
                     int count = db.SaveChanges();
@@ -247,7 +247,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
                                 timespan.StopTime, timespan.Mode));
                         }
                         db.HolidayOutputGroupTimeZones.Add(record);
-                        AdminLogFactory.HolidayOutputTimeZoneActivity(db, ActivityType.Add, thisSession, record);
+                        AdminLogFactory.HolidayOutputTimeZoneActivity(db, ActivityType.Add, thisSession, record, changes: null);
                     }
                     // A single SaveChanges saves the records and their log entries together.
                     db.SaveChanges();

@@ -136,7 +136,7 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService
                 outputTimeZone.Bind(request.Properties, db, ModelBinderCustomCheck<OutputTimeZone>.Create(a => a.Name, ValidateUniqueName));
                 // Changes are worked out before saving, while the context still holds the old
                 // values.
-                AdminLogFactory.OutputTimeZoneActivity(db,ActivityType.Modify, session, outputTimeZone, FindChanges(db, outputTimeZone.Id, a => a.Entity.Id));
+                AdminLogFactory.OutputTimeZoneActivity(db,ActivityType.Modify, session, outputTimeZone, FindChanges<OutputTimeZone, int>(db, outputTimeZone.Id, a => a.Entity.Id));
                 // If validation fails, nothing is saved and null is returned.
                 if (Validate(outputTimeZone))
                 {

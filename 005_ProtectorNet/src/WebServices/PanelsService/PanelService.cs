@@ -110,9 +110,9 @@ namespace ProtectorNet.WebServices.PanelsService
 
         private void ValidateAuxInput(IOInputConfiguration input, List<ValidationResult> results)
         {
-            // Inputs whose action is None or Do_Nothing2 skip every rule below, including the
+            // Inputs whose action is Do_Nothing or Do_Nothing2 skip every rule below, including the
             // holiday-group rule.
-            if (input.InputUsage != IOInputUsage.Aux_In || input.InputActionCode == InputActionCode.None || input.InputActionCode == InputActionCode.Do_Nothing2)
+            if (input.InputUsage != IOInputUsage.Aux_In || input.InputActionCode == InputActionCode.Do_Nothing || input.InputActionCode == InputActionCode.Do_Nothing2)
             {
                 return;
             }

@@ -386,7 +386,7 @@ namespace ProtectorNet.WebServices.PanelsService
                 }
 
                 panel.ConnectionMode = (TCPConnectionMode)request.ConnectionModeVal;
-                if (panel.ConnectionMode == TCPConnectionMode.StaticIP)
+                if (panel.ConnectionMode == TCPConnectionMode.Static)
                 {
                     if (string.IsNullOrEmpty(request.PanelIPAddress))
                     {
@@ -406,11 +406,11 @@ namespace ProtectorNet.WebServices.PanelsService
                 
                 Db.Panels.Add(panel);
 
-                AdminLogFactory.PanelActivity(Db, ActivityType.Add, session, panel);
+                AdminLogFactory.PanelActivity(Db, ActivityType.Add, session, panel, changes: null);
 
                 int autoAddCount = 0;
                 int autoAddCountActual = 0;
-                if (panelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.FIRMWARE64 || panelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.TDM)
+                if (panelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.ODM || panelModel.FirmwareDeviceType == FirmwareVersion.FirmwareDeviceType.TDM)
                 {
                     if (request.AutoAddDoors)
                     {
@@ -941,7 +941,7 @@ namespace ProtectorNet.WebServices.PanelsService
 
                 dbo.DoSoftDelete();
 
-                AdminLogFactory.PanelActivity(Db, ActivityType.Delete, session, dbo);
+                AdminLogFactory.PanelActivity(Db, ActivityType.Delete, session, dbo, changes: null);
 
                 Db.SaveChanges();
 

@@ -52,7 +52,7 @@ namespace ProtectorNet.WebServices.PartitionsService
                         }).OrderBy(d => d.Name).ToList()
                     });
 
-                return DefaultPagedResponse<PartitionWrapper, Partition>(query, request, new OrderByDefinition(OrderByDirection.Asc, "Name"));
+                return DefaultProjectedPagedResponse<PartitionWrapper, Partition>(query, request, new OrderByDefinition(OrderByDirection.Asc, "Name"));
             }
         }
 
@@ -371,7 +371,7 @@ namespace ProtectorNet.WebServices.PartitionsService
 
                 // The delete is logged inside the same context, so the log entry is saved in the
                 // same SaveChanges as the deletions.
-                AdminLogFactory.PartitionActivity(db, ActivityType.Delete, session, result);
+                AdminLogFactory.PartitionActivity(db, ActivityType.Delete, session, result, changes: null);
                 db.SaveChanges();
                 // Tracked panel changes are cleared only after the save succeeds. If SaveChanges
                 // throws, the tracker keeps its pending changes.
@@ -441,7 +441,7 @@ namespace ProtectorNet.WebServices.PartitionsService
                 // FindChanges runs after binding and before the save, so the log captures the
                 // pending differences. The log entry is added even if validation then fails. In
                 // that case nothing is saved, because SaveChanges is never called.
-                AdminLogFactory.PartitionActivity(db, ActivityType.Modify, session, result, FindChanges(db, result.Id, a => a.Entity.Id));
+                AdminLogFactory.PartitionActivity(db, ActivityType.Modify, session, result, FindChanges<Partition, int>(db, result.Id, a => a.Entity.Id));
 
                 if (Validate(result))
                 {
@@ -497,7 +497,7 @@ namespace ProtectorNet.WebServices.PartitionsService
                 }.SetupConfigurationOptions();
 
                 db.Partitions.Add(p);
-                AdminLogFactory.PartitionActivity(db, ActivityType.Add, session, p);
+                AdminLogFactory.PartitionActivity(db, ActivityType.Add, session, p, changes: null);
                 db.SaveChanges();
 
                 return new GenericAddResponse();

@@ -14,7 +14,6 @@ using System.Text;
 using System.Transactions;
 using ProtectorNet.WebServices.UsersService;
 using System.ComponentModel.DataAnnotations;
-using TimeZone = ProtectorNet.Panels.Configurations.TimeZone;
 using Dapper;
 
 
@@ -132,12 +131,12 @@ namespace ProtectorNet.WebServices.ReportsService
                 output.Append("<td>" + Encode(item.PanelName) + "</td>");
                 output.Append("<td>" + Encode(item.PanelModel) + "</td>");
                 output.Append("<td>" + Encode(item.ConnectionMode) + "</td>");
-                // Address, mask, gateway and DNS are printed only in Manual mode. In any other
+                // Address, mask, gateway and DNS are printed only in Static mode. In any other
                 // mode the stored values are hidden and "auto" is shown instead.
-                output.Append("<td>" + Encode((item.ConnectionMode == PanelConnectionMode.Manual) ? item.IPAddress : "auto") + "</td>");
-                output.Append("<td>" + Encode((item.ConnectionMode == PanelConnectionMode.Manual) ? item.SubnetMask : "auto") + "</td>");
-                output.Append("<td>" + Encode((item.ConnectionMode == PanelConnectionMode.Manual) ? item.Gateway : "auto") + "</td>");
-                output.Append("<td>" + Encode((item.ConnectionMode == PanelConnectionMode.Manual) ? item.DNSServer : "auto") + "</td>");
+                output.Append("<td>" + Encode((item.ConnectionMode == TCPConnectionMode.Static) ? item.IPAddress : "auto") + "</td>");
+                output.Append("<td>" + Encode((item.ConnectionMode == TCPConnectionMode.Static) ? item.SubnetMask : "auto") + "</td>");
+                output.Append("<td>" + Encode((item.ConnectionMode == TCPConnectionMode.Static) ? item.Gateway : "auto") + "</td>");
+                output.Append("<td>" + Encode((item.ConnectionMode == TCPConnectionMode.Static) ? item.DNSServer : "auto") + "</td>");
                 output.Append("</tr>");
             }
 

@@ -235,11 +235,11 @@ namespace ProtectorNet.WebServices.ReportsService
                         // rows at all.
                         foreach (var span in r.TimeSpans)
                         {
-                            // User, Floor and undefined zones are keyed by day of week. Every
+                            // User, Floor and Door zones are keyed by day of week. Every
                             // other type is written as a holiday row with the fixed text "Holiday"
                             // in the Day column. DayOfWeek.Value throws if a span in these types
                             // has no day set.
-                            if (request.TimeZoneType == TimeZoneType.User || request.TimeZoneType == TimeZoneType.Floor || request.TimeZoneType == TimeZoneType.undefined)
+                            if (request.TimeZoneType == TimeZoneType.User || request.TimeZoneType == TimeZoneType.Floor || request.TimeZoneType == TimeZoneType.Door)
                             {
                                 // Times are written as 24-hour "HH:mm", so 2:05 pm becomes
                                 // "14:05".
@@ -291,11 +291,11 @@ namespace ProtectorNet.WebServices.ReportsService
 
                 var results = BuildTimeZoneConfigurationQuery(request.TimeZoneType, this.AdminSession, db, partitionIds);
 
-                // Passes true for the day-of-week types (undefined, Floor, User) and false for the
+                // Passes true for the day-of-week types (Door, Floor, User) and false for the
                 // rest. This is the same split the CSV export uses between day rows and holiday
                 // rows, so changing one should change the other.
                 string html = GenerateHtmlContent<TimeZoneConfigurationItem>("Time Zone Configuration Report", 
-                            ( request.TimeZoneType == TimeZoneType.undefined ||  request.TimeZoneType == TimeZoneType.Floor  || request.TimeZoneType == TimeZoneType.User) ? true : false, 
+                            ( request.TimeZoneType == TimeZoneType.Door ||  request.TimeZoneType == TimeZoneType.Floor  || request.TimeZoneType == TimeZoneType.User) ? true : false, 
                             results.ToArray());
 
                 using (var ms = new System.IO.MemoryStream())

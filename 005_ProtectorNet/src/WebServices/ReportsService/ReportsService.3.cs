@@ -178,7 +178,7 @@ namespace ProtectorNet.WebServices.ReportsService
 
                 OutputConfigurationEntry[] results = BuildOutputConfigurationQuery(dataContext, partitions, request, currentAuthSession).OrderBy(a => a.SiteName).ThenBy(a => a.PanelName).ThenBy(a => a.OutputIndex).ToArray();
 
-                string htmlString = GenerateHtmlContent("Output Configuration Report", results);
+                string htmlString = GenerateHtmlContent<OutputConfigurationEntry>("Output Configuration Report", results);
                 using (MemoryStream ms = new MemoryStream())
                 {
                     using (StreamWriter writer = new StreamWriter(ms))
@@ -203,7 +203,7 @@ namespace ProtectorNet.WebServices.ReportsService
             IAdminSession currentAuthSession = this.AdminSession;
             
             // Dates on the request are adjusted here, before BuildUserTrackingQuery reads them.
-            this.CorrectParamaterDates(request);
+            CorrectParamaterDates(request);
             
             using (MainDatabaseContext dataContext = new MainDatabaseContext(currentAuthSession))
             {

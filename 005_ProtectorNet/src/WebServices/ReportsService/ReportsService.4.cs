@@ -156,7 +156,7 @@ namespace ProtectorNet.WebServices.ReportsService
         /// </summary>
         private IEnumerable<UserTimeTrackingSqlEntry> BuildUserTrackingQuery(UserTimeTrackingReport request, IAdminSession session, MainDatabaseContext db)
         {
-            using (var tenantDb = IOC.R<IDbConnectionFactory>(true).Open(session))
+            using (var tenantDb = TenantDBHelpers.Open(IOC.R<IDbConnectionFactory>(true), session))
             {
                 // The SQL wraps both reader lists in commas so CHARINDEX matches whole ids: ",12,"
                 // is found in ",3,12,40," but not in ",112,". A reader in both lists is tagged IN,

@@ -120,14 +120,13 @@ namespace ProtectorNet.WebServices.ReportsService
 
                 // The query is enumerated while building the content, which has to happen before
                 // mainContext is disposed.
-                string pdfData = GenerateCSVContent("Input Activity Report", TimeZoneInfo.ConvertTime(request.StartDate.Value, TimeZoneInfo.Utc, tzInfo),
+                byte[] pdfData = GenerateCSVContent("Input Activity Report", TimeZoneInfo.ConvertTime(request.StartDate.Value, TimeZoneInfo.Utc, tzInfo),
                      TimeZoneInfo.ConvertTime(request.StopDate.Value, TimeZoneInfo.Utc, tzInfo), tzInfo, dbQuery, new string[] { "Time", "Panel", "Input", "Message" },
                      a => (TimeZoneInfo.ConvertTime(a.UtcTime, TimeZoneInfo.Utc, tzInfo).ToString("yyyy-MM-dd hh:mm:ss tt")),
                      a => a.PanelName,
                      a => a.InputName,
                      a => a.Message);
-                // The CSV text is returned as a string. The HTML reports write their content
-                // through a stream and return bytes instead.
+                // The CSV content is returned as bytes.
                 return new HttpResult(pdfData, "application/csv")
                 {
                     Headers = { { "Content-Disposition", "attachment;filename=Report.csv" } }
@@ -216,7 +215,7 @@ namespace ProtectorNet.WebServices.ReportsService
                 var dbQuery = BuildFloorAcitivtyQuery(request, session, mainContext, request.NotificationTypes != null && request.NotificationTypes.Count > 0 ? request.NotificationTypes.Select(a => (int)a).ToList() : null);
                 dbQuery = HandleOrderBy(dbQuery, request.OrderBy);
 
-                string pdfData = GenerateCSVContent("Floor Activity Report", TimeZoneInfo.ConvertTime(request.StartDate.Value, TimeZoneInfo.Utc, tzInfo),
+                byte[] pdfData = GenerateCSVContent("Floor Activity Report", TimeZoneInfo.ConvertTime(request.StartDate.Value, TimeZoneInfo.Utc, tzInfo),
                      TimeZoneInfo.ConvertTime(request.StopDate.Value, TimeZoneInfo.Utc, tzInfo), tzInfo, dbQuery, new string[] { "Time", "Site", "Elevator", "Floor", "User", "Card Number", "Message" },
                      a => (TimeZoneInfo.ConvertTime(a.UtcTime, TimeZoneInfo.Utc, tzInfo).ToString("yyyy-MM-dd hh:mm:ss tt")),
                      a => a.SiteName,
@@ -347,7 +346,7 @@ namespace ProtectorNet.WebServices.ReportsService
                 var dbQuery = BuildDoorAcitivtyQuery(request, session, mainContext);
                 dbQuery = HandleOrderBy(dbQuery, request.OrderBy);
 
-                string pdfData = GenerateCSVContent("Door Activity Report", TimeZoneInfo.ConvertTime(request.StartDate.Value, TimeZoneInfo.Utc, tzInfo),
+                byte[] pdfData = GenerateCSVContent("Door Activity Report", TimeZoneInfo.ConvertTime(request.StartDate.Value, TimeZoneInfo.Utc, tzInfo),
                      TimeZoneInfo.ConvertTime(request.StopDate.Value, TimeZoneInfo.Utc, tzInfo), tzInfo, dbQuery, new string[] { "Time", "Site", "Door", "Reader", "User", "Card Number", "Message" },
                      a => (TimeZoneInfo.ConvertTime(a.UtcTime, TimeZoneInfo.Utc, tzInfo).ToString("yyyy-MM-dd hh:mm:ss tt")),
                      a => a.SiteName,
@@ -450,7 +449,7 @@ namespace ProtectorNet.WebServices.ReportsService
                 // Device 1 and Device 2 share their columns between kinds of event. A row with a
                 // reader shows reader and door, and a row without one falls back to floor and
                 // elevator. This keeps door and floor events in one table.
-                string pdfData = GenerateCSVContent("User Activity Report", TimeZoneInfo.ConvertTime(request.StartDate.Value, TimeZoneInfo.Utc, tzInfo),
+                byte[] pdfData = GenerateCSVContent("User Activity Report", TimeZoneInfo.ConvertTime(request.StartDate.Value, TimeZoneInfo.Utc, tzInfo),
                      TimeZoneInfo.ConvertTime(request.StopDate.Value, TimeZoneInfo.Utc, tzInfo), tzInfo, dbQuery, new string[] { "Time", "Site", "User", "Card Number", "Device 1", "Device 2", "Message" },
                      a => (TimeZoneInfo.ConvertTime(a.UtcTime, TimeZoneInfo.Utc, tzInfo).ToString("yyyy-MM-dd hh:mm:ss tt")),
                      a => a.SiteName,

@@ -25,7 +25,7 @@ namespace ProtectorNet.WebServices.ReportsService
             // report on count; this list bounds every result below.
             List<int> validInputIds = db.Sites.FilterByPartitionAccess(session, Permissions.Reporting_IO)
                 .FilterSoftDeleted()
-                .SelectMany(a => a.Panels.FilterSoftDeleted())
+                .SelectMany(a => a.Panels).FilterSoftDeleted()
                 .SelectMany(a => a.InputConfigurationItems)
                 .Select(a => a.Id)
                 .ToList();

@@ -6,7 +6,6 @@ using ProtectorNet.Data;
 using ProtectorNet.Db;
 using ProtectorNet.Db.ModelBinder;
 using log4net;
-using RestMethods = ProtectorNetInterfaces.RequestType.RestMethods;
 using ServiceStack.Common;
 using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface;
@@ -62,7 +61,7 @@ namespace ProtectorNet.WebServices.SecurityLevelsService
 
 				// Logged after binding and before the save, so the activity entry is written while
 				// the bound values are still unsaved.
-				AdminLogFactory.SecurityLevelActivity(db, ActivityType.Modify, session, level, FindChanges(db, level.Id, a => a.Entity.Id));
+				AdminLogFactory.SecurityLevelActivity(db, ActivityType.Modify, session, level, FindChanges<SecurityLevel, int>(db, level.Id, a => a.Entity.Id));
 
 				if (Validate(level))
 				{

@@ -68,7 +68,7 @@ namespace ProtectorNet.WebServices.SitesService
                     var pId = request.PartitionId.Value;
                     query = query.Where(a => a.PartitionId == pId);
                 }
-                return DefaultPagedResponse(query, request, new OrderByDefinition(OrderByDirection.Asc, "Name"));
+                return DefaultProjectedPagedResponse(query, request, new OrderByDefinition(OrderByDirection.Asc, "Name"));
             }
         }
 
@@ -126,7 +126,7 @@ namespace ProtectorNet.WebServices.SitesService
                 site.DoSoftDelete();
                 // The log entry is added to the same context before SaveChanges, so the deletion
                 // and its log are saved together.
-                AdminLogFactory.SiteActivity(db, ActivityType.Delete, session, site);
+                AdminLogFactory.SiteActivity(db, ActivityType.Delete, session, site, changes: null);
                 db.SaveChanges();
                 
                 return new GenericDeleteResponse();
@@ -179,7 +179,7 @@ namespace ProtectorNet.WebServices.SitesService
                 db.Sites.Add(site);
                 // Logging before SaveChanges keeps the site, its default area and the log entry in
                 // one save; site.Id is only assigned after it.
-                AdminLogFactory.SiteActivity(db, ActivityType.Add, session, site);
+                AdminLogFactory.SiteActivity(db, ActivityType.Add, session, site, changes: null);
                 db.SaveChanges();
                 return new GenericAddResponse() { Id = site.Id };
             }

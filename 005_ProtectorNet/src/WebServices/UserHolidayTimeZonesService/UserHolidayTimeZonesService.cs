@@ -142,7 +142,7 @@ namespace ProtectorNet.WebServices.UserHolidayTimeZonesService
                 ModelBinder.Bind(timeZone, request.Properties, db, ModelBinderCustomCheck<HolidayUserGroupTimeZone>.Create(a => a.Name, new ModelBinderCustomCheck<HolidayUserGroupTimeZone>.ValidCheck(ValidateUniqueName)));
 
                 // Save audit log 
-                AdminLogFactory.HolidayUserTimeZoneActivity(db, ActivityType.Modify, adminSession, timeZone, FindChanges(db, timeZone.Id, a => a.Entity.Id));
+                AdminLogFactory.HolidayUserTimeZoneActivity(db, ActivityType.Modify, adminSession, timeZone, FindChanges<HolidayUserGroupTimeZone, int>(db, timeZone.Id, a => a.Entity.Id));
 
                 // When validation fails, null is returned and the bound changes and audit entry
                 // are discarded with the context.

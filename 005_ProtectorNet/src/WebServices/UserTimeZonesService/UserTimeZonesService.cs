@@ -120,7 +120,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 
                 // The audit entry is added before SaveChanges, so it is saved in the same call as
                 // the delete.
-                AdminLogFactory.UserTimeZoneActivity(db, ActivityType.Delete, session, tz);
+                AdminLogFactory.UserTimeZoneActivity(db, ActivityType.Delete, session, tz, changes: null);
                 db.SaveChanges();
 
                 return new GenericDeleteResponse();
@@ -309,7 +309,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
                         timezone.Name = request.Name;
                         timezone.Description = request.Description;
 
-                        AdminLogFactory.UserTimeZoneActivity(db, ActivityType.Add, session, timezone);
+                        AdminLogFactory.UserTimeZoneActivity(db, ActivityType.Add, session, timezone, changes: null);
                     }
 
                     // A single SaveChanges call covers every partition, so either all of them are

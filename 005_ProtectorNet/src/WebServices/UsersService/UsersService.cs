@@ -122,7 +122,7 @@ namespace ProtectorNet.WebServices.UsersService
                               CustomerId = qs.CustomerId
                           });
 
-                    return this.DefaultPagedResponse<UserWrapper, User>(users, request,
+                    return this.DefaultProjectedPagedResponse<UserWrapper, User>(users, request,
                         new OrderByDefinition(OrderByDirection.Asc, "FirstName"),
                         new OrderByDefinition(OrderByDirection.Asc, "LastName"));
                 }
@@ -610,7 +610,7 @@ namespace ProtectorNet.WebServices.UsersService
 
                     DeleteUserProfileImages(session, user.Id);
 
-                    AdminLogFactory.UserActivity(db, ActivityType.Delete, session, user);
+                    AdminLogFactory.UserActivity(db, ActivityType.Delete, session, user, changes: null);
                 }
                 else
                 {
@@ -1021,7 +1021,7 @@ namespace ProtectorNet.WebServices.UsersService
             // so those links are tracked with it.
             db.Users.Add(user);
 
-            AdminLogFactory.UserActivity(db, ActivityType.Add, session, user);
+            AdminLogFactory.UserActivity(db, ActivityType.Add, session, user, changes: null);
 
             var allowedPartitions = db.Partitions
                     .FilterPartitionByAccess(session, Permissions.Manage_Users)

@@ -195,6 +195,11 @@ namespace ServiceStack.WebHost.Endpoints
 			{
 				this.serviceController.Execute(httpReq, httpRes);
 			}
+			catch (Exception ex)
+			{
+				// Nothing thrown while answering one request may end the listener's process.
+				Console.Error.WriteLine(ex);
+			}
 			finally
 			{
 				httpRes.Close();

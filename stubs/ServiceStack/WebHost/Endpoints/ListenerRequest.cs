@@ -179,8 +179,9 @@ namespace ServiceStack.WebHost.Endpoints
 						continue;
 					this.response.AddHeader(header.Key, header.Value);
 				}
+				// One Set-Cookie header each (the listener's own cookie list keeps only the last).
 				foreach (var cookie in this.cookies)
-					this.response.AppendCookie(cookie);
+					this.response.Headers.Add("Set-Cookie", ToSetCookie(cookie));
 				var body = this.buffer.ToArray();
 				this.response.ContentLength64 = body.Length;
 				if (body.Length > 0)
@@ -194,6 +195,22 @@ namespace ServiceStack.WebHost.Endpoints
 			catch (IOException)
 			{
 			}
+			catch (ObjectDisposedException)
+			{
+				// The listener already answered and closed the response itself (e.g. 411).
+			}
+		}
+
+		private static string ToSetCookie(Cookie cookie)
+		{
+			var text = new StringBuilder(cookie.Name).Append('=').Append(cookie.Value);
+			if (!string.IsNullOrEmpty(cookie.Path))
+				text.Append("; Path=").Append(cookie.Path);
+			if (cookie.Expires != DateTime.MinValue)
+				text.Append("; Expires=").Append(cookie.Expires.ToUniversalTime().ToString("R"));
+			if (cookie.HttpOnly)
+				text.Append("; HttpOnly");
+			return text.ToString();
 		}
 	}
 

@@ -131,7 +131,8 @@ namespace ServiceStack.WebHost.Endpoints
 				}
 				catch (TargetInvocationException ex)
 				{
-					throw ex.InnerException;
+					System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
+					throw;
 				}
 				finally
 				{
@@ -210,8 +211,7 @@ namespace ServiceStack.WebHost.Endpoints
 			var status = new ResponseStatus
 			{
 				ErrorCode = httpError != null ? httpError.ErrorCode : ex.GetType().Name,
-				Message = ex.Message,
-				StackTrace = statusCode == 500 ? ex.ToString() : null
+				Message = ex.Message
 			};
 			httpRes.StatusCode = statusCode;
 			httpRes.WriteToResponse(httpReq, DtoUtils.CreateErrorResponse(requestDto, status));
