@@ -5,6 +5,8 @@ using System.Globalization;
 using System.Linq;
 using System.Threading;
 using log4net;
+using Microsoft.AspNet.SignalR;
+using Microsoft.AspNet.SignalR.Hubs;
 using ProtectorNet.AD;
 using ProtectorNet.APB;
 using ProtectorNet.Announcer;
@@ -58,6 +60,10 @@ namespace ProtectorNet
             var announcerConfig = new AnnouncerConfiguration();
             announcerConfig.SetDefaults();
             ReadAppSettings(announcerConfig, "Announcer.");
+
+            // Hub connections and calls need the signed-in session of the web server.
+            var realtimeAuthorization = new RealtimeAuthorizationAttribute();
+            GlobalHost.HubPipeline.AddModule(new AuthorizeModule(realtimeAuthorization, realtimeAuthorization));
 
             // The realtime server comes after the web server: both listen on the web port.
             var components = new List<IAppComponent>

@@ -4,7 +4,7 @@ using System.ComponentModel;
 namespace ProtectorNet
 {
     /// <summary>
-    /// Reader action codes are grouped by range: 0 to 2 activate, 64 + n deactivate, 128 + n
+    /// Reader action codes are grouped by range: 0 to 3 activate, 64 + n deactivate, 128 + n
     /// toggle, 160 + n pulse, 0xC0 to 0xC3 are alarm actions, 210 to 242 are door overrides, and
     /// 255 is no action.
     /// </summary>
@@ -17,6 +17,8 @@ namespace ProtectorNet
         Relay_on_Aux_Out1                                   = 1,
         [Description("Activate Aux Output 3")]
         Relay_on_Aux_Out2                                   = 2,
+        [Description("Activate Aux Output 4")]
+        Relay_on_Aux_Out3                                   = 3,
         /// <summary>
         /// Deactivate equals activate plus 64, for example output 2 deactivate is 2 + 64 = 66.
         /// </summary>
@@ -26,6 +28,8 @@ namespace ProtectorNet
         Relay_off_Aux_Out1                                  = 65,
         [Description("Deactivate Aux Output 3")]
         Relay_off_Aux_Out2                                  = 66,
+        [Description("Deactivate Aux Output 4")]
+        Relay_off_Aux_Out3                                  = 67,
         /// <summary>
         /// Toggle equals activate plus 128.
         /// </summary>
@@ -35,6 +39,8 @@ namespace ProtectorNet
         Relay_toggle_Aux_Out1                               = 129,
         [Description("Toggle Aux Output 3")]
         Relay_toggle_Aux_Out2                               = 130,
+        [Description("Toggle Aux Output 4")]
+        Relay_toggle_Aux_Out3                               = 131,
         /// <summary>
         /// Pulse equals activate plus 160.
         /// </summary>
@@ -44,6 +50,8 @@ namespace ProtectorNet
         Relay_pulse_Aux_Out1                                = 161,
         [Description("Pulse Aux Output 3")]
         Relay_pulse_Aux_Out2                                = 162,
+        [Description("Pulse Aux Output 4")]
+        Relay_pulse_Aux_Out3                                = 163,
 
         // Alarm Interface Control
         [Description("Activate Alarm Interface (if input disarmed)")]

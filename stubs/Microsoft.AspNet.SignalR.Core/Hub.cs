@@ -79,6 +79,15 @@ namespace Microsoft.AspNet.SignalR
 	public static class GlobalHost
 	{
 		static readonly Infrastructure.IConnectionManager connectionManager = new Infrastructure.ConnectionManager();
+		static readonly Hubs.HubPipeline hubPipeline = new Hubs.HubPipeline();
+
+		/// <summary>
+		/// The modules (e.g. an AuthorizeModule) every hub connection and call of this process passes.
+		/// </summary>
+		public static Hubs.IHubPipeline HubPipeline
+		{
+			get { return hubPipeline; }
+		}
 
 		/// <summary>
 		/// The process-wide hub contexts; hub hosts deliver through the same instance.

@@ -72,6 +72,13 @@ namespace Microsoft.AspNet.SignalR.Hubs
 
 		async Task Connect(HttpListenerContext context, Type hubType)
 		{
+			var descriptor = new HubDescriptor { Name = hubType.Name, HubType = hubType };
+
+			if (((HubPipeline)GlobalHost.HubPipeline).Modules.Any(m => !m.AuthorizeConnect(descriptor, new Request(context.Request)))) {
+				WriteJson(context.Response, 403, new { error = "Forbidden" });
+				return;
+			}
+
 			var hub = (HubContext)GlobalHost.ConnectionManager.GetHubContext(hubType.Name);
 			var response = context.Response;
 
@@ -128,6 +135,11 @@ namespace Microsoft.AspNet.SignalR.Hubs
 			try {
 				var parameters = method.GetParameters().Select((p, i) => args[i].ToObject(p.ParameterType)).ToArray();
 				var instance = CreateHub(hubType, hub, context.Request, context.Request.QueryString["connectionId"]);
+
+				if (((HubPipeline)GlobalHost.HubPipeline).Modules.Any(m => !m.AuthorizeInvoke(new HubIncomingInvokerContext(instance)))) {
+					WriteJson(context.Response, 403, new { error = "Forbidden" });
+					return;
+				}
 
 				result = method.Invoke(instance, parameters);
 

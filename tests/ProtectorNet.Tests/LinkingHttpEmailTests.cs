@@ -56,7 +56,7 @@ namespace ProtectorNet.Tests
                     string body = new StreamReader(ctx.Request.InputStream).ReadToEnd();
                     string echo = responseType.EndsWith("json")
                         ? string.Format("{{\"method\":\"{0}\",\"token\":\"{1}\",\"type\":\"{2}\",\"body\":{3}}}", ctx.Request.HttpMethod, ctx.Request.Headers["X-Token"], ctx.Request.ContentType, body)
-                        : string.Format("<reply><method>{0}</method><token>{1}</token><type>{2}</type></reply>", ctx.Request.HttpMethod, ctx.Request.Headers["X-Token"], ctx.Request.ContentType);
+                        : string.Format("<reply><method>{0}</method><token>{1}</token><type>{2}</type><doors><door><id>1</id></door><door><id>2</id></door></doors></reply>", ctx.Request.HttpMethod, ctx.Request.Headers["X-Token"], ctx.Request.ContentType);
                     ctx.Response.StatusCode = status;
                     ctx.Response.ContentType = responseType;
                     var bytes = Encoding.UTF8.GetBytes(echo);
@@ -67,7 +67,7 @@ namespace ProtectorNet.Tests
                 var plan = LinkingSetup.Parse(@"{ ""Action"": { ""_Type"": ""HttpRequest"", ""Parameters"": {
                     ""Address"": ""http://127.0.0.1:" + port + @"/door/@{Session.door}"", ""Method"": ""put"",
                     ""Headers"": { ""X-Token"": ""tok-@{Session.door}"" },
-                    ""Body"": ""{\""door\"": @{Session.door}}"", ""ContentType"": ""application/json"" } },
+                    ""Body"": ""{\""door\"": @{Session.door} }"", ""ContentType"": ""application/json"" } },
                     ""InitVar"": { ""door"": ""7"" } }");
                 var context = new ActionContext(null, plan, null, plan.InitialVariables);
 
@@ -87,6 +87,8 @@ namespace ProtectorNet.Tests
                 Assert.StartsWith("application/json", Get(context, "@{LastResult.Content." + root + "type}"));
                 if (root == "")
                     Assert.Equal("7", Get(context, "@{LastResult.Content.body.door}"));
+                else
+                    Assert.Equal("2", ((IDictionary<string, object>)context.GetLastResultVariable("Content.reply.doors[1]"))["id"]);
             }
             finally
             {

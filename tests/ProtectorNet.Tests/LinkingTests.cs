@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using ProtectorNet.CommServer;
@@ -28,17 +27,12 @@ namespace ProtectorNet.Tests
 
         static LinkingSetup()
         {
-            Register<INotificationManager>(Sent);
-            Register<ILinkingLoggingManager>(new LinkingLoggingManager());
+            IOC.ManualRegister<INotificationManager>(Sent);
+            IOC.ManualRegister<ILinkingLoggingManager>(new LinkingLoggingManager());
         }
 
         internal static void Ensure() { }
 
-        internal static void Register<T>(T obj)
-        {
-            typeof(IOC).GetMethod("ManualRegister", BindingFlags.NonPublic | BindingFlags.Static)
-                .MakeGenericMethod(typeof(T)).Invoke(null, new object[] { obj });
-        }
 
         internal static IExecutableActionPlan Parse(string json, int id = 1)
         {
@@ -130,7 +124,7 @@ namespace ProtectorNet.Tests
                 ""Action"": { ""_Type"": ""SetVariable"", ""Parameters"": { ""count"": ""@{Session.start}"", ""door"": ""Front"" },
                     ""Then"": { ""_Type"": ""If"", ""Parameters"": { ""Expression"": ""@{Session.count} * 2 > 5"" },
                         ""Then"": { ""_Type"": ""Timer"", ""Parameters"": { ""Delay"": 100 },
-                            ""Then"": { ""_Type"": ""Each"", ""Parameters"": { ""Items"": [ ""north"", ""south"" ] },
+                            ""Always"": { ""_Type"": ""Each"", ""Parameters"": { ""Items"": [ ""north"", ""south"" ] },
                                 ""Then"": { ""_Type"": ""Log"", ""Parameters"": { ""Message"": ""@{Session.door} @{LastResult.Index}:@{LastResult.Item}"" } } } },
                         ""Fail"": { ""_Type"": ""Log"", ""Parameters"": { ""Message"": ""too small @{Session.count}"" } } },
                     ""Always"": { ""_Type"": ""Log"", ""Parameters"": { ""Message"": ""always"" } } },
@@ -149,7 +143,7 @@ namespace ProtectorNet.Tests
                 await scheduler.ScheduleAction(null, small, new ActionContext(null, small, null, small.InitialVariables));
 
                 var messages = await WaitForMessages(101, 3);
-                Assert.Equal(new[] { "Front 0:north", "Front 1:south", "always" }, messages.OrderBy(a => a).ToArray());
+                Assert.Equal(new[] { "always", "Front 0:north", "Front 1:south" }, messages.OrderBy(a => a, StringComparer.OrdinalIgnoreCase).ToArray());
                 Assert.Equal(new[] { "small 2" }, await WaitForMessages(102, 1));
             }
             finally
@@ -204,13 +198,12 @@ namespace ProtectorNet.Tests
         public void Panel_start_event_becomes_a_notification(ushort wParam, string messageKey)
         {
             var panelEvent = new PanelEvent { WParam = wParam, EventDate = new DateTimeOffset(2024, 5, 6, 7, 8, 9, TimeSpan.Zero) };
-            var site = new Site { Id = 4, Name = "North" };
+            var site = new Site("North", "", "UTC") { Id = 4 };
             var panel = new HardwarePanel { Id = 9, Name = "Panel 9" };
 
-            var method = typeof(PanelEventNotificationFactory).GetMethod("CreatePanelStartNotification", BindingFlags.NonPublic | BindingFlags.Instance);
-            var n = (INotification)method.Invoke(NotificationFactory.PanelEventNotifications, new object[] { panelEvent, site, panel, "Front panel" });
+            var n = NotificationFactory.PanelEventNotifications.CreatePanelStartNotification(panelEvent, site, panel, "Front panel");
 
-            var resources = new System.Resources.ResourceManager("ProtectorNet.Resources.Notifications", typeof(INotification).Assembly);
+            var resources = ProtectorNet.Resources.Notifications.ResourceManager;
             Assert.Equal(NotificationType.EventPanelStart, n.NotificationIdentifier);
             Assert.Equal(string.Format(resources.GetString(messageKey), "Front panel"), n.Message);
             Assert.Equal(string.Format(resources.GetString("PanelNotificationTitlePanelStarted"), "Front panel"), n.Title);

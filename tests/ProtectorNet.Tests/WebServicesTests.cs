@@ -13,6 +13,7 @@ using ProtectorNet.Licensing;
 using ProtectorNet.WebHelpers;
 using ProtectorNet.WebServices;
 using ServiceStack.CacheAccess;
+using ServiceStack.CacheAccess.Providers;
 using ServiceStack.ServiceHost;
 using Xunit;
 

@@ -4,11 +4,10 @@ namespace ProtectorNet.CameraIntegration
     {
         /// <summary>
         /// Removes every occurrence of the given characters, e.g. "&lt;Cam&gt;" without '&lt;' and '&gt;'
-        /// gives "Cam". Null stays null.
+        /// gives "Cam".
         /// </summary>
         public static string Sanitize(this string text, char[] invalidChars)
         {
-            if (text == null) return null;
             return string.Join("", text.Split(invalidChars));
         }
     }

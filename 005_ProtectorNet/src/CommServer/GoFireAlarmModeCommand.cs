@@ -46,7 +46,7 @@ namespace ProtectorNet.CommServer
 
         public override ServerPacketType PacketType
         {
-            get { return ServerPacketType.UpdateFirmware; }
+            get { return ServerPacketType.Go_Fire_Alarm_Mode; }
         }
 
         public override uint PanelId

@@ -124,7 +124,7 @@ namespace ProtectorNet.CommServer
                     else
                     {
                         returnValue.Content = parser.ReadBytes(length); //We do not deduct (-1) packet id because it was not read out
-                        bytesProcessed = bytesProcessed + length - 1;
+                        bytesProcessed = bytesProcessed + length;
                     }
                 }
                 else //We don't have enough data to create the packet

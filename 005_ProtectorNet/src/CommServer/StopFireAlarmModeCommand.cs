@@ -47,7 +47,7 @@ namespace ProtectorNet.CommServer
 
         public override ServerPacketType PacketType
         {
-            get { return ServerPacketType.UpdateFirmware; }
+            get { return ServerPacketType.Stop_Fire_Alarm_Mode; }
         }
 
         public override uint PanelId

@@ -7,13 +7,12 @@ using System.Runtime.Serialization;
 namespace ProtectorNet.Db
 {
 	/// <summary>
-	/// The anti-passback area a user was last seen in on a site, one row per user and site.
+	/// The anti-passback area a user was last seen in, and on which site; one row per user.
 	/// </summary>
 	[DataContract]
 	public class APBUserPosition
 	{
 		[Key]
-		[Column(Order = 0)]
 		[ForeignKey("User")]
 		[DataMember]
 		public int UserId { get; set; }
@@ -21,8 +20,6 @@ namespace ProtectorNet.Db
 		[IgnoreDataMember]
 		public virtual User User { get; set; }
 
-		[Key]
-		[Column(Order = 1)]
 		[ForeignKey("Site")]
 		[DataMember]
 		public int SiteId { get; set; }

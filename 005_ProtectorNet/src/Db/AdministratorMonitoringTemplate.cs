@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Runtime.Serialization;
-using ProtectorNet.Notifications;
 
 namespace ProtectorNet.Db
 {
@@ -39,18 +38,18 @@ namespace ProtectorNet.Db
     public class AdministratorMonitoringTemplateEntry
     {
         [Key]
+        [Column(Order = 0)]
         [DataMember]
-        public int Id { get; set; }
+        public int NotificationType { get; set; }
 
         [DataMember]
-        public NotificationType NotificationType { get; set; }
+        public MonitoringImageSetting ShowImage { get; set; }
 
         [DataMember]
-        public bool ShowImage { get; set; }
+        public MonitoringVideoSetting ShowVideo { get; set; }
 
-        [DataMember]
-        public bool ShowVideo { get; set; }
-
+        [Key]
+        [Column(Order = 1)]
         [DataMember]
         [ForeignKey("AdministratorMonitoringTemplate")]
         public int AdministratorMonitoringTemplateId { get; set; }

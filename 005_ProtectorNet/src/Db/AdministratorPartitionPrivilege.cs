@@ -11,21 +11,23 @@ namespace ProtectorNet.Db
     public class AdministratorPartitionPrivilege
     {
         [Key]
-        [DataMember]
-        public int Id { get; set; }
-
+        [Column(Order = 1)]
         [DataMember]
         [ForeignKey("Administrator")]
         public int AdministratorId { get; set; }
 
         public virtual Administrator Administrator { get; set; }
 
+        [Key]
+        [Column(Order = 0)]
         [DataMember]
         [ForeignKey("Partition")]
         public int PartitionId { get; set; }
 
         public virtual Partition Partition { get; set; }
 
+        [Key]
+        [Column(Order = 2)]
         [DataMember]
         [ForeignKey("AvailablePermission")]
         public string AvailablePermissionId { get; set; }

@@ -12,7 +12,7 @@ namespace ProtectorNet.Db
 	/// depends on the integrator type.
 	/// </summary>
 	[DataContract]
-	public class Camera : IActor
+	public class Camera : IActor, IBelongToAPartition
 	{
 		[Key]
 		[DataMember]
@@ -67,7 +67,11 @@ namespace ProtectorNet.Db
 		public bool SyncFailed { get; set; }
 
 		[DataMember]
+		[ForeignKey("Partition")]
 		public int PartitionId { get; set; }
+
+		[IgnoreDataMember]
+		public virtual Partition Partition { get; set; }
 
 		[IgnoreDataMember]
 		public virtual CameraIntegrator CameraIntegrator { get; set; }

@@ -11,7 +11,7 @@ namespace ProtectorNet.Db
     /// A credential of a user: a card (site code and number) with an optional PIN, or a PIN alone.
     /// </summary>
     [DataContract]
-    public class Card : ISoftDeletable, IBelongToACustomer, IAffectPanelChanges
+    public class Card : ISoftDeletable, IBelongToACustomer, IAffectPanelChanges, IActor
     {
         [Ignore]
         [IgnoreDataMember]
@@ -57,6 +57,13 @@ namespace ProtectorNet.Db
         public string FullDisplay
         {
             get { return PinOnly ? PinNumber.ToString() : string.Format("{0}-{1}", SiteCode, CardNumber); }
+        }
+
+        [IgnoreDataMember]
+        [NotMapped]
+        public string Name
+        {
+            get { return FullDisplay; }
         }
 
         [IgnoreDataMember]

@@ -59,7 +59,11 @@ namespace ProtectorNet.Db
 		public DateTime? DeletedOn { get; set; }
 
 		[DataMember]
+		[ForeignKey("Customer")]
 		public int CustomerId { get; set; }
+
+		[IgnoreDataMember]
+		public virtual Customer Customer { get; set; }
 
 		[IgnoreDataMember]
 		public virtual Elevator Parent { get; set; }

@@ -114,7 +114,7 @@ namespace ProtectorNet.Db
             TimeSpanState = state;
         }
 
-        protected HolidayFloorGroupTimeSpan()
+        public HolidayFloorGroupTimeSpan()
         {
         }
 

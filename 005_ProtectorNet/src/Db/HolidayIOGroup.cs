@@ -13,8 +13,8 @@ using ServiceStack.DataAnnotations;
 
 namespace ProtectorNet.Db {
 	/// <summary>
-	/// Named set of inputs and outputs for one partition that holiday assignments can target. Changes are
-	/// reported as affecting all settings.
+	/// Named set of inputs and outputs for one partition that holiday assignments can target.
+	/// Changes are reported as affecting all settings.
 	/// </summary>
 	[DataContract]
 	public class HolidayIOGroup : IAmVersioned, ISoftDeletable, IActor, IBelongToAPartition, IAffectPanelChanges {
@@ -88,8 +88,8 @@ namespace ProtectorNet.Db {
 		#endregion
 
 		/// <summary>
-		/// Both constructors create an empty assignment collection, so callers can add to
-		/// them immediately.
+		/// Both constructors create an empty assignment collection, so callers can add to it
+		/// immediately.
 		/// </summary>
 		public HolidayIOGroup(String name, String description = null) {
 			Name = name;

@@ -1,12 +1,15 @@
 using System;
 using System.IO;
 using Newtonsoft.Json;
+using ProtectorNet.StartupHelpers;
 
 namespace ProtectorNet
 {
     /// <summary>
-    /// Keeps the multi-tenant configuration as JSON in MultiTenant.config beside the program.
-    /// Multi-tenant mode is on while that file lists at least one tenant.
+    /// Keeps the multi-tenant configuration as JSON in MultiTenant.config in the installation
+    /// folder from the registry (where UnknownPanelTracker keeps its file too), or beside the
+    /// program when the registry holds no installation. Multi-tenant mode is on while that file
+    /// lists at least one tenant.
     /// </summary>
     public class MultiTenantConfigurationManager : IMultiTenantConfigurationManager
     {
@@ -16,7 +19,7 @@ namespace ProtectorNet
 
         public string FullPath
         {
-            get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FILE_NAME); }
+            get { return Path.Combine(WebServerRegistryManager.WebServerSettings.PathToInstallation ?? AppDomain.CurrentDomain.BaseDirectory, FILE_NAME); }
         }
 
         public bool MultiTenantMode

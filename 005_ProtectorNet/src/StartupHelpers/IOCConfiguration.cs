@@ -46,7 +46,6 @@ namespace ProtectorNet.StartupHelpers
                 { typeof(IEmailNotifier), () => new LocalEmailNotifier() },
                 { typeof(INotificationManager), () => new NotificationManager() },
                 { typeof(IByteTableManager), () => new ByteTableManager(settings.PathToInstallation) },
-                { typeof(IByteTableScheduler), () => new ByteTableScheduler() },
                 { typeof(IPanelChangeTracker), () => new PanelChangeTrackerV1() },
                 { typeof(ITableUpdateManager), () => new TableUpdateManager() },
                 { typeof(IUnknownPanelTracker), () => new UnknownPanelTracker() },

@@ -28,7 +28,8 @@ namespace ProtectorNet.Linking.ActionVariables
             // replaced.
             var properties = model.GetType().GetProperties().Where(a=>a.CustomAttributes.Where(b=>b.AttributeType == typeof(SupportsBindingAttribute)).Any() && (a.CanWrite || typeof(ActionVariableBase).IsAssignableFrom(a.PropertyType)));
 
-            foreach (var change in changes)
+            // Values are taken as dynamic so the SetValue calls below bind to their run-time type.
+            foreach (KeyValuePair<string, dynamic> change in changes)
             {
                 // Names match case-sensitively; keys with no matching bindable property are
                 // skipped without error.

@@ -20,6 +20,15 @@ namespace ProtectorNet.Linking.Server
             }
         }
 
+        /// <summary>
+        /// The text is its own password and salt, so the same text always gives the same cipher
+        /// text; codes encrypted this way are compared, never decrypted.
+        /// </summary>
+        public static string Encrypt(string text)
+        {
+            return Encrypt(Encoding.ASCII.GetBytes(text), text, text);
+        }
+
         public static string Decrypt(string cipher, string password, string salt)
         {
             byte[] cipherBytes = Convert.FromBase64String(cipher);

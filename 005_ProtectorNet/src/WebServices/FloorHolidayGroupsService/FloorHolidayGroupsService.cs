@@ -90,7 +90,7 @@ namespace ProtectorNet.WebServices.FloorHolidayGroupsService
                 }
 
                 // Is this in use?
-                if (db.Floors.BindCustomer(session.CustomerId).FilterSoftDeleted().Any(a => a.HolidayTimeZoneGroupId == result.Id))
+                if (db.Floors.Where(a => a.CustomerId == session.CustomerId).FilterSoftDeleted().Any(a => a.HolidayTimeZoneGroupId == result.Id))
                 {
                     // Deletion is refused while any non-deleted floor of this customer refers to
                     // the group through HolidayTimeZoneGroupId.

@@ -88,7 +88,7 @@ namespace ProtectorNet.WebServices.FloorTimeZonesService
                 // The zone may not be deleted while any live floor of this customer still points
                 // at it. Soft-deleted floors do not count.
                 if ( db.Floors
-                    .BindCustomer(admin.CustomerId)
+                    .Where(a => a.CustomerId == admin.CustomerId)
                     .FilterSoftDeleted()
                     .Where(a => a.FloorTimeZoneId == result.Id)
                     .Any())
