@@ -27,6 +27,27 @@ namespace ProtectorNet.Db
     public class PanelRelayConfiguration : IActor, IValidatableObject, IBelongToACustomer, IAffectPanelChanges, IBelongToAPartitionIndirectly
     {
         /// <summary>
+        /// Usages under the names the web services compare RelayUsageVal with; the values are the
+        /// stored ones (IORelayUsageOld on door panels, IORelayUsage on IO panels).
+        /// </summary>
+        public enum RelayUsage
+        {
+            Output = IORelayUsageOld.Aux_Out,
+            AuxRelayOutput = IORelayUsageOld.Aux_Out,
+            AlarmDynamic = IORelayUsageOld.Alarm_Interface,
+            Controller = ProtectorNet.IORelayUsage.Aux_Out
+        }
+
+        /// <summary>
+        /// Relay indexes on a door panel: the first aux output is Output 3 (index 2) in the
+        /// default layout.
+        /// </summary>
+        public enum RelayType
+        {
+            AUX1 = 2
+        }
+
+        /// <summary>
         /// Computed, so EF, OrmLite and serialization all exclude it. Creating, editing or deleting
         /// a relay each count as a change to its parent panel.
         /// </summary>

@@ -18,9 +18,7 @@ namespace ProtectorNet.WebServices
         /// </summary>
         public static Door AddDoor(IAdminSession session, MainDatabaseContext db, Customer customer, DoorPanel parentPanel, IAddDoor request)
         {
-            var errors = new List<ValidationResult>();
-            Validator.TryValidateObject(request, new ValidationContext(request, null, null), errors, true);
-            errors.AddRange(request.Validate(new ValidationContext(request, null, null)) ?? new ValidationResult[0]);
+            var errors = (request.Validate(new ValidationContext(request, null, null)) ?? new ValidationResult[0]).ToList();
             if (errors.Any())
                 throw new ValidationErrorException(errors.ToArray());
 
