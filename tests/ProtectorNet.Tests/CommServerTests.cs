@@ -51,10 +51,7 @@ namespace ProtectorNet.Tests
         private static void Ensure<T>(Func<T> create) where T : class
         {
             if (IOC.R<T>(false) == null)
-            {
-                typeof(IOC).GetMethod("ManualRegister", BindingFlags.NonPublic | BindingFlags.Static)
-                    .MakeGenericMethod(typeof(T)).Invoke(null, new object[] { create() });
-            }
+                IOC.ManualRegister(create());
         }
 
         internal static object Call(object target, string method, params object[] args)
@@ -278,8 +275,6 @@ namespace ProtectorNet.Tests
 
     public class CommServerStatusAndApbTests
     {
-        private static readonly Type StatusManagerType = typeof(PanelStateManager).Assembly.GetType("ProtectorNet.StatusManager.StatusManager");
-
         private static IAdminSession Admin(string tenantId)
         {
             var admin = new Mock<IAdminSession>();
@@ -289,40 +284,27 @@ namespace ProtectorNet.Tests
             return admin.Object;
         }
 
-        private static T Await<T>(object task)
-        {
-            return ((Task<T>)task).Result;
-        }
-
         [Fact]
-        public void SubscriptionStartsStatusOnThePanelAndRenewsOnlyItsOwnId()
+        public async Task SubscriptionStartsStatusOnThePanelAndRenewsOnlyItsOwnId()
         {
             CommServerSetup.Init();
             var sent = new List<ICommand>();
             CommServerSetup.ConnectedPanel("status-tenant", 5, 4105, sent);
             CommServerSetup.ConnectedPanel("status-tenant", 6, 4106, sent);
             var admin = Admin("status-tenant");
-            var manager = Activator.CreateInstance(StatusManagerType, true);
+            var manager = new ProtectorNet.StatusManager.StatusManager();
 
-            var id = Await<Guid>(CommServerSetup.Call(manager, "Subscribe", admin, ProtectorNet.StatusManager.StatusDeviceType.Doors, new uint[] { 5 }));
+            var id = await manager.Subscribe(admin, ProtectorNet.StatusManager.StatusDeviceType.Doors, 5);
 
             var start = Assert.IsType<SendMeAllChangesCommand>(Assert.Single(sent));
             Assert.Equal(5u, start.PanelId);
             Assert.True(start.DeviceType.HasFlag(SendMeAllChangesCommand.RealtimeChangeModes.Door_Mode));
-
-            var renewMethod = StatusManagerType.GetMethods().Single(m => m.Name == "Renew" && m.GetParameters().Length == 3);
-            Func<Guid, bool> renew = g =>
-            {
-                var task = renewMethod.Invoke(manager, new object[] { admin, g, new uint[] { 5 } });
-                var status = ((System.Collections.IEnumerable)task.GetType().GetProperty("Result").GetValue(task)).Cast<object>().Single();
-                return (bool)status.GetType().GetField("Success", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(status);
-            };
-            Assert.True(renew(id));
-            Assert.False(renew(Guid.NewGuid()));
+            Assert.True((await manager.Renew(admin, id, 5)).Single().Success);
+            Assert.False((await manager.Renew(admin, Guid.NewGuid(), 5)).Single().Success);
 
             // A refresh restarts status where someone subscribes and stops it where nobody does.
-            Assert.True(Await<bool>(CommServerSetup.Call(manager, "ForcePanelStatusRefresh", admin, 5u)));
-            Assert.False(Await<bool>(CommServerSetup.Call(manager, "ForcePanelStatusRefresh", admin, 6u)));
+            Assert.True(await manager.ForcePanelStatusRefresh(admin, 5));
+            Assert.False(await manager.ForcePanelStatusRefresh(admin, 6));
             Assert.IsType<SendMeAllChangesCommand>(sent[1]);
             Assert.IsType<StopSendingMeChangesCommand>(sent[2]);
         }
