@@ -9,7 +9,7 @@ namespace ProtectorNet.CameraIntegration.DWSpectrumV1
     /// Helpers for the video server's login: an MD5 hex hash and a token derived, digest-style,
     /// from the user, the password and the realm and time of a gettime reply.
     /// </summary>
-    public class DWSpectrumV1CameraSyncronizer
+    public class DWSpectrumV1CameraSyncronizer : UnavailableCameraSyncronizer
     {
         /// <summary>
         /// Lower-case hex MD5 of the UTF-8 text.
