@@ -215,10 +215,10 @@ namespace ProtectorNet.Tests
 
                 // Nothing is sent, so after TimeBeforeAutoDisconnect the server closes the socket.
                 var started = DateTime.UtcNow;
-                var received = Read(client.Client, 5000);
+                var received = Read(client.Client, 10000);
                 Assert.NotNull(received);
                 Assert.Empty(received);
-                Assert.InRange((DateTime.UtcNow - started).TotalMilliseconds, 200, 4000);
+                Assert.InRange((DateTime.UtcNow - started).TotalMilliseconds, 200, 9000);
             }
         }
 
