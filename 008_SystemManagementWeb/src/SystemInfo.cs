@@ -1,13 +1,12 @@
 using System.Collections.Generic;
-using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface.ServiceModel;
 
 namespace SystemManagementWeb
 {
     /// <summary>
-    /// Requests and responses of SystemService.
+    /// Requests and responses of SystemService. The code names no route for them, so they are
+    /// reached at ServiceStack's predefined /json/reply/{RequestType}.
     /// </summary>
-    [Route("/api/SystemInfo", "GET")]
     public class SystemInfo
     {
     }
@@ -22,7 +21,6 @@ namespace SystemManagementWeb
         public Dictionary<string, string> ServiceStatus { get; set; }
     }
 
-    [Route("/api/SystemSettings", "GET")]
     public class GetSystemSettings
     {
     }
@@ -37,7 +35,6 @@ namespace SystemManagementWeb
         public string ConnectionString { get; set; }
     }
 
-    [Route("/api/SystemSettings", "POST")]
     public class SetSystemSettings
     {
         public string ServerAddress { get; set; }
@@ -47,19 +44,16 @@ namespace SystemManagementWeb
         public string DealerSite { get; set; }
     }
 
-    [Route("/api/StartService", "POST")]
     public class StartService
     {
         public string Service { get; set; }
     }
 
-    [Route("/api/StopService", "POST")]
     public class StopService
     {
         public string Service { get; set; }
     }
 
-    [Route("/api/RestartService", "POST")]
     public class RestartService
     {
         public string Service { get; set; }
@@ -73,7 +67,6 @@ namespace SystemManagementWeb
     /// <summary>
     /// Timeout in seconds before the reboot, 5 when not given.
     /// </summary>
-    [Route("/api/Reboot", "POST")]
     public class DoRebootRequest
     {
         public int? Timeout { get; set; }
@@ -94,7 +87,6 @@ namespace SystemManagementWeb
     /// <summary>
     /// Timeout in seconds before the shutdown, 5 when not given.
     /// </summary>
-    [Route("/api/Shutdown", "POST")]
     public class DoShutdownRequest
     {
         public int? Timeout { get; set; }

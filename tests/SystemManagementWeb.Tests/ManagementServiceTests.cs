@@ -198,6 +198,17 @@ namespace SystemManagementWeb.Tests
         }
 
         [Fact]
+        public void System_settings_are_written_to_the_multi_tenant_configuration_at_the_predefined_route()
+        {
+            var admin = LoggedIn("admin", "secret1");
+            admin.Json(HttpMethod.Post, "json/reply/SetSystemSettings", new { ServerAddress = "server.local", DealerName = "Dealer" });
+
+            var saved = new MultiTenantConfigurationManager().LoadConfiguration();
+            Assert.Equal("server.local", saved.ServerAddress);
+            Assert.Equal("Dealer", saved.DealerName);
+        }
+
+        [Fact]
         public void Backup_settings_are_read_from_and_written_to_their_file()
         {
             var settings = new BackupSettingsManager();

@@ -149,6 +149,12 @@ namespace ServiceStack.WebHost.Endpoints
 			foreach (var assembly in this.assembliesWithServices)
 				this.Routes.AddFromAssembly(assembly);
 			this.Routes.AddFromTypes(this.serviceController.RequestTypes);
+			// The predefined routes: every request type a service handles is also reachable by its name.
+			foreach (var requestType in this.serviceController.RequestTypes)
+			{
+				this.Routes.Add(requestType, "/json/reply/" + requestType.Name, null);
+				this.Routes.Add(requestType, "/json/syncreply/" + requestType.Name, null);
+			}
 
 			EndpointHost.Config = this.Config;
 			EndpointHost.VirtualPathProvider = new VirtualPathProvider(this.Config.WebHostPhysicalPath ?? AppDomain.CurrentDomain.BaseDirectory);

@@ -1,5 +1,5 @@
 // Stands in for ServiceStack v3 routing: [Route] path templates with {Name} placeholders and
-// verb lists, plus Routes.Add<T>(path[, verbs]).
+// verb lists, plus Routes.Add<T>(path[, verbs]) and the predefined /json/reply/{RequestType} routes.
 using System;
 using System.Collections.Generic;
 using System.Linq;
