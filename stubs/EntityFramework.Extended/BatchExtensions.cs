@@ -29,7 +29,7 @@ namespace EntityFramework.Extensions
 			var selectSql = query.ToTraceString();
 
 			string table;
-			List<KeyValuePair<string, string>> keys;
+			List<string> keys;
 			GetTableAndKeys(context, typeof(T), out table, out keys);
 
 			var sql = new StringBuilder();
@@ -38,7 +38,7 @@ namespace EntityFramework.Extensions
 			sql.AppendLine("INNER JOIN (");
 			sql.AppendLine(selectSql);
 			sql.Append(") AS [j1] ON ");
-			sql.Append(string.Join(" AND ", keys.Select(k => "[j0]." + Quote(k.Key) + " = [j1]." + Quote(k.Value))));
+			sql.Append(string.Join(" AND ", keys.Select(k => "[j0]." + Quote(k) + " = [j1]." + Quote(k))));
 
 			var storeConnection = ((EntityConnection)context.Connection).StoreConnection;
 			var parameters = new List<object>();
@@ -80,10 +80,10 @@ namespace EntityFramework.Extensions
 		}
 
 		/// <summary>
-		/// The quoted store table of an entity type, and its key columns, each paired with its name in the
-		/// generated SELECT (which names store columns after the column).
+		/// The quoted store table of an entity type, and its key columns (the generated SELECT names store
+		/// columns after the column, so each key is joined by the same name on both sides).
 		/// </summary>
-		static void GetTableAndKeys(ObjectContext context, Type clrType, out string table, out List<KeyValuePair<string, string>> keys)
+		static void GetTableAndKeys(ObjectContext context, Type clrType, out string table, out List<string> keys)
 		{
 			var workspace = context.MetadataWorkspace;
 			var objectItems = (ObjectItemCollection)workspace.GetItemCollection(DataSpace.OSpace);
@@ -109,7 +109,6 @@ namespace EntityFramework.Extensions
 
 			keys = conceptualType.KeyMembers
 				.Select(k => columns.ContainsKey(k.Name) ? columns[k.Name] : k.Name)
-				.Select(c => new KeyValuePair<string, string>(c, c))
 				.ToList();
 		}
 

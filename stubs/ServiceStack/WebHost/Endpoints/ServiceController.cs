@@ -39,16 +39,7 @@ namespace ServiceStack.WebHost.Endpoints
 
 		public void RegisterServicesIn(Assembly assembly)
 		{
-			Type[] types;
-			try
-			{
-				types = assembly.GetTypes();
-			}
-			catch (ReflectionTypeLoadException ex)
-			{
-				types = ex.Types.Where(t => t != null).ToArray();
-			}
-			foreach (var type in types.Where(t => t.IsClass && !t.IsAbstract && typeof(IService).IsAssignableFrom(t)))
+			foreach (var type in ServiceRoutes.LoadableTypes(assembly).Where(t => t.IsClass && !t.IsAbstract && typeof(IService).IsAssignableFrom(t)))
 				RegisterService(type);
 		}
 
@@ -141,11 +132,6 @@ namespace ServiceStack.WebHost.Endpoints
 						disposable.Dispose();
 				}
 
-				if (httpRes.IsClosed)
-					return;
-				var error = result as HttpError;
-				if (error != null)
-					throw error;
 				httpRes.WriteToResponse(httpReq, result);
 			}
 			catch (Exception ex)

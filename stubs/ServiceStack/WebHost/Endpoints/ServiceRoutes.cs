@@ -106,16 +106,20 @@ namespace ServiceStack.WebHost.Endpoints
 
 		public void AddFromAssembly(Assembly assembly)
 		{
-			Type[] types;
+			AddFromTypes(LoadableTypes(assembly).Where(t => t.IsClass && !t.IsAbstract));
+		}
+
+		/// <summary>The types of assembly, without those that fail to load.</summary>
+		internal static Type[] LoadableTypes(Assembly assembly)
+		{
 			try
 			{
-				types = assembly.GetTypes();
+				return assembly.GetTypes();
 			}
 			catch (ReflectionTypeLoadException ex)
 			{
-				types = ex.Types.Where(t => t != null).ToArray();
+				return ex.Types.Where(t => t != null).ToArray();
 			}
-			AddFromTypes(types.Where(t => t.IsClass && !t.IsAbstract));
 		}
 
 		/// <summary>The route that takes verb on pathInfo (the best scored one), with its placeholder values.</summary>
