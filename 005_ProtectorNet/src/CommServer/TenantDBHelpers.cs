@@ -10,8 +10,7 @@ namespace ProtectorNet
         /// </summary>
         public static IDbConnection Open(IDbConnectionFactory factory, ITenantConfig tenant)
         {
-            IDbConnection connection = factory.OpenDbConnection();
-            connection.Close();
+            IDbConnection connection = factory.CreateDbConnection();
             connection.ConnectionString = tenant.ConnectionName;
             connection.Open();
             return connection;

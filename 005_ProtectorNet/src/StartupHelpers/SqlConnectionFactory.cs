@@ -16,9 +16,14 @@ namespace ProtectorNet.StartupHelpers
             this.connectionString = connectionString;
         }
 
+        public IDbConnection CreateDbConnection()
+        {
+            return new SqlConnection(this.connectionString);
+        }
+
         public IDbConnection OpenDbConnection()
         {
-            var connection = new SqlConnection(this.connectionString);
+            var connection = CreateDbConnection();
             connection.Open();
             return connection;
         }

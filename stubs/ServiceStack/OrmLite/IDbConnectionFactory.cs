@@ -5,6 +5,7 @@ namespace ServiceStack.OrmLite
 {
 	public interface IDbConnectionFactory
 	{
+		IDbConnection CreateDbConnection();
 		IDbConnection OpenDbConnection();
 	}
 }
