@@ -130,13 +130,17 @@ namespace ProtectorNet.Linking.Actions
                 {
                     using (var message = new MailMessage())
                     {
+                        // Each value is resolved once (every GetValue runs its expressions).
+                        var from = From.GetValue(context);
+                        var cc = CC.GetValue(context);
+                        var bcc = BCC.GetValue(context);
                         // Address lists may be separated by ',' or ';'.
-                        message.From = new MailAddress(string.IsNullOrEmpty(From.GetValue(context)) ? config.ReplyAddress : From.GetValue(context));
+                        message.From = new MailAddress(string.IsNullOrEmpty(from) ? config.ReplyAddress : from);
                         message.To.Add(To.GetValue(context).Replace(';', ','));
-                        if (!string.IsNullOrEmpty(CC.GetValue(context)))
-                            message.CC.Add(CC.GetValue(context).Replace(';', ','));
-                        if (!string.IsNullOrEmpty(BCC.GetValue(context)))
-                            message.Bcc.Add(BCC.GetValue(context).Replace(';', ','));
+                        if (!string.IsNullOrEmpty(cc))
+                            message.CC.Add(cc.Replace(';', ','));
+                        if (!string.IsNullOrEmpty(bcc))
+                            message.Bcc.Add(bcc.Replace(';', ','));
                         message.Subject = Subject.GetValue(context);
                         message.Body = Body.GetValue(context) ?? "";
                         message.IsBodyHtml = AllowHTML.GetValue(context);

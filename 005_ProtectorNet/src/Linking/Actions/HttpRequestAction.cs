@@ -92,7 +92,8 @@ namespace ProtectorNet.Linking.Actions
             return async context =>
             {
                 this.ValidateParameters(context, true);
-                HttpRequestMessage request = new HttpRequestMessage(new HttpMethod(this.Method.GetValue(context).ToUpper()), this.Address.GetValue(context));
+                string address = this.Address.GetValue(context);
+                HttpRequestMessage request = new HttpRequestMessage(new HttpMethod(this.Method.GetValue(context).ToUpper()), address);
 
                 string body = this.Body.GetValue(context);
                 if (body != null)
@@ -130,7 +131,7 @@ namespace ProtectorNet.Linking.Actions
                     // Fail branch.
                     if (!response.IsSuccessStatusCode)
                     {
-                        return ActionResult.Error(string.Format("Request to {0} returned {1}", this.Address.GetValue(context), (int)response.StatusCode), result);
+                        return ActionResult.Error(string.Format("Request to {0} returned {1}", address, (int)response.StatusCode), result);
                     }
                     return ActionResult.Success(result);
                 }
