@@ -14,7 +14,7 @@ namespace ProtectorNet.Db
 	/// (from 1) on the elevator panel.
 	/// </summary>
 	[DataContract]
-	public class Floor : ISoftDeletable, IActor, IAffectPanelChanges
+	public class Floor : ISoftDeletable, IActor, IBelongToACustomer, IAffectPanelChanges
 	{
 		[Ignore]
 		[IgnoreDataMember]

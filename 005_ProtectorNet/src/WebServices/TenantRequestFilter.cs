@@ -14,7 +14,9 @@ namespace ProtectorNet.WebServices
 
         public void RequestFilter(IHttpRequest req, IHttpResponse res, object requestDto)
         {
-            if (!multiTenantConfigurationManager.MultiTenantMode)
+            // One read of MultiTenant.config per request: multi-tenant mode is on while it lists a tenant.
+            var configuration = multiTenantConfigurationManager.LoadConfiguration();
+            if (configuration.ConfigurationItems.Count == 0)
             {
                 return;
             }
@@ -22,7 +24,7 @@ namespace ProtectorNet.WebServices
             var subdomain = ((HttpListenerRequest)req.OriginalRequest).Url.Host.Split('.')[0];
 
             req.Items["Subdomain"] = subdomain;
-            req.Items["Tenant"] = multiTenantConfigurationManager.LoadConfiguration().GetTenantConfigByEndpoint(subdomain);
+            req.Items["Tenant"] = configuration.GetTenantConfigByEndpoint(subdomain);
         }
     }
 }

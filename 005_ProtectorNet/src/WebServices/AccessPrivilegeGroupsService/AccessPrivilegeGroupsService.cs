@@ -381,7 +381,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                 dc.AccessPrivilegeGroups.Add(grp);
                 // The activity is logged before SaveChanges, so the log entry and the new group
                 // are committed together.
-                AdminLogFactory.AccessPrivilegeGroupActivity(dc, ActivityType.Add, session, grp, changes: null);
+                AdminLogFactory.AccessPrivilegeGroupActivity(dc, ActivityType.Add, session, grp);
                 dc.SaveChanges();
 
                 var resp = new AddAccessPrivilegeGroupResponse();
@@ -415,7 +415,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                 else
                 {
                     group.DoSoftDelete();
-                    AdminLogFactory.AccessPrivilegeGroupActivity(dc, ActivityType.Delete, session, group, changes: null);
+                    AdminLogFactory.AccessPrivilegeGroupActivity(dc, ActivityType.Delete, session, group);
                     dc.SaveChanges();
                     // The user links are removed with raw SQL after SaveChanges, so they run
                     // outside the tracked change set. The group row is only soft-deleted, so

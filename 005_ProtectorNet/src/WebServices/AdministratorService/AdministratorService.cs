@@ -260,7 +260,7 @@ namespace ProtectorNet.WebServices.AdministratorService
 
                 // The log entry is added before SaveChanges so that it is saved in the same unit
                 // as the new administrator.
-                AdminLogFactory.AdministratorActivity(db, ActivityType.Add, session, newAdministrator, changes: null);
+                AdminLogFactory.AdministratorActivity(db, ActivityType.Add, session, newAdministrator);
 
                 db.SaveChanges();
 
@@ -507,7 +507,7 @@ namespace ProtectorNet.WebServices.AdministratorService
                 administrator.Credentials.Salt = saltValue;
 
                 AdminLogFactory.AdministratorActivity(db, ActivityType.ChangePassword, session,
-                    administrator, changes: null);
+                    administrator);
 
                 db.SaveChanges();
 
@@ -555,7 +555,7 @@ namespace ProtectorNet.WebServices.AdministratorService
                 // FilterSoftDeleted stops returning it.
                 admin.DoSoftDelete();
 
-                AdminLogFactory.AdministratorActivity(db, ActivityType.Delete, session, admin, changes: null);
+                AdminLogFactory.AdministratorActivity(db, ActivityType.Delete, session, admin);
 
                 db.SaveChanges();
 

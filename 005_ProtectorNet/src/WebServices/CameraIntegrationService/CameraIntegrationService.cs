@@ -710,7 +710,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 
                 db.CameraIntegrators.Remove(dbCameraIn);
 
-                AdminLogFactory.CameraIntegratorActivity(db, ActivityType.Delete, session, dbCameraIn, changes: null);
+                AdminLogFactory.CameraIntegratorActivity(db, ActivityType.Delete, session, dbCameraIn);
 
                 db.SaveChanges();
 
@@ -1104,7 +1104,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
                 }
 
                 dbCamera.Enable = request.Enabled;
-                AdminLogFactory.CameraIntegratorActivity(db, ActivityType.Modify, session, dbCamera.CameraIntegrator, changes: null);
+                AdminLogFactory.CameraIntegratorActivity(db, ActivityType.Modify, session, dbCamera.CameraIntegrator);
                 db.SaveChanges();
 
                 return new SetCameraStateResponse();
@@ -1153,7 +1153,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 
                     db.CameraIntegrators.Add(record);
 
-                    Data.AdminLogFactory.CameraIntegratorActivity(db, ActivityType.Add, session, record, changes: null);
+                    Data.AdminLogFactory.CameraIntegratorActivity(db, ActivityType.Add, session, record);
 
                     db.SaveChanges();
 
@@ -1254,7 +1254,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
                     db.Database.ExecuteSqlCommand("DELETE FROM MapObjects WHERE CameraId = @p0", camera.Id);
                 }
 
-                AdminLogFactory.CameraIntegratorActivity(db, ActivityType.Modify, session, dbCameraIn, changes: null);
+                AdminLogFactory.CameraIntegratorActivity(db, ActivityType.Modify, session, dbCameraIn);
 
                 db.SaveChanges();
 
@@ -1416,7 +1416,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
                     dcameras.Add(cam);
                 }
 
-                AdminLogFactory.CameraIntegratorActivity(db, ActivityType.Modify, session, dbCameraIn, changes: null);
+                AdminLogFactory.CameraIntegratorActivity(db, ActivityType.Modify, session, dbCameraIn);
                 db.SaveChanges();
 
                 return new SyncronizeCamerasResponse

@@ -229,7 +229,7 @@ namespace ProtectorNet.WebServices.CustomFieldsService
                         new ValidationResult("No Custom Field Found"));
                 }
                 field.DoSoftDelete();
-                AdminLogFactory.UserDescriptionFieldActivity(db, ActivityType.Delete, admin, field, changes: null);
+                AdminLogFactory.UserDescriptionFieldActivity(db, ActivityType.Delete, admin, field);
                 db.SaveChanges();
                 return new GenericDeleteResponse();
             }
@@ -308,7 +308,7 @@ namespace ProtectorNet.WebServices.CustomFieldsService
                 }
 
                 db.UserDescriptionFields.Add(field);
-                AdminLogFactory.UserDescriptionFieldActivity(db, ActivityType.Add, admin, field, changes: null);
+                AdminLogFactory.UserDescriptionFieldActivity(db, ActivityType.Add, admin, field);
                 db.SaveChanges();
 
                 return new GenericAddResponse { Id = field.Id };
@@ -341,7 +341,7 @@ namespace ProtectorNet.WebServices.CustomFieldsService
                 }
                 var option = new UserDescriptionFieldOption { DescriptionFieldId = request.Id, Name = request.Name };
                 db.UserDescriptionFieldOptions.Add(option);
-                AdminLogFactory.UserDescriptionOptionActivity(db, ActivityType.AddFieldOption, this.AdminSession, option, changes: null);
+                AdminLogFactory.UserDescriptionOptionActivity(db, ActivityType.AddFieldOption, this.AdminSession, option);
                 db.SaveChanges();
 
                 return new GenericAddResponse { Id = option.Id };
@@ -365,7 +365,7 @@ namespace ProtectorNet.WebServices.CustomFieldsService
                 }
 
                 db.Entry(option).State = System.Data.Entity.EntityState.Deleted;
-                AdminLogFactory.UserDescriptionOptionActivity(db, ProtectorNet.Data.ActivityType.Delete, this.AdminSession, option, changes: null);
+                AdminLogFactory.UserDescriptionOptionActivity(db, ProtectorNet.Data.ActivityType.Delete, this.AdminSession, option);
 
                 db.SaveChanges();
                 return new GenericDeleteResponse { Id = option.Id };

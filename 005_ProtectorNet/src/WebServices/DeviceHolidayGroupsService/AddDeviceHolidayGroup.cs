@@ -2,6 +2,8 @@ using ProtectorNet.Db;
 using ServiceStack.ServiceInterface.ServiceModel;
 using ServiceStack.ServiceHost;
 using ProtectorNet.WebServices.DeviceHolidayGroupsService;
+using ProtectorNet.WebServices.Filters;
+using ProtectorNet.WebServices.Validators;
 using System.ComponentModel.DataAnnotations;
 
 namespace ProtectorNet.WebServices.DeviceHolidayGroupsService

@@ -1,7 +1,9 @@
 using System.ComponentModel.DataAnnotations;
 using ServiceStack.ServiceHost;
 using ProtectorNet.Db.ModelBinder;
+using ProtectorNet.WebServices.Validators;
 using ProtectorNet.WebServices.DeviceHolidayGroupsService;
+using ProtectorNet.WebServices.ModelBinder;
 
 namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
 {

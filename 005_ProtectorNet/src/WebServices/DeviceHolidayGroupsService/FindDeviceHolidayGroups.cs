@@ -1,6 +1,10 @@
 using System.ComponentModel.DataAnnotations;
 using ServiceStack.ServiceHost;
+using ProtectorNet.WebServices.Validators;
 using ProtectorNet.WebServices.DeviceHolidayGroupsService;
+using ProtectorNet.WebServices.ModelBindingRules;
+using ProtectorNet.WebServices.ModelBinder;
+using ProtectorNet.WebServices.OActivity;
 using ProtectorNet.WebServices;
 
 namespace ProtectorNet.WebServices.DeviceHolidayGroupsService

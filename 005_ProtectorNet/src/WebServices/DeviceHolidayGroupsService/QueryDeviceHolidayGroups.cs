@@ -3,7 +3,11 @@ using ServiceStack.ServiceHost;
 
 using ProtectorNet.Db;
 using ServiceStack.ServiceInterface.ServiceModel;
+using ProtectorNet.WebServices.Validators;
 using ProtectorNet.WebServices.DeviceHolidayGroupsService;
+using ProtectorNet.WebServices.ModelBindingRules;
+using ProtectorNet.WebServices.ModelBinder;
+using ProtectorNet.WebServices.OActivity;
 using ProtectorNet.WebServices;
 using System.Data.Entity;
 

@@ -1,7 +1,11 @@
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using ServiceStack.ServiceHost;
+using ProtectorNet.WebServices.ModelBindingRules;
+using ProtectorNet.WebServices.Validators;
 using ProtectorNet.WebServices.DeviceHolidayGroupsService;
+using ProtectorNet.WebServices.ModelBinder;
+using ProtectorNet.WebServices.OActivity;
 using ProtectorNet.WebServices;
 using ProtectorNet.Db;
 using System.Data.Entity;

@@ -29,8 +29,8 @@ namespace ProtectorNet.WebServices.DoorHolidayGroupsService
         public object Get(QueryDoorHolidayGroups request)
         {
             var session = AdminSession;
-            // Callers may pick which permission gates the listing. With none given, View is
-            // enough, which is a lower bar than the Manage permission the other endpoints require.
+            // Callers may pick which permission gates the listing. With none given,
+            // Manage_Door_Holiday_Groups is required, as on the other endpoints.
             var permission = request.Permission == null ? Permissions.Manage_Door_Holiday_Groups : (Permissions)request.Permission;
             using (var db = new MainDatabaseContext(session))
             {
@@ -115,7 +115,7 @@ namespace ProtectorNet.WebServices.DoorHolidayGroupsService
                 result.DoSoftDelete();
                 // The log entry is added to the same context, so it is written in the same
                 // SaveChanges call as the delete.
-                AdminLogFactory.HolidayDoorGroupActivity(db, ActivityType.Delete, session, result, changes: null);
+                AdminLogFactory.HolidayDoorGroupActivity(db, ActivityType.Delete, session, result);
                 db.SaveChanges();
                 return new GenericDeleteResponse();
             }
@@ -223,7 +223,7 @@ namespace ProtectorNet.WebServices.DoorHolidayGroupsService
                             PartitionId = partId
                         };
                         db.HolidayDoorGroups.Add(model);
-                        AdminLogFactory.HolidayDoorGroupActivity(db, ActivityType.Add, session, model, changes: null);
+                        AdminLogFactory.HolidayDoorGroupActivity(db, ActivityType.Add, session, model);
                     }
 
                     // All groups and their log entries are committed together in this single save.

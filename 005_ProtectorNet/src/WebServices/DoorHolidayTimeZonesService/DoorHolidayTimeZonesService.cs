@@ -117,7 +117,7 @@ namespace ProtectorNet.WebServices.DoorHolidayTimeZonesService
                 record.DoSoftDelete();
                 // The activity log entry is written through the same context before SaveChanges,
                 // so it is stored in the same save as the delete.
-                AdminLogFactory.HolidayDoorTimeZoneActivity(db, ActivityType.Delete, session, record, changes: null);
+                AdminLogFactory.HolidayDoorTimeZoneActivity(db, ActivityType.Delete, session, record);
                 db.SaveChanges();
 
                 return new GenericDeleteResponse();
@@ -279,7 +279,7 @@ namespace ProtectorNet.WebServices.DoorHolidayTimeZonesService
                             record.TimeSpans.Add(new HolidayDoorGroupTimeSpan(ts.StartTime, ts.StopTime, ts.Mode));
                         }
                         db.HolidayDoorGroupTimeZones.Add(record);
-                        AdminLogFactory.HolidayDoorTimeZoneActivity(db, ActivityType.Add, session, record, changes: null);
+                        AdminLogFactory.HolidayDoorTimeZoneActivity(db, ActivityType.Add, session, record);
                     }
 
                     // One SaveChanges stores all the partition records and their log entries

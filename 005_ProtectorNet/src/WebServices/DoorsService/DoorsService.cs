@@ -325,7 +325,7 @@ namespace ProtectorNet.WebServices.DoorsService
 
                     // The activity log entry is added before SaveChanges so that the door and its
                     // log entry are written in the same save.
-                    AdminLogFactory.DoorActivity(db, ActivityType.Add, session, newDoor, changes: null);
+                    AdminLogFactory.DoorActivity(db, ActivityType.Add, session, newDoor);
                     db.SaveChanges();
 
                     return new GenericAddResponse() { Id = newDoor.Id };
@@ -512,7 +512,7 @@ namespace ProtectorNet.WebServices.DoorsService
                 }
 
                 // The log entry is added to the same save as the deletions.
-                AdminLogFactory.DoorActivity(db, ActivityType.Delete, session, result, changes: null);
+                AdminLogFactory.DoorActivity(db, ActivityType.Delete, session, result);
 
                 db.SaveChanges();
                 return new GenericDeleteResponse();
@@ -561,7 +561,7 @@ namespace ProtectorNet.WebServices.DoorsService
 
                 // The log entry is created before the soft delete, so it records the reader as it
                 // was.
-                AdminLogFactory.ReaderActivity(db, ActivityType.Delete, session, reader, changes: null);
+                AdminLogFactory.ReaderActivity(db, ActivityType.Delete, session, reader);
                 
                 reader.DoSoftDelete();
                 // The reader's group assignment rows are hard-removed, while the reader itself is
@@ -638,7 +638,7 @@ namespace ProtectorNet.WebServices.DoorsService
                     reader = new Reader() { CustomerId = result.CustomerId, ParentPanelId = result.ParentPanelId };
                     db.Readers.Add(reader);
 
-                    AdminLogFactory.ReaderActivity(db, ActivityType.Add, session, reader, changes: null);
+                    AdminLogFactory.ReaderActivity(db, ActivityType.Add, session, reader);
 
                     if (insideReader)
                     {

@@ -167,7 +167,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
                 {
                     return ReturnValidationError(Request, Response, request, validationResult);
                 }
-				AdminLogFactory.FloorActivity(db, ActivityType.Add, session, item, changes: null);
+				AdminLogFactory.FloorActivity(db, ActivityType.Add, session, item);
 				db.SaveChanges();
 				return new GenericAddResponse { Id = item.Id };
 			}
@@ -388,7 +388,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
 					item.Floors.Add(floor);
 					db.Floors.Add(floor);
 				}
-				AdminLogFactory.ElevatorActivity(db, ActivityType.Add, session, item, changes: null);
+				AdminLogFactory.ElevatorActivity(db, ActivityType.Add, session, item);
 				db.SaveChanges();
 				return new GenericAddResponse { Id = item.Id };
 			}
@@ -434,7 +434,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
 				// The floor itself is kept and only marked deleted, while its one-time-run time
 				// zones are removed outright.
 				item.DoSoftDelete();
-				AdminLogFactory.FloorActivity(db, ActivityType.Delete, session, item, changes: null);
+				AdminLogFactory.FloorActivity(db, ActivityType.Delete, session, item);
 				db.SaveChanges();
 				return new GenericDeleteResponse();
 			}
@@ -483,7 +483,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
 					db.CameraAssociations.Remove(association);
 				}
 				result.DoSoftDelete();
-				AdminLogFactory.ElevatorActivity(db, ActivityType.Delete, session, result, changes: null);
+				AdminLogFactory.ElevatorActivity(db, ActivityType.Delete, session, result);
 				db.SaveChanges();
 				return new GenericDeleteResponse();
 			}
@@ -516,7 +516,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
 					return ReturnValidationError(Request, Response, request, new ValidationResult("No Reader Found"));
 				}
 				// The log entry is written before the reader is marked deleted.
-				AdminLogFactory.ReaderActivity(db, ActivityType.Delete, session, reader, changes: null);
+				AdminLogFactory.ReaderActivity(db, ActivityType.Delete, session, reader);
 				reader.DoSoftDelete();
 				foreach (var assignment in reader.AssignedToGroups.ToList())
 				{
@@ -730,7 +730,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
 						ParentPanelId = result.ParentPanelId,
 					};
 					db.Readers.Add(result.Reader);
-					AdminLogFactory.ReaderActivity(db, ActivityType.Add, session, result.Reader, changes: null);
+					AdminLogFactory.ReaderActivity(db, ActivityType.Add, session, result.Reader);
 				}
 				else
 				{

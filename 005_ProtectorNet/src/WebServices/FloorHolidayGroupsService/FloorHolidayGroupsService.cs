@@ -90,7 +90,7 @@ namespace ProtectorNet.WebServices.FloorHolidayGroupsService
                 }
 
                 // Is this in use?
-                if (db.Floors.Where(a => a.CustomerId == session.CustomerId).FilterSoftDeleted().Any(a => a.HolidayTimeZoneGroupId == result.Id))
+                if (db.Floors.BindCustomer(session.CustomerId).FilterSoftDeleted().Any(a => a.HolidayTimeZoneGroupId == result.Id))
                 {
                     // Deletion is refused while any non-deleted floor of this customer refers to
                     // the group through HolidayTimeZoneGroupId.
@@ -102,7 +102,7 @@ namespace ProtectorNet.WebServices.FloorHolidayGroupsService
                 result.DoSoftDelete();
 
                 // log the delete
-                AdminLogFactory.HolidayFloorGroupActivity(db, ActivityType.Delete, session, result, changes: null);
+                AdminLogFactory.HolidayFloorGroupActivity(db, ActivityType.Delete, session, result);
 
                 // save
                 db.SaveChanges();
@@ -214,7 +214,7 @@ namespace ProtectorNet.WebServices.FloorHolidayGroupsService
                         db.HolidayFloorGroups.Add(newGroup);
 
                         // log it
-                        AdminLogFactory.HolidayFloorGroupActivity(db, ActivityType.Add, session, newGroup, changes: null);
+                        AdminLogFactory.HolidayFloorGroupActivity(db, ActivityType.Add, session, newGroup);
                     }
 
                     // save

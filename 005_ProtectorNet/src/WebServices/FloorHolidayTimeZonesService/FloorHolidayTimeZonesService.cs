@@ -100,7 +100,7 @@ namespace ProtectorNet.WebServices.FloorHolidayTimeZonesService
                 timeZone.DoSoftDelete();
                 // The log entry is added before SaveChanges so the delete and its log commit
                 // together.
-                AdminLogFactory.HolidayFloorTimeZoneActivity(database, ActivityType.Delete, user, timeZone, changes: null);
+                AdminLogFactory.HolidayFloorTimeZoneActivity(database, ActivityType.Delete, user, timeZone);
                 database.SaveChanges();
                 return new GenericDeleteResponse();
             }
@@ -250,7 +250,7 @@ namespace ProtectorNet.WebServices.FloorHolidayTimeZonesService
                         }
 
                         database.HolidayFloorGroupTimeZones.Add(timeZone);
-                        AdminLogFactory.HolidayFloorTimeZoneActivity(database, ActivityType.Add, user, timeZone, changes: null);
+                        AdminLogFactory.HolidayFloorTimeZoneActivity(database, ActivityType.Add, user, timeZone);
                     }
 
                     // All partitions are saved in one SaveChanges, so they are added together or

@@ -88,7 +88,7 @@ namespace ProtectorNet.WebServices.FloorTimeZonesService
                 // The zone may not be deleted while any live floor of this customer still points
                 // at it. Soft-deleted floors do not count.
                 if ( db.Floors
-                    .Where(a => a.CustomerId == admin.CustomerId)
+                    .BindCustomer(admin.CustomerId)
                     .FilterSoftDeleted()
                     .Where(a => a.FloorTimeZoneId == result.Id)
                     .Any())
@@ -102,7 +102,7 @@ namespace ProtectorNet.WebServices.FloorTimeZonesService
 
                 // The log entry is added to the same context before SaveChanges, so the delete and
                 // its log row are written together.
-                AdminLogFactory.FloorTimeZoneActivity(db, ActivityType.Delete, admin, result, changes: null);
+                AdminLogFactory.FloorTimeZoneActivity(db, ActivityType.Delete, admin, result);
                 db.SaveChanges();
 
                 return new GenericDeleteResponse();
@@ -260,7 +260,7 @@ namespace ProtectorNet.WebServices.FloorTimeZonesService
 
                         db.FloorTimeZones.Add(newRecord);
 
-                        AdminLogFactory.FloorTimeZoneActivity(db, ActivityType.Add, admin, newRecord, changes: null);
+                        AdminLogFactory.FloorTimeZoneActivity(db, ActivityType.Add, admin, newRecord);
                     }
 
                     // One SaveChanges writes all the new zones and their log entries together.

@@ -210,7 +210,7 @@ namespace ProtectorNet.WebServices.HolidaysService
                 holidays.DoSoftDelete();
                 // The log entry is added before SaveChanges so the deletion and its log are
                 // written together.
-                AdminLogFactory.HolidayActivity(context, ActivityType.Delete, session, holidays, changes: null);
+                AdminLogFactory.HolidayActivity(context, ActivityType.Delete, session, holidays);
                 context.SaveChanges();
                 return new GenericDeleteResponse();
             }
@@ -743,7 +743,7 @@ namespace ProtectorNet.WebServices.HolidaysService
                         return ReturnValidationError(Request, Response, request, new[] { new ValidationResult("Duplicate Holiday found within same parititon for " + hol.InitialDate.ToString("yyyy-MM-dd"), new[] { "InitialDate" }) });
                     }
                     context.Holidays.Add(hol);
-                    AdminLogFactory.HolidayActivity(context, ActivityType.Add, session, hol, changes: null);
+                    AdminLogFactory.HolidayActivity(context, ActivityType.Add, session, hol);
                 }
                 // A request with all four group lists empty builds no holidays, saves nothing and
                 // still returns an add response.

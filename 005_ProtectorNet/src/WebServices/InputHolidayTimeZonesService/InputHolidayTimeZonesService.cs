@@ -137,7 +137,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
                 result.DoSoftDelete();
                 // The activity log entry is added to the same context before SaveChanges, so the
                 // delete and its log entry are saved together.
-                AdminLogFactory.HolidayInputTimeZoneActivity(db, ActivityType.Delete, session, result, changes: null);
+                AdminLogFactory.HolidayInputTimeZoneActivity(db, ActivityType.Delete, session, result);
                 // ReSharper disable once AccessToDisposedClosure
                 db.SaveChanges();
                 return new GenericDeleteResponse();
@@ -331,7 +331,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
                         // Each new record is logged through the context as it is added. The single
                         // SaveChanges below writes all partitions and their log entries together.
                         db.HolidayInputGroupTimeZones.Add(newRec);
-                        AdminLogFactory.HolidayInputTimeZoneActivity(db, ActivityType.Add, session, newRec, changes: null);
+                        AdminLogFactory.HolidayInputTimeZoneActivity(db, ActivityType.Add, session, newRec);
                     }
                     // GenericAddResponse carries no ids, even when several records were created.
                     db.SaveChanges();

@@ -120,7 +120,7 @@ namespace ProtectorNet.WebServices.MapsService
 
                 // The add is logged before SaveChanges so the map and its log entry are saved
                 // together.
-                AdminLogFactory.MapActivity(dbContext, ActivityType.Add, session, make, changes: null);
+                AdminLogFactory.MapActivity(dbContext, ActivityType.Add, session, make);
 
                 // SaveChanges must run before the image files are written, because the database
                 // assigns make.Id and both file names are built from it. If the order is swapped,
@@ -253,7 +253,7 @@ namespace ProtectorNet.WebServices.MapsService
 
                 // The log entry is added before SaveChanges so the soft delete and its audit
                 // record are stored together.
-                AdminLogFactory.MapActivity(dbContext, ActivityType.Delete, session, delete, changes: null);
+                AdminLogFactory.MapActivity(dbContext, ActivityType.Delete, session, delete);
 
                 dbContext.SaveChanges();
 

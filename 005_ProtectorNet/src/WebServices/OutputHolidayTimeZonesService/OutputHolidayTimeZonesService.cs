@@ -93,7 +93,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
                 result.DoSoftDelete();
                 // The log entry is added before SaveChanges so that it is written in the same save
                 // as the soft delete.
-                AdminLogFactory.HolidayOutputTimeZoneActivity(db, ActivityType.Delete, thisSession, result, changes: null);
+                AdminLogFactory.HolidayOutputTimeZoneActivity(db, ActivityType.Delete, thisSession, result);
                 db.SaveChanges();
                 return new GenericDeleteResponse();
 
@@ -247,7 +247,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
                                 timespan.StopTime, timespan.Mode));
                         }
                         db.HolidayOutputGroupTimeZones.Add(record);
-                        AdminLogFactory.HolidayOutputTimeZoneActivity(db, ActivityType.Add, thisSession, record, changes: null);
+                        AdminLogFactory.HolidayOutputTimeZoneActivity(db, ActivityType.Add, thisSession, record);
                     }
                     // A single SaveChanges saves the records and their log entries together.
                     db.SaveChanges();

@@ -26,8 +26,8 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService
         public object Get(QueryOutputTimeZones request)
         {
             var session = AdminSession;
-            // Without an explicit permission, view rights are enough for listing, while other
-            // actions need Manage_Output_TimeZones.
+            // Without an explicit permission, listing needs Manage_Output_TimeZones, like the
+            // other actions.
             Permissions permission = request.Permission ?? Permissions.Manage_Output_TimeZones;
             using (var db = new MainDatabaseContext(session))
             {

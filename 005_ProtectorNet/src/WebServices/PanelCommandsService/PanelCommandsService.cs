@@ -108,7 +108,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                 foreach (var entry in panels)
                 {
                     webLink.DisconnectPanel(session, entry.PanelMacAddress);
-                    AdminLogFactory.PanelActivity(db, ActivityType.Disconnect, session, entry, changes: null);
+                    AdminLogFactory.PanelActivity(db, ActivityType.Disconnect, session, entry);
                 }
 
                 db.SaveChanges();
@@ -161,7 +161,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
 
                     foreach (var entry in panels)
                     {
-                        AdminLogFactory.PanelActivity(db, ActivityType.Update, session, entry, changes: null);
+                        AdminLogFactory.PanelActivity(db, ActivityType.Update, session, entry);
                     }
                 }
 
@@ -214,7 +214,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                 }
 
                 webLink.DisconnectPanel(session, panel.PanelMacAddress);
-                AdminLogFactory.PanelActivity(db, ActivityType.Disconnect, session, panel, changes: null);
+                AdminLogFactory.PanelActivity(db, ActivityType.Disconnect, session, panel);
 
                 db.SaveChanges();
 
@@ -245,7 +245,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                 // way as the batch update.
                 IOC.R<IByteTableScheduler>().GenerateTables(session, TableUpdateHelper.CalculateVersionNumber(DateTime.UtcNow), panel);
 
-                AdminLogFactory.PanelActivity(db, ActivityType.Update, session, panel, changes: null);
+                AdminLogFactory.PanelActivity(db, ActivityType.Update, session, panel);
 
                 db.SaveChanges();
 

@@ -406,7 +406,7 @@ namespace ProtectorNet.WebServices.PanelsService
                 
                 Db.Panels.Add(panel);
 
-                AdminLogFactory.PanelActivity(Db, ActivityType.Add, session, panel, changes: null);
+                AdminLogFactory.PanelActivity(Db, ActivityType.Add, session, panel);
 
                 int autoAddCount = 0;
                 int autoAddCountActual = 0;
@@ -941,7 +941,7 @@ namespace ProtectorNet.WebServices.PanelsService
 
                 dbo.DoSoftDelete();
 
-                AdminLogFactory.PanelActivity(Db, ActivityType.Delete, session, dbo, changes: null);
+                AdminLogFactory.PanelActivity(Db, ActivityType.Delete, session, dbo);
 
                 Db.SaveChanges();
 

@@ -371,7 +371,7 @@ namespace ProtectorNet.WebServices.PartitionsService
 
                 // The delete is logged inside the same context, so the log entry is saved in the
                 // same SaveChanges as the deletions.
-                AdminLogFactory.PartitionActivity(db, ActivityType.Delete, session, result, changes: null);
+                AdminLogFactory.PartitionActivity(db, ActivityType.Delete, session, result);
                 db.SaveChanges();
                 // Tracked panel changes are cleared only after the save succeeds. If SaveChanges
                 // throws, the tracker keeps its pending changes.
@@ -497,7 +497,7 @@ namespace ProtectorNet.WebServices.PartitionsService
                 }.SetupConfigurationOptions();
 
                 db.Partitions.Add(p);
-                AdminLogFactory.PartitionActivity(db, ActivityType.Add, session, p, changes: null);
+                AdminLogFactory.PartitionActivity(db, ActivityType.Add, session, p);
                 db.SaveChanges();
 
                 return new GenericAddResponse();

@@ -126,7 +126,7 @@ namespace ProtectorNet.WebServices.SitesService
                 site.DoSoftDelete();
                 // The log entry is added to the same context before SaveChanges, so the deletion
                 // and its log are saved together.
-                AdminLogFactory.SiteActivity(db, ActivityType.Delete, session, site, changes: null);
+                AdminLogFactory.SiteActivity(db, ActivityType.Delete, session, site);
                 db.SaveChanges();
                 
                 return new GenericDeleteResponse();
@@ -179,7 +179,7 @@ namespace ProtectorNet.WebServices.SitesService
                 db.Sites.Add(site);
                 // Logging before SaveChanges keeps the site, its default area and the log entry in
                 // one save; site.Id is only assigned after it.
-                AdminLogFactory.SiteActivity(db, ActivityType.Add, session, site, changes: null);
+                AdminLogFactory.SiteActivity(db, ActivityType.Add, session, site);
                 db.SaveChanges();
                 return new GenericAddResponse() { Id = site.Id };
             }

@@ -126,7 +126,7 @@ namespace ProtectorNet.WebServices.UserHolidayGroupsService
 
                 // The log entry is added to the same context before SaveChanges, so the delete and
                 // its log entry are saved together.
-                AdminLogFactory.HolidayUserGroupActivity(db, ActivityType.Delete, session, result, changes: null);
+                AdminLogFactory.HolidayUserGroupActivity(db, ActivityType.Delete, session, result);
                 db.SaveChanges();
 
                 return new GenericDeleteResponse();
@@ -222,7 +222,7 @@ namespace ProtectorNet.WebServices.UserHolidayGroupsService
                     item.Name = request.Name;
                     item.Description = request.Description;
 
-                    AdminLogFactory.HolidayUserGroupActivity(db, ActivityType.Add, session, item, changes: null);
+                    AdminLogFactory.HolidayUserGroupActivity(db, ActivityType.Add, session, item);
                 }
 
                 db.SaveChanges();

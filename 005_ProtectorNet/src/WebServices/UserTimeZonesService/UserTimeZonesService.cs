@@ -28,7 +28,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
         {
             var session = AdminSession;
 
-            // When the request gives no permission, listing falls back to the list permission. A
+            // When the request gives no permission, listing falls back to Manage_User_TimeZones. A
             // caller-supplied permission decides which partitions are visible.
             var permission = request.Permission ?? Permissions.Manage_User_TimeZones;
 
@@ -120,7 +120,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 
                 // The audit entry is added before SaveChanges, so it is saved in the same call as
                 // the delete.
-                AdminLogFactory.UserTimeZoneActivity(db, ActivityType.Delete, session, tz, changes: null);
+                AdminLogFactory.UserTimeZoneActivity(db, ActivityType.Delete, session, tz);
                 db.SaveChanges();
 
                 return new GenericDeleteResponse();
@@ -309,7 +309,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
                         timezone.Name = request.Name;
                         timezone.Description = request.Description;
 
-                        AdminLogFactory.UserTimeZoneActivity(db, ActivityType.Add, session, timezone, changes: null);
+                        AdminLogFactory.UserTimeZoneActivity(db, ActivityType.Add, session, timezone);
                     }
 
                     // A single SaveChanges call covers every partition, so either all of them are

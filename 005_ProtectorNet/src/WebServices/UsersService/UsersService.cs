@@ -610,7 +610,7 @@ namespace ProtectorNet.WebServices.UsersService
 
                     DeleteUserProfileImages(session, user.Id);
 
-                    AdminLogFactory.UserActivity(db, ActivityType.Delete, session, user, changes: null);
+                    AdminLogFactory.UserActivity(db, ActivityType.Delete, session, user);
                 }
                 else
                 {
@@ -1021,7 +1021,7 @@ namespace ProtectorNet.WebServices.UsersService
             // so those links are tracked with it.
             db.Users.Add(user);
 
-            AdminLogFactory.UserActivity(db, ActivityType.Add, session, user, changes: null);
+            AdminLogFactory.UserActivity(db, ActivityType.Add, session, user);
 
             var allowedPartitions = db.Partitions
                     .FilterPartitionByAccess(session, Permissions.Manage_Users)
