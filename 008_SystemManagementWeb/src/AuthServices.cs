@@ -5,7 +5,6 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
-using BackupRunner;
 using DataAnnotationsExtensions;
 using Newtonsoft.Json;
 using ProtectorNet;

@@ -1,4 +1,3 @@
-using BackupRunner;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -28,9 +28,3 @@ namespace SystemManagementWeb
         public string Password { get; set; }
     }
 }
-
-namespace BackupRunner
-{
-    // The backup runner's own namespace (BackupRunner.exe, which is not part of this source);
-    // Backup.cs, AuthServices.cs and TenantService.cs import it.
-}

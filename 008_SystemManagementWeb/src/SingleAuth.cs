@@ -47,6 +47,16 @@ namespace SystemManagementWeb
             return password != null && CyvonixSecurityProvider.Encrypt(password, admin.Salt) == admin.PasswordHash;
         }
 
+        /// <summary>
+        /// Stores the password's hash under a new salt.
+        /// </summary>
+        private static void SetPassword(Administrator admin, string password)
+        {
+            int salt;
+            admin.PasswordHash = CyvonixSecurityProvider.Encrypt(password, out salt);
+            admin.Salt = salt;
+        }
+
         public bool Authenticate(string username, string password)
         {
             Administrator admin = GetAdmin(username);
@@ -63,9 +73,7 @@ namespace SystemManagementWeb
                     return false;
                 }
 
-                int salt;
-                administrator.PasswordHash = CyvonixSecurityProvider.Encrypt(password, out salt);
-                administrator.Salt = salt;
+                SetPassword(administrator, password);
                 config.Admins.Add(administrator);
                 Save(config);
                 return true;
@@ -96,9 +104,7 @@ namespace SystemManagementWeb
                     return false;
                 }
 
-                int salt;
-                stored.PasswordHash = CyvonixSecurityProvider.Encrypt(newPassword, out salt);
-                stored.Salt = salt;
+                SetPassword(stored, newPassword);
                 Save(config);
                 return true;
             }
@@ -123,9 +129,7 @@ namespace SystemManagementWeb
                 admin.Enabled = request.Enabled;
                 if (!string.IsNullOrEmpty(request.Password))
                 {
-                    int salt;
-                    admin.PasswordHash = CyvonixSecurityProvider.Encrypt(request.Password, out salt);
-                    admin.Salt = salt;
+                    SetPassword(admin, request.Password);
                 }
                 Save(config);
                 return true;

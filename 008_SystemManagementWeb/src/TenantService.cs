@@ -6,7 +6,6 @@ using System.ServiceProcess;
 using System.Text.RegularExpressions;
 using System.Web;
 using ServiceStack.FluentValidation;
-using BackupRunner;
 using Microsoft.Win32.TaskScheduler;
 using Newtonsoft.Json;
 using ProtectorNet;

@@ -120,5 +120,10 @@ namespace System.Windows.Browser
         {
             return WebUtility.UrlEncode(url);
         }
+
+        public static string UrlDecode(string url)
+        {
+            return WebUtility.UrlDecode(url);
+        }
     }
 }

@@ -102,21 +102,14 @@ namespace Valnebex.Web.Silverlight.Core.Controls
                 return;
             }
 
-            object shown = _tiles[index].Content;
-            Show(_tiles[index], null);
-            StopItem(shown);
+            EmptyTile(_tiles[index]);
         }
 
         public void RemoveAllItems()
         {
             foreach (VideoMatrixItem tile in _tiles)
             {
-                if (tile.Content != null)
-                {
-                    object shown = tile.Content;
-                    Show(tile, null);
-                    StopItem(shown);
-                }
+                EmptyTile(tile);
             }
         }
 
@@ -223,6 +216,19 @@ namespace Valnebex.Web.Silverlight.Core.Controls
             }
         }
 
+        /// <summary>
+        /// Takes the item out of the tile, then stops its stream.
+        /// </summary>
+        private void EmptyTile(VideoMatrixItem tile)
+        {
+            object shown = tile.Content;
+            if (shown != null)
+            {
+                Show(tile, null);
+                StopItem(shown);
+            }
+        }
+
         private void SelectTile(VideoMatrixItem tile)
         {
             if (_selectedTile != null)
@@ -258,12 +264,7 @@ namespace Valnebex.Web.Silverlight.Core.Controls
             while (_tiles.Count > size)
             {
                 VideoMatrixItem last = _tiles[_tiles.Count - 1];
-                if (last.Content != null)
-                {
-                    object shown = last.Content;
-                    Show(last, null);
-                    StopItem(shown);
-                }
+                EmptyTile(last);
                 if (last == _selectedTile)
                 {
                     SelectTile(null);

@@ -198,15 +198,23 @@ namespace Valnebex.Web.Silverlight.Core.Services
             }
         }
 
+        /// <summary>
+        /// The reply's body read whole into memory (as Silverlight buffers a reply), so it can be rewound.
+        /// </summary>
+        private static Stream ReadWhole(WebResponse webResponse)
+        {
+            Stream stream = new MemoryStream();
+            webResponse.GetResponseStream().CopyTo(stream);
+            stream.Position = 0;
+            return stream;
+        }
+
         public static Response GetResponseFromWebResponse(WebResponse webResponse)
         {
             Response response = null;
             try
             {
-                // Read whole into memory first (as Silverlight buffers a reply), so it can be rewound below.
-                Stream stream = new MemoryStream();
-                webResponse.GetResponseStream().CopyTo(stream);
-                stream.Position = 0;
+                Stream stream = ReadWhole(webResponse);
                 StreamReader reader = new StreamReader(stream);
 
                 char[] testBuffer = new char[2];
@@ -248,10 +256,7 @@ namespace Valnebex.Web.Silverlight.Core.Services
             HeaderedResponse response = null;
             try
             {
-                // Read whole into memory first (as Silverlight buffers a reply), so it can be rewound below.
-                Stream stream = new MemoryStream();
-                webResponse.GetResponseStream().CopyTo(stream);
-                stream.Position = 0;
+                Stream stream = ReadWhole(webResponse);
                 StreamReader reader = new StreamReader(stream);
 
                 char[] testBuffer = new char[2];

@@ -21,7 +21,7 @@ namespace Valnebex.Web.Silverlight.Core
                 string[] keyValue = cookie.Split(new[] { '=' }, 2);
                 if (keyValue.Length == 2 && keyValue[0].Trim() == encodedName)
                 {
-                    return Uri.UnescapeDataString(keyValue[1].Replace('+', ' '));
+                    return HttpUtility.UrlDecode(keyValue[1]);
                 }
             }
             return null;
