@@ -31,14 +31,15 @@ namespace Valnebex.Web.Silverlight.Core.Utilities.Activators
             }
         }
 
-        /// <summary>
-        /// A failed lookup raises no Activated event here, unlike the live activator.
-        /// </summary>
         protected override void OnReplyFindLiveDevice(LiveDevice liveDevice)
         {
             if (liveDevice != null)
             {
                 StartDevice(liveDevice);
+            }
+            else
+            {
+                RaiseActivated(false);
             }
         }
 
