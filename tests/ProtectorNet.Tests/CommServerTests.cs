@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Security.Cryptography;
+using System.Threading;
 using System.Threading.Tasks;
 using Moq;
 using ProtectorNet.AD;
@@ -16,6 +17,8 @@ using ProtectorNet.CommServer;
 using ProtectorNet.CommServer.Framework.Json.Tables;
 using ProtectorNet.Db;
 using ProtectorNet.Licensing;
+using ProtectorNet.Linking.Actions;
+using ProtectorNet.StartupHelpers;
 using ServiceStack.OrmLite;
 using Xunit;
 
@@ -333,6 +336,44 @@ namespace ProtectorNet.Tests
             Assert.Equal(9, position.OriginatingPanelId);
             Assert.Equal(when, position.UpdatedOn);
             Assert.Equal(new[] { Tuple.Create(12, 3456), Tuple.Create(12, 3457) }, position.Cards);
+        }
+    }
+
+    public class CommServerPanelUpdateTests
+    {
+        [Fact]
+        public void PanelUpdateReportsForEachPanelThatNoTableWasMade()
+        {
+            // A domain of its own, with the program's config, takes the program's IOC registrations
+            // without them reaching the stand-ins that the other tests register.
+            var bin = AppDomain.CurrentDomain.BaseDirectory;
+            var domain = AppDomain.CreateDomain("panel-update", null, new AppDomainSetup { ApplicationBase = bin, ConfigurationFile = System.IO.Path.Combine(bin, "ProtectorNet.exe.config") });
+            try
+            {
+                domain.DoCallBack(UpdateTwoPanels);
+                Assert.Equal("AA0000000001 TableUpdateProcess_TableCreationError True|AA0000000002 TableUpdateProcess_TableCreationError True", domain.GetData("reports"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        private static void UpdateTwoPanels()
+        {
+            var reports = new List<string>();
+            var reporter = new Mock<IRealtimeNotificationReporter>();
+            reporter.Setup(a => a.TableUpdateStatus(It.IsAny<ITenantConfig>(), 3, 4, It.IsAny<string>(), It.IsAny<string>(), It.IsAny<bool>()))
+                .Callback<ITenantConfig, int, int, string, string, bool>((tenant, customer, partition, mac, message, isError) => { lock (reports) reports.Add(mac + " " + message + " " + isError); })
+                .Returns(Task.FromResult(0));
+            IOC.ManualRegister(reporter.Object);
+            IOCConfiguration.Configure(null);
+
+            // The UpdatePanels action's updater, as an action plan runs it; it does not wait for the tables.
+            new UpdatePanelsAction.DefaultTableUpdaterFactory().Create().Update(Mock.Of<ITenantConfig>(),
+                new DoorPanel { CustomerId = 3, PartitionId = 4, PanelMacAddress = "AA0000000001" }, new IOPanel { CustomerId = 3, PartitionId = 4, PanelMacAddress = "AA0000000002" }).Wait();
+            SpinWait.SpinUntil(() => { lock (reports) return reports.Count == 2; }, 10000);
+            AppDomain.CurrentDomain.SetData("reports", string.Join("|", reports));
         }
     }
 

@@ -256,7 +256,7 @@ namespace ProtectorNet.CommServer
         /// <summary>
         /// The timestamp check runs before the existence check. A missing file reports the
         /// year-1601 sentinel time, which differs from the default DateTime, so a new empty config
-        /// is created.
+        /// is created; its time is kept, so later calls return that config until it is saved.
         /// </summary>
         private UnknownPanelConfig Load()
         {
@@ -268,6 +268,7 @@ namespace ProtectorNet.CommServer
             if (!File.Exists(this.FullPath))
             {
                 this.config = new UnknownPanelConfig();
+                this.lastWrite = File.GetLastWriteTime(this.FullPath);
                 return this.config;
             }
 

@@ -9,7 +9,10 @@ namespace ProtectorNet
     /// </summary>
     public class MultiTenantConfiguration
     {
-        public bool Enabled { get; set; }
+        /// <summary>
+        /// Multi-tenant mode: on while any tenant is listed.
+        /// </summary>
+        public bool Enabled { get { return ConfigurationItems.Count > 0; } }
 
         public string ServerAddress { get; set; }
 

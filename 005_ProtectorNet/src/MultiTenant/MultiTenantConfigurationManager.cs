@@ -24,7 +24,7 @@ namespace ProtectorNet
 
         public bool MultiTenantMode
         {
-            get { return LoadConfiguration().ConfigurationItems.Count > 0; }
+            get { return LoadConfiguration().Enabled; }
         }
 
         public void DeleteConfig()

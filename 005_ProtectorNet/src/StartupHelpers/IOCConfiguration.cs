@@ -46,6 +46,7 @@ namespace ProtectorNet.StartupHelpers
                 { typeof(IEmailNotifier), () => new LocalEmailNotifier() },
                 { typeof(INotificationManager), () => new NotificationManager() },
                 { typeof(IByteTableManager), () => new ByteTableManager(settings.PathToInstallation) },
+                { typeof(IByteTableScheduler), () => new UnavailableByteTableScheduler() },
                 { typeof(IPanelChangeTracker), () => new PanelChangeTrackerV1() },
                 { typeof(ITableUpdateManager), () => new TableUpdateManager() },
                 { typeof(IUnknownPanelTracker), () => new UnknownPanelTracker() },
