@@ -15,6 +15,7 @@ using ProtectorNet.WebServices;
 using ServiceStack.CacheAccess;
 using ServiceStack.CacheAccess.Providers;
 using ServiceStack.ServiceHost;
+using ServiceStack.WebHost.Endpoints;
 using Xunit;
 
 namespace ProtectorNet.Tests
@@ -157,6 +158,16 @@ namespace ProtectorNet.Tests
             var body = Encoding.UTF8.GetString(res.Body.ToArray());
             Assert.Contains("PartitionIds", body);
             Assert.Contains("Invalid Partition Specified", body);
+        }
+
+        [Fact]
+        public void Report_path_reaches_its_JSON_request_type()
+        {
+            var routes = new ServiceRoutes();
+            routes.AddFromAssembly(typeof(AppHost).Assembly);
+            Dictionary<string, string> values;
+
+            Assert.Equal("UserActivityReport", routes.Find("GET", "/api/Reports/UserActivity", out values).RequestType.Name);
         }
 
         [Fact]

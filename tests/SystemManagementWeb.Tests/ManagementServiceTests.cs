@@ -192,6 +192,7 @@ namespace SystemManagementWeb.Tests
             Assert.Equal("south", (string)one["EndPoints"].Single());
 
             var refused = admin.Send(HttpMethod.Post, "api/tenant", new { ConnectionString = @"Data Source=.\EAST;Initial Catalog=East", Enabled = true, EndPoints = new[] { "east" }, PanelMACs = new string[0] });
+            Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
             var errors = JToken.Parse(ApiClient.Text(refused))["ResponseStatus"]["Errors"];
             Assert.Contains("Name", errors.Select(e => (string)e["FieldName"]));
             Assert.Equal(2, manager.LoadConfiguration().ConfigurationItems.Count);

@@ -36,7 +36,6 @@ namespace ServiceStack.ServiceInterface.Validation
 			var errors = new ValidationErrorResult(result.Errors
 				.Select(e => new ValidationErrorField(e.ErrorCode, e.PropertyName, e.ErrorMessage))
 				.ToList());
-			res.StatusCode = 400;
 			res.WriteToResponse(req, requestDto.CreateErrorResponse(errors));
 		}
 	}

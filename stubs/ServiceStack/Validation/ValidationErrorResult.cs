@@ -3,6 +3,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using ServiceStack.Common.Web;
 using ServiceStack.ServiceInterface.ServiceModel;
 
 namespace ServiceStack.Validation
@@ -57,7 +59,7 @@ namespace ServiceStack.Validation
 	{
 		/// <summary>
 		/// The response DTO for request (the type named {RequestType}Response beside it, else
-		/// ErrorResponse) with its ResponseStatus filled from the validation errors.
+		/// ErrorResponse) with its ResponseStatus filled from the validation errors, answered as 400.
 		/// </summary>
 		public static object CreateErrorResponse(this object request, ValidationErrorResult validationError)
 		{
@@ -67,7 +69,7 @@ namespace ServiceStack.Validation
 				Message = validationError.ErrorMessage,
 				Errors = validationError.Errors.Select(e => new ResponseError { ErrorCode = e.ErrorCode, FieldName = e.FieldName, Message = e.ErrorMessage }).ToList()
 			};
-			return CreateErrorResponse(request, status);
+			return new HttpResult(CreateErrorResponse(request, status)) { StatusCode = HttpStatusCode.BadRequest };
 		}
 
 		public static object CreateErrorResponse(object request, ResponseStatus status)

@@ -112,6 +112,32 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             }
         }
 
+        [ServiceMethodDescription("Query readers available in a partition")]
+        [ServiceReturnType(typeof(GenericPagedResponse<ReaderInfo>))]
+        public object Get(QueryReadersByPartition request)
+        {
+            var session = AdminSession;
+
+            using (var dc = new MainDatabaseContext(session, -1))
+            {
+                // A reader's door is the door on its panel that has it as inside or outside reader.
+                var qry = dc.Sites.FilterByPartitionAccess(session, ProtectorNet.Db.Permissions.Manage_Access_Privilege_Groups).Where(a => a.PartitionId == request.PartitionId).FilterSoftDeleted()
+                    .SelectMany(a => a.Panels).FilterSoftDeleted()
+                    .SelectMany(a => a.Readers).FilterSoftDeleted()
+                    .OptionalFilter(request.Filter)
+                    .SelectMany(r => r.ParentPanel.Doors.Where(d => d.DeletedOn == null && (d.InsideReaderId == r.Id || d.OutsideReaderId == r.Id)), (r, d) => new ReaderInfo
+                        {
+                            Name = r.Name,
+                            Id = r.Id,
+                            ParentPanelId = r.ParentPanelId,
+                            ParentName = d.Name,
+                            DoorId = d.Id,
+                        });
+
+                return DefaultPagedResponse(qry, request, new OrderByDefinition(OrderByDirection.Asc, "ParentName"), new OrderByDefinition(OrderByDirection.Asc, "Name"));
+            }
+        }
+
         [ServiceMethodDescription("Find a specific access privilege group")]
         [ServiceReturnType(typeof(GenericFindResponse<AccessPrivilegeGroup>))]
         public object Get(FindAccessPrivilegeGroup request)
@@ -151,6 +177,30 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                             TimeZoneId = a.UserTimeZoneId,
                             ParentName = a.Floor.Parent.Name,
                             ElevatorId = a.Floor.Parent.Id,
+                        }).Distinct();
+
+                return DefaultPagedResponse(qry, request, new OrderByDefinition(OrderByDirection.Asc, "ParentName"), new OrderByDefinition(OrderByDirection.Asc, "Name"));
+            }
+        }
+
+        [ServiceMethodDescription("Find readers assigned to an access privilege group")]
+        [ServiceReturnType(typeof(GenericPagedResponse<ReaderAssignmentInfo>))]
+        public object Get(QueryAssignedReaders request)
+        {
+            var session = AdminSession;
+
+            using (var dc = new MainDatabaseContext(session, -1))
+            {
+                var qry = dc.AccessPrivilegeGroups.FilterByPartitionAccess(session, ProtectorNet.Db.Permissions.Manage_Access_Privilege_Groups).FilterSoftDeleted()
+                    .Where(a => a.Id == request.Id)
+                    .SelectMany(a => a.ReadersAssigned)
+                    .SelectMany(a => a.Reader.ParentPanel.Doors.Where(d => d.InsideReaderId == a.ReaderId || d.OutsideReaderId == a.ReaderId), (a, d) => new ReaderAssignmentInfo
+                        {
+                            Id = a.ReaderId,
+                            Name = a.Reader.Name,
+                            TimeZoneId = a.UserTimeZoneId,
+                            ParentName = d.Name,
+                            DoorId = d.Id,
                         }).Distinct();
 
                 return DefaultPagedResponse(qry, request, new OrderByDefinition(OrderByDirection.Asc, "ParentName"), new OrderByDefinition(OrderByDirection.Asc, "Name"));

@@ -1,15 +1,18 @@
 using ProtectorNet.Db;
 using ProtectorNet.Common.Data;
 using ProtectorNet.Linking.Logging;
+using ProtectorNet.Linking.Triggers;
 using ProtectorNet.Resources;
 using ProtectorNet.WebServices;
 using ServiceStack.FluentValidation;
 using ServiceStack.ServiceHost;
+using ServiceStack.ServiceInterface;
 using ServiceStack.ServiceInterface.ServiceModel;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
+using System.Linq;
 using System.Linq.Expressions;
 using EntityFramework.Extensions;
 
@@ -170,5 +173,98 @@ namespace ProtectorNet.WebServices.LinkingService
     [Route("/api/Triggers/{Id}", "DELETE")]
     public class DeleteTriggerRequest : GenericDeleteRequest
     {
+    }
+
+    /// <summary>
+    /// Lists the action plan triggers; ActionPlanService finds, adds, updates and deletes them.
+    /// </summary>
+    [Authenticate]
+    public class TriggerService : HCServiceBase
+    {
+        [ServiceMethodDescription("Query all action triggers")]
+        [ServiceReturnType(typeof(GenericPagedResponse<TriggerResult>))]
+        [RequiresSysAdmin]
+        public object Get(ListTriggerRequest request)
+        {
+            IAdminSession session = AdminSession;
+            using (MainDatabaseContext ctx = new MainDatabaseContext(session, -1))
+            {
+                // DeviceId names a row of the set that the trigger type points at.
+                var items =
+                    ctx.ActionPlanTriggers.BindCustomer(session.CustomerId)
+                       .FilterByPartitionAccess(session)
+                       .OptionalFilter(request.Filter)
+                       .Select(e => new
+                       {
+                           Trigger = e,
+                           PartitionName = e.Partition.Name,
+                           ActionPlanName = e.ActionPlan.Name,
+                           SiteName = e.Site.Name,
+                           UserName = e.UserId == null ? null : e.User.FirstName + " " + e.User.LastName,
+                           DeviceName = e.TriggerType == TriggerType.Door ? ctx.AllDoors.Where(d => d.Id == e.DeviceId).Select(d => d.Name).FirstOrDefault()
+                                      : e.TriggerType == TriggerType.Reader ? ctx.Readers.Where(d => d.Id == e.DeviceId).Select(d => d.Name).FirstOrDefault()
+                                      : e.TriggerType == TriggerType.Floor ? ctx.Floors.Where(d => d.Id == e.DeviceId).Select(d => d.Name).FirstOrDefault()
+                                      : e.TriggerType == TriggerType.Input ? ctx.InputConfigurationItems.Where(d => d.Id == e.DeviceId).Select(d => d.Name).FirstOrDefault()
+                                      : e.TriggerType == TriggerType.Output ? ctx.RelayConfigurationItems.Where(d => d.Id == e.DeviceId).Select(d => d.Name).FirstOrDefault()
+                                      : e.TriggerType == TriggerType.Panel ? ctx.Panels.Where(d => d.Id == e.DeviceId).Select(d => d.Name).FirstOrDefault()
+                                      : null
+                       })
+                       .ToList()
+                       .Select(a => new TriggerResult()
+                       {
+                           Disabled = a.Trigger.Disabled,
+                           Id = a.Trigger.Id,
+                           TriggerType = a.Trigger.TriggerType,
+                           PartitionId = a.Trigger.PartitionId,
+                           PartitionName = a.PartitionName,
+                           ActionPlanId = a.Trigger.ActionPlanId,
+                           ActionPlanName = a.ActionPlanName,
+                           SiteId = a.Trigger.SiteId ?? 0,
+                           SiteName = a.SiteName,
+                           DeviceId = a.Trigger.DeviceId ?? 0,
+                           DeviceName = a.DeviceName,
+                           UserId = a.Trigger.UserId ?? 0,
+                           UserName = a.UserName,
+                           StateId = a.Trigger.State,
+                           StateName = StateName(a.Trigger.TriggerType, a.Trigger.State),
+                           StartTime = a.Trigger.StartTime,
+                           EndTime = a.Trigger.EndTime,
+                           AllowedDrift = a.Trigger.AllowedDrift,
+                           Logging = a.Trigger.Logging,
+                           Days = a.Trigger.Days
+                       }).AsQueryable();
+
+                return DefaultPagedResponse(items, request, new OrderByDefinition(OrderByDirection.Asc, "ActionPlanName"));
+            }
+        }
+
+        /// <summary>
+        /// The states set in state, named by the states enum of the trigger type; null for a type
+        /// without states (Timer).
+        /// </summary>
+        private static string StateName(TriggerType triggerType, int state)
+        {
+            switch (triggerType)
+            {
+                case TriggerType.Door:
+                    return ((DoorTriggers)state).ToString();
+                case TriggerType.Reader:
+                    return ((ReaderTriggers)state).ToString();
+                case TriggerType.Floor:
+                    return ((FloorTriggers)state).ToString();
+                case TriggerType.Input:
+                    return ((InputTriggers)state).ToString();
+                case TriggerType.Output:
+                    return ((OutputTriggers)state).ToString();
+                case TriggerType.Panel:
+                    return ((PanelTriggers)state).ToString();
+                case TriggerType.UserDb:
+                    return ((UserDbTriggers)state).ToString();
+                case TriggerType.Login:
+                    return ((LoginTriggers)state).ToString();
+                default:
+                    return null;
+            }
+        }
     }
 }

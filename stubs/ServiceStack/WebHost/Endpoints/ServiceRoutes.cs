@@ -94,12 +94,12 @@ namespace ServiceStack.WebHost.Endpoints
 			return this;
 		}
 
-		/// <summary>Adds the [Route]s of the given request types.</summary>
+		/// <summary>Adds the [Route]s that the given request types declare (not those they inherit).</summary>
 		public void AddFromTypes(IEnumerable<Type> requestTypes)
 		{
 			foreach (var type in requestTypes)
 			{
-				foreach (RouteAttribute route in type.GetCustomAttributes(typeof(RouteAttribute), true))
+				foreach (RouteAttribute route in type.GetCustomAttributes(typeof(RouteAttribute), false))
 					Add(type, route.Path, route.Verbs);
 			}
 		}
