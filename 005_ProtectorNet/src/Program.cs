@@ -17,6 +17,7 @@ using ProtectorNet.Resources;
 using ProtectorNet.StartupHelpers;
 using ProtectorNet.TaskManager;
 using ProtectorNet.WebServices;
+using ProtectorNet.WebServices.LinkingService;
 using ServiceStack.CacheAccess.Providers;
 
 namespace ProtectorNet
@@ -98,6 +99,9 @@ namespace ProtectorNet
                 log.Info(WardenResource.ComponentStartingFinished);
             }
 
+            // Timer triggers are kept only in the database; the task manager, started above, runs them.
+            ScheduleTimerTriggers(IOC.R<IMultiTenantConfigurationManager>(), IOC.R<ILinkingDataManager>(), IOC.R<ITaskManager>());
+
             // Mails the licence expiry warnings on its own timer.
             var emailLicenseNotifier = new EmailLicenseNotifier.EmailLicenseNotifier();
 
@@ -116,6 +120,32 @@ namespace ProtectorNet
             }
             GC.KeepAlive(emailLicenseNotifier);
             log.Info(WardenResource.ComponentStopped);
+        }
+
+        /// <summary>
+        /// Schedules the stored timer triggers as ActionPlanService does when one is added: those of
+        /// the main database in single-tenant mode, of each tenant in multi-tenant mode. A database
+        /// that fails is logged and the others go on.
+        /// </summary>
+        internal static void ScheduleTimerTriggers(IMultiTenantConfigurationManager multiTenantConfigurationManager, ILinkingDataManager dataManager, ITaskManager taskManager)
+        {
+            var tenants = multiTenantConfigurationManager.MultiTenantMode
+                ? multiTenantConfigurationManager.LoadConfiguration().ConfigurationItems
+                : new List<MultiTenantConfigurationItem> { new MultiTenantConfigurationItem { ConnectionString = ConfigurationManager.ConnectionStrings["MainDatabaseContext"].ConnectionString } };
+            foreach (var tenant in tenants.Select(a => a.AsTenantConfig()))
+            {
+                try
+                {
+                    foreach (var trigger in dataManager.FindTimerTriggers(tenant).Result)
+                    {
+                        ActionPlanService.ScheduleTimer(taskManager, tenant, trigger, handle => IOC.R<ILinkingManager>(true).TriggerSystem(tenant, trigger.ActionPlanId, trigger.Logging));
+                    }
+                }
+                catch (Exception e)
+                {
+                    log.Error(string.Format("Timer triggers of tenant {0} not scheduled", tenant.TenantId), e);
+                }
+            }
         }
 
         /// <summary>

@@ -1,19 +1,24 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using System.Text;
 using System.Threading.Tasks;
+using Moq;
+using ProtectorNet.CommServer;
 using ProtectorNet.Db;
 using ProtectorNet.Linking;
 using ProtectorNet.Linking.ActionVariables;
 using ProtectorNet.Linking.Actions;
 using ProtectorNet.Linking.ContentWrappers;
 using ProtectorNet.Linking.Server;
+using ProtectorNet.StartupHelpers;
 using Xunit;
 
 namespace ProtectorNet.Tests
@@ -117,8 +122,38 @@ namespace ProtectorNet.Tests
             }
         }
 
+        [Fact]
+        public async Task Email_in_single_tenant_mode_looks_up_its_configuration_in_the_main_database()
+        {
+            // No SQL Server here: a listener at the main connection string's address sees the attempt.
+            var database = new TcpListener(IPAddress.Loopback, 0);
+            database.Start();
+            try
+            {
+                var accepted = database.AcceptTcpClientAsync();
+                accepted.ContinueWith(a => a.Result.Close());
+                // The single tenant as HCAuthProvider builds it; MultiTenant.config lists no tenant.
+                var tenant = new MultiTenantConfigurationItem { Id = Guid.Empty,
+                    ConnectionString = "Data Source=127.0.0.1," + ((IPEndPoint)database.LocalEndpoint).Port + ";User Id=sa;Password=none;Connect Timeout=2" };
+                var data = new LinkingDataManager();
+                foreach (var field in new Dictionary<string, object> {
+                    { "multiTenantConfigurationManager", Mock.Of<IMultiTenantConfigurationManager>(a => a.LoadConfiguration() == new MultiTenantConfiguration()) },
+                    { "connectionFactory", new SqlConnectionFactory("") }, { "cacheClient", new TenantCacheClient() } })
+                    typeof(LinkingDataManager).GetField(field.Key, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(data, field.Value);
+                var action = new EmailAction(new Dictionary<string, object> { { "To", "a@site.test" }, { "Subject", "s" } }, data);
+
+                await Assert.ThrowsAsync<SqlException>(() => action.ToExecutable().Action(new ActionContext(tenant.AsTenantConfig(), null, null, new Dictionary<string, object>())));
+                Assert.True(accepted.Wait(5000));
+            }
+            finally
+            {
+                database.Stop();
+            }
+        }
+
         /// <summary>
-        /// A one-message SMTP server on loopback: records the envelope recipients and the DATA text.
+        /// A one-message SMTP server on loopback that takes mail only after AUTH LOGIN as door/s3cret:
+        /// records the envelope recipients and the DATA text.
         /// </summary>
         private static async Task<Tuple<List<string>, string>> ServeOneMail(TcpListener listener)
         {
@@ -131,11 +166,22 @@ namespace ProtectorNet.Tests
             {
                 await writer.WriteLineAsync("220 localhost ready");
                 string line;
+                bool loggedIn = false;
                 while ((line = await reader.ReadLineAsync()) != null)
                 {
                     string verb = line.Split(' ')[0].ToUpper();
                     if (verb == "EHLO" || verb == "HELO")
-                        await writer.WriteLineAsync("250 localhost");
+                        await writer.WriteLineAsync("250-localhost\r\n250 AUTH LOGIN");
+                    else if (line == "AUTH LOGIN")
+                    {
+                        await writer.WriteLineAsync("334 VXNlcm5hbWU6");
+                        string user = Encoding.UTF8.GetString(Convert.FromBase64String(await reader.ReadLineAsync()));
+                        await writer.WriteLineAsync("334 UGFzc3dvcmQ6");
+                        loggedIn = user + ":" + Encoding.UTF8.GetString(Convert.FromBase64String(await reader.ReadLineAsync())) == "door:s3cret";
+                        await writer.WriteLineAsync(loggedIn ? "235 accepted" : "535 refused");
+                    }
+                    else if (verb == "MAIL" && !loggedIn)
+                        await writer.WriteLineAsync("530 authentication required");
                     else if (verb == "RCPT")
                     {
                         recipients.Add(line.Substring(line.IndexOf('<') + 1).TrimEnd('>'));
@@ -161,14 +207,15 @@ namespace ProtectorNet.Tests
         }
 
         [Fact]
-        public async Task Email_is_sent_to_all_recipients_with_subject_body_and_attachment()
+        public async Task Email_is_sent_with_login_to_all_recipients_with_subject_body_and_attachment()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             try
             {
                 var server = ServeOneMail(listener);
-                var config = new EmailConfiguration { HostAddress = "127.0.0.1", HostPort = ((IPEndPoint)listener.LocalEndpoint).Port, ReplyAddress = "server@site.test" };
+                var config = new EmailConfiguration { HostAddress = "127.0.0.1", HostPort = ((IPEndPoint)listener.LocalEndpoint).Port, ReplyAddress = "server@site.test",
+                    Username = "door", Password = Convert.ToBase64String(Encoding.UTF8.GetBytes("s3cret")) };
                 var file = new FileContentWrapper(new MemoryStream(Encoding.ASCII.GetBytes("badge log")), "log.txt", "application/octet-stream");
 
                 var action = new EmailAction(new Dictionary<string, object>

@@ -2,8 +2,11 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using System.Threading;
 using System.Threading.Tasks;
+using Moq;
 using ProtectorNet.CommServer;
 using ProtectorNet.Db;
 using ProtectorNet.Linking;
@@ -13,6 +16,7 @@ using ProtectorNet.Linking.Logging;
 using ProtectorNet.Linking.Parsers;
 using ProtectorNet.Linking.Server;
 using ProtectorNet.Notifications;
+using ProtectorNet.TaskManager;
 using Xunit;
 
 namespace ProtectorNet.Tests
@@ -179,6 +183,41 @@ namespace ProtectorNet.Tests
             Assert.Equal("boolean", http.Parameters[5].Type);
             Assert.True(http.SupportsFail);
             Assert.Equal(new[] { "StatusCode", "Content" }, http.Result.Variables.Select(a => a.Name).ToArray());
+        }
+
+        /// <summary>
+        /// Keeps the calls made to the task manager.
+        /// </summary>
+        private class TaskManagerCalls : RealProxy
+        {
+            public readonly List<IMethodCallMessage> Calls = new List<IMethodCallMessage>();
+
+            public TaskManagerCalls() : base(typeof(ITaskManager)) { }
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                Calls.Add(call);
+                return new ReturnMessage(null, null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        [Fact]
+        public void Start_schedules_each_tenants_stored_timer_triggers()
+        {
+            var tenant = new MultiTenantConfigurationItem { Id = Guid.NewGuid(), ConnectionString = "Data Source=acme" };
+            var config = new MultiTenantConfiguration { ConfigurationItems = { tenant } };
+            var trigger = new ActionPlanTrigger { Id = 42, TriggerType = TriggerType.Timer, ActionPlanId = 7, Days = DayOfWeekMultiSelection.Monday | DayOfWeekMultiSelection.Friday,
+                StartTime = new DateTime(2024, 5, 6, 9, 30, 0), Interval = 15, TimeZone = "CET" };
+            var tenants = Mock.Of<IMultiTenantConfigurationManager>(a => a.MultiTenantMode && a.LoadConfiguration() == config);
+            var data = Mock.Of<ILinkingDataManager>(a => a.FindTimerTriggers(It.Is<ITenantConfig>(t => t.Tenant == tenant)) == Task.FromResult<IEnumerable<ActionPlanTrigger>>(new[] { trigger }));
+            var taskManager = new TaskManagerCalls();
+
+            Program.ScheduleTimerTriggers(tenants, data, (ITaskManager)taskManager.GetTransparentProxy());
+
+            var call = Assert.Single(taskManager.Calls);
+            Assert.Equal(new object[] { tenant.Id + "::42", trigger.Days, trigger.StartTime.Value, TimeSpan.FromMinutes(15), TaskType.Linking }, call.Args.Where((a, i) => i != 1 && i < 6).ToArray());
+            Assert.Equal("CET", ((TimeZoneInfo)call.Args[1]).StandardName);
         }
 
         private class PanelEvent : IPanelEvent

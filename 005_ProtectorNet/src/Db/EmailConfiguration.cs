@@ -80,7 +80,7 @@ namespace ProtectorNet.Db
             return new SmtpClient(HostAddress, HostPort)
             {
                 EnableSsl = EnableSSL,                
-                UseDefaultCredentials = useCredentials,
+                UseDefaultCredentials = false,
                 Credentials = useCredentials ? new NetworkCredential(Username, GetPassword()) : null
             };
         }

@@ -60,6 +60,10 @@ namespace ProtectorNet.Linking.Server
         /// scoped either way.
         /// </summary>
         Task<IEnumerable<ActionPlanTrigger>> FindLoginTriggers(ITenantConfig mtc, bool sysAdmin, List<int> partitionIds);
+        /// <summary>
+        /// The enabled timer triggers of every partition that have a start time, scheduled at start.
+        /// </summary>
+        Task<IEnumerable<ActionPlanTrigger>> FindTimerTriggers(ITenantConfig mtc);
 
         Task<EmailConfiguration> FindEmailConfiguration(IActionContext context);
     }

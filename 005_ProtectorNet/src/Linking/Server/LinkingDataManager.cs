@@ -362,6 +362,14 @@ namespace ProtectorNet.Linking.Server
             }
         }
 
+        public async Task<IEnumerable<ActionPlanTrigger>> FindTimerTriggers(ITenantConfig mtc)
+        {
+            string sql = @"SELECT * FROM ActionPlanTriggers WHERE Disabled = 0 and TriggerType = @TriggerType and StartTime is not null";
+
+            using (IDbConnection dbConnection = TenantDBHelpers.Open(this.connectionFactory, mtc))
+                return await dbConnection.QueryAsync<ActionPlanTrigger>(sql, new { TriggerType = (int)TriggerType.Timer });
+        }
+
         #endregion
 
         #region Helpers (Generic entities)
@@ -403,8 +411,9 @@ namespace ProtectorNet.Linking.Server
         private MultiTenantConfigurationItem LoadConfiguration(IActionContext context)
         {
             // The tenant configuration is reloaded on every database miss. It is found by the
-            // context's tenant id.
-            return multiTenantConfigurationManager.LoadConfiguration().GetTenantConfig(context.Tenant.Tenant.Id);
+            // context's tenant id; the single tenant (Guid.Empty), which MultiTenant.config does
+            // not list, is the context's own, built from the MainDatabaseContext connection string.
+            return multiTenantConfigurationManager.LoadConfiguration().GetTenantConfig(context.Tenant.Tenant.Id) ?? context.Tenant.Tenant;
         }
 
         private string GetConnectionString(IActionContext context)

@@ -167,8 +167,8 @@ namespace ProtectorNet.Linking.Server
         }
 
         /// <summary>
-        /// Manual run keyed by tenant configuration rather than by admin session. The SystemTrigger
-        /// carries no administrator details or start time.
+        /// Run keyed by tenant configuration rather than by admin session, as the timer triggers
+        /// scheduled at start do. The SystemTrigger carries no administrator details or start time.
         /// </summary>
         public async Task TriggerSystem(ITenantConfig tenantConfig, int actionPlanId, LogLevel logLevel)
         {

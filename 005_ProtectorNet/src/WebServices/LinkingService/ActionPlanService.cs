@@ -465,6 +465,12 @@ namespace ProtectorNet.WebServices.LinkingService
                     case TriggerType.UserDb:
                         linkingCacheClient.Triggers.ClearAllUserDb(session);
                         break;
+                    case TriggerType.Panel:
+                        linkingCacheClient.Triggers.ClearAllPanel(session);
+                        break;
+                    case TriggerType.Login:
+                        linkingCacheClient.Triggers.ClearAllLogin(session);
+                        break;
                 }
                 return new GenericDeleteResponse
                 {
@@ -548,28 +554,27 @@ namespace ProtectorNet.WebServices.LinkingService
                     case TriggerType.UserDb:
                         linkingCacheClient.Triggers.ClearAllUserDb(session);
                         break;
+                    case TriggerType.Panel:
+                        linkingCacheClient.Triggers.ClearAllPanel(session);
+                        break;
+                    case TriggerType.Login:
+                        linkingCacheClient.Triggers.ClearAllLogin(session);
+                        break;
                     // A timer trigger with no StartTime is saved but never scheduled. Scheduling
                     // needs trigger.Id, which only exists after SaveChanges.
                     case TriggerType.Timer:
                         if (trigger.StartTime != null)
                         {
-                            // An Interval that is null or not positive becomes TimeSpan.Zero. The
-                            // callback captures this request's session, so every later run
+                            // The callback captures this request's session, so every later run
                             // executes under it.
-                            IOC.R<ITaskManager>(true)
-                               .Schedule(session.TenantId + "::" + trigger.Id,
-                                         SystemTimeZoneHelper.FindTimeZoneByStandardName(trigger.TimeZone),
-                                         trigger.Days,
-                                         trigger.StartTime.Value,
-                                         (trigger.Interval == null || trigger.Interval <= 0)
-                                             ? TimeSpan.Zero
-                                             : TimeSpan.FromMinutes(trigger.Interval.Value),
-                                         TaskType.Linking,
-                                         handle =>
-                                         IOC.R<ILinkingManager>(true)
-                                            .TriggerSystem(session,
-                                                           trigger.ActionPlanId,
-                                                           trigger.Logging));
+                            ScheduleTimer(IOC.R<ITaskManager>(true),
+                                          session,
+                                          trigger,
+                                          handle =>
+                                          IOC.R<ILinkingManager>(true)
+                                             .TriggerSystem(session,
+                                                            trigger.ActionPlanId,
+                                                            trigger.Logging));
                         }
                         break;
                 }
@@ -678,6 +683,12 @@ namespace ProtectorNet.WebServices.LinkingService
                         case TriggerType.UserDb:
                             linkingCacheClient.Triggers.ClearAllUserDb(session);
                             break;
+                        case TriggerType.Panel:
+                            linkingCacheClient.Triggers.ClearAllPanel(session);
+                            break;
+                        case TriggerType.Login:
+                            linkingCacheClient.Triggers.ClearAllLogin(session);
+                            break;
 
                         case TriggerType.Timer:
                             // The existing task is always cancelled first. It is rescheduled only
@@ -691,20 +702,14 @@ namespace ProtectorNet.WebServices.LinkingService
                                 if (item.StartTime != null)
                                 {
 
-                                    IOC.R<ITaskManager>(true)
-                                       .Schedule(session.TenantId + "::" + item.Id,
-                                                 SystemTimeZoneHelper.FindTimeZoneByStandardName(item.TimeZone),
-                                                 item.Days,
-                                                 item.StartTime.Value,
-                                                 (item.Interval == null || item.Interval <= 0)
-                                                     ? TimeSpan.Zero
-                                                     : TimeSpan.FromMinutes(item.Interval.Value),
-                                                 TaskType.Linking,
-                                                 handle =>
-                                                 IOC.R<ILinkingManager>(true)
-                                                    .TriggerSystem(session,
-                                                                   item.ActionPlanId,
-                                                                   item.Logging));
+                                    ScheduleTimer(IOC.R<ITaskManager>(true),
+                                                  session,
+                                                  item,
+                                                  handle =>
+                                                  IOC.R<ILinkingManager>(true)
+                                                     .TriggerSystem(session,
+                                                                    item.ActionPlanId,
+                                                                    item.Logging));
                                 }
                             }
                             break;
@@ -716,6 +721,24 @@ namespace ProtectorNet.WebServices.LinkingService
                     Id = item.Id
                 };
             }
+        }
+
+        /// <summary>
+        /// Schedules a timer trigger under "TenantId::TriggerId" in its time zone, days, start time
+        /// and interval, as add, update and the program's start do. An Interval that is null or
+        /// not positive becomes TimeSpan.Zero.
+        /// </summary>
+        internal static void ScheduleTimer(ITaskManager taskManager, ITenantConfig tenant, ActionPlanTrigger trigger, Action<ITaskManagerHandle> execFunction)
+        {
+            taskManager.Schedule(tenant.TenantId + "::" + trigger.Id,
+                                 SystemTimeZoneHelper.FindTimeZoneByStandardName(trigger.TimeZone),
+                                 trigger.Days,
+                                 trigger.StartTime.Value,
+                                 (trigger.Interval == null || trigger.Interval <= 0)
+                                     ? TimeSpan.Zero
+                                     : TimeSpan.FromMinutes(trigger.Interval.Value),
+                                 TaskType.Linking,
+                                 execFunction);
         }
     }
 }
