@@ -50,6 +50,11 @@ namespace Valnebex.Web.Silverlight.Core.Actions
 
         private void LiveTreeService_RequestDevicesCompleted(object sender, RequestLiveSiteDevicesAsyncEventArgs e)
         {
+            if (_liveSite == null || _liveSite.Id != e.SiteId)
+            {
+                return;
+            }
+
             LiveTreeService.RequestDevicesCompleted -= LiveTreeService_RequestDevicesCompleted;
             LiveTreeService.RequestFailed -= LiveTreeService_RequestFailed;
 
