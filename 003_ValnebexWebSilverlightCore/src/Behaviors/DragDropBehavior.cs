@@ -88,6 +88,7 @@ namespace Valnebex.Web.Silverlight.Core.Behaviors
             if (DragDropBehavior.GetCanDragDrop(this.AssociatedObject))
             {
                 UIElement dragObject = sender as UIElement;
+                isUnderDropHost = false;
 
                 //Find the drop host.
                 FrameworkElement dragDropHost = FindDragDropHost(dragObject);
@@ -192,7 +193,7 @@ namespace Valnebex.Web.Silverlight.Core.Behaviors
                     dropHighlight.DoHighlight(isUnderDropHost);
                     if (isUnderDropHost)
                     {
-                      dropHighlight.SendMousePositionAccordingToContol(dropPosition, new DragEventArgs(((ContentPresenter)sender).Content, args));
+                      dropHighlight.SendMousePositionAccordingToContol(dropPosition, new DragEventArgs(sender is ContentPresenter ? ((ContentPresenter)sender).Content : dragObject.DataContext, args));
                     }
                 }
             }
@@ -229,7 +230,7 @@ namespace Valnebex.Web.Silverlight.Core.Behaviors
 
                 if (dropHost is IDropHighlight)
                 {
-                    ((IDropHighlight)dropHost).DropExecute(sender, new DragDropEndEventArgs(((ContentPresenter)sender).Content, (MouseEventArgs)args));
+                    ((IDropHighlight)dropHost).DropExecute(sender, new DragDropEndEventArgs(sender is ContentPresenter ? ((ContentPresenter)sender).Content : ((FrameworkElement)sender).DataContext, (MouseEventArgs)args));
                 }
             }
             else
@@ -264,7 +265,7 @@ namespace Valnebex.Web.Silverlight.Core.Behaviors
         {
             if (DragDropEnd != null)
             {
-                DragDropEnd(sender, new DragDropEndEventArgs(((ContentPresenter)sender).Content, null));
+                DragDropEnd(sender, new DragDropEndEventArgs(sender is ContentPresenter ? ((ContentPresenter)sender).Content : ((FrameworkElement)sender).DataContext, null));
             }
         }
 
