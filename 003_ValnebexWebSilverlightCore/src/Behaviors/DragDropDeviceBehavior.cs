@@ -200,12 +200,13 @@ namespace Valnebex.Web.Silverlight.Core.Behaviors
         private void ResetDragInfo(object sender)
         {
             _bIsDragged = false;
+            _bIsUnderDropHost = false;
             if (_draggedSource != null)
             {
+                _draggedSource.LostMouseCapture -= OnDragInterrupted;
                 _draggedSource.ReleaseMouseCapture();
                 _draggedSource.MouseMove -= OnDragDelta;
                 _draggedSource.MouseLeftButtonUp -= OnDragEnd;
-                _draggedSource.LostMouseCapture -= OnDragInterrupted;
 
                 // The presenter is removed and the field cleared only when a drag host ancestor of
                 // sender is found.
