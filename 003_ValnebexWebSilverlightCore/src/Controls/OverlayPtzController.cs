@@ -82,6 +82,12 @@ namespace Valnebex.Web.Silverlight.Core.Controls
         protected override void OnMouseLeave(MouseEventArgs e)
         {
             base.OnMouseLeave(e);
+            LivePtzCamera ptzLiveWindow = this.DataContext as LivePtzCamera;
+            if (_bIsMouseDown && ptzLiveWindow != null)
+            {
+                // the motion stops when the pointer leaves during a drag.
+                SendPtzAction(ptzLiveWindow.ContextId, PtzCommandEnum.StopAll, 0, 0);
+            }
             // Ends the drag, so coming back with the button still held sends nothing until the
             // next press.
             _bIsMouseDown = false;
