@@ -92,6 +92,7 @@ namespace Valnebex.Web.Silverlight.Core.Controls
         private void OnPanTiltPanelMouseDown(object sender, MouseButtonEventArgs e)
         {
             _bPanTiltIsMouseDown = true;
+            _panTiltPanel.CaptureMouse();
 
             // calculate the control for the ptz 
             if (IsPositionValid(e.GetPosition(_panTiltPanel)))
@@ -132,6 +133,7 @@ namespace Valnebex.Web.Silverlight.Core.Controls
                 // StopAll is sent on every release over the panel, whether or not a drag was in
                 // progress, and it bypasses the waiting flag.
                 SendPtzAction(PtzCommandEnum.StopAll, 0, 0);
+                _panTiltPanel.ReleaseMouseCapture();
             }
         }
         /// <summary>
