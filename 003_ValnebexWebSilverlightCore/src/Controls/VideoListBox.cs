@@ -159,9 +159,9 @@ namespace Valnebex.Web.Silverlight.Core.Controls
             {
                 ObjectToItemContainer.Remove(item);
 
-                // Removing an item steps the cursor back one cell, but the remaining containers
-                // are not moved.
-                GoToPreviousIndex();
+                // Removing an item places the remaining containers again from cell (0,0), so no
+                // gap is left and the cursor ends after the last remaining container.
+                ArrangePanel();
             }
         }
 
@@ -226,7 +226,10 @@ namespace Valnebex.Web.Silverlight.Core.Controls
             {
                 VideoListBoxItem container = GetItemContainerForObject(item);
 
-                ArrangeItem(container);
+                if (container != null)
+                {
+                    ArrangeItem(container);
+                }
             }
         }
 
