@@ -121,8 +121,8 @@ namespace Valnebex.Web.Silverlight.Core.Controls
 
         /// <summary>
         /// Bits are row-major and most significant bit first. For BlocksPerRow 22, row 1 col 3, the
-        /// bit index is 25, so byte 3 and mask 0x80 &gt;&gt; 1 = 0x40. BlockMapBytes needs at least
-        /// ceil(BlocksPerRow * BlocksPerColumn / 8) bytes, or indexing throws.
+        /// bit index is 25, so byte 3 and mask 0x80 &gt;&gt; 1 = 0x40. BlockMapBytes should hold at least
+        /// ceil(BlocksPerRow * BlocksPerColumn / 8) bytes; bits past its end count as unset.
         /// </summary>
         private bool IsBlockSetInBlockmap(int col, int row)
         {
@@ -134,6 +134,8 @@ namespace Valnebex.Web.Silverlight.Core.Controls
             byteNum = bitNum / 8;
             idx = (uint)(bitNum % 8);
             testByte >>= (int)idx;
+            if (byteNum >= this.BlockMapBytes.Length)
+                return false;
             return (this.BlockMapBytes[byteNum] & testByte) != 0;
         }
 
