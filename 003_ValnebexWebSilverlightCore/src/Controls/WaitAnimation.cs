@@ -20,14 +20,20 @@ namespace Valnebex.Web.Silverlight.Core.Controls
             get { return ( bool )this.GetValue( IsSpinningProperty ); }
         }
 
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+            VisualStateManager.GoToState( this, this.IsSpinning ? "Spinning" : "Normal", false );
+        }
+
         private static void IsSpinningChanged( DependencyObject d, DependencyPropertyChangedEventArgs e )
         {
             WaitAnimation wtAnim;
             // The property is registered on this type, so the callback only fires for
             // WaitAnimation instances.
             wtAnim = d as WaitAnimation;
-            // Runs on every change of IsSpinning, so setting the property is the only way to start
-            // or stop the animation.
+            // Runs on every change of IsSpinning; OnApplyTemplate re-applies the state once the
+            // template is available.
             if ( wtAnim.IsSpinning )
             {
                 VisualStateManager.GoToState( wtAnim, "Spinning", true );
