@@ -48,8 +48,8 @@ namespace Valnebex.Web.Silverlight.Core.Events
 
         /// <summary>
         /// Initialize only proceeds from Deactivated. A request moves the state to Activating, a
-        /// successful reply to Activated, and a failed request, failed reply or finished worker
-        /// thread back to Deactivated.
+        /// successful reply to Activated, and a failed request, failed reply or the current worker
+        /// thread finishing back to Deactivated.
         /// </summary>
         private enum State { Deactivated, Deactivating, Activating, Activated };
 
@@ -307,6 +307,7 @@ namespace Valnebex.Web.Silverlight.Core.Events
                     catch (Exception ex)
                     {
                         LogService.LogError("EventsManager::EventsProc: ReadLine() threw " + ex.Message);
+                        sLine = null;
                     }
 
                     LogService.LogInfo("Data --> " + sLine);
@@ -400,7 +401,8 @@ namespace Valnebex.Web.Silverlight.Core.Events
 
             lock (this)
             {
-                _state = State.Deactivated;
+                if (_eventsThread == Thread.CurrentThread)
+                    _state = State.Deactivated;
             }
         }
 
@@ -1308,6 +1310,8 @@ namespace Valnebex.Web.Silverlight.Core.Events
                 if (_bRestarting)
                 {
                     LogService.LogInfo("Eventsmanager::OnReplyGetStreamOfData: Waiting for the previous thread to end");
+
+                    _bRunning = false;
 
                     // Blocks this callback until the old worker sets the event on exit. It is set
                     // again immediately, so the new worker's own WaitOne can take it.
