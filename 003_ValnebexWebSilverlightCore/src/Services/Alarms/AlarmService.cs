@@ -75,14 +75,14 @@ namespace Valnebex.Web.Silverlight.Core.Services.Alarms
             // the as cast.
             AlarmsResponseData response = ResponseHelper.GetResponseFromString(sReply, typeof(AlarmsResponseData)) as AlarmsResponseData;
             // A null response or header also enters this branch, and the failure delegate then
-            // reads response.Header, so only a present header with a nonzero Result reaches the
-            // handlers cleanly.
+            // passes a failed header in their place, so failure handlers are notified in every
+            // case.
             if (response == null || response.Header == null || response.Header.Result != 0)
             {
                 Execute.Instance.SendToUiThread(
                     delegate
                     {
-                        RaiseRequestFailed(RequestFailedEventArgs.Create(response.Header));
+                        RaiseRequestFailed(RequestFailedEventArgs.Create(response != null && response.Header != null ? response.Header : ResponseHelper.CreateErrorResponse(string.Empty).Header));
                     },
                     null);
                 return;
