@@ -34,14 +34,14 @@ namespace Valnebex.Web.Silverlight.Core.Services.GroupsTree
         {
             GetListOfGroupsResponseData response;
             response = ResponseHelper.GetResponseFromWebResponse(webResponse, typeof(GetListOfGroupsResponseData)) as GetListOfGroupsResponseData;
-            // When IsResponseOk rejects a null response, the failure delegate still dereferences
-            // response.Header.
+            // When IsResponseOk rejects a null response, the failure delegate passes a failed
+            // header in its place.
             if (!ResponseHelper.IsResponseOk(response))
             {
                 Execute.Instance.SendToUiThread(
                     delegate
                     {
-                        RaiseRequestFailed(RequestFailedEventArgs.Create(response.Header));
+                        RaiseRequestFailed(RequestFailedEventArgs.Create(response != null && response.Header != null ? response.Header : ResponseHelper.CreateErrorResponse(string.Empty).Header));
                     },
                     null);
                 return;
@@ -76,7 +76,7 @@ namespace Valnebex.Web.Silverlight.Core.Services.GroupsTree
                 Execute.Instance.SendToUiThread(
                     delegate
                     {
-                        RaiseRequestFailed(RequestFailedEventArgs.Create(response.Header));
+                        RaiseRequestFailed(RequestFailedEventArgs.Create(response != null && response.Header != null ? response.Header : ResponseHelper.CreateErrorResponse(string.Empty).Header));
                     },
                     null);
                 return;
