@@ -131,7 +131,8 @@ namespace Valnebex.Web.Silverlight.Core.Services.LiveTree
             // report results
             if (!ResponseHelper.IsResponseOk(response))
             {
-                Execute.Instance.SendToUiThread(param => RaiseRequestFailed(RequestFailedEventArgs.Create(response.Header)), null);
+                Header failedHeader = (response != null && response.Header != null) ? response.Header : new Header() { Result = (int) ReportResults.Failed, Description = "Failed to retrieve list of sites" };
+                Execute.Instance.SendToUiThread(param => RaiseRequestFailed(RequestFailedEventArgs.Create(failedHeader)), null);
             }
             else
             {
@@ -147,7 +148,8 @@ namespace Valnebex.Web.Silverlight.Core.Services.LiveTree
             // report results
             if (!ResponseHelper.IsResponseOk(response))
             {
-                Execute.Instance.SendToUiThread(param => RaiseRequestFailed(RequestFailedEventArgs.Create(response.Header)), null);
+                Header failedHeader = (response != null && response.Header != null) ? response.Header : new Header() { Result = (int) ReportResults.Failed, Description = "Failed to retrieve list of devices" };
+                Execute.Instance.SendToUiThread(param => RaiseRequestFailed(RequestFailedEventArgs.Create(failedHeader)), null);
             }
             else
             {
