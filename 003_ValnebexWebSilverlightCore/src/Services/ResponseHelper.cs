@@ -222,6 +222,8 @@ namespace Valnebex.Web.Silverlight.Core.Services
                 // ReadToEnd consumes the whole body for the log, so the later Read and the
                 // deserializer only work if the rewind succeeds.
                 LogService.LogInfo("GetResponseFromWebResponse: Got - " + reader.ReadToEnd());
+                stream.Seek(0, SeekOrigin.Begin);
+                reader = new StreamReader(stream);
                 reader.Read(testBuffer, 0, 2);
 
                 if (new String(testBuffer) != "\r\n")
@@ -262,6 +264,8 @@ namespace Valnebex.Web.Silverlight.Core.Services
                 char[] testBuffer = new char[2];
 
                 LogService.LogErrorInfo("GetResponseFromWebResponse: Got - " + reader.ReadToEnd());
+                stream.Seek(0, SeekOrigin.Begin);
+                reader = new StreamReader(stream);
                 reader.Read(testBuffer, 0, 2);
 
                 if (new String(testBuffer) != "\r\n")
@@ -274,9 +278,8 @@ namespace Valnebex.Web.Silverlight.Core.Services
                 else
                 {
                     XmlSerializer deserializer = new XmlSerializer(type);
-                    // Both branches deserialize the stream, so the CRLF check does not change how
-                    // this overload parses.
-                    response = deserializer.Deserialize(stream) as HeaderedResponse;
+                    // A body starting with CRLF is parsed through the reader past that prefix.
+                    response = deserializer.Deserialize(reader) as HeaderedResponse;
                 }
             }
             catch
