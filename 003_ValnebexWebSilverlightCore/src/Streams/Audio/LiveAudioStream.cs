@@ -373,7 +373,7 @@ namespace Valnebex.Web.Silverlight.Core.Streams.Audio
             {
                 Valnebex.Web.Silverlight.Core.Services.Logs.LogService.LogInfo("LiveAudioStream::StopCameraResponse: Reset");
                 // The reply is parsed before the view model check. When there is no current view
-                // model, the state is left at Activating and no event is raised.
+                // model, the state is still updated and the event is still raised.
                 Valnebex.Web.Silverlight.Core.Services.ServiceModel.Response oResponse = Valnebex.Web.Silverlight.Core.Services.ResponseHelper.GetResponseFromWebResponse(webResponse);
 
                 // Get the master view model, we want to remove the operation anyway
@@ -381,14 +381,20 @@ namespace Valnebex.Web.Silverlight.Core.Streams.Audio
                 if (null != oMasterViewModel)
                 {
                     oMasterViewModel.RemoveOperation(this);
+                }
+                {
                     if (!Valnebex.Web.Silverlight.Core.Services.ResponseHelper.IsResponseOk(oResponse))
                     {
                         // When the server refuses the start, the stream returns to Deactivated and
                         // listeners get a failed activation.
-                        oMasterViewModel.AddError(
-                            Valnebex.Web.Silverlight.Core.Localization.LocalizationManager.Instance.LoadString(
-                            "StartMicrophoneFailed", oDevice.Name, oDevice.SiteName, oResponse.Header.Result));
+                        if (null != oMasterViewModel)
+                        {
+                            oMasterViewModel.AddError(
+                                Valnebex.Web.Silverlight.Core.Localization.LocalizationManager.Instance.LoadString(
+                                "StartMicrophoneFailed", oDevice.Name, oDevice.SiteName, oResponse.Header.Result));
+                        }
 
+                        _bDelayDeactivate = false;
                         CurrentState = Stream.State.Deactivated;
                         RaiseActivatedEvent(false);
                     }
