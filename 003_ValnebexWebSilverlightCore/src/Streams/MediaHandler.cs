@@ -147,6 +147,10 @@ namespace Valnebex.Web.Silverlight.Core.Streams
 
         protected override void CloseMedia()
         {
+            lock (this)
+            {
+                _jpegDisplayThread = null;
+            }
         }
 
         /// <summary>
@@ -444,12 +448,12 @@ namespace Valnebex.Web.Silverlight.Core.Streams
         }
 
         /// <summary>
-        /// Runs for the life of the instance and never exits. It polls every 5 ms while playback is
+        /// Runs until the media is closed or a newer display thread replaces it. It polls every 5 ms while playback is
         /// off or the queue is empty, then sleeps for the frame's gap before showing it.
         /// </summary>
         private void JpegDisplayProc()
         {
-            while (true)
+            while (_jpegDisplayThread == Thread.CurrentThread)
             {
                 if (CanPlay == false)
                 {
@@ -472,11 +476,16 @@ namespace Valnebex.Web.Silverlight.Core.Streams
 
                 Frame frame;
 
-                // The queue was checked in a separate lock above; this thread is assumed to be the
-                // only one taking frames while JPEG is playing.
+                // The queue was checked in a separate lock above; other callers may have emptied it
+                // since, so it is checked again here.
                 lock (_framesQueue)
                 {
-                    frame = _framesQueue.Dequeue();
+                    frame = _framesQueue.Count > 0 ? _framesQueue.Dequeue() : null;
+                }
+
+                if (frame == null)
+                {
+                    continue;
                 }
                 
 
