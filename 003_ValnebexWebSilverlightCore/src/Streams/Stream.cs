@@ -456,7 +456,7 @@ namespace Valnebex.Web.Silverlight.Core.Streams
             {
                 LogService.LogRepeatedInfo(string.Format("Diff changed to {0} from {1}. Current speed in the object is {2}",
                                                          frame.DiffFromLastTimestamp, nDiffLog,
-                                                         ((PlaybackDevice)this.Device).PlaybackSpeed), this.GetType());
+                                                         this.Device is PlaybackGroup ? ((PlaybackGroup)this.Device).PlaybackSpeed : ((PlaybackDevice)this.Device).PlaybackSpeed), this.GetType());
             }
 
             this._lastReceivedTimeStamp = timeStamp;
@@ -748,7 +748,7 @@ namespace Valnebex.Web.Silverlight.Core.Streams
 
         private void HandleH264Frame(VideoFrame frame)
         {
-            this._videoFormat = VideoFormat.H264;
+            this._videoFormat = frame.VideoFormat == VideoFormat.MPEG ? VideoFormat.MPEG : VideoFormat.H264;
 
             // While the media element is closed, H.264 and MPEG frames are dropped. They are still
             // counted and acknowledged so the server is not held waiting for acks.
@@ -780,7 +780,7 @@ namespace Valnebex.Web.Silverlight.Core.Streams
                 if (this._mediaElementState == MediaElementState.Opening)
                 {
                     LogService.LogInfo(string.Format("Stream::HandleH264Frame context={0} Calling InitializeMedia", GetContextIds().FirstOrDefault()));
-                    this.InitializeVideoMedia(VideoFormat.H264, frame.Width, frame.Height);
+                    this.InitializeVideoMedia(this._videoFormat, frame.Width, frame.Height);
                 }
                 else
                 {
@@ -981,6 +981,16 @@ namespace Valnebex.Web.Silverlight.Core.Streams
         /// </summary>
         private void SendVideoSample()
         {
+            while (this._bufferedFrames.Peek() is EndOfFileFrame)
+            {
+                EndOfFileFrame endOfFile = this._bufferedFrames.Dequeue() as EndOfFileFrame;
+                this.OnVideoEventEndOfFile(endOfFile.ContextID);
+                if (this._bufferedFrames.Count == 0)
+                {
+                    return;
+                }
+            }
+
             if (this._bIsWaitingForSample)
             {
                 this.ReportGetSampleProgress(1);
