@@ -421,9 +421,12 @@ namespace Valnebex.Web.Silverlight.Core.Streams.Video
 
                 MasterViewModel vm = ApplicationDataManager.Instance.ApplicationModel.CurrentMasterViewModel;
                 // The operation added when starting is removed whatever the result.
-                vm.RemoveOperation( this );
+                if ( vm != null )
+                {
+                    vm.RemoveOperation( this );
+                }
 
-                if ( startLiveCameraResponse.Header.Result != ( int )ResultCodes.Types.OK )
+                if ( vm != null && startLiveCameraResponse.Header.Result != ( int )ResultCodes.Types.OK )
                 {
                     vm.AddError( LocalizationManager.Instance.LoadString( "StartCameraFailed", liveCamera.Name, liveCamera.SiteName, startLiveCameraResponse.Header.Result ) );
                 }
