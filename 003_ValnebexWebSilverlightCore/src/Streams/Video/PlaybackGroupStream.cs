@@ -120,8 +120,6 @@ namespace Valnebex.Web.Silverlight.Core.Streams.Video
                     return true;
                 }
 
-                EventsManager.Instance.Register(this);
-
                 SetVideoFormat(VideoFormat.Unknown);
                 UpdateFps(string.Empty);
                 UpdateIsConnected(true);
@@ -145,26 +143,15 @@ namespace Valnebex.Web.Silverlight.Core.Streams.Video
                     return false;
                 }
 
-                // When GoOnActivate returns false, neither request was started, so the attempt is
-                // treated as a failure.
-                if (GoOnActivate())
-                {
-                    CurrentState = State.Activating;
+                // The camera and microphone are started from OnReplyGetCameraMasking once the
+                // masking reply arrives.
+                CurrentState = State.Activating;
 
-                    playbackVideo.PlaybackSpeed = PlaybackSpeedEnum.Forward1;
-                    playbackVideo.IsPaused = false;
-                    _playbackStreamState = PlaybackStreamState.Playing;
-                    
-                    return true;
-                }
-                else
-                {
-                    EventsManager.Instance.Unregister(this);
+                playbackVideo.PlaybackSpeed = PlaybackSpeedEnum.Forward1;
+                playbackVideo.IsPaused = false;
+                _playbackStreamState = PlaybackStreamState.Playing;
 
-                    LogService.LogError("PlaybackGroupStream::Activate: ActivateCamera failed");
-                    CurrentState = State.Deactivated;
-                    return false;
-                }
+                return true;
             }
         }
 
@@ -969,6 +956,7 @@ namespace Valnebex.Web.Silverlight.Core.Streams.Video
 
             if (!bResult)
             {
+                ClearAllFrames();
                 CurrentState = State.Deactivated;
                 RaiseActivatedEvent(false);
                 return;
@@ -1096,6 +1084,19 @@ namespace Valnebex.Web.Silverlight.Core.Streams.Video
             {
                 AcknowledgeFrame(frame);
             }
+
+            foreach (var frame in _videoFramesQueue)
+            {
+                AcknowledgeFrame(frame);
+            }
+
+            foreach (var frame in _audioFramesQueue)
+            {
+                AcknowledgeFrame(frame);
+            }
+
+            _videoFramesQueue.Clear();
+            _audioFramesQueue.Clear();
 
             _videoMediaHandler.ClearAllPendingFrames();
             _audioMediaHandler.ClearAllPendingFrames();
@@ -1226,6 +1227,7 @@ namespace Valnebex.Web.Silverlight.Core.Streams.Video
                 // Frames then stay buffered until the next request.
                 if (_nRequestsSents > 0)
                 {
+                    _playbackStreamState = PlaybackStreamState.Playing;
                     if (viewModel != null)
                     {
                         viewModel.
