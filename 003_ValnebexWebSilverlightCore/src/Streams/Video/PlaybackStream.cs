@@ -426,9 +426,10 @@ namespace Valnebex.Web.Silverlight.Core.Streams.Video
                 response = ResponseHelper.CreateErrorResponse("");  // create local error response
 
             MasterViewModel masterViewModel = ApplicationDataManager.Instance.ApplicationModel.CurrentMasterViewModel;
-            masterViewModel.RemoveOperation(this);
+            if (null != masterViewModel)
+                masterViewModel.RemoveOperation(this);
 
-            if (!ResponseHelper.IsResponseOk(response))
+            if (null != masterViewModel && !ResponseHelper.IsResponseOk(response))
             {
                 masterViewModel.AddError(LocalizationManager.Instance.LoadErrorString(response.Header.Result) );
             }
@@ -487,6 +488,8 @@ namespace Valnebex.Web.Silverlight.Core.Streams.Video
             LogService.LogInfo("PlaybackStream::StopCameraResponse: Reset");
 
             Response response = ResponseHelper.GetResponseFromWebResponse(webResponse);
+            if (response == null)
+                response = ResponseHelper.CreateErrorResponse("");  // create local error response
 
             MasterViewModel masterViewModel = ApplicationDataManager.Instance.ApplicationModel.CurrentMasterViewModel;
             if (null != masterViewModel)
