@@ -213,6 +213,12 @@ namespace Valnebex.Web.Silverlight.Core.Utilities.Activators
             }
 
             // If the site was not found by Id, liveSite is null here.
+            if (liveSite == null)
+            {
+                AddError(LocalizationManager.Instance.LoadString("FailedFindSite", Site));
+                OnReplyFindLiveDevice(null);
+                return;
+            }
             LiveDevice findDevice = FindDevice(liveSite);
             if (findDevice == null)
             {
