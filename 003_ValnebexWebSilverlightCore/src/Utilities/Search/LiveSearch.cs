@@ -28,7 +28,7 @@ namespace Valnebex.Web.Silverlight.Core.Utilities.Search
         }
 
         /// <summary>
-        /// The handler is called asynchronously after a service reply, but it is not called when
+        /// The handler is called asynchronously after a service reply, or synchronously when
         /// the device is already cached.
         /// </summary>
         public void RequestFindLiveDevice(LiveSearchCompletedEventHandler replyHandler)
@@ -46,6 +46,10 @@ namespace Valnebex.Web.Silverlight.Core.Utilities.Search
                 {
                     //2. get all devices for that site
                     GetSiteDevices(liveSite);
+                }
+                else
+                {
+                    _handler(liveDevice);
                 }
             }
             else
