@@ -276,8 +276,9 @@ namespace ProtectorNet.AD
                 foreach (LDAPCredentialConfigurationItem credentialConfig in configuration.LDAPCredentialConfigurationItems)
                 {
                     // Each configuration item maps to at most one card per user, matched by
-                    // LDAPFieldId. Deleted cards also match, so a later update can revive them.
-                    Card existing = user.Cards.Where(a => a.LDAPFieldId == credentialConfig.Id).FirstOrDefault();
+                    // LDAPFieldId. Live cards are preferred; deleted cards match only when no live
+                    // card exists, so a later update can revive them.
+                    Card existing = user.Cards.Where(a => a.LDAPFieldId == credentialConfig.Id).OrderBy(a => a.DeletedOn != null).FirstOrDefault();
 
                     if (credentialConfig.CredentialType == LDAPCredentialType.Pin)
                     {
