@@ -32,6 +32,9 @@ namespace ProtectorNet.AD
         private ILicenseManager licenseManager = IOC.R<ILicenseManager>(true);
 
         private bool isSynchronizing = false;
+        // Checkpoints recorded by the passes, saved once the sync changes are committed.
+        private ADPersistenceToken pendingGroupToken;
+        private ADPersistenceToken pendingUserToken;
         public bool IsRunning { get; private set; }
 
         private Timer pollingTimer;
@@ -214,13 +217,15 @@ namespace ProtectorNet.AD
                 // The sync body runs as a separate task, so the flag set inside it is what later
                 // callers and timer ticks see; the timer is restarted and the flag cleared even
                 // when the body throws, because the catch swallows the exception.
-                await Task.Factory.StartNew(async () =>
+                await Task.Run(async () =>
                 {
                     try
                     {
                         using (var db = new MainDatabaseContext())
                         {
                             isSynchronizing = true;
+                            pendingGroupToken = null;
+                            pendingUserToken = null;
                             log.DebugFormat("Starting Synchronizing Task");
 
                             // Get the tokens
@@ -242,6 +247,11 @@ namespace ProtectorNet.AD
 
                                     // Save any changes from the directory sync
                                     await db.SaveChangesAsync();
+
+                                    if (pendingGroupToken != null)
+                                        persistenceManager.SaveToken(PersistenceFileType.Group, pendingGroupToken);
+                                    if (pendingUserToken != null)
+                                        persistenceManager.SaveToken(PersistenceFileType.User, pendingUserToken);
 
                                     // Mark Conflicted records
                                     await dataManager.MarkConflictedRecords(db);
@@ -378,10 +388,10 @@ namespace ProtectorNet.AD
                     log.Warn("No AD Results were processed");
                 }
 
-                // The checkpoint is saved only after every result was processed; if a handled
-                // exception is thrown first, the old checkpoint stays and the next run fetches the
-                // same changes again.
-                persistenceManager.SaveToken(PersistenceFileType.User, new ADPersistenceToken(src.DirectorySynchronization));
+                // The checkpoint is recorded only after every result was processed and is saved
+                // once the changes are committed; if a handled exception is thrown first, the old
+                // checkpoint stays and the next run fetches the same changes again.
+                pendingUserToken = new ADPersistenceToken(src.DirectorySynchronization);
             }
             catch (System.Runtime.InteropServices.COMException ex)
             {
@@ -452,9 +462,9 @@ namespace ProtectorNet.AD
                     alreadyProcessed.AddRange(await ProcessGroupRecord(db, config, id, searchResult, fields, customFields));
 
                 }
-                // Saved only when the whole result set was read; on a handled error the previous
-                // group checkpoint is kept.
-                persistenceManager.SaveToken(PersistenceFileType.Group, new ADPersistenceToken(src.DirectorySynchronization));
+                // Recorded only when the whole result set was read and saved once the changes are
+                // committed; on a handled error the previous group checkpoint is kept.
+                pendingGroupToken = new ADPersistenceToken(src.DirectorySynchronization);
             }
             catch (System.Runtime.InteropServices.COMException ex)
             {
@@ -622,7 +632,7 @@ namespace ProtectorNet.AD
                 using (var ds = new DirectorySearcher(root))
                 {
                     ds.Asynchronous = false;
-                    ds.Filter = string.Format("(&(objectClass=user)(objectGUID={0}))", userId);
+                    ds.Filter = string.Format("(&(objectClass=user)(objectGUID={0}))", GetOctetString(new ADGroupInfo() { Id = userId }));
                     return Task.FromResult(ds.FindOne());
                 }
             }
