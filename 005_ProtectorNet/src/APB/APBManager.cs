@@ -319,7 +319,7 @@ namespace ProtectorNet.APB
             var tomorowExpire = updateTimeLocal.Date.AddDays(1).AddHours(site.ResetAPBOnHour);
 
             // If the update is after the expiry time for today
-            if (todayExpire.ToUniversalTime() <= updateTime.ToUniversalTime())
+            if (todayExpire <= updateTimeLocal)
                 return TimeZoneInfo.ConvertTimeToUtc(tomorowExpire, timezone);
             else
                 return TimeZoneInfo.ConvertTimeToUtc(todayExpire, timezone);
