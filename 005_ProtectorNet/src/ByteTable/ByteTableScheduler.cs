@@ -582,7 +582,7 @@ namespace ProtectorNet.ByteTable
         /// </summary>
         private async Task StartTableGeneration(ITenantConfig config, uint versionNumber, HardwarePanel panel)
         {
-            await Task.Factory.StartNew(async () =>
+            await Task.Run(async () =>
             {
                 try
                 {
