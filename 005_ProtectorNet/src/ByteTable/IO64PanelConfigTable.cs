@@ -127,8 +127,8 @@ namespace ProtectorNet.ByteTable
         public bool IntegratedMotionEnabled { get; set; }
 
         /// <summary>
-        /// DefaultValue does not assign the property. It stays 0 until set, which Range rejects. It
-        /// also has no DataMember, so it is not serialized.
+        /// DefaultValue does not assign the property. The constructor and deserialization set it to
+        /// 0x0008. It also has no DataMember, so it is not serialized.
         /// </summary>
         [Required]
         [Range(1, 16)]
@@ -223,6 +223,13 @@ namespace ProtectorNet.ByteTable
 
             this.PanelName = string.Empty;
             this.AreaName = string.Empty;
+            this.MotionTotalSampling = 0x0008;
+        }
+
+        [OnDeserializing]
+        private void SetMotionTotalSamplingDefault(StreamingContext context)
+        {
+            this.MotionTotalSampling = 0x0008;
         }
 
         public IEnumerable<ValidationResult> Validate(ValidationContext validationContext)
