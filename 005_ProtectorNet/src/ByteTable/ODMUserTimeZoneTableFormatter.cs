@@ -137,15 +137,17 @@ namespace ProtectorNet.ByteTable
             tableDataIndex = (uint)(orderedByIndexArray[0].Index * 32 * 7);
 
             UInt32 currentDayOfWeek = 0;
+            var currentIndex = orderedByIndexArray[0].Index;
             for (int i = 0; i < count; i++)
             {
                 UInt32 dayOfWeek = Convert.ToUInt32(Enum.Parse(typeof(DayOfWeek), orderedByIndexArray[i].DayOfWeek.ToString()));
-                // The write position moves only when the day changes, so entries must arrive
-                // grouped by Index and then by day. Sunday (0) for the first Index relies on the
+                // The write position moves only when the day or the Index changes, so entries must
+                // arrive grouped by Index and then by day. Sunday (0) for the first Index relies on the
                 // start set above.
-                if (dayOfWeek != currentDayOfWeek)
+                if (dayOfWeek != currentDayOfWeek || orderedByIndexArray[i].Index != currentIndex)
                 {
                     currentDayOfWeek = dayOfWeek;
+                    currentIndex = orderedByIndexArray[i].Index;
                     tableDataIndex = (uint)(orderedByIndexArray[i].Index * 32 * 7) + (currentDayOfWeek * 32);
                 }
                 tableRawByte[tableDataIndex++] = (byte)orderedByIndexArray[i].Hour;
