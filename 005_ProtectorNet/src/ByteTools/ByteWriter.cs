@@ -200,9 +200,10 @@ namespace ProtectorNet.ByteTools
 
         public static void WriteTo<DT>(DT dataObject, Stream stream, bool autoDispose, Action<ByteWriter> action)
         {
-            var writer = new ByteWriter(stream, autoDispose);
-
-            action(writer);
+            using (var writer = new ByteWriter(stream, autoDispose))
+            {
+                action(writer);
+            }
         }
 
         public void Dispose()
