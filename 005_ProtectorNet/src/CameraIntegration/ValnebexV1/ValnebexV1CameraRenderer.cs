@@ -31,8 +31,8 @@ namespace ProtectorNet.CameraIntegration.ValnebexV1
             {
                 var entryPage = String.Format("{0}/integration/generate-index-html?UserName={1}&password={2}{3}",
                                                 rootUri,
-                                                integrator.Username,
-                                                integrator.Password ?? "",
+                                                Uri.EscapeDataString(integrator.Username ?? ""),
+                                                Uri.EscapeDataString(integrator.Password ?? ""),
                                                 BuildCameraString(item, matrixSize));
 
                 outputURIs.Add(entryPage);
