@@ -79,10 +79,9 @@ namespace ProtectorNet.CameraIntegration.ValnebexV1
             {
                 //Do Login
                 var loginResponse = DoLogin(integrator, maxAttemptsOnFalied, delayBetweenFailed);
-                // DoLogin returns a non-null response even when the last attempt failed. Only this
-                // null check is done, and the login Header.Result is never inspected before the
-                // requests that follow.
-                if (loginResponse == null)
+                // DoLogin returns a non-null response even when the last attempt failed, so the
+                // login Header.Result is checked as well before the requests that follow.
+                if (loginResponse == null || loginResponse.Header.Result != ValnebexReturnCodes.RequestSucceeded)
                 {
                     throw new SyncronizeFailedException("Login to Valnebex Nucleus failed");
                 }
@@ -252,10 +251,10 @@ namespace ProtectorNet.CameraIntegration.ValnebexV1
         {
             for (int attempt = 1; attempt <= maxAttemptsOnFalied; attempt++)
             {
-                // The stored password is Base64-decoded and read as UTF-8. It is sent as form data
-                // without URL-encoding, so '&' or '=' in the credentials would break the body.
+                // The stored password is Base64-decoded and read as UTF-8. The credentials are
+                // URL-encoded and sent as form data.
                 var retVal = this.DoRequest<LoginResponse>(GetLoginURI(integrator), attempt > 1, "POST",
-                      string.Format("username={0}&password={1}", integrator.Username, string.IsNullOrEmpty(integrator.Password) ? "" : System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(integrator.Password))));
+                      string.Format("username={0}&password={1}", WebUtility.UrlEncode(integrator.Username), string.IsNullOrEmpty(integrator.Password) ? "" : WebUtility.UrlEncode(System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(integrator.Password)))));
 
                 if (retVal.Header.Result == ValnebexReturnCodes.RequestSucceeded || attempt == maxAttemptsOnFalied)
                 {
@@ -434,8 +433,8 @@ namespace ProtectorNet.CameraIntegration.ValnebexV1
             req.Method = type;
             ((HttpWebRequest)req).CookieContainer = cookieContainer;
 
-            // A body is written only for non-GET requests. The text is ASCII-encoded, so non-ASCII
-            // characters in the credentials become '?'.
+            // A body is written only for non-GET requests. The text is ASCII-encoded, so any
+            // credentials in it must already be URL-encoded.
             if (!string.IsNullOrEmpty(postData) && type != "GET")
             {
                 var encoding = new System.Text.ASCIIEncoding();
@@ -448,12 +447,14 @@ namespace ProtectorNet.CameraIntegration.ValnebexV1
 
             XmlSerializer serializer = new XmlSerializer(typeof(GroupsListResponse));
 
-            // Neither the response nor its stream is disposed here.
-            var res = req.GetResponse();
-            sw.Stop();
-            log.DebugFormat("Completed Web Request to {0} in {1} milliseconds", url, sw.ElapsedMilliseconds);
+            // The response and its stream are disposed once the body has been read.
+            using (var res = req.GetResponse())
+            {
+                sw.Stop();
+                log.DebugFormat("Completed Web Request to {0} in {1} milliseconds", url, sw.ElapsedMilliseconds);
 
-            return (GroupsListResponse)serializer.Deserialize(XmlReader.Create(res.GetResponseStream(), new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null }));
+                return (GroupsListResponse)serializer.Deserialize(XmlReader.Create(res.GetResponseStream(), new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null }));
+            }
         }
 
         private ValnebexXmlResponse<T> DoRequest<T>(string url, bool isRetry = false, string type = "GET", string postData = null)
@@ -477,13 +478,15 @@ namespace ProtectorNet.CameraIntegration.ValnebexV1
 
             XmlSerializer serializer = new XmlSerializer(typeof(ValnebexXmlResponse<T>));
             
-            var res = req.GetResponse();
-            sw.Stop();
-            log.DebugFormat("Completed Web Request to {0} in {1} milliseconds", url, sw.ElapsedMilliseconds);
+            using (var res = req.GetResponse())
+            {
+                sw.Stop();
+                log.DebugFormat("Completed Web Request to {0} in {1} milliseconds", url, sw.ElapsedMilliseconds);
 
-            // DTD processing is ignored and no XmlResolver is set, so the response cannot pull in
-            // external entities.
-            return (ValnebexXmlResponse<T>)serializer.Deserialize(XmlReader.Create(res.GetResponseStream(), new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null }));
+                // DTD processing is ignored and no XmlResolver is set, so the response cannot pull in
+                // external entities.
+                return (ValnebexXmlResponse<T>)serializer.Deserialize(XmlReader.Create(res.GetResponseStream(), new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null }));
+            }
         }
 
 
