@@ -111,7 +111,7 @@ namespace ProtectorNet.CommServer
         /// <summary>
         /// Layout for each non-null item is a 4-byte length in BitConverter (machine) byte order,
         /// then the DataContract XML of that length. A 200-byte object gives 204 bytes. Null items
-        /// write nothing at all, so later items shift to earlier slots.
+        /// write a zero length and no data, so every item keeps its slot.
         /// </summary>
         public static byte[] SerializeObjectArray(object[] data)
         {
@@ -137,6 +137,11 @@ namespace ProtectorNet.CommServer
                         MemStream.Write(lengthBytes, 0, lengthBytes.Length);
                         //the the bytes
                         MemStream.Write(bytes, 0, bytes.Length);
+                    }
+                    else
+                    {
+                        var zeroLengthBytes = BitConverter.GetBytes(0);
+                        MemStream.Write(zeroLengthBytes, 0, zeroLengthBytes.Length);
                     }
 
 
