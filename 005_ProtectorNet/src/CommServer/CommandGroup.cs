@@ -128,6 +128,10 @@ namespace ProtectorNet.CommServer
             RemoveHandlerFromEvent(CommandFailed);
             RemoveHandlerFromEvent(CommandSuccessful);
             RemoveHandlerFromEvent(Completed);
+            CommandComplete = null;
+            CommandFailed = null;
+            CommandSuccessful = null;
+            Completed = null;
         }
 
         private void RemoveHandlerFromEvent<T>(EventHandler<T> eventObj) where T : EventArgs
