@@ -724,6 +724,7 @@ namespace ProtectorNet.CommServer
             {
                 var rejectedSession = (PanelSession)acceptEventArgs.UserToken;
                 HandleBadAccept( acceptEventArgs );
+                if ( listenSocket == null || acceptEventArgs.SocketError == SocketError.OperationAborted ) return;
                 await StartAccept();
                 return;
             }
@@ -841,6 +842,7 @@ namespace ProtectorNet.CommServer
                         {
                             log.Error( String.Format( "Error Decrypting packet from panel {0}", panel.MacAddress ), ex );
                             await CloseClientSocket( panel.ReceiveArgs, PanelDisconnectionReason.DecryptionError );
+                            return;
                         }
                         else
                         {
@@ -906,7 +908,7 @@ namespace ProtectorNet.CommServer
         {
             //This method closes the socket and releases all resources, both managed and unmanaged. 
             //It internally calls Dispose.
-            acceptEventArgs.AcceptSocket.Close();
+            if ( acceptEventArgs.AcceptSocket != null ) acceptEventArgs.AcceptSocket.Close();
             acceptArgsPool.Push( acceptEventArgs );
         }
 
@@ -950,6 +952,7 @@ namespace ProtectorNet.CommServer
                 if ( !willRaiseEvent )
                 {
                     await ProcessSend( sendEventArgs );
+                    session.Reset.Set();
                 }
             }
         }
