@@ -65,19 +65,19 @@ namespace ProtectorNet.CommServer
             {
                 if (notification.Actor1Type == "Reader")
                 {
-                    cameraAssociation = await dataManager.HasCameraForReader(session, notification.SourceId.Value);
+                    cameraAssociation = await dataManager.HasCameraForReader(session, notification.Actor1Id.Value);
                 }
                 else if (notification.Actor1Type == "Door" || notification.Actor1Type == "UnmanagedDoor")
                 {
-                    cameraAssociation = await dataManager.HasCameraForDoor(session, notification.SourceId.Value);
+                    cameraAssociation = await dataManager.HasCameraForDoor(session, notification.Actor1Id.Value);
                 }
                 else if (notification.Actor1Type == "Elevator")
                 {
-                    cameraAssociation = await dataManager.HasCameraForElevator(session, notification.SourceId.Value);
+                    cameraAssociation = await dataManager.HasCameraForElevator(session, notification.Actor1Id.Value);
                 }
                 else if (notification.Actor1Type == "Floor")
                 {
-                    cameraAssociation = await dataManager.HasCameraForFloor(session, notification.SourceId.Value);
+                    cameraAssociation = await dataManager.HasCameraForFloor(session, notification.Actor1Id.Value);
                 }
             }
 
