@@ -47,6 +47,8 @@ namespace ProtectorNet.CommServer
                         continue;
 
                     var aPanel = outOfDatePanels[tenantID].FirstOrDefault();
+                    try
+                    {
                     using (var db = new MainDatabaseContext(aPanel, -1))
                     {
                         var hardwarePanelMacs = db.Panels.Where(p => p.DeletedOn == null)
@@ -59,6 +61,12 @@ namespace ProtectorNet.CommServer
                                 outOfDatePanels[tenantID].Remove(panelAddress);
                             }
                         }
+                    }
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error("Failed to refresh firmware status for tenant " + tenantID, ex);
+                        continue;
                     }
 
                     realtimeReporter.FirmwareStatus(aPanel, aPanel.CustomerId, outOfDatePanels[tenantID].Count > 0);
