@@ -93,9 +93,8 @@ namespace ProtectorNet.CommServer
                 int start = ver.IndexOf("(");
                 int end = ver.IndexOf(")");
 
-                // Only the first parenthesised text is read, and only when it is at most five
-                // characters long, so "(Slave)" qualifies. Longer labels leave Type as Master.
-                if (start >= 0 && end >= 0 && start < end && (end - start) <= 6)
+                // Only the first parenthesised text is read.
+                if (start >= 0 && end >= 0 && start < end)
                 {
                     var locationDescription = ver.Substring(start + 1, end - (start + 1)).ToUpper();
                     if (locationDescription == "MASTER")
