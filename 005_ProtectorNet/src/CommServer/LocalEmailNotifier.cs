@@ -40,16 +40,16 @@ namespace ProtectorNet.CommServer
             {
                 foreach (var message in mailQueue.GetConsumingEnumerable(cancelTokens.Token))
                 {
-                    using (var client = message.EmailConfig.GetClient())
+                    try
                     {
-                        try
+                        using (var client = message.EmailConfig.GetClient())
                         {
                             client.Send(message.Message);
                         }
-                        catch (Exception exc)
-                        {
-                            log.Error("Failure to send email message", exc);
-                        }
+                    }
+                    catch (Exception exc)
+                    {
+                        log.Error("Failure to send email message", exc);
                     }
                 }
             }, TaskCreationOptions.LongRunning);
@@ -169,7 +169,7 @@ namespace ProtectorNet.CommServer
                 var check = emailSettings[tenant.Tenant.Id];
 
                 //Send out the cached item if it isn't expired
-                if (check.Expiry >= DateTime.UtcNow)
+                if (check.Expiry >= DateTime.UtcNow && check.CustomerId == customerId)
                 {
                     return check.Config;
                 }
@@ -185,7 +185,7 @@ namespace ProtectorNet.CommServer
             //So we know about it in the future cache what was returned from the database for this emailconfigId
             if (value != null)
             {
-                emailSettings[tenant.Tenant.Id] = new EmailConfigurationWrapper(value, DateTime.UtcNow.AddSeconds(CacheEmailSettingsFor));
+                emailSettings[tenant.Tenant.Id] = new EmailConfigurationWrapper(value, DateTime.UtcNow.AddSeconds(CacheEmailSettingsFor)) { CustomerId = customerId };
             }
 
             return value;
@@ -312,6 +312,7 @@ namespace ProtectorNet.CommServer
         {
             public EmailConfiguration Config { get; set; }
             public DateTime Expiry { get; set; }
+            public int CustomerId { get; set; }
 
             public EmailConfigurationWrapper(EmailConfiguration config)
             {
