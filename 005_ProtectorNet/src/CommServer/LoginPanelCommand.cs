@@ -219,9 +219,9 @@ namespace ProtectorNet.CommServer
 
             obj.MacAddress = context.MoveTo(0).ReadMacAddress();
             obj.AreaName = context.MoveTo(6).ReadString(16);
-            // Reading 16 bytes from offset 21 overlaps the last byte of the 16-byte area name read
-            // from offset 6, so the two fields share byte 21.
-            obj.PanelName = context.MoveTo(21).ReadString(16);
+            // The 16-byte panel name follows directly after the 16-byte area name read from
+            // offset 6.
+            obj.PanelName = context.MoveTo(22).ReadString(16);
             
             // Bytes between the end of the panel name and offset 68 are not read.
             context.MoveTo(68);
@@ -263,12 +263,11 @@ namespace ProtectorNet.CommServer
             // only on devices which are not using this.
             byte active = context.ReadByte();
 
-            // Here DST moves the time an hour forward, while the old layout moves it an hour back,
-            // so the sign differs between the two parsers.
+            // As in the old layout, active DST moves the time an hour back.
             if (active > 0)
             {
                 // We have active DST. adjust local panel time.
-                obj.LoginTime = obj.LoginTime.AddHours(1);
+                obj.LoginTime = obj.LoginTime.AddHours(-1);
             }
 
             // Computed before the AES mode is read, so the sync result does not depend on the
