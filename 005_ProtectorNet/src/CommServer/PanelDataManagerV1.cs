@@ -233,14 +233,17 @@ namespace ProtectorNet.CommServer
         /// </summary>
         public async Task<Card> FindCard(ITenantConfig session, int siteCode, int cardNum , bool includeUser = false)
         {
-            // The key has no includeUser part. A cached card comes back with whatever User was
-            // attached when it was cached, possibly none.
+            // The key has no includeUser part. On a hit the user is loaded again when includeUser
+            // is set.
             var uniqueKey = "Comm::Card::" + siteCode + "::" + cardNum;
 
             var cachedResult = cacheClient.Get<Card>(session, uniqueKey);
 
             if (cachedResult != null)
             {
+                if (includeUser && cachedResult.UserId.HasValue)
+                    cachedResult.User = await FindUser(session , cachedResult.UserId.Value);
+
                 return cachedResult;
             }
 
@@ -924,9 +927,12 @@ namespace ProtectorNet.CommServer
         {
             var uniqueKey = "Comm::Panel::" + macAddress;
 
-            // This entry uses the overloads without a tenant, so the MAC key is shared across
-            // tenants. skipCache forces a database read but still refreshes the entry.
-            var cachedResult = skipCache ? null : cacheClient.Get<HardwarePanel>(uniqueKey);
+            // The entry keeps the bare MAC key, which ClearCacheEntry removes, and records the
+            // tenant it was read for, so a hit for another tenant is ignored. skipCache forces a
+            // database read but still refreshes the entry.
+            var tenantId = session != null && session.Tenant != null ? session.Tenant.Id : Guid.Empty;
+            var cachedEntry = skipCache ? null : cacheClient.Get<Tuple<Guid, HardwarePanel>>(uniqueKey);
+            var cachedResult = cachedEntry != null && cachedEntry.Item1 == tenantId ? cachedEntry.Item2 : null;
 
             if (cachedResult != null)
             {
@@ -968,7 +974,7 @@ namespace ProtectorNet.CommServer
                         panel.Site = await FindSite(session , panel.SiteId);
 
 
-                    cacheClient.Set(uniqueKey, panel, EXPIRE_VALUES_IN);
+                    cacheClient.Set(uniqueKey, Tuple.Create(tenantId, panel), EXPIRE_VALUES_IN);
                 }
 
                 return panel;
