@@ -1448,7 +1448,7 @@ namespace ProtectorNet.CommServer
                     {
                         // This block starts at input 31 (zero-based), so content byte 1 maps to
                         // index 31 and byte 2 maps to index 32.
-                        var inputIndex = i + 32 - 1;
+                        var inputIndex = i + 31 - 1;
                         var status = (InputStatus)header.Content[i];
 
                         var associatedDoor = unmanagedDoors.Where(a => a.PanelIndex == inputIndex).FirstOrDefault();
