@@ -158,7 +158,13 @@ namespace ProtectorNet.CommServer
 
 			// Example: with TimeBeforeAutoDisconnect at 60000, a panel last heard 61 seconds ago
 			// raises ActivityTimeout on this tick.
-			if((DateTime.UtcNow - lastContact.Value).TotalMilliseconds > Server.Config.TimeBeforeAutoDisconnect)
+			DateTime? contact = lastContact;
+			if(contact == null)
+			{
+				return;
+			}
+
+			if((DateTime.UtcNow - contact.Value).TotalMilliseconds > Server.Config.TimeBeforeAutoDisconnect)
 			{
 				ClientTimedOut();
 			}
