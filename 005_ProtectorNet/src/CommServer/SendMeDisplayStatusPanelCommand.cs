@@ -59,9 +59,8 @@ namespace ProtectorNet.CommServer
 			}
 			result.LEDStatus = data[36];
 
-			// BitConverter.ToString gives hyphenated hex pairs, for example "41-42", rather than
-			// the characters.
-			result.LcdDisplay = System.BitConverter.ToString(line, 0);
+			// The display bytes are decoded as ASCII characters.
+			result.LcdDisplay = System.Text.Encoding.ASCII.GetString(line, 0, line.Length);
 			int year = BitConverter.ToInt32(data, 37);
 			int month = BitConverter.ToInt32(data, 38);
 			int day = BitConverter.ToInt32(data, 39);
