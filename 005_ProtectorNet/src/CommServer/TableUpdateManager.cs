@@ -215,6 +215,7 @@ namespace ProtectorNet.CommServer
                     var commType = comm != null ? comm.GetType().ToString().Split('.').Last() : "Unknown command for " + table;
                     log.ErrorFormat("Error Creating Command of Type {0}", commType, ex);
                     await realtimeReporter.TableUpdateStatus(panel, panel.CustomerId, panel.PartitionId, panel.MacAddress, String.Format(TableUpdateMessages.TableUpdateProcess_Comm_TableCommandCreateFailed, table, ex.Message));
+                    commandCreated = false;
                     // Passing a null command makes the notification use Null_Ack as the packet
                     // type.
                     await HandleRefusedCommand(panel, comm, CommandDeniedReason.UnknownError);
@@ -222,7 +223,7 @@ namespace ProtectorNet.CommServer
                 }
                 try
                 {
-                    // After a creation failure commandCreated can still be true in this door path,
+                    // For a table with no matching case commandCreated is still true in this door path,
                     // so Send may receive a null command and the catch below can hit a
                     // NullReferenceException on comm.GetType().
                     if (commandCreated)
