@@ -16,8 +16,8 @@ namespace ProtectorNet.Data.Models
         Reader4Enabled = 8,
         Reader5Enabled = 16,
         Reader6Enabled = 32,
-        Reader7Enabled = 48,
-        Reader8Enabled = 64,
+        Reader7Enabled = 64,
+        Reader8Enabled = 128,
         /// <summary>
         /// AllEnabled sets all eight bits.
         /// </summary>
