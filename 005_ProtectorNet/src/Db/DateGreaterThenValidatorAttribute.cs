@@ -23,7 +23,9 @@ namespace ProtectorNet.Db
 				ErrorMessage = "{0} must be greater then {1}";
 
 			var displayName = OtherPropertyDisplayName ?? OtherProperty;
-			return string.Format(CultureInfo.CurrentCulture, ErrorMessage, name, displayName);
+			// The resource text is read only when a resource name is set; ErrorMessageString throws
+			// for a resource type given without a name, as the one-time-run zones give it.
+			return string.Format(CultureInfo.CurrentCulture, ErrorMessageResourceName == null ? ErrorMessage : ErrorMessageString, name, displayName);
 		}
 
 		protected override ValidationResult IsValid(object valueRaw, ValidationContext validationContext)
