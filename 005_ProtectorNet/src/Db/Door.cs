@@ -535,6 +535,9 @@ namespace ProtectorNet.Db {
 
         public Door(Customer customer, DoorPanel parentPanel, DoorTimeZone timeZone, HolidayDoorGroup hdg, string name,
             string description, int indexOnPanel, byte aperioAddress = 0) : base(customer, name, description) {
+            // SetDefaults runs first, so no constructor argument is overwritten by a declared
+            // DefaultValue such as AperioAddress's null.
+            SetDefaults();
             DoorTimeZone = timeZone;
             HolidayTimeZoneGroup = hdg;
             ParentPanel = parentPanel;
@@ -543,10 +546,6 @@ namespace ProtectorNet.Db {
             // never leaves AperioAddress null. The parameterless constructor instead keeps the
             // declared default of null.
             AperioAddress = aperioAddress;
-            // SetDefaults runs after the panel, schedule and address assignments. Any property
-            // among them that also carries a DefaultValue would be overwritten here, so check the
-            // attribute list before relying on a constructor argument surviving.
-            SetDefaults();
         }
 
         #endregion Constructors
