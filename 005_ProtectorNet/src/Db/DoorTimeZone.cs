@@ -162,7 +162,7 @@ namespace ProtectorNet.Db {
 							}
 
 							expectedStop = (int)((timespan.StopTime - timespan.StopTime.Date).TotalMinutes);
-							if (expectedStop >= 1339) {
+							if (expectedStop >= 1439) {
 								if (dow >= DayOfWeek.Saturday) {
 									break;
 								}
@@ -170,10 +170,10 @@ namespace ProtectorNet.Db {
 							}
 							expectedStart = expectedStop + 1;
 						}
-						// The last span of a day must stop at minute 1339 or later. A day with no
+						// The last span of a day must stop at minute 1439 or later. A day with no
 						// spans forms no group and is not checked.
-						if (expectedStop < 1339) {
-							results.Add(new ValidationResult(String.Format("Expected a TimeSpan on {1} Stopping at 1339 but TimeSpan Stopped at {0} this is invalid", expectedStop, item.Key - 1)));
+						if (expectedStop < 1439) {
+							results.Add(new ValidationResult(String.Format("Expected a TimeSpan on {1} Stopping at 1439 but TimeSpan Stopped at {0} this is invalid", expectedStop, item.Key - 1)));
 							expectedStop = 0;
 						}
 					}
