@@ -626,7 +626,7 @@ namespace ProtectorNet.Db
 			Description = description;
 			PanelModel = model;
 			Site = site;
-			PanelPassword = System.BitConverter.GetBytes(PanelPassword).FirstOrDefault();
+			PanelPassword = password;
 			// SetDefaults is virtual and is called from the constructor, so an override runs
 			// before any derived constructor body has set its own fields.
 			SetDefaults();
