@@ -125,7 +125,7 @@ namespace ProtectorNet.Db
                         4, TimeSpans.Count)));
 
                 // The first span must start at minute 0, and each later span exactly one minute
-                // after the previous stop, e.g. 0–479 then 480–1339.
+                // after the previous stop, e.g. 0–479 then 480–1439.
                 Int32 nextStart = 0;
 
                 Int32 stop = 0;
@@ -148,10 +148,10 @@ namespace ProtectorNet.Db
                 }
 
                 // An empty span list leaves stop at 0 and fails here.
-                if (stop < 1339)
+                if (stop < 1439)
                 {
                     result.Add(new ValidationResult(
-                        String.Format("Expected a TimeSpan Stopping at 1339 but TimeSpan Stopped at {0} this is invalid", stop)));
+                        String.Format("Expected a TimeSpan Stopping at 1439 but TimeSpan Stopped at {0} this is invalid", stop)));
                 }
             }
 
