@@ -133,7 +133,7 @@ namespace ProtectorNet.Db
         /// <summary>
         /// Runs only for an active zone with a loaded span list. Rules: at most 4 spans, the first
         /// starts at minute 0, each later span starts one minute after the previous stop, and the
-        /// last stops at minute 1339 or later. Example: 0–479, 480–1019 and 1020–1339 pass, while a
+        /// last stops at minute 1439 or later. Example: 0–479, 480–1019 and 1020–1439 pass, while a
         /// second span starting at 481 fails.
         /// </summary>
         private IEnumerable<ValidationResult> ValidateTimeSpans( ValidationContext validationContext )
@@ -177,13 +177,13 @@ namespace ProtectorNet.Db
                         neededStart = neededStop + 1;
                     }
 
-                    // 1339 minutes is 22:19. With no spans, neededStop stays 0 and this check
+                    // 1439 minutes is 23:59. With no spans, neededStop stays 0 and this check
                     // fails.
-                    if (neededStop < 1339)
+                    if (neededStop < 1439)
                     {
                         res.Add(
                             new ValidationResult(String.Format(
-                                "Expected a TimeSpan Stopping at 1339 but TimeSpan Stopped at {0} this is invalid",
+                                "Expected a TimeSpan Stopping at 1439 but TimeSpan Stopped at {0} this is invalid",
                                 neededStop)));
                     }
                 }
