@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
+using System.Globalization;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
@@ -105,7 +106,7 @@ namespace ProtectorNet.Db.ModelBinder
                 {
                     HandleByte(model, prop, change);
                 }
-                else if (prop.GetValue(model) is Enum)
+                else if ((Nullable.GetUnderlyingType(type) ?? type).IsEnum)
                 {
                     HandleEnum(model, prop, change);
                 }
@@ -128,14 +129,15 @@ namespace ProtectorNet.Db.ModelBinder
                 return;
             }
             //As We know it is an enum casting to it is okay
+            var enumType = Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType;
             int value;
             if (int.TryParse(change.Value.ToString(), out value))
             {
-                prop.SetValue(model, Enum.ToObject(prop.PropertyType, value));
+                prop.SetValue(model, Enum.ToObject(enumType, value));
             }
             else
             {
-                prop.SetValue(model, Enum.ToObject(prop.PropertyType,Enum.Parse(prop.PropertyType,change.Value.ToString())));
+                prop.SetValue(model, Enum.ToObject(enumType,Enum.Parse(enumType,change.Value.ToString())));
             }
         }
 
@@ -223,16 +225,17 @@ namespace ProtectorNet.Db.ModelBinder
         }
 
         /// <summary>
-        /// Keeps date and time to the second, drops milliseconds and marks the result UTC without
-        /// converting it. For DateTime?, null or unparsable text clears the value; for DateTime,
-        /// bad text throws.
+        /// Keeps date and time to the second, drops milliseconds and marks the result UTC. Text
+        /// carrying a UTC marker or an offset is converted to UTC; other text is taken as UTC
+        /// without converting it. For DateTime?, null or unparsable text clears the value; for
+        /// DateTime, bad text throws.
         /// </summary>
         private static void HandleDateTime<T>(T model, PropertyInfo prop, PatchPropertyUpdate change)
         {
             DateTime result = new DateTime();
             if (prop.PropertyType == typeof(DateTime?))
             {
-                if (change.Value == null || DateTime.TryParse(change.Value.ToString(), out result) == false)
+                if (change.Value == null || DateTime.TryParse(change.Value.ToString(), CultureInfo.CurrentCulture, DateTimeStyles.AdjustToUniversal, out result) == false)
                 {
                     prop.SetValue(model, null);
                     return;
@@ -240,7 +243,7 @@ namespace ProtectorNet.Db.ModelBinder
             }
             else
             {
-                result = DateTime.Parse(change.Value.ToString());
+                result = DateTime.Parse(change.Value.ToString(), CultureInfo.CurrentCulture, DateTimeStyles.AdjustToUniversal);
             }
             prop.SetValue(model, new DateTime(result.Year, result.Month, result.Day, result.Hour, result.Minute, result.Second, DateTimeKind.Utc));
         }
