@@ -99,6 +99,7 @@ namespace ProtectorNet.Db
 
             // Set up io holiday groups
             DeviceHolidayGroups = new List<HolidayIOGroup>();
+            ActionPlans = new List<ActionPlan>();
 
             //set up autoupdate
             AutoUpdateTimer = 15;
