@@ -155,8 +155,8 @@ namespace ProtectorNet.Db
         {
 
 
-            // Deferred query, so it only runs inside the null check below.
-            var groupedByDate = from timespan in TimeSpans
+            // Deferred query over a non-null source; it only runs inside the null check below.
+            var groupedByDate = from timespan in (TimeSpans ?? Enumerable.Empty<UserTimeSpan>())
                                 group timespan by timespan.DayOfWeek into g
                                 select g;
             var currDay = DayOfWeek.Sunday;
