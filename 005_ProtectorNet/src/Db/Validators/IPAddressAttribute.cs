@@ -22,7 +22,7 @@ namespace ProtectorNet.Db.Validators
         protected override ValidationResult IsValid(object value, ValidationContext validationContext)
         {
             //first test for matching IP
-            Regex regexIPCheck = new Regex(@"\b(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\.(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\.(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\.(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\b");
+            Regex regexIPCheck = new Regex(@"\A(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\.(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\.(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\.(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\z");
 
             // Null passes unless Required is set.
             if (value == null && !Required)
