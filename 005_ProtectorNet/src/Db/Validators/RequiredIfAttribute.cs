@@ -4,7 +4,8 @@ namespace ProtectorNet.Db.Validators
 {
     /// <summary>
     /// Runs the Required check on this property only when the named property currently holds the
-    /// desired value. In every other case it succeeds.
+    /// desired value, or, without a desired value, any non-empty value. In every other case it
+    /// succeeds.
     /// </summary>
     public class RequiredIfAttribute : RequiredAttribute
     {
@@ -30,9 +31,11 @@ namespace ProtectorNet.Db.Validators
             // The name is looked up on the runtime type of the validated object. A name that does
             // not exist there makes GetProperty return null, and this line throws.
             var proprtyvalue = type.GetProperty(PropertyName).GetValue(instance, null);
-            if (DesiredValue == null && proprtyvalue != null)
+            // Without a desired value the check runs once the named property holds a non-empty
+            // value, e.g. a reply address once an SMTP host is given.
+            if (DesiredValue == null && proprtyvalue != null && proprtyvalue.ToString() != "")
             {
-                return ValidationResult.Success;
+                return base.IsValid(value, context);
             }
 
             // Values are compared by ToString, so the number 1 and the string "1" match.
