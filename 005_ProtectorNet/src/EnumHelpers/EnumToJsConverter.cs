@@ -23,9 +23,9 @@ namespace ProtectorNet.EnumHelpers
             // Distinct stops a type passed twice from throwing on a duplicate key.
             foreach (var t in types.Distinct())
             {
-                // The (int) unbox throws InvalidCastException for enums whose underlying type is
+                // Convert.ToInt32 handles enums whose underlying type is
                 // not int.
-                var enums = Enum.GetValues(t).Cast<object>().Select(s => new EnumInfo { Value = (int)s, Name = s.ToString(), Description = DescriptiveEnumHelper.GetDescriptionForEnum(s) }).ToList();
+                var enums = Enum.GetValues(t).Cast<object>().Select(s => new EnumInfo { Value = Convert.ToInt32(s), Name = s.ToString(), Description = DescriptiveEnumHelper.GetDescriptionForEnum(s) }).ToList();
                 // Key is the text after the last dot, so same-named enums from different
                 // namespaces collide and Add throws; nested enums keep their "Outer+Inner" form.
                 Results.Add(t.ToString().Split('.').Last(), enums);
