@@ -93,8 +93,8 @@ namespace ProtectorNet
 
         public void SetValue(byte[] data, int startIndex)
         {
-            // The bytes are read in machine byte order, then handled as a decimal string.
-            SetValue(BitConverter.ToInt32(data, startIndex).ToString());
+            // The bytes are read in machine byte order, then handled as an 8-digit hex string.
+            SetValue(BitConverter.ToUInt32(data, startIndex).ToString("X8"));
         }
 
         public void SetValue(string version)
@@ -103,7 +103,7 @@ namespace ProtectorNet
             // rewritten in hex, e.g. "319366208" becomes "13092440".
             if (version.Length != 8)
             {
-                version = Convert.ToUInt32(version).ToString("X");
+                version = Convert.ToUInt32(version).ToString("X8");
             }
             // The date digits are parsed as decimal, so "13092440" gives 2013-09-24.
             int fy = 2000 + Int32.Parse(version.Substring(0, 2));
@@ -137,7 +137,7 @@ namespace ProtectorNet
 
         public void SetValue(int version)
         {
-            SetValue(version.ToString());
+            SetValue(((uint)version).ToString("X8"));
         }
         #endregion
 
