@@ -38,7 +38,7 @@ namespace ProtectorNet.Helpers {
             bool roundCorners = true, bool includeValidation = true, int? width = null, int? height = null, object bindings = null, object attributes = null) {
 
             //Convert Dynamic values to Dictionary items
-            var attributesDictionary = attributes as Dictionary<string, object>;
+            var attributesDictionary = attributes as Dictionary<string, object> ?? (attributes != null ? ConvertGenericObjectToDictionary(attributes) : null);
             if (attributesDictionary == null) {
                 attributesDictionary = new Dictionary<string, object>();
             }
@@ -96,7 +96,7 @@ namespace ProtectorNet.Helpers {
             string bindTo, bool includeValidation = true, object bindings = null, object attributes = null) {
 
             //Convert Dynamic values to Dictionary items
-            var attributesDictionary = attributes as Dictionary<string, object>;
+            var attributesDictionary = attributes as Dictionary<string, object> ?? (attributes != null ? ConvertGenericObjectToDictionary(attributes) : null);
             if (attributesDictionary == null) {
                 attributesDictionary = new Dictionary<string, object>();
             }
@@ -201,7 +201,7 @@ namespace ProtectorNet.Helpers {
 
 
             //Convert Dynamic values to Dictionary items
-            var attributesDictionary = attributes as Dictionary<string, object>;
+            var attributesDictionary = attributes as Dictionary<string, object> ?? (attributes != null ? ConvertGenericObjectToDictionary(attributes) : null);
             if (attributesDictionary == null) {
                 attributesDictionary = new Dictionary<string, object>();
             }
@@ -237,7 +237,7 @@ namespace ProtectorNet.Helpers {
 
 
             //Convert Dynamic values to Dictionary items
-            var attributesDictionary = attributes as Dictionary<string, object>;
+            var attributesDictionary = attributes as Dictionary<string, object> ?? (attributes != null ? ConvertGenericObjectToDictionary(attributes) : null);
             if (attributesDictionary == null) {
                 attributesDictionary = new Dictionary<string, object>();
             }
@@ -270,7 +270,7 @@ namespace ProtectorNet.Helpers {
                 string bindTo, bool includeValidation = true, int? width = null, int? height = null, object bindings = null, object attributes = null) {
 
             //Convert Dynamic values to Dictionary items
-            var attributesDictionary = attributes as Dictionary<string, object>;
+            var attributesDictionary = attributes as Dictionary<string, object> ?? (attributes != null ? ConvertGenericObjectToDictionary(attributes) : null);
             if (attributesDictionary == null) {
                 attributesDictionary = new Dictionary<string, object>();
             }
@@ -307,7 +307,7 @@ namespace ProtectorNet.Helpers {
                    string bindTo, string bindToKey, object bindings = null, object attributes = null) {
 
             //Convert Dynamic values to Dictionary items
-            var attributesDictionary = attributes as Dictionary<string, object>;
+            var attributesDictionary = attributes as Dictionary<string, object> ?? (attributes != null ? ConvertGenericObjectToDictionary(attributes) : null);
             if (attributesDictionary == null) {
                 attributesDictionary = new Dictionary<string, object>();
             }
@@ -573,7 +573,8 @@ namespace ProtectorNet.Helpers {
         }
 
         /// <summary>
-        /// Primitives and strings become their ToString text. Generic types, which include
+        /// Primitives and strings become their ToString text, booleans lower-cased to JavaScript
+        /// true/false. Generic types, which include
         /// anonymous objects, are expanded recursively into a nested dictionary. Any other type,
         /// and any null, becomes null.
         /// </summary>
@@ -585,7 +586,7 @@ namespace ProtectorNet.Helpers {
                     if (prop.PropertyType == typeof(string)) {
                         format = "{0}";
                     }
-                    return String.Format(format, val.ToString());
+                    return String.Format(format, val is bool ? val.ToString().ToLower() : val.ToString());
                 } else if (prop.PropertyType.IsGenericType) {
                     var dictSubResult = new Dictionary<string, object>();
                     foreach (var subProp in val.GetType().GetProperties()) {
