@@ -23,9 +23,11 @@ namespace ProtectorNet
 				throw new InvalidOperationException(string.Format("Image Exceeds {0}MB", maxSize));
 			}
 
-			using (var ms = new MemoryStream(content, 0, content.Length))
+			// The stream must stay open for the lifetime of the returned image.
+			var ms = new MemoryStream(content, 0, content.Length);
 			{
 				ms.Write(content, 0, content.Length);
+				ms.Position = 0;
 				return Image.FromStream(ms, true);
 			}
 		}
