@@ -21,7 +21,10 @@ namespace ProtectorNet
             // value in field Id order, not a fixed field: values for fields 3 and 7 become Custom1
             // and Custom2. Deleted fields take no number, values past the tenth are left out, and
             // users without values get NULLs. In Partitions, each name is followed by ', '.
-            Sql(@"
+            Sql(CreateViewSql);
+		}
+
+		private const string CreateViewSql = @"
             CREATE VIEW vw_PhotoBadgingHelper WITH SCHEMABINDING
             AS
 	            SELECT 
@@ -107,13 +110,18 @@ namespace ProtectorNet
 					            udf.DeletedOn is null	
 				            ) as SourceTable
 			            GROUP BY
-				            UserId) as cf_side on cf_side.UserId = user_side.Id");
-		} 
+				            UserId) as cf_side on cf_side.UserId = user_side.Id";
 		 
 		public override void Down() 
 		{
+            Sql(@"IF EXISTS (SELECT TABLE_NAME FROM INFORMATION_SCHEMA.VIEWS
+                    WHERE TABLE_NAME = 'vw_PhotoBadgingHelper')
+                DROP VIEW vw_PhotoBadgingHelper");
+
             // This fails if any stored value is longer than 60 characters.
             AlterColumn("dbo.UserDescriptionFieldValues", "Value", c => c.String(nullable: false, maxLength: 60));
+
+            Sql(CreateViewSql);
 		} 
 	} 
 } 
