@@ -30,7 +30,7 @@ namespace ProtectorNet.Linking
 		{
 			get
 			{
-				return ValidationResults.Where(a => a != ValidationResult.Success).Any();
+				return !ValidationResults.Where(a => a != ValidationResult.Success).Any();
 			}
 		}
 
