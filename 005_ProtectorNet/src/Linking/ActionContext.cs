@@ -167,7 +167,7 @@ namespace ProtectorNet.Linking
 				var props = obj.GetType().GetProperties();
 				
 				object prop;
-				if (obj is System.Dynamic.ExpandoObject)
+				if (obj is IDictionary<string, object>)
 				{
 					if (!(obj as IDictionary<string, object>).Keys.Contains(adjPropName))
 						return null;
