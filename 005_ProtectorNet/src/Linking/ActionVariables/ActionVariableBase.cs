@@ -76,15 +76,18 @@ namespace ProtectorNet.Linking.ActionVariables
             string varName = match.Groups[0].Value.Substring(2, match.Groups[0].Value.Length - 3);
 
             object value = null;
-            // Unlike the string path, the full name including its prefix is passed to the context
-            // here.
+            // As in the string path, the prefix is removed before the name is passed to the context.
             if (varName.StartsWith("LastResult."))
             {
-                value = context.GetLastResultVariable(varName);
+                value = context.GetLastResultVariable(varName.Substring("LastResult.".Length));
             }
             else if (varName.StartsWith("Session."))
             {
-                value = context.GetSessionVariable(varName);
+                value = context.GetSessionVariable(varName.Substring("Session.".Length));
+            }
+            else if (varName.StartsWith("Trigger."))
+            {
+                value = context.GetTriggerVariable(varName.Substring("Trigger.".Length));
             }
 
             if (value != null)
