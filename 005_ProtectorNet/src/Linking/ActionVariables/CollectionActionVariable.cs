@@ -111,6 +111,8 @@ namespace ProtectorNet.Linking.ActionVariables
                 return new T[] { ConvertObjectToType(val) }; //if val doesnt match an array expression then return it as a single value array
 
             val = val.Substring(1, val.Length - 2); //removes the [ and ]
+            if (val.Length == 0)
+                return new T[] { };
             string[] list = val.Split(new char[] { ',' });
             List<T> result = new List<T>();
             foreach (string listItem in list)
