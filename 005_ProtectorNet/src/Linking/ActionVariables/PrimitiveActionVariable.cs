@@ -86,10 +86,12 @@ namespace ProtectorNet.Linking.ActionVariables
 
 				if( this is PrimitiveActionVariable<Boolean> )
 				{
-					// "true" in any case, or "1", gives true. Any other text falls through to
+					// "true" in any case, or "1", gives true, and "0" gives false. Any other text falls through to
 					// Convert, which accepts only true/false text.
 					if( simpleString.ToLower() == "true" || simpleString == "1" )
 						return ( T)System.Convert.ChangeType( "true", typeof( T ) );
+					if( simpleString == "0" )
+						return ( T)System.Convert.ChangeType( "false", typeof( T ) );
 				}
 				else
 				{
@@ -103,9 +105,9 @@ namespace ProtectorNet.Linking.ActionVariables
 					}
 				}
 
-				// The text is lowercased before conversion, so for T = string "ABC" comes back as
-				// "abc". The conversion uses the current culture.
-				return ( T )System.Convert.ChangeType( simpleString.ToLower(), typeof( T ) );
+				// The text is converted as is, so for T = string "ABC" comes back as
+				// "ABC". The conversion uses the current culture.
+				return ( T )System.Convert.ChangeType( simpleString, typeof( T ) );
 			}
 		}
 		/// <summary>
