@@ -24,7 +24,7 @@ namespace ProtectorNet.Linking.Actions
         public override Boolean SupportsTimeout { get { return true; } }
 
         /// <summary>
-        /// Values are inserted in the order user, password, api_id, to, text. Only the text is
+        /// Values are inserted in the order user, password, api_id, to, text. Every value is
         /// URL-encoded by this class.
         /// </summary>
         private const String UriFormat = "https://api.clickatell.com/http/sendmsg?user={0}&password={1}&api_id={2}&to={3}&text={4}";
@@ -89,10 +89,10 @@ namespace ProtectorNet.Linking.Actions
                 // The phone number has parentheses, plus signs, spaces and hyphens removed. For
                 // example, "+1 (555) 010-9999" becomes "15550109999".
                 var uri = String.Format(UriFormat,
-                    this.Username.GetValue(context),
-                    this.Password.GetValue(context),
-                    this.APIKey.GetValue(context),
-                    this.To.GetValue(context).Replace(")", "").Replace("(", "").Replace("+", "").Replace(" ", "").Replace("-", ""),
+                    WebUtility.UrlEncode(this.Username.GetValue(context)),
+                    WebUtility.UrlEncode(this.Password.GetValue(context)),
+                    WebUtility.UrlEncode(this.APIKey.GetValue(context)),
+                    WebUtility.UrlEncode(this.To.GetValue(context).Replace(")", "").Replace("(", "").Replace("+", "").Replace(" ", "").Replace("-", "")),
                     this.FormatMessage(this.Message.GetValue(context)));
 
                 HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, uri);
