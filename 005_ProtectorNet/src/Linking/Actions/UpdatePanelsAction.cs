@@ -26,14 +26,14 @@ namespace ProtectorNet.Linking.Actions
 			{
 				public async Task Update(ITenantConfig config, params HardwarePanel[] panels)
 				{
-					// StartNew with an async lambda returns Task<Task>, and only the outer task is
-					// awaited here, so Update returns before generation finishes.
+					// StartNew with an async lambda returns Task<Task>, so the inner task is unwrapped
+					// and awaited here, and Update returns only after generation finishes.
 					await Task.Factory.StartNew<Task>(async () =>
 					{
 						// The version number comes from the current UTC time, so each run yields a
 						// newer version.
 						await IOC.R<IByteTableScheduler>(true).GenerateTables(config, TableUpdateHelper.CalculateVersionNumber(new DateTime?(DateTime.UtcNow)), panels);
-					});
+					}).Unwrap();
 					
 				}
 			}
