@@ -53,6 +53,8 @@ namespace ProtectorNet.Linking.ContentWrappers
             if (element is JArray)
             {
                 //if its an list/array, each item should be parsed independently
+                if (element.Children().Any(a => a is JValue))
+                    return element.Children().Select(a => a is JValue ? (a as JValue).Value : (object)JsonConvert.DeserializeObject<ExpandoObject>(a.ToString(), converter)).ToList();
                 return element.Children().Select(a => JsonConvert.DeserializeObject<ExpandoObject>(a.ToString(), converter));
             }
             else if (element is JValue)
