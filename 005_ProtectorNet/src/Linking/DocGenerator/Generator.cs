@@ -211,8 +211,8 @@ namespace ProtectorNet.Linking.DocGenerator
             // length limits overwrite Min and Max.
             var rangeAttribute = prop.GetCustomAttribute<RangeAttribute>();
             if (rangeAttribute is RangeAttribute) {
-                arg.Min = (int?)rangeAttribute.Minimum;
-                arg.Max = (int?)rangeAttribute.Maximum;
+                arg.Min = Convert.ToInt32(rangeAttribute.Minimum);
+                arg.Max = Convert.ToInt32(rangeAttribute.Maximum);
             }
 
             var stringLengthAttribute = prop.GetCustomAttribute<StringLengthAttribute>();
@@ -256,7 +256,7 @@ namespace ProtectorNet.Linking.DocGenerator
             if (type == typeof(string)) return JSTYPE_STRING;
 
             //is something like PrimitiveActionVariable<>
-            if (type.IsPrimitive || (type.IsGenericType && typeof(Linking.ActionVariables.PrimitiveActionVariable<>) == type.GetGenericTypeDefinition()) ) {
+            if (type.IsPrimitive || type.IsEnum || type == typeof(DateTime) || Nullable.GetUnderlyingType(type) != null || (type.IsGenericType && typeof(Linking.ActionVariables.PrimitiveActionVariable<>) == type.GetGenericTypeDefinition()) ) {
                 Type[] numberTypes = new Type[] {
                     typeof(Int16), typeof(Int32), typeof(Int64),
                     typeof(Int16?), typeof(Int32?), typeof(Int64?),
