@@ -159,14 +159,14 @@ namespace ProtectorNet.Linking.Server
             if (action.Expense == ActionExpense.High)
             {
                 //store in expensive queue;
-                if (!ExpensiveActionQueue.TryAdd(new ActionWrapper { Action = action, Context = context }))
+                if (!TryQueue(ExpensiveActionQueue, new ActionWrapper { Action = action, Context = context }))
                 {
                     log.ErrorFormat("Failed to add action to queue. This generally indicates the maximum number of actions has been queued");
                 }
             }
             else if (action.Expense == ActionExpense.LongRunning)
             {
-                if (!LongRunningActionQueue.TryAdd(new ActionWrapper { Action = action, Context = context }))
+                if (!TryQueue(LongRunningActionQueue, new ActionWrapper { Action = action, Context = context }))
                 {
                     log.ErrorFormat("Failed to add action to queue. This generally indicates the maximum number of actions has been queued");
                 }
@@ -174,7 +174,7 @@ namespace ProtectorNet.Linking.Server
             else
             {
                 //store in cheap queue
-                if (!CheapActionQueue.TryAdd(new ActionWrapper { Action = action, Context = context }))
+                if (!TryQueue(CheapActionQueue, new ActionWrapper { Action = action, Context = context }))
                 {
                     log.ErrorFormat("Failed to add action to queue. This generally indicates the maximum number of actions has been queued");
                 }
@@ -188,7 +188,11 @@ namespace ProtectorNet.Linking.Server
             // NoBuffering hands each item to a worker as soon as it is taken, so items are not
             // held back in chunks while the queue is idle.
             Parallel.ForEach(Partitioner.Create(queue.GetConsumingEnumerable(), EnumerablePartitionerOptions.NoBuffering),
-                pOptions, async actionWrapper =>
+                pOptions, actionWrapper =>
+                {
+                    try
+                    {
+                        Task.Run(async () =>
                 {
                     var action = actionWrapper.Action;
                     log.DebugFormat("Processing Action From Queue of type {0}", action.ActionType);
@@ -313,12 +317,30 @@ namespace ProtectorNet.Linking.Server
                     {
                         await this.ScheduleAction(actionWrapper.Context.Tenant, action.Always, actionWrapper.Context);
                     }
+                }).GetAwaiter().GetResult();
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error(ex);
+                    }
                 });
         }
 
         private async Task<ActionResult> ExecuteAction(IExecutableAction action, IActionContext context)
         {
             return await action.Action(context);
+        }
+
+        private static bool TryQueue(BlockingCollection<ActionWrapper> queue, ActionWrapper wrapper)
+        {
+            try
+            {
+                return queue.TryAdd(wrapper);
+            }
+            catch (InvalidOperationException)
+            {
+                return false;
+            }
         }
     }
 }
