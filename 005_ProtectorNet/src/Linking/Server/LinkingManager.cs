@@ -712,6 +712,8 @@ namespace ProtectorNet.Linking.Server
 
             // The cancellation token only stops the task if it is cancelled before the task
             // begins. Once started, the body is not checked against it.
+            if (this.cancelSource.IsCancellationRequested)
+                this.cancelSource = new System.Threading.CancellationTokenSource();
             this.runningTask = System.Threading.Tasks.Task.Factory.StartNew(
                         (i) =>
                         {
@@ -1035,13 +1037,10 @@ namespace ProtectorNet.Linking.Server
             end = trigger.EndTime == null ? (DateTime?)null : TimeZoneInfo.ConvertTime(DateTime.UtcNow.Date.Add(trigger.EndTime.Value.TimeOfDay), origTz);
 
             // An end earlier than the start marks a window that crosses midnight. Here a time
-            // after the end but before the next day's start is accepted.
+            // after the start or before the end is accepted.
             if (end != null && start != null && end.Value.TimeOfDay < start.Value.TimeOfDay)
             {
-                if (end.Value.TimeOfDay < panTimeUtc.TimeOfDay && start.Value.AddDays(1) > panTimeUtc)
-                {
-                    return true;
-                }
+                return start.Value.TimeOfDay < panTimeUtc.TimeOfDay || end.Value.TimeOfDay > panTimeUtc.TimeOfDay;
             }
 
             // Otherwise the current time must be strictly after the start. A time exactly equal to
