@@ -103,6 +103,8 @@ namespace ProtectorNet.Linking.Server
 
             public void Dispose()
             {
+                cancelSource.Cancel();
+                itemSource.Complete();
             }
         }
 
