@@ -738,7 +738,7 @@ namespace ProtectorNet.Notifications
             return new Notification(panelEvent.EventDate,
                 ComponentType.CommunicationServer,
                 NotificationCategory.System,
-                NotificationType.AperioDoorOnline,
+                NotificationType.AperioDoorOffline,
                 NotificationLevel.Info,
                 string.Format(
                     Notifications.AperioDoorNotificationDoorOffline,
