@@ -46,9 +46,8 @@ namespace ProtectorNet.PanelChangeTracker
                 }
 
                 changes[tenant.TenantId][partition.Id].MarkAsChanged(partition);
-                // Passes false with autoSave off, so the loaded partition is changed but never
-                // saved and the database row is left as it was.
-                UpdateTableData(tenant, partition.CustomerId, partition.Id, false);
+                // With autoSave on, PendingChanges is saved as true for the partition.
+                UpdateTableData(tenant, partition.CustomerId, partition.Id, true, true);
                 if (!partition.EnableAutoUpdate)
                 {
                     SendNotification(tenant, partition.CustomerId, partition.Id, partition.Name, true);
@@ -74,21 +73,28 @@ namespace ProtectorNet.PanelChangeTracker
         }
 
         /// <summary>
-        /// async void, so an exception from the query or from table generation is not observed by
-        /// any caller.
+        /// async void, so an exception from the query or from table generation is caught and
+        /// logged here, as no caller observes it.
         /// </summary>
         private async void PanelChangeTrackerV1_TimerElapsed(object sender, EventArgs e)
         {
             var state = (sender as ChangeState);
             log.InfoFormat("Automatic table update timer elapsed for Tenant {0} and Partition {1}", state.Tenant.TenantId, state.Partition.Id);
-            using (MainDatabaseContext db = new MainDatabaseContext(state.Tenant))
+            try
             {
-                // Regenerates tables only for panels in this partition that are not soft deleted.
-                var panels = db.Panels
-                    .Where(a => a.DeletedOn == null && a.PartitionId == state.Partition.Id)
-                    .ToArray();
-                // The version number is taken from the UTC time at which the countdown ran out.
-                await IOC.R<IByteTableScheduler>(true).GenerateTables(state.Tenant, TableUpdateHelper.CalculateVersionNumber(DateTime.UtcNow), panels);
+                using (MainDatabaseContext db = new MainDatabaseContext(state.Tenant))
+                {
+                    // Regenerates tables only for panels in this partition that are not soft deleted.
+                    var panels = db.Panels
+                        .Where(a => a.DeletedOn == null && a.PartitionId == state.Partition.Id)
+                        .ToArray();
+                    // The version number is taken from the UTC time at which the countdown ran out.
+                    await IOC.R<IByteTableScheduler>(true).GenerateTables(state.Tenant, TableUpdateHelper.CalculateVersionNumber(DateTime.UtcNow), panels);
+                }
+            }
+            catch (Exception ex)
+            {
+                log.Error(string.Format("Automatic table update failed for Tenant {0} and Partition {1}", state.Tenant.TenantId, state.Partition.Id), ex);
             }
         }
 
