@@ -31,7 +31,7 @@ namespace ProtectorNet.RealTime
 				// Sends only to the tenant's "All" group, which every connection with a session
 				// joins.
 				var groupName = "tenant::" + session.Tenant.Id + "::All";
-				hubContext.Clients.Group(groupName).Invoke(Method, new { time = DateTime.Now.ToString("G"), request = req.HttpMethod + " " + req.RawUrl + " " + req.GetRawBody() });
+				hubContext.Clients.Group(groupName).Invoke(Method, new { time = DateTime.Now.ToString("G"), request = req.HttpMethod + " " + req.PathInfo });
 			}
 		}
 
