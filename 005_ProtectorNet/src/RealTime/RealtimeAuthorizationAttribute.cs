@@ -15,9 +15,9 @@ namespace ProtectorNet.RealTime
         {
             var cache = IOC.R<ServiceStack.CacheAccess.ICacheClient>();
             if (request.Cookies.Keys.Contains("ss-id")) {
-                // Unlike the user-id provider and hub base, this does not turn spaces into '+' and
+                // Like the user-id provider and hub base, this turns spaces into '+', but unlike them it
                 // does not fall back to ss-pid.
-                var sessionId = request.Cookies["ss-id"].Value;
+                var sessionId = request.Cookies["ss-id"].Value.Replace(' ', '+');
                 var session = cache.Get<ServiceStack.ServiceInterface.Auth.AuthUserSession>("urn:iauthsession:" + sessionId);
 
                 if (session != null && session.IsAuthenticated) {
@@ -35,7 +35,7 @@ namespace ProtectorNet.RealTime
         {
             var cache = IOC.R<ServiceStack.CacheAccess.ICacheClient>();
             if (hubIncomingInvokerContext.Hub.Context.Request.Cookies.Keys.Contains("ss-id")) {
-                var sessionId = hubIncomingInvokerContext.Hub.Context.Request.Cookies["ss-id"].Value;
+                var sessionId = hubIncomingInvokerContext.Hub.Context.Request.Cookies["ss-id"].Value.Replace(' ', '+');
                 var session = cache.Get<ServiceStack.ServiceInterface.Auth.AuthUserSession>("urn:iauthsession:" + sessionId);
 
                 if (session != null && session.IsAuthenticated) {
