@@ -9,14 +9,14 @@ namespace ProtectorNet
         {
             AddColumn("dbo.Customers", "ServerAddress", c => c.String(nullable: true, maxLength: 64));
             // Existing rows take 9876 when the column is added. The copy below then overwrites it,
-            // with null if no server row is found.
+            // keeping 9876 if no server row is found.
             AddColumn("dbo.Customers", "ServerPort", c => c.Int(nullable: true, defaultValue: 9876, defaultValueSql: "9876"));
 
-			// Every customer gets the address from the same single non-deleted server row, without
-			// matching on CustomerId. If no such row exists, the subquery yields null and the
-			// non-null change below fails on those rows.
-			Sql("Update Customers Set ServerAddress = (select top 1 ServerAddress from dbo.CommunicationServers where DeletedOn is null)");
-			Sql("Update Customers Set ServerPort = (select top 1 ServerPort from dbo.CommunicationServers where DeletedOn is null)");
+			// Every customer gets the address from its own non-deleted server row, matched on
+			// CustomerId. If no such row exists, the address becomes empty and the port keeps
+			// its current value, so the non-null change below succeeds.
+			Sql("Update Customers Set ServerAddress = isnull((select top 1 cs.ServerAddress from dbo.CommunicationServers cs where cs.CustomerId = Customers.Id and cs.DeletedOn is null), '')");
+			Sql("Update Customers Set ServerPort = isnull((select top 1 cs.ServerPort from dbo.CommunicationServers cs where cs.CustomerId = Customers.Id and cs.DeletedOn is null), ServerPort)");
 
 			// The columns were added as nullable so existing customers could be filled in first.
 			// They are made required only after the copy.
