@@ -17,6 +17,7 @@ namespace ProtectorNet
         public override void Down()
         {
             AddColumn("dbo.Administrators", "FullAccess", c => c.Boolean(nullable: false));
+            Sql("Update dbo.Administrators set FullAccess=SystemAdmin");
             DropColumn("dbo.Administrators", "SystemAdmin");
         }
     }
