@@ -46,11 +46,14 @@ namespace ProtectorNet
 
         internal static IQueryable<T> ApplyPagination<T>( this IQueryable<T> query, int currentPage, int pageSize, params string[] orderBys )
         {
-            // Each call is a fresh OrderBy, so each later name replaces the earlier ordering
-            // rather than adding a tie-breaker.
+            // The first name is an OrderBy and each later name a ThenBy, so later names act as
+            // tie-breakers.
+            IOrderedQueryable<T> ordered = null;
             foreach( var item in orderBys ) {
-                query = query.OrderBy( item );
+                ordered = ordered == null ? query.OrderBy( item ) : ordered.ThenBy( item );
             }
+            if( ordered != null )
+                query = ordered;
 
             query = query.Skip( ( currentPage - 1 ) * pageSize ).Take( pageSize );
 
