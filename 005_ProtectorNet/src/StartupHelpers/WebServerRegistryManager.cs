@@ -125,7 +125,7 @@ namespace ProtectorNet.StartupHelpers
 
                 // A missing root key leaves registryKey null, the lookups below throw and the
                 // catch returns unloaded settings.
-                registryKey = registryKey.OpenSubKey( rootPath, true );
+                registryKey = registryKey.OpenSubKey( rootPath );
                 
                 // A missing value makes ToString or the conversion fail, so one absent entry
                 // leaves all settings unloaded.
