@@ -158,6 +158,7 @@ namespace ProtectorNet.TaskManager
             // armed by its constructor at this point.
             if (storage.GetOrAdd(handle.Id, handle) != handle)
             {
+                handle.SetStatus(ExecutionStatus.Cancelled);
                 throw new Exception("Handle with id " + id + " not found");
             }
 
@@ -176,6 +177,7 @@ namespace ProtectorNet.TaskManager
 
             if (storage.GetOrAdd(handle.Id, handle) != handle)
             {
+                handle.SetStatus(ExecutionStatus.Cancelled);
                 throw new Exception("Handle with id " + id + " not found");
             }
 
@@ -313,7 +315,12 @@ namespace ProtectorNet.TaskManager
                     startTime = DateTime.SpecifyKind(startTime, DateTimeKind.Utc);
                 }
 
-                startTime = TimeZoneInfo.ConvertTimeFromUtc(startTime, TimeZoneInfo.Local);
+                // A Local startTime already holds the server's clock time, so only other kinds are
+                // converted from UTC.
+                if (startTime.Kind != DateTimeKind.Local)
+                {
+                    startTime = TimeZoneInfo.ConvertTimeFromUtc(startTime, TimeZoneInfo.Local);
+                }
 
                 var nowLocalTime = TimeZoneInfo.ConvertTime(DateTime.Now, TimeZoneInfo.Local, tz);
 
