@@ -17,7 +17,7 @@ namespace ProtectorNet.TaskManager
         /// </summary>
         internal static Action<ITaskManagerHandle> ClearOldHolidays(int numOfDaysOld)
         {
-            return async (handle) =>
+            return (handle) =>
             {
 	          var config = IOC.R<IMultiTenantConfigurationManager>().LoadConfiguration();
 
@@ -47,7 +47,7 @@ namespace ProtectorNet.TaskManager
                     {
 	                   // Only rows with DeletedOn null are touched, so rerunning the job never
 	                   // restamps rows that were already retired.
-	                   await dbConnection.ExecuteAsync("Update Holidays SET DeletedOn = GETUTCDATE() Where WillReoccur = 0 and DeletedOn is null and InitialDate < @Date", new { Date = date });
+	                   dbConnection.Execute("Update Holidays SET DeletedOn = GETUTCDATE() Where WillReoccur = 0 and DeletedOn is null and InitialDate < @Date", new { Date = date });
                     }
                 }
             };      
@@ -59,7 +59,7 @@ namespace ProtectorNet.TaskManager
         /// </summary>
         internal static Action<ITaskManagerHandle> ClearOldOTR(int numOfDaysOld)
         {
-            return async (handle) =>
+            return (handle) =>
             {
                 var config = IOC.R<IMultiTenantConfigurationManager>().LoadConfiguration();
 
@@ -81,8 +81,8 @@ namespace ProtectorNet.TaskManager
 	                var dbFactory = IOC.R<IDbConnectionFactory>();
                     using (IDbConnection dbConnection = TenantDBHelpers.Open(dbFactory, item.AsTenantConfig()))
                     {
-	                    await dbConnection.ExecuteAsync("Update DoorOneTimeRunTimeZones SET DeletedOn = GETUTCDATE() Where StopTime < @Date and DeletedOn is null", new { Date = date });
-	                    await dbConnection.ExecuteAsync("Update FloorOneTimeRunTimeZones SET DeletedOn = GETUTCDATE() Where StopTime < @Date and DeletedOn is null", new { Date = date });
+	                    dbConnection.Execute("Update DoorOneTimeRunTimeZones SET DeletedOn = GETUTCDATE() Where StopTime < @Date and DeletedOn is null", new { Date = date });
+	                    dbConnection.Execute("Update FloorOneTimeRunTimeZones SET DeletedOn = GETUTCDATE() Where StopTime < @Date and DeletedOn is null", new { Date = date });
                     }
                 }
             };
