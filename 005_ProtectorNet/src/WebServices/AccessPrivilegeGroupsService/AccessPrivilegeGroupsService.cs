@@ -1000,6 +1000,11 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                 // set reports zero changes. A soft-deleted group is skipped as if absent.
                 var rec = user.AccessPrivillegeGroups.Where(a => a.Id == request.Id && a.DeletedOn == null).FirstOrDefault();
 
+                if (rec != null && !dc.AccessPrivilegeGroups.FilterByPartitionAccess(session, Permissions.Manage_Users).Any(a => a.Id == request.Id))
+                {
+                    return ReturnValidationError(Request, Response, request, new ValidationResult("No Access Privilege Group Found"));
+                }
+
                 if (rec == null)
                 {
                     return new GenericUpdateResponse
