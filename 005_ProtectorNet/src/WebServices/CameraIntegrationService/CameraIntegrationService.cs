@@ -117,7 +117,15 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
             Console.Write(request.Data == null ? 0 : request.Data.ToString().Length);
             using (var db = new MainDatabaseContext(session))
             {
-                var integrator = db.CameraIntegrators.Where(a => a.Id == request.Id).FirstOrDefault();
+                var integrator = db.CameraIntegrators.Where(a => a.Id == request.Id).
+                    FilterByPartitionAccessWithFailover(session,
+                    new Permissions[]
+                        {
+                            Permissions.Manage_Cameras_And_Integration,
+                            Permissions.Manage_Doors,
+                            Permissions.Manage_Elevators,
+                            Permissions.View_Cameras
+                        }).FirstOrDefault();
                 if (integrator == null)
                 {
                     return ReturnValidationError(base.Request, base.Response, request,
