@@ -374,6 +374,7 @@ namespace ProtectorNet.WebServices.CustomFieldsService
 
         #region Service Methods
 
+        [RequiresSysAdmin]
         public object Post(SortCustomField request)
         {
             using (var db = new MainDatabaseContext(this.AdminSession))
