@@ -162,7 +162,7 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
                 newName = newName.ToLower();
                 // The check is limited to the group's own partition, so the same name may exist in
                 // other partitions.
-                if (db.HolidayDeviceGroups.Where(a => a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName).Any())
+                if (db.HolidayDeviceGroups.Where(a => a.Id != record.Id && a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName).Any())
                 {
                     return new ValidationResult("The Name specified is already in use", new[] { "Name" });
                 }
