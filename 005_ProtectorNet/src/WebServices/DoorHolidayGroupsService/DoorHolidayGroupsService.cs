@@ -166,8 +166,8 @@ namespace ProtectorNet.WebServices.DoorHolidayGroupsService
 
         /// <summary>
         /// The match ignores case: renaming to "Main" collides with an existing "MAIN" in the same
-        /// partition. The group's own row is not excluded, so re-submitting the name it already has
-        /// also fails.
+        /// partition. The group's own row is excluded, so re-submitting the name it already has
+        /// passes.
         /// </summary>
         ValidationResult ValidateUniqueName(MainDatabaseContext db, HolidayDoorGroup record, PropertyInfo property, Object value)
         {
@@ -176,7 +176,7 @@ namespace ProtectorNet.WebServices.DoorHolidayGroupsService
             if (newName != null)
             {
                 newName = newName.ToLower();
-                var alreadyExists = db.HolidayDoorGroups.Any(a=>a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName);
+                var alreadyExists = db.HolidayDoorGroups.Any(a=>a.Id != record.Id && a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName);
                 if (alreadyExists)
                 {
                     return new ValidationResult("The Name specified is already in use",
