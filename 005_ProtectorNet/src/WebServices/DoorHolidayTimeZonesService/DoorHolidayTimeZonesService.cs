@@ -178,11 +178,11 @@ namespace ProtectorNet.WebServices.DoorHolidayTimeZonesService
                 newName = newName.ToLower();
 
                 // Uniqueness is case-insensitive and applies within the record's own partition
-                // only. The record being renamed is not excluded, so rebinding a name to its
-                // current value matches itself.
+                // only. The record being renamed is excluded, so rebinding a name to its
+                // current value does not match itself.
                 if
                     (db.HolidayDoorGroupTimeZones.Where(
-                        a => a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName)
+                        a => a.Id != record.Id && a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName)
                        .Any())
                     return new ValidationResult("The Name specified is already in use", new[] {"Name"});
             }
