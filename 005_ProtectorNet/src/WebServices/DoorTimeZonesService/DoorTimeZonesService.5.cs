@@ -61,9 +61,9 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
             if (newName != null)
             {
                 newName = newName.ToLower();
-                // The record being edited is not excluded, so sending its current name back counts
-                // as in use.
-                if (db.DoorTimeZones.Any(p => p.PartitionId == record.PartitionId && p.DeletedOn == null && p.Name.ToLower() == newName))
+                // The record being edited is excluded, so sending its current name back does not
+                // count as in use.
+                if (db.DoorTimeZones.Any(p => p.Id != record.Id && p.PartitionId == record.PartitionId && p.DeletedOn == null && p.Name.ToLower() == newName))
                 {
                     return new ValidationResult("The Name specified is already in use", new[] { "Name" });
                 }
