@@ -364,6 +364,7 @@ namespace ProtectorNet.WebServices.DoorsService
                 if (result == null)
                     return ReturnValidationError(base.Request, base.Response, request, new ValidationResult("No Door Found"));
 
+                var cameraIntegratorReset = false;
                 try
                 {
                     // Only requests that name CameraIntegratorId go through this permission check.
@@ -379,6 +380,7 @@ namespace ProtectorNet.WebServices.DoorsService
                         {
                             //reset the value back to its existing state
                             request.Properties.Where(a => a.Name == "CameraIntegratorId").First().Value = result.CameraIntegratorId;
+                            cameraIntegratorReset = true;
                         }
                     }
 
@@ -411,7 +413,7 @@ namespace ProtectorNet.WebServices.DoorsService
                 }
 
                 //remove any camera links if we are unlinking or relinking the camera during an update
-                if (request.Properties.Where(a => a.Name == "CameraIntegratorId").Any())
+                if (!cameraIntegratorReset && request.Properties.Where(a => a.Name == "CameraIntegratorId").Any())
                 {
                     foreach (var cameraAssoc in result.Associations.ToList())
                     {
@@ -724,9 +726,10 @@ namespace ProtectorNet.WebServices.DoorsService
                         ModelBinderCustomCheck<Reader>.Create(a => a.Name, ValidateUniqueReaderName)
                     );
                     // Passing a null value makes the check use the reader's current index. This
-                    // covers new or revived readers whose index did not appear in the request. The
-                    // check's result is not used here.
-                    ValidateUniqueReaderIndex(db, reader, null, null);
+                    // covers new or revived readers whose index did not appear in the request.
+                    var indexCheck = ValidateUniqueReaderIndex(db, reader, null, null);
+                    if (indexCheck != ValidationResult.Success)
+                        return ReturnValidationError(base.Request, base.Response, request, indexCheck);
 
                     // Id 0 means the reader is new and has not been saved. Its Add entry is
                     // already logged, so no Modify entry is written.
@@ -924,10 +927,13 @@ namespace ProtectorNet.WebServices.DoorsService
                 var doorTimezone = db.DoorTimeZones.IncludeProperties("TimeSpans")
                     .Where(e => e.Id == door.DoorTimeZoneId).FirstOrDefault();
 
-                // The weekly span must match the local weekday, and it uses the same strict minute
-                // bounds as holidays.
+                // The weekly span must match the local weekday. A span covers its start minute up to
+                // the end of its stop minute, so a moment on a span boundary still finds its span.
                 var timespan = doorTimezone.TimeSpans
-                    .Where(e => e.DayOfWeek == date.DayOfWeek && e.StartMinFromMidnight < mins && e.StopMinFromMidnight > mins).FirstOrDefault();
+                    .Where(e => e.DayOfWeek == date.DayOfWeek && e.StartMinFromMidnight <= mins && e.StopMinFromMidnight + 1 > mins).FirstOrDefault();
+
+                if (timespan == null)
+                    return ReturnValidationError(base.Request, base.Response, request, new ValidationResult("No Timespan Found"));
 
                 return new GetDoorTimespanResponse()
                 {
