@@ -753,7 +753,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
 					// modified.
 					if (result.Reader.Id != 0)
 					{
-						AdminLogFactory.ReaderActivity(db, ActivityType.Modify, session, result.Reader, FindChanges<Reader, int>(db, result.Id, a => a.Entity.Id));
+						AdminLogFactory.ReaderActivity(db, ActivityType.Modify, session, result.Reader, FindChanges<Reader, int>(db, result.Reader.Id, a => a.Entity.Id));
 					}
 				}
 				catch (InvalidPropertyValidationException a)
