@@ -153,7 +153,7 @@ namespace ProtectorNet.WebServices.FloorHolidayGroupsService
 
         /// <summary>
         /// Names are unique per partition, case-insensitively, among groups not deleted; the check
-        /// compares against every live group in the partition.
+        /// compares against every other live group in the partition.
         /// </summary>
         private ValidationResult ValidateUniqueName(MainDatabaseContext db, HolidayFloorGroup @record, System.Reflection.PropertyInfo property, object value)
         {
@@ -162,7 +162,7 @@ namespace ProtectorNet.WebServices.FloorHolidayGroupsService
             if (newName != null)
             {
                 newName = newName.ToLower();
-                if (db.HolidayFloorGroups.Any(a => a.PartitionId == @record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName))
+                if (db.HolidayFloorGroups.Any(a => a.Id != @record.Id && a.PartitionId == @record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName))
                 {
                     // cannot rename because it already exists
                     return new ValidationResult("The Name specified is already in use", new[] { "Name" });
