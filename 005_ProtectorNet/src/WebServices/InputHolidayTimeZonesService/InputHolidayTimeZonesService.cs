@@ -215,6 +215,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
                 // zones in the same partition that are not soft-deleted are compared.
                 newName = newName.ToLower();
                 if (db.HolidayInputGroupTimeZones.Any(a => a.PartitionId == record.PartitionId
+                                                           && a.Id != record.Id
                                                            && a.DeletedOn == null
                                                            && a.Name.ToLower() == newName))
                 {
