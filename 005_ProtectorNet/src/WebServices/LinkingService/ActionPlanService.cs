@@ -349,9 +349,9 @@ namespace ProtectorNet.WebServices.LinkingService
                         item.Salt = ProtectorWeb.Helpers.CyvonixSecurityProvider.GetSalt();
                     }
                     string tmpc = item.Contents;
-                    // Contents go through ASCII on the way in, so any non-ASCII characters in a
-                    // plan are lost as '?'.
-                    item.Contents = RijndaelEncrypter.Encrypt(System.Text.Encoding.ASCII.GetBytes(tmpc), System.Text.Encoding.ASCII.GetString(customer.AKey), item.Salt.ToString());
+                    // Contents are encoded as UTF-8 on the way in, so non-ASCII characters in a
+                    // plan are kept.
+                    item.Contents = RijndaelEncrypter.Encrypt(System.Text.Encoding.UTF8.GetBytes(tmpc), System.Text.Encoding.ASCII.GetString(customer.AKey), item.Salt.ToString());
 
                 }
 
