@@ -69,13 +69,13 @@ namespace ProtectorNet.WebServices.LinkingService
         /// Only the time of day is shown through this format; StartTime is mandatory for Timer
         /// triggers and optional for every other type.
         /// </summary>
-        [DisplayFormat(DataFormatString = "{0:hh:mm A}", ApplyFormatInEditMode = true)]
+        [DisplayFormat(DataFormatString = "{0:hh:mm tt}", ApplyFormatInEditMode = true)]
         [Display(Name = "Trigger_StartTime_Label", ResourceType = typeof(ModelFieldDescriptions))]
         [FieldDescription("Trigger_StartTime_Description")]
         [PlaceHolder("Trigger_StartTime_PlaceHolder")]
         public DateTime? StartTime { get; set; }
 
-        [DisplayFormat(DataFormatString = "{0:hh:mm A}", ApplyFormatInEditMode = true)]
+        [DisplayFormat(DataFormatString = "{0:hh:mm tt}", ApplyFormatInEditMode = true)]
         [Display(Name = "Trigger_EndTime_Label", ResourceType = typeof(ModelFieldDescriptions))]
         [FieldDescription("Trigger_EndTime_Description")]
         [PlaceHolder("Trigger_EndTime_PlaceHolder")]
