@@ -362,7 +362,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
                 // See if an object already exists with this name
                 if (
                     db.FloorOneTimeRunTimeZones
-                        .Where( a => a.PartitionId == record.PartitionId && a.Name.ToLower() == newName )
+                        .Where( a => a.PartitionId == record.PartitionId && a.Id != record.Id && !a.DeletedOn.HasValue && a.Name.ToLower() == newName )
                         .Any() )
                 {
                     return new ValidationResult( "The Name specified is already in use", new string[] { "Name" } );
@@ -387,7 +387,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
                 // See if an object already exists with this name
                 if (
                     db.DoorOneTimeRunTimeZones
-                        .Where( a => a.PartitionId == record.PartitionId && a.Name.ToLower() == newName )
+                        .Where( a => a.PartitionId == record.PartitionId && a.Id != record.Id && a.Name.ToLower() == newName )
                         .Any() )
                 {
                     return new ValidationResult( "The Name specified is already in use", new string[] { "Name" } );
@@ -449,7 +449,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
                     // MAX_PER_DOOR at 32 and 32 current or future zones on the door, the add is
                     // rejected.
                     if ( doorRec.OTRTimeZones
-                        .Where( a => a.StopTime >= DateTime.UtcNow )
+                        .Where( a => a.StopTime >= DateTime.UtcNow && !a.DeletedOn.HasValue )
                         .Count() >= DoorOneTimeRunTimeZone.MAX_PER_DOOR )
                     { return ReturnValidationError( Request, Response, request, new ValidationResult( string.Format( "Maximum Number of One Time Run Time Zones Per Door is {0}", DoorOneTimeRunTimeZone.MAX_PER_DOOR ) ) ); }
                     // This is a closed-interval overlap test. Two periods clash when each starts
@@ -536,7 +536,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
                     // Only zones whose StopTime is at or after the current UTC time count toward
                     // the per-floor limit, so expired zones do not use up slots.
                     if ( floorRec.OTRTimeZones
-                        .Where( a => a.StopTime >= DateTime.UtcNow )
+                        .Where( a => a.StopTime >= DateTime.UtcNow && !a.DeletedOn.HasValue )
                         .Count() >= 32 )
                     { return ReturnValidationError( Request, Response, request, new ValidationResult( string.Format( "Maximum Number of One Time Run Time Zones Per Floor is {0}", FloorOneTimeRunTimeZone.MAX_PER_FLOOR ) ) ); }
                     // This uses the same closed-interval overlap rule as for doors. Touching
