@@ -147,10 +147,11 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
             if (newName != null)
             {
                 newName = newName.ToLower();
-                // The record being renamed is not excluded, so binding a name that matches its own
-                // current name, apart from case, also counts as in use.
+                // The record being renamed is excluded, so binding its own current name, in any
+                // case, is not counted as in use.
                 if (db.HolidayOutputGroupTimeZones
                   .Where(a => a.PartitionId == record.PartitionId)
+                  .Where(a => a.Id != record.Id)
                   .Where(a => a.DeletedOn == null)
                   .Where(a => a.Name.ToLower() == newName).Any())
                 {
