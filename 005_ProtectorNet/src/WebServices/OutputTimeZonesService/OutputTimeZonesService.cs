@@ -159,9 +159,9 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService
             {
                 // Names are compared without regard to case: "Lobby" clashes with "lobby".
                 newName = newName.ToLower();
-                // The record itself is not excluded, so submitting its current name also counts as
+                // The record itself is excluded, so submitting its current name does not count as
                 // in use.
-                if (db.OutputTimeZones.Where(a => a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName).Any())
+                if (db.OutputTimeZones.Where(a => a.Id != record.Id && a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName).Any())
                 {
                     return new ValidationResult("The Name specified is already in use", new[] { "Name" });
                 }
