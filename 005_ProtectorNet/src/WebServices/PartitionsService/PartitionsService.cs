@@ -298,7 +298,7 @@ namespace ProtectorNet.WebServices.PartitionsService
                 }
 
                 // Cleanup Action Plans
-                foreach (var ap in db.ActionPlans.Where(a => a.Id == result.Id).ToList())
+                foreach (var ap in db.ActionPlans.Where(a => a.PartitionId == result.Id).ToList())
                 {
                     Linking.Server.ILinkingCachedDataManager cm = IOC.R<Linking.Server.ILinkingCachedDataManager>();
                     cm.ActionPlans.ClearById(session, result.CustomerId, ap.Id);
