@@ -52,10 +52,10 @@ namespace ProtectorNet.WebServices.ReportTemplatesService
             var thisAdmin = AdminSession;
             using (var ormSession = new MainDatabaseContext(thisAdmin))
             {
-                // Names are compared without regard to case within the report type, so "Daily" and
-                // "daily" count as the same name. This check runs before the cap, so a duplicate
-                // is reported against the Name field.
-                if (ormSession.ReportTemplateSettings.Where(a => a.ReportType == request.ReportName && a.Name.ToLower() == request.Name.ToLower()).ToList().Count > 0)
+                // Names are compared without regard to case within this administrator's templates
+                // of the report type, so "Daily" and "daily" count as the same name. This check runs
+                // before the cap, so a duplicate is reported against the Name field.
+                if (ormSession.ReportTemplateSettings.Where(a => a.AdministratorId == thisAdmin.AdministratorId && a.ReportType == request.ReportName && a.Name.ToLower() == request.Name.ToLower()).ToList().Count > 0)
                 {
                     return ReturnValidationError(Request,Response, request, new ValidationResult("A duplicate entry exists with this name", new string[] { NameOf<AddReportSettingsTemplate>(a => a.Name) }));
                 }
