@@ -10,7 +10,6 @@ namespace ProtectorNet.WebServices.ReportsService
     [Route("/api/Reports/Muster/HTML", "GET")]
     [Route("/api/Reports/Muster/{ReportType}/HTML", "GET")]
     [LiceningBlockedGetRequestFilter]
-    [DataContract]
     public class MusterReportHTML : MusterReport
     {
     }
