@@ -216,17 +216,17 @@ namespace ProtectorNet.WebServices.ReportsService
                 if (val.StartsWith("*") && val.EndsWith("*"))
                 {
                     retval.Operator = CustomFieldOperator.Contains;
-                    retval.FieldValue = val.Substring(1, val.Length - 2);
+                    retval.FieldValue = val.Substring(1, Math.Max(0, val.Length - 2));
                 }
 				else if (val.StartsWith("~") && val.EndsWith("~"))
 				{
 					retval.Operator = CustomFieldOperator.EqualsDate;
-					retval.FieldValue = val.Substring(1, val.Length - 2);
+					retval.FieldValue = val.Substring(1, Math.Max(0, val.Length - 2));
 				}
 				else if (val.StartsWith("^") && val.EndsWith("^"))
 				{
 					retval.Operator = CustomFieldOperator.EqualsTime;
-					retval.FieldValue = val.Substring(1, val.Length - 2);
+					retval.FieldValue = val.Substring(1, Math.Max(0, val.Length - 2));
 				}
                 else if (val.StartsWith("*"))
                 {
