@@ -109,49 +109,49 @@ namespace ProtectorNet.WebServices.ReportsService
                         case CustomFieldOperator.EqualsDate:
                             if (DateTime.TryParse(fieldValue, out startDate))
                             {
-                                query = query.Where(e => e.CustomFieldValue != null && DateTime.Parse(e.CustomFieldValue).Date.CompareTo(startDate) == 0);
+                                query = query.Where(e => e.CustomFieldValue != null && IsDate(e.CustomFieldValue) && DateTime.Parse(e.CustomFieldValue).Date.CompareTo(startDate) == 0);
                             }
                             break;
                         case CustomFieldOperator.EqualsTime:
                             if (DateTime.TryParse(fieldValue, out startDate))
                             {
-                                query = query.Where(e => e.CustomFieldValue != null && DateTime.Parse(e.CustomFieldValue).CompareTo(startDate) == 0);
+                                query = query.Where(e => e.CustomFieldValue != null && IsDate(e.CustomFieldValue) && DateTime.Parse(e.CustomFieldValue).CompareTo(startDate) == 0);
                             }
                             break;
                         case CustomFieldOperator.StartsOn:
                             if (!string.IsNullOrEmpty(fieldValue) && DateTime.TryParse(fieldValue, out startDate))
                             {
-                                query = query.Where(e => e.CustomFieldValue != null && DateTime.Parse(e.CustomFieldValue).Date.CompareTo(startDate) >= 0);
+                                query = query.Where(e => e.CustomFieldValue != null && IsDate(e.CustomFieldValue) && DateTime.Parse(e.CustomFieldValue).Date.CompareTo(startDate) >= 0);
                             }
                             break;
                         case CustomFieldOperator.StartsOnTime:
                             if (!string.IsNullOrEmpty(fieldValue) && DateTime.TryParse(fieldValue, out startDate))
                             {
-                                query = query.Where(e => e.CustomFieldValue != null && DateTime.Parse(e.CustomFieldValue).CompareTo(startDate) >= 0);
+                                query = query.Where(e => e.CustomFieldValue != null && IsDate(e.CustomFieldValue) && DateTime.Parse(e.CustomFieldValue).CompareTo(startDate) >= 0);
                             }
                             break;
                         case CustomFieldOperator.EndsOn:
                             if (!string.IsNullOrEmpty(fieldValue) && DateTime.TryParse(fieldValue, out endDate))
                             {
-                                query = query.Where(e => e.CustomFieldValue != null && DateTime.Parse(e.CustomFieldValue).Date.CompareTo(endDate) <= 0);
+                                query = query.Where(e => e.CustomFieldValue != null && IsDate(e.CustomFieldValue) && DateTime.Parse(e.CustomFieldValue).Date.CompareTo(endDate) <= 0);
                             }
                             break;
                         case CustomFieldOperator.EndsOnTime:
                             if (!string.IsNullOrEmpty(fieldValue) && DateTime.TryParse(fieldValue, out endDate))
                             {
-                                query = query.Where(e => e.CustomFieldValue != null && DateTime.Parse(e.CustomFieldValue).CompareTo(endDate) <= 0);
+                                query = query.Where(e => e.CustomFieldValue != null && IsDate(e.CustomFieldValue) && DateTime.Parse(e.CustomFieldValue).CompareTo(endDate) <= 0);
                             }
                             break;
                         case CustomFieldOperator.Between:
                             if (!string.IsNullOrEmpty(fieldValue) && !string.IsNullOrEmpty(request.CustomField.FieldValue2) && DateTime.TryParse(fieldValue, out startDate) && DateTime.TryParse(request.CustomField.FieldValue2, out endDate))
                             {
-                                query = query.Where(e => e.CustomFieldValue != null && DateTime.Parse(e.CustomFieldValue).Date.CompareTo(startDate) >= 0 && DateTime.Parse(e.CustomFieldValue).Date.CompareTo(endDate) <= 0);
+                                query = query.Where(e => e.CustomFieldValue != null && IsDate(e.CustomFieldValue) && DateTime.Parse(e.CustomFieldValue).Date.CompareTo(startDate) >= 0 && DateTime.Parse(e.CustomFieldValue).Date.CompareTo(endDate) <= 0);
                             }
                             break;
                         case CustomFieldOperator.BetweenTime:
                             if (!string.IsNullOrEmpty(fieldValue) && !string.IsNullOrEmpty(request.CustomField.FieldValue2) && DateTime.TryParse(fieldValue, out startDate) && DateTime.TryParse(request.CustomField.FieldValue2, out endDate))
                             {
-                                query = query.Where(e => e.CustomFieldValue != null && DateTime.Parse(e.CustomFieldValue).CompareTo(startDate) >= 0 && DateTime.Parse(e.CustomFieldValue).CompareTo(endDate) <= 0);
+                                query = query.Where(e => e.CustomFieldValue != null && IsDate(e.CustomFieldValue) && DateTime.Parse(e.CustomFieldValue).CompareTo(startDate) >= 0 && DateTime.Parse(e.CustomFieldValue).CompareTo(endDate) <= 0);
                             }
                             break;
                     }
@@ -161,6 +161,12 @@ namespace ProtectorNet.WebServices.ReportsService
 
                 return query;
             }
+        }
+
+        private static bool IsDate(string value)
+        {
+            DateTime parsed;
+            return DateTime.TryParse(value, out parsed);
         }
 
         private IQueryable<ProtectorNet.Db.DBNotification> BuildNotificationQuery(NotificationReport request, IAdminSession session, MainDatabaseContext db)
