@@ -23,8 +23,8 @@ namespace ProtectorNet.WebServices.ReportsService
     {
         /// <summary>
         /// Writes any sequence as CSV: a header line of the column names joined by commas, then one
-        /// line per item with one field per rowData expression. Fields are written as returned,
-        /// without quoting or escaping, so a comma inside a value becomes an extra column.
+        /// line per item with one field per rowData expression. A name or field containing a comma, quote
+        /// or line break is wrapped in quotes, with any quote inside it doubled.
         /// </summary>
         private byte[] GenerateCSVContent<T>(string reportName, DateTime? startDate, DateTime? stopDate, TimeZoneInfo timeZone, IEnumerable<T> query, string[] columns, params System.Linq.Expressions.Expression<Func<T, string>>[] rowData)
         {
@@ -55,7 +55,7 @@ namespace ProtectorNet.WebServices.ReportsService
                     {
 
                         //write the columns first
-                        writer.WriteLine(string.Join(",", columns));
+                        writer.WriteLine(string.Join(",", columns.Select(c => CsvField(c)).ToArray()));
 
                         // The query is enumerated only here, inside the scope. If the caller
                         // materialises it first, the isolation level above no longer applies to
@@ -65,7 +65,7 @@ namespace ProtectorNet.WebServices.ReportsService
                             i = 0;
                             foreach (var rowDataOp in rowData)
                             {
-                                writer.Write(rowDataFuncs[i](item));
+                                writer.Write(CsvField(rowDataFuncs[i](item)));
                                 // A comma goes between fields but not after the last one. With
                                 // three expressions, the row becomes "a,b,c".
                                 if (i < rowData.Length - 1)
@@ -92,6 +92,15 @@ namespace ProtectorNet.WebServices.ReportsService
                     
             }
 
+        }
+
+        private static string CsvField(string value)
+        {
+            if (value == null || value.IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0)
+            {
+                return value;
+            }
+            return "\"" + value.Replace("\"", "\"\"") + "\"";
         }
 
         /// <summary>
@@ -187,11 +196,12 @@ namespace ProtectorNet.WebServices.ReportsService
                 if (byWeek)
                 {
                     // A new cell starts each time DayOfWeek changes. The TimeSpans must therefore
-                    // be ordered by day, and days with no spans produce no cell. For example,
-                    // spans only on Monday and Wednesday produce two cells, which fall under the
-                    // Sunday and Monday headings.
+                    // be ordered by day. Days with no spans get an empty cell, so each cell stays
+                    // under its own weekday heading.
                     string currentWeekDay = null;
                     StringBuilder sb = null;
+                    var weekDays = new[] { "Sunday", "Monday", "Tuesday", "Wednesday", "Thursday", "Friday", "Saturday" };
+                    int nextDay = 0;
 
                     bool first = true;
                     // With no TimeSpans at all, sb is still null after this loop.
@@ -207,6 +217,12 @@ namespace ProtectorNet.WebServices.ReportsService
                                 sb.Append("</td>");
                                 output.Append(sb);
                             }
+                            int dayIndex = Array.IndexOf(weekDays, currentWeekDay);
+                            for (; nextDay < dayIndex; nextDay++)
+                            {
+                                output.Append("<td></td>");
+                            }
+                            nextDay++;
                             sb = new StringBuilder("<td>");
 
                             first = false;
@@ -218,8 +234,15 @@ namespace ProtectorNet.WebServices.ReportsService
                     }
                     // Closes the cell for the last day seen, because the loop above only closes a
                     // cell when the next day begins.
-                    sb.Append("</td>");
-                    output.Append(sb);
+                    if (sb != null)
+                    {
+                        sb.Append("</td>");
+                        output.Append(sb);
+                    }
+                    for (; nextDay < weekDays.Length; nextDay++)
+                    {
+                        output.Append("<td></td>");
+                    }
                 }
                 else
                 {
