@@ -244,13 +244,13 @@ namespace ProtectorNet.WebServices.ReportsService
                                 // Times are written as 24-hour "HH:mm", so 2:05 pm becomes
                                 // "14:05".
                                 var row = new string[] { r.PartitionName, r.Name, span.DayOfWeek.Value.ToString(), span.StartTime.ToString("HH:mm"), span.Mode };
-                                sw.WriteLine(string.Join(",", row));
+                                sw.WriteLine(string.Join(",", row.Select(f => CsvField(f)).ToArray()));
                             }
                             else
                             {
                                 //holiday
                                 var row = new string[] { r.PartitionName, r.Name, "Holiday", span.StartTime.ToString("HH:mm"), span.Mode };
-                                sw.WriteLine(string.Join(",", row));
+                                sw.WriteLine(string.Join(",", row.Select(f => CsvField(f)).ToArray()));
                             }
 
                         }
