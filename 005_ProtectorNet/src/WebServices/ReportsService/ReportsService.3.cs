@@ -52,8 +52,8 @@ namespace ProtectorNet.WebServices.ReportsService
                 {
                     using (StreamWriter writer = new StreamWriter(ms))
                     {
-                        // Fields are joined with plain commas and nothing is quoted. A name that
-                        // contains a comma will shift the columns of its row.
+                        // Fields are joined with commas. A field holding a comma, quote or line
+                        // break is quoted so the columns of its row stay aligned.
                         writer.WriteLine(string.Join(",", new string[] { "Partition", "Access Group", "Device Type", "Device Name", "User TimeZone" }));
 
                         foreach (APGDeviceConfigurationItem item in configItems)
@@ -76,7 +76,7 @@ namespace ProtectorNet.WebServices.ReportsService
                                     // Each floor becomes one row, typed as "Floor", with its
                                     // elevator shown in parentheses.
                                     string[] newRow = new string[] { item.PartitionName,apg.Name,"Floor",floor.FloorName+" ("+floor.ElevatorName+")", floor.TimeZoneName };
-                                    writer.WriteLine(string.Join(",",newRow));
+                                    writer.WriteLine(string.Join(",",newRow.Select(a => CsvField(a)).ToArray()));
                                 }
                                 // Readers follow the floors of the same access group, so within a
                                 // group all floor rows come before its reader rows.
@@ -91,7 +91,7 @@ namespace ProtectorNet.WebServices.ReportsService
                                         reader.DoorName = "Unknown";
                                     }
                                     string[] newRow = new string[] { item.PartitionName, apg.Name, "Reader", reader.ReaderName + " (" + reader.DoorName + ")", reader.TimeZoneName };
-                                    writer.WriteLine(string.Join(",",newRow));
+                                    writer.WriteLine(string.Join(",",newRow.Select(a => CsvField(a)).ToArray()));
                                 }
                             }
                         }
