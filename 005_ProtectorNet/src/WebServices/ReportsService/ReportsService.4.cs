@@ -242,7 +242,7 @@ namespace ProtectorNet.WebServices.ReportsService
                       new
                       {
                           StartTime = TimeZoneInfo.ConvertTime(request.StartDate.Value, SystemTimeZoneHelper.FindTimeZoneByStandardName(request.TimeZone)).Date,
-                          EndTime = TimeZoneInfo.ConvertTime(request.StopDate.Value, SystemTimeZoneHelper.FindTimeZoneByStandardName(request.TimeZone)).Date,
+                          EndTime = TimeZoneInfo.ConvertTime(request.StopDate.Value, SystemTimeZoneHelper.FindTimeZoneByStandardName(request.TimeZone)).Date.AddDays(1).AddMilliseconds(-3),
                           InReadersString = String.Join(",", request.InReaderIds),
                           OutReadersString = String.Join(",", request.OutReaderIds)
                       }, null);
