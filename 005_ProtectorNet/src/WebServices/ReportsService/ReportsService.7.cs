@@ -443,11 +443,13 @@ namespace ProtectorNet.WebServices.ReportsService
                 var output = 
                     GenerateHtmlContent(
                         "Administrative Report",
-                        request.StartDate, request.StopDate, SystemTimeZoneHelper.FindTimeZoneByStandardName(request.TimeZone),
+                        request.StartDate == null ? (DateTime?)null : TimeZoneInfo.ConvertTime((DateTime)request.StartDate, TimeZoneInfo.Utc, timezone),
+                        request.StopDate == null ? (DateTime?)null : TimeZoneInfo.ConvertTime((DateTime)request.StopDate, TimeZoneInfo.Utc, timezone),
+                        timezone,
                         query, new [] { "Time", "Log Entry" },
                         new Expression<Func<AdministrativeLogEntry, string>>[] 
                         { 
-                            a => a.ChangedOn.ToString("yyyy-MM-dd hh:mm:ss tt"), a => a.LogEntry
+                            a => TimeZoneInfo.ConvertTime(a.ChangedOn, TimeZoneInfo.Utc, timezone).ToString("yyyy-MM-dd hh:mm:ss tt"), a => a.LogEntry
                         });
                 
                 using (var stream = new MemoryStream ())
