@@ -164,9 +164,9 @@ namespace ProtectorNet.WebServices.UserHolidayTimeZonesService
             {
                 newName = newName.ToLower();
 
-                // The comparison is case-insensitive. The record being edited is not excluded, so
-                // resubmitting its current name in any casing counts as a duplicate.
-                if (db.HolidayUserGroupTimeZones.Any(a => a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName))
+                // The comparison is case-insensitive. The record being edited is excluded, so
+                // resubmitting its current name in any casing is accepted.
+                if (db.HolidayUserGroupTimeZones.Any(a => a.Id != record.Id && a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName))
                 {
                     return new ValidationResult("The Name specified is already in use", new[] { "Name" });
                 }
