@@ -397,7 +397,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 
             // A span that stops at or after this value closes the day; the closing error message
             // quotes the same number, so the two must be changed together.
-            const int minutesInDay = 1339;
+            const int minutesInDay = 1439;
 
             List<ValidationResult> results = new List<ValidationResult>();
 
@@ -458,7 +458,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
                     // reported as incomplete.
                     if (stop < minutesInDay)
                     {
-                        results.Add(new ValidationResult(string.Format("Expected a TimeSpan on {1} Stopping at 1339 but TimeSpan Stopped at {0} this is invalid", stop, group.Key - 1)));
+                        results.Add(new ValidationResult(string.Format("Expected a TimeSpan on {1} Stopping at 1439 but TimeSpan Stopped at {0} this is invalid", stop, group.Key - 1)));
                         stop = 0;
                     }
                 }
