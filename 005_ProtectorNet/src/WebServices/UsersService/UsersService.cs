@@ -59,9 +59,10 @@ namespace ProtectorNet.WebServices.UsersService
 
                 if (!string.IsNullOrEmpty(request.CustomField) && !string.IsNullOrEmpty(request.CustomValue))
                 {
-                    // The stored name is lower-cased but request.CustomField is not, so a field
-                    // name containing capitals never matches.
-                    var cf = db.UserDescriptionFields.Include("FieldOptions").FirstOrDefault(e => e.Name.ToLower() == request.CustomField);
+                    // Both the stored name and request.CustomField are lower-cased, so the match
+                    // ignores case.
+                    var customField = request.CustomField.ToLower();
+                    var cf = db.UserDescriptionFields.Include("FieldOptions").FirstOrDefault(e => e.Name.ToLower() == customField);
                     if (cf == null)
                     {
                         return ReturnValidationError(Request, Response, request, new ValidationResult("Invalid Custom Field Name", new[] { "CustomField" }));
@@ -249,7 +250,7 @@ namespace ProtectorNet.WebServices.UsersService
                     .FilterSoftDeleted()
                         .Where(p => session.IsSysAdmin || p.PartitionPrivileges.Where(a => a.AdministratorId == session.AdministratorId && a.AvailablePermissionId == perm).Any())
                        .SelectMany(a => a.Users)
-                       .IncludeProperties("Cards")
+                       .IncludeProperties("Cards", "Partitions")
                        .FilterSoftDeleted()
                        .Where(a => a.Id == request.UserId)
                        .FirstOrDefault();
@@ -349,6 +350,11 @@ namespace ProtectorNet.WebServices.UsersService
                 // Nothing is saved until after validation. Returning early on an error leaves the
                 // soft delete unsaved, so the old card survives.
                 db.SaveChanges();
+
+                foreach (var ag in user.Partitions)
+                {
+                    IOC.R<ILinkingManager>().TriggerDbUser(session, db, ag.Id, user, UserDbTriggers.Updated);
+                }
 
                 return new AddCredentialResponse
                 {
@@ -758,7 +764,9 @@ namespace ProtectorNet.WebServices.UsersService
                     
                     // doSave false defers the save until the record's own validation below has
                     // passed.
-                    ValidationResult recordError = _AddUserToDb(user, db, out usr, false);
+                    ValidationResult recordError = (user.IsMaster && !session.IsSysAdmin)
+                        ? new ValidationResult("Only System Admins can create master users")
+                        : _AddUserToDb(user, db, out usr, false);
 
 
                     var res = new List<ValidationResult>();
@@ -1209,7 +1217,7 @@ namespace ProtectorNet.WebServices.UsersService
                 }
 
                 var card = (from uc in user.Cards
-                            where uc.SiteCode == request.SiteCode && uc.CardNumber == request.CardNumber
+                            where uc.SiteCode == request.SiteCode && uc.CardNumber == request.CardNumber && uc.DeletedOn == null
                             select uc).FirstOrDefault();
 
                 if (card == null)
@@ -1265,7 +1273,7 @@ namespace ProtectorNet.WebServices.UsersService
                 }
 
                 var card = (from uc in user.Cards
-                            where uc.SiteCode == request.SiteCode && uc.CardNumber == request.CardNumber
+                            where uc.SiteCode == request.SiteCode && uc.CardNumber == request.CardNumber && uc.DeletedOn == null
                             select uc).FirstOrDefault();
 
                 if (card == null)
