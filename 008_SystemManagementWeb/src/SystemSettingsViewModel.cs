@@ -95,7 +95,7 @@ namespace SystemManagementWeb
             {
                 throw new DirectoryNotFoundException("Web Application Path does not exist");
             }
-            RegKey.SetValue("PathToWebApp", pathToWebApp);
+            RegKey.SetValue("PathToInstallation", pathToWebApp);
 
             // Get the current config file
             var configFileName = pathToWebApp + "WebServer\\ProtectorNet.exe.config";
