@@ -301,6 +301,7 @@ namespace SystemManagementWeb
             if (sc != null && sc.Status == ServiceControllerStatus.Running)
             {
                 sc.Stop();
+                sc.WaitForStatus(ServiceControllerStatus.Stopped);
                 restartService = true;
             }
 
