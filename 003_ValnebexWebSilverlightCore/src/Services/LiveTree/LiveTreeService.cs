@@ -110,11 +110,11 @@ namespace Valnebex.Web.Silverlight.Core.Services.LiveTree
             // serialize response
             GetDeviceListResponse response = ResponseHelper.GetResponseFromString(sReply, typeof (GetDeviceListResponse)) as GetDeviceListResponse;
 
-            // When parsing returns null, response.Header is dereferenced in the failure lambda, so
-            // a null result would throw on the UI thread.
+            // When parsing returns null, the failure lambda gets a failed header in its place.
             if (response == null || response.Header == null || response.Header.Result != (int) ReportResults.Success)
             {
-                Execute.Instance.SendToUiThread(param => RaiseRequestFailed(RequestFailedEventArgs.Create(response.Header)), null);
+                Header failedHeader = (response != null && response.Header != null) ? response.Header : new Header() { Result = (int) ReportResults.Failed, Description = "Failed to retrieve list of devices" };
+                Execute.Instance.SendToUiThread(param => RaiseRequestFailed(RequestFailedEventArgs.Create(failedHeader)), null);
             }
             else
             {
