@@ -467,6 +467,7 @@ namespace Valnebex.Web.Silverlight.Core.Streams.Video
                 LogService.LogInfo("LiveVideoStream::HandleActivationReply: Done");
                 // After a failed start, the camera display is cleared back to its initial state
                 // and the stream can be activated again.
+                _bDelayDeactivate = false;
                 CurrentState = State.Deactivated;
                 Reset();
                 RaiseActivatedEvent(false);
