@@ -475,6 +475,7 @@ namespace Valnebex.Web.Silverlight.Core.Streams.Video
                 // undone.
                 EventsManager.Instance.Unregister(this);
                 LogService.LogInfo("PlaybackStream::HandleActivationReply: Done");
+                _bDelayDeactivate = false;
                 CurrentState = State.Deactivated;
                 RaiseActivatedEvent(false);
             }
