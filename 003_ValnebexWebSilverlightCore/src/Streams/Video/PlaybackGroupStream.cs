@@ -957,6 +957,7 @@ namespace Valnebex.Web.Silverlight.Core.Streams.Video
             if (!bResult)
             {
                 ClearAllFrames();
+                _bDelayDeactivate = false;
                 CurrentState = State.Deactivated;
                 RaiseActivatedEvent(false);
                 return;
