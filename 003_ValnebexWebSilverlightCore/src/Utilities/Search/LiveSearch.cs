@@ -200,7 +200,7 @@ namespace Valnebex.Web.Silverlight.Core.Utilities.Search
                 return;
             }
 
-            LiveDevice liveDevice = FindDevice(liveSite);
+            LiveDevice liveDevice = liveSite != null ? FindDevice(liveSite) : null;
             if (liveDevice == null)
             {
                 _handler(null);
