@@ -24,6 +24,8 @@ namespace Valnebex.Web.Silverlight.Core.Tests
         [Theory]
         [InlineData("<?xml version=\"1.0\" encoding=\"utf-8\"?><Response><Header><Result>0</Result><Description>OK</Description><Context>0</Context></Header>" +
                     "<Data><User>admin</User><ServerTime>2026-12-13</ServerTime><ValnebexId>abc123</ValnebexId></Data></Response>", 0, "abc123")]
+        [InlineData("\r\n<?xml version=\"1.0\" encoding=\"utf-8\"?><Response><Header><Result>0</Result><Description>OK</Description><Context>0</Context></Header>" +
+                    "<Data><User>admin</User><ServerTime>2026-12-13</ServerTime><ValnebexId>abc123</ValnebexId></Data></Response>", 0, "abc123")]
         [InlineData("<Response><Header><Result>1002</Result><Description>bad password</Description><Context>0</Context></Header><Data /></Response>", 1002, null)]
         [InlineData("<Response><Header><Result>0</Result></Head", (int)ReportResults.Failed, null)]
         public void LoginReplyIsReadThroughTheHttpLayer(string body, int expectedResult, string expectedId)
