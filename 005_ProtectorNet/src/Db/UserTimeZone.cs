@@ -148,7 +148,7 @@ namespace ProtectorNet.Db
 
         /// <summary>
         /// For each day, spans sorted by start must begin at minute 0, and each must start one
-        /// minute after the previous stop. The last stop must be at minute 1339 or later. Deleted
+        /// minute after the previous stop. The last stop must be at minute 1439 or later. Deleted
         /// zones skip these checks.
         /// </summary>
         private IEnumerable<ValidationResult> ValidateTimeSpans(ValidationContext validationContext)
@@ -197,9 +197,9 @@ namespace ProtectorNet.Db
                                 results.Add(new ValidationResult(string.Format("Expected a TimeSpan on {2} Starting at {0} but TimeSpan Started at {1} this is invalid", nextMinuteExpected, minutesFromStart,uts.DayOfWeek)));
                             }
 
-                            // Truncated to whole minutes, e.g. 22:19:59 gives 1339.
+                            // Truncated to whole minutes, e.g. 23:59:59 gives 1439.
                             stopTime = ((int)(uts.StopTime - uts.StopTime.Date).TotalMinutes);
-                            if (stopTime >= 1339)
+                            if (stopTime >= 1439)
                             {
                                 if (currDay == DayOfWeek.Saturday)
                                 {
@@ -211,13 +211,13 @@ namespace ProtectorNet.Db
                             // Spans must abut: a stop at 359 requires the next start at 360.
                             nextMinuteExpected = stopTime + 1;
                         }
-                        // Only the last span of each day is checked against minute 1339.
-                        if (stopTime < 1339)
+                        // Only the last span of each day is checked against minute 1439.
+                        if (stopTime < 1439)
                         {
                             results.Add(
                                 new ValidationResult(
                                     string.Format(
-                                        "Expected a TimeSpan on {1} Stopping at 1339 but TimeSpan Stopped at {0} this is invalid",
+                                        "Expected a TimeSpan on {1} Stopping at 1439 but TimeSpan Stopped at {0} this is invalid",
                                         stopTime,(DayOfWeek)timespangrp.Key-1)));
                             stopTime = 0;
                         }
