@@ -126,7 +126,7 @@ namespace ProtectorNet.Db {
 
 		private IEnumerable<ValidationResult> ValidateTimeSpans(ValidationContext validationContext) {
 			var sortedTimeSpans =
-				TimeSpans.GroupBy(a => a.DayOfWeek).OrderBy(a => (int)a.Key);
+				(TimeSpans ?? Enumerable.Empty<DoorTimeSpan>()).GroupBy(a => a.DayOfWeek).OrderBy(a => (int)a.Key);
 			DayOfWeek dow = DayOfWeek.Sunday;
 
 			var results = new List<ValidationResult>();
