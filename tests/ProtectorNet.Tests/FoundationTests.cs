@@ -111,6 +111,11 @@ namespace ProtectorNet.Tests
 
             [DateLessThenValidator("Stop")]
             public DateTime Begin { get; set; }
+
+            public string Host { get; set; }
+
+            [RequiredIf("Host")]
+            public string Reply { get; set; }
         }
 
         private static Sample Valid()
@@ -151,6 +156,7 @@ namespace ProtectorNet.Tests
         [InlineData("NotOther")]
         [InlineData("Stop")]
         [InlineData("Begin")]
+        [InlineData("Reply")]
         public void InvalidValue_GivesOneError(string which)
         {
             var sample = Valid();
@@ -164,6 +170,7 @@ namespace ProtectorNet.Tests
                 case "NotOther": sample.NotOther = "a"; break;
                 case "Stop": sample.Stop = sample.Start; break;
                 case "Begin": sample.Begin = sample.Stop.AddDays(1); break;
+                case "Reply": sample.Host = "mail.example.com"; break;
             }
 
             var errors = Errors(sample);
@@ -181,6 +188,26 @@ namespace ProtectorNet.Tests
             Assert.Equal("Name must not contain any of the Characters #, /", Errors(sample).Single());
         }
 
+        private class ResourceMessageSample
+        {
+            public DateTime Start { get; set; }
+
+            [DateGreaterThenValidator("Start", ErrorMessageResourceType = typeof(ProtectorNet.Resources.ModelFieldDescriptions), ErrorMessageResourceName = "OneTimeRunTimeZone_StopTime_Label")]
+            public DateTime Stop { get; set; }
+        }
+
+        [Fact]
+        public void DateGreaterThen_ResourceOrResourceTypeOnly_GivesAnError()
+        {
+            var sample = new ResourceMessageSample { Start = new DateTime(2020, 1, 1), Stop = new DateTime(2020, 1, 1) };
+            var zone = new DoorOneTimeRunTimeZone { StartTime = new DateTime(2020, 1, 2), StopTime = new DateTime(2020, 1, 1) };
+            var results = new List<ValidationResult>();
+
+            Assert.False(Validator.TryValidateProperty(sample.Stop, new ValidationContext(sample) { MemberName = "Stop" }, results));
+            Assert.False(Validator.TryValidateProperty(zone.StopTime, new ValidationContext(zone) { MemberName = "StopTime" }, results));
+            Assert.Equal(2, results.Count);
+        }
+
         [Theory]
         [InlineData(true, null, false)]
         [InlineData(true, 60, true)]
@@ -193,6 +220,46 @@ namespace ProtectorNet.Tests
             bool ok = Validator.TryValidateProperty(site.APBTimeOut, new ValidationContext(site) { MemberName = "APBTimeOut" }, results);
 
             Assert.Equal(valid, ok);
+        }
+    }
+
+    public class FoundationTimeZoneTests
+    {
+        [Theory]
+        [InlineData(1339, false)]
+        [InlineData(1439, true)]
+        public void LastSpanOfADay_MustReachMinute1439(int stop, bool valid)
+        {
+            var doorZone = new DoorTimeZone("Office");
+            doorZone.TimeSpans.AddRange(new DoorTimeSpan(DayOfWeek.Monday, 0, 479, DoorTimeZoneMode.Lockdown), new DoorTimeSpan(DayOfWeek.Monday, 480, stop, DoorTimeZoneMode.Card));
+            var userZone = new UserTimeZone("Office");
+            userZone.TimeSpans.AddRange(new UserTimeSpan(DayOfWeek.Monday, 0, 479, UserTimeZoneMode.NotAllowed), new UserTimeSpan(DayOfWeek.Monday, 480, stop, UserTimeZoneMode.Allowed));
+
+            Assert.Equal(valid, doorZone.Validate(new ValidationContext(doorZone)).All(a => a == ValidationResult.Success));
+            Assert.Equal(valid, userZone.Validate(new ValidationContext(userZone)).All(a => a == ValidationResult.Success));
+        }
+    }
+
+    public class FoundationHelperTests
+    {
+        [Fact]
+        public void FirmwareVersion_CodeFrom2009_GivesItsDate()
+        {
+            var fromInt = new FirmwareVersion();
+            fromInt.SetValue(0x09122440);
+            var fromBytes = new FirmwareVersion();
+            fromBytes.SetValue(BitConverter.GetBytes(0x05031240), 0);
+
+            Assert.Equal("4.20091224.0.0", fromInt.ToString());
+            Assert.Equal("4.20050312.0.0", fromBytes.ToString());
+        }
+
+        [Fact]
+        public void EnumToJsConverter_ByteEnum_GivesItsValues()
+        {
+            var converter = new ProtectorNet.EnumHelpers.EnumToJsConverter(typeof(OverrideCode));
+
+            Assert.Equal(new[] { 0, 1, 2, 3, 4, 5 }, converter.Results["OverrideCode"].Select(a => a.Value));
         }
     }
 
