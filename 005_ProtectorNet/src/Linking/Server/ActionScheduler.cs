@@ -90,6 +90,15 @@ namespace ProtectorNet.Linking.Server
                 log.ErrorFormat("Action Scheduler already running");
                 return;
             }
+            // After a Stop the queues are completed and the token cancelled, so new ones are
+            // made before the loops start again.
+            if (cancelTokenSource.IsCancellationRequested)
+            {
+                cancelTokenSource = new System.Threading.CancellationTokenSource();
+                CheapActionQueue = new BlockingCollection<ActionWrapper>(MaxCheapQueueDepth);
+                ExpensiveActionQueue = new BlockingCollection<ActionWrapper>(MaxExpensiveQueueDepth);
+                LongRunningActionQueue = new BlockingCollection<ActionWrapper>(MaxLongRunningActionsDepth);
+            }
             isRunning = true;
             log.InfoFormat("Action Scheduler started. Max Expensive Executions {0}, Max Cheap Executions {1}, Long Running Executions {2}", this.MaxConcurrentExpensiveExecutions, this.MaxConcurrentCheapExecutions, this.MaxConcurrentLongRunningExecutions);
 
@@ -135,8 +144,8 @@ namespace ProtectorNet.Linking.Server
             CheapActionQueue.CompleteAdding();
             ExpensiveActionQueue.CompleteAdding();
             LongRunningActionQueue.CompleteAdding();
-            // Once the queues are completed they cannot be reused, so Start after Stop gives loops
-            // that end straight away and actions that are no longer queued.
+            // Completed queues cannot be reused; a later Start makes new ones, and actions
+            // scheduled in between are not queued.
             cancelTokenSource.Cancel(false);
             isRunning = false;
         }
