@@ -156,6 +156,27 @@ namespace ProtectorNet.Tests
             }
         }
 
+        [Fact]
+        public async Task Scheduler_runs_plans_again_after_a_stop_and_a_start()
+        {
+            var plan = LinkingSetup.Parse(@"{ ""Action"": { ""_Type"": ""Log"", ""Parameters"": { ""Message"": ""again"" } } }", 103);
+
+            var scheduler = new ActionScheduler();
+            scheduler.Start();
+            scheduler.Stop();
+            scheduler.Start();
+            try
+            {
+                await scheduler.ScheduleAction(null, plan, new ActionContext(null, plan, null, plan.InitialVariables));
+
+                Assert.Equal(new[] { "again" }, await WaitForMessages(103, 1));
+            }
+            finally
+            {
+                scheduler.Stop();
+            }
+        }
+
         private static async Task<string[]> WaitForMessages(int planId, int count)
         {
             for (int i = 0; i < 100 && LinkingSetup.Sent.Messages(planId).Count < count; i++)
