@@ -177,6 +177,15 @@ namespace ProtectorNet.Tests
             }
         }
 
+        [Fact]
+        public void String_variable_keeps_the_case_of_its_resolved_value()
+        {
+            var variable = new ProtectorNet.Linking.ActionVariables.PrimitiveActionVariable<string>("@{Session.name}");
+            var context = new ActionContext(null, null, null, new Dictionary<string, object> { { "name", "Front Door" } });
+
+            Assert.Equal("Front Door", variable.GetValue(context));
+        }
+
         private static async Task<string[]> WaitForMessages(int planId, int count)
         {
             for (int i = 0; i < 100 && LinkingSetup.Sent.Messages(planId).Count < count; i++)
