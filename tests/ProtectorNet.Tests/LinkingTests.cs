@@ -186,6 +186,14 @@ namespace ProtectorNet.Tests
             Assert.Equal("Front Door", variable.GetValue(context));
         }
 
+        [Fact]
+        public void Collection_variable_reads_an_empty_list_as_no_items()
+        {
+            var variable = new ProtectorNet.Linking.ActionVariables.CollectionActionVariable<int>("[]");
+
+            Assert.Empty(variable.GetValue(null));
+        }
+
         private static async Task<string[]> WaitForMessages(int planId, int count)
         {
             for (int i = 0; i < 100 && LinkingSetup.Sent.Messages(planId).Count < count; i++)
