@@ -194,6 +194,22 @@ namespace ProtectorNet.Tests
             Assert.Empty(variable.GetValue(null));
         }
 
+        [Fact]
+        public void Trigger_window_across_midnight_refuses_a_time_outside_it()
+        {
+            // A zone in which it is now about noon, and a window from 13:00 to 11:00 the next day.
+            var now = DateTime.UtcNow;
+            var offset = TimeSpan.FromMinutes(Math.Round((TimeSpan.FromHours(12) - now.TimeOfDay).TotalMinutes));
+            var zone = TimeZoneInfo.CreateCustomTimeZone("Noon", offset, "Noon", "Noon");
+            var trigger = new ActionPlanTrigger { Days = (DayOfWeekMultiSelection)127,
+                StartTime = now.AddHours(1), EndTime = now.AddHours(-1) };
+            var manager = (LinkingManager)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(LinkingManager));
+            var timeInRange = typeof(LinkingManager).GetMethod("TimeInRange", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance,
+                null, new[] { typeof(TimeZoneInfo), typeof(ActionPlanTrigger) }, null);
+
+            Assert.False((bool)timeInRange.Invoke(manager, new object[] { zone, trigger }));
+        }
+
         private static async Task<string[]> WaitForMessages(int planId, int count)
         {
             for (int i = 0; i < 100 && LinkingSetup.Sent.Messages(planId).Count < count; i++)
