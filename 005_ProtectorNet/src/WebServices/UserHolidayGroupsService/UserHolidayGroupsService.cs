@@ -175,9 +175,8 @@ namespace ProtectorNet.WebServices.UserHolidayGroupsService
                 if (newName != null)
                     newName = newName.ToLower();
 
-                // The record being renamed is not excluded, but it only clashes when its name
-                // changes in case alone.
-                if (db.HolidayUserGroups.Where(a => a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName).Any())
+                // The record being renamed is excluded, so its own name in any case passes.
+                if (db.HolidayUserGroups.Where(a => a.Id != record.Id && a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName).Any())
                 {
                     return new ValidationResult("The Name specified is already in use", new[] { "Name" });
                 }
