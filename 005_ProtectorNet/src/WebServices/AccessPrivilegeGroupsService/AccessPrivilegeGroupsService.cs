@@ -599,9 +599,9 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             if (newName != null)
             {
                 newName = newName.ToLower();
-                // The uniqueness check does not exclude the record itself. Setting a group's name
-                // to its current name, even in different case, is reported as in use.
-                if (db.AccessPrivilegeGroups.Where(a => a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName).Any())
+                // The uniqueness check excludes the record itself, so setting a group's name to
+                // its current name, even in different case, passes.
+                if (db.AccessPrivilegeGroups.Where(a => a.Id != record.Id && a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName).Any())
                 {
                     return new ValidationResult("The Name specified is already in use", new[] { "Name" });
                 }
