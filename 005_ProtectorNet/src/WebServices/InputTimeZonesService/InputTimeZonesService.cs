@@ -133,7 +133,7 @@ namespace ProtectorNet.WebServices.InputTimeZonesService
 			if (name != null)
 			{
 				name = name.ToLower();
-				if (db.InputTimeZones.Where(a => a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == name).Any())
+				if (db.InputTimeZones.Where(a => a.Id != record.Id && a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == name).Any())
 				{
 					return new ValidationResult("The Name specified is already in use", new string[] { "Name" });
 				}
