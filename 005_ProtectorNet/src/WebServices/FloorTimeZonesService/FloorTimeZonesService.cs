@@ -160,10 +160,11 @@ namespace ProtectorNet.WebServices.FloorTimeZonesService
             {
                 newName = newName.ToLower();
 
-                // The record being renamed is not excluded. Setting a zone's own current name
-                // again therefore counts as a clash.
+                // The record being renamed is excluded, so setting a zone's own current name
+                // again is not a clash.
                 if (db.FloorTimeZones
-                    .Where(f => f.PartitionId == record.PartitionId &&
+                    .Where(f => f.Id != record.Id &&
+                                f.PartitionId == record.PartitionId &&
                                 f.DeletedOn == null &&
                                 f.Name.ToLower() == newName)
                     .Any())
