@@ -157,9 +157,10 @@ namespace ProtectorNet.WebServices.FloorHolidayTimeZonesService
             {
                 newName = newName.ToLower();
 
-                // The record itself is not excluded, so re-sending its current name, even with
-                // another casing, counts as a clash.
+                // The record itself is excluded, so re-sending its current name, even with
+                // another casing, is not a clash.
                 if (db.HolidayFloorGroupTimeZones.Where(a => 
+                       a.Id != record.Id &&
                        a.PartitionId == record.PartitionId &&
                        a.DeletedOn == null &&
                        a.Name.ToLower() == newName).Any())
