@@ -176,7 +176,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 
         /// <summary>
         /// Names are compared without regard to case, among the time zones in the same partition
-        /// that are not deleted. The record being edited is not left out of this query.
+        /// that are not deleted. The record being edited is left out of this query.
         /// </summary>
         private ValidationResult ValidateUniqueName(MainDatabaseContext db, UserTimeZone record, System.Reflection.PropertyInfo property, object value)
         {
@@ -185,7 +185,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
             if (newName != null)
             {
                 newName = newName.ToLower();
-                if (db.UserTimeZones.Where(a => a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName).Any())
+                if (db.UserTimeZones.Where(a => a.Id != record.Id && a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName).Any())
                 {
                     return new ValidationResult("The Name specified is already in use", new[] {"Name"});
                 }
