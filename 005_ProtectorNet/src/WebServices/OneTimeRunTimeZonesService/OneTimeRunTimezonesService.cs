@@ -387,7 +387,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
                 // See if an object already exists with this name
                 if (
                     db.DoorOneTimeRunTimeZones
-                        .Where( a => a.PartitionId == record.PartitionId && a.Id != record.Id && a.Name.ToLower() == newName )
+                        .Where( a => a.PartitionId == record.PartitionId && a.Id != record.Id && !a.DeletedOn.HasValue && a.Name.ToLower() == newName )
                         .Any() )
                 {
                     return new ValidationResult( "The Name specified is already in use", new string[] { "Name" } );
