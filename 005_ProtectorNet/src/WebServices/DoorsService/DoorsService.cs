@@ -735,7 +735,7 @@ namespace ProtectorNet.WebServices.DoorsService
                     // already logged, so no Modify entry is written.
                     if (reader.Id != 0)
                     {
-                        AdminLogFactory.ReaderActivity(db, ActivityType.Modify, session, reader, FindChanges<Reader, int>(db, result.Id, a => a.Entity.Id));
+                        AdminLogFactory.ReaderActivity(db, ActivityType.Modify, session, reader, FindChanges<Reader, int>(db, reader.Id, a => a.Entity.Id));
                     }
 
                 }
