@@ -598,6 +598,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
 				{
 					return ReturnValidationError(Request, Response, request, new ValidationResult("No Elevator Found"));
 				}
+				var cameraIntegratorReset = false;
 				try
 				{
                     // A caller who is not a sysadmin and lacks Manage_Cameras_And_Integration on
@@ -609,6 +610,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
                         if (!session.IsSysAdmin && !session.Partitions.Where(a => result.ParentPanel.PartitionId == a.Id && a.Permissions.Where(b => b == permString).Any()).Any())
                         {
                             request.Properties.Where(a => a.Name == "CameraIntegratorId").First().Value = result.CameraIntegratorId;
+                            cameraIntegratorReset = true;
                         }
                     }
 					// Each custom check runs only for its own property, with the submitted value
@@ -624,9 +626,8 @@ namespace ProtectorNet.WebServices.ElevatorsService
 				}
 
                 // Camera associations are dropped whenever CameraIntegratorId appears in the
-                // request. This includes the case above where the value was forced back to its
-                // current setting.
-                if (request.Properties.Where(a => a.Name == "CameraIntegratorId").Any())
+                // request, except where the value was forced back to its current setting above.
+                if (!cameraIntegratorReset && request.Properties.Where(a => a.Name == "CameraIntegratorId").Any())
                 {
                     foreach (var association in result.Associations.ToList())
                     {
