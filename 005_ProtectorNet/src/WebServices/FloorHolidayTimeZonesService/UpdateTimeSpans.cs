@@ -66,7 +66,7 @@ namespace ProtectorNet.WebServices.FloorHolidayTimeZonesService
                 }
 
                 //check final time is correct
-                if (stopTime < 1439)
+                if (stopTime != 1439)
                 {
                     results.Add(new ValidationResult(string.Format("Expected a TimeSpan Stopping at 1439 but TimeSpan Stopped at {0} this is invalid", stopTime)));
                 }
