@@ -17,6 +17,8 @@ using ServiceStack.CacheAccess.Providers;
 using ServiceStack.ServiceHost;
 using ServiceStack.WebHost.Endpoints;
 using Xunit;
+using CustomFields = ProtectorNet.WebServices.CustomFieldsService.CustomFieldsService;
+using FloorHolidayTimeZones = ProtectorNet.WebServices.FloorHolidayTimeZonesService;
 
 namespace ProtectorNet.Tests
 {
@@ -99,6 +101,48 @@ namespace ProtectorNet.Tests
             new RequiresSysAdminAttribute().Execute(req, res, new object());
 
             Assert.Equal(status, res.StatusCode);
+        }
+
+        class TestHost : AppHostHttpListenerBase
+        {
+            public TestHost() : base("test") { }
+            public override void Configure(Funq.Container container) { }
+        }
+
+        [Fact]
+        public void Sorting_custom_fields_is_refused_to_an_administrator_who_is_not_a_system_administrator()
+        {
+            var host = new TestHost();
+            var controller = new ServiceController(host);
+            controller.RegisterService(typeof(CustomFields));
+            host.Routes.AddFromTypes(new[] { typeof(CustomFields.SortCustomField) });
+            var req = SignedIn(Session(false, "Manage_Users"));
+            req.HttpMethod = "POST";
+            req.PathInfo = "/api/CustomFields/Sort";
+            var res = new TestResponse();
+
+            controller.Execute(req, res);
+
+            Assert.Equal(403, res.StatusCode);
+        }
+
+        [Fact]
+        public void Floor_holiday_time_zone_whose_last_span_stops_past_1439_is_invalid()
+        {
+            var request = new FloorHolidayTimeZones.AddFloorHolidayTimeZone
+            {
+                PartitionIds = new[] { 1 },
+                Name = "Holiday",
+                TimeSpans = new List<FloorHolidayTimeZones.FloorTimeSpan>
+                {
+                    new FloorHolidayTimeZones.FloorTimeSpan { StartTime = 0, StopTime = 719 },
+                    new FloorHolidayTimeZones.FloorTimeSpan { StartTime = 720, StopTime = 1440 },
+                }
+            };
+
+            var results = request.Validate(new ValidationContext(request));
+
+            Assert.Contains(results, r => r != ValidationResult.Success && r.ErrorMessage.Contains("Stopped at 1440"));
         }
 
         [Fact]
