@@ -176,7 +176,8 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 
         /// <summary>
         /// Names are compared without regard to case, among the time zones in the same partition
-        /// that are not deleted. The record being edited is left out of this query.
+        /// that are not deleted. The record being edited is left out, so resubmitting its current
+        /// name in any casing is accepted.
         /// </summary>
         private ValidationResult ValidateUniqueName(MainDatabaseContext db, UserTimeZone record, System.Reflection.PropertyInfo property, object value)
         {
