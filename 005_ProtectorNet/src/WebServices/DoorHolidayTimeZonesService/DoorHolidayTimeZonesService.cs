@@ -383,8 +383,8 @@ namespace ProtectorNet.WebServices.DoorHolidayTimeZonesService
 
                     // Each span must begin exactly one minute after the previous span's stop, and
                     // the first must begin at 0, so the list has to arrive sorted with no gaps or
-                    // overlaps. For example, spans 0-599 and 600-1339 pass, while 0-599 followed
-                    // by 601-1339 reports "Expected 600 but Started at 601". A mismatch is
+                    // overlaps. For example, spans 0-599 and 600-1439 pass, while 0-599 followed
+                    // by 601-1439 reports "Expected 600 but Started at 601". A mismatch is
                     // recorded but the loop goes on, so every bad start is reported in one
                     // response.
                     if (startTime != nextStart)
@@ -403,13 +403,13 @@ namespace ProtectorNet.WebServices.DoorHolidayTimeZonesService
                     nextStart = stopTime + 1;
                 }
                 // This checks the last span's stop, because stopTime holds the value from the
-                // final iteration. Any stop of 1339 or more passes, and this check runs even when
+                // final iteration. Any stop of 1439 or more passes, and this check runs even when
                 // the count check above has already failed.
-                if (stopTime < 1339)
+                if (stopTime < 1439)
                 {
                     result.Add(
                                new ValidationResult(
-                                   String.Format("Expected a TimeSpan Stopping at 1339 but TimeSpan Stopped at {0} this is invalid",stopTime)));
+                                   String.Format("Expected a TimeSpan Stopping at 1439 but TimeSpan Stopped at {0} this is invalid",stopTime)));
                 }
             }
             else
@@ -490,11 +490,11 @@ namespace ProtectorNet.WebServices.DoorHolidayTimeZonesService
                 }
                 // Compares the final span's stop only; the minute range in DoorTimeSpan's
                 // descriptions is not enforced here.
-                if (stopTime < 1339)
+                if (stopTime < 1439)
                 {
                     result.Add(
                                new ValidationResult(
-                                   String.Format("Expected a TimeSpan Stopping at 1339 but TimeSpan Stopped at {0} this is invalid",stopTime)));
+                                   String.Format("Expected a TimeSpan Stopping at 1439 but TimeSpan Stopped at {0} this is invalid",stopTime)));
                 }
             }
             else
