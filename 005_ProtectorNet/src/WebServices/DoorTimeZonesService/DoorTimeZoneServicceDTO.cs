@@ -105,8 +105,8 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
                     {
                         var currentStart = timeSpan.StartTime;
                         // Each span must begin one minute after the previous span's StopTime, so
-                        // StopTime is inclusive. For example, spans 0-599 and 600-1339 chain with
-                        // no gap, while 0-599 followed by 601-1339 is reported.
+                        // StopTime is inclusive. For example, spans 0-599 and 600-1439 chain with
+                        // no gap, while 0-599 followed by 601-1439 is reported.
                         if (currentStart != startPointer)
                         {
                             returnValue.Add(
@@ -116,10 +116,10 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
                                         startPointer, currentStart, timeSpan.DayOfWeek)));
                         }
                         endPointer = timeSpan.StopTime;
-                        // 1339 is the stop minute that counts as reaching the end of the day. A
+                        // 1439 is the stop minute that counts as reaching the end of the day. A
                         // span that reaches it advances currentDay, which is shared across all
                         // days and stops advancing at Saturday.
-                        if (endPointer >= 1339)
+                        if (endPointer >= 1439)
                         {
                             if (currentDay >= System.DayOfWeek.Saturday)break;
                             currentDay += 1;
@@ -128,15 +128,15 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
                         // start of 600 against the expected 701.
                         startPointer = endPointer + 1;
                     }
-                    // A day whose last span stops before 1339 leaves the end of that day
+                    // A day whose last span stops before 1439 leaves the end of that day
                     // uncovered. The message names the day before the group's key, so a Monday
                     // group is reported as Sunday.
-                    if (endPointer < 1339)
+                    if (endPointer < 1439)
                     {
                         returnValue.Add(
                             new ValidationResult(
                                 string.Format(
-                                    "Expected a TimeSpan on {1} Stopping at 1339 but TimeSpan Stopped at {0} this is invalid",
+                                    "Expected a TimeSpan on {1} Stopping at 1439 but TimeSpan Stopped at {0} this is invalid",
                                     endPointer, (System.DayOfWeek) ((int) dayTimeSpans.Key -1))));
                         endPointer = 0;
                     }
@@ -208,19 +208,19 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
                                         startPointer, currentStart,timeSpan.DayOfWeek)));
                         }
                         endPointer = timeSpan.StopTime;
-                        if(endPointer >= 1339)
+                        if(endPointer >= 1439)
                         {
                             if (currentDay >= System.DayOfWeek.Saturday) break;
                             currentDay += 1;
                         }
                         startPointer = endPointer + 1;
                     }
-                    if (endPointer < 1339)
+                    if (endPointer < 1439)
                     {
                         returnValue.Add(
                             new ValidationResult(
                                 string.Format(
-                                    "Expected a TimeSpan on {1} Stopping at 1339 but TimeSpan Stopped at {0} this is invalid",
+                                    "Expected a TimeSpan on {1} Stopping at 1439 but TimeSpan Stopped at {0} this is invalid",
                                     endPointer, (System.DayOfWeek)((int)dayTimeSpans.Key -1))));
                         endPointer = 0;
                     }
