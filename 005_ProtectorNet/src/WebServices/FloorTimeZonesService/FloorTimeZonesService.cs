@@ -277,7 +277,7 @@ namespace ProtectorNet.WebServices.FloorTimeZonesService
 
     /// <summary>
     /// Times are whole minutes from midnight. The validator below expects each day's spans to run
-    /// back to back, with no gaps, from 0 up to 1339.
+    /// back to back, with no gaps, from 0 up to 1439.
     /// </summary>
     public class FloorTimeSpan
     {
@@ -371,8 +371,8 @@ namespace ProtectorNet.WebServices.FloorTimeZonesService
                         var spanStart = span.StartTime;
                         
                         // Each span must start one minute after the previous stop. The first must
-                        // start at 0. For example, spans 0–59 and 60–1339 pass, but 0–59 followed
-                        // by 61–1339 is reported.
+                        // start at 0. For example, spans 0–59 and 60–1439 pass, but 0–59 followed
+                        // by 61–1439 is reported.
                         if (spanStart != loopStartTime)
                         {
                             result.Add(new ValidationResult(String.Format("Expected a TimeSpan on {2} Starting at {0} but TimeSpan Started at {1} this is invalid", loopStartTime, spanStart, span.DayOfWeek)));
@@ -380,8 +380,8 @@ namespace ProtectorNet.WebServices.FloorTimeZonesService
 
                         loopEndTime = span.StopTime;
 
-                        // Once a day reaches 1339, that day is complete.
-                        if (loopEndTime >= 1339)
+                        // Once a day reaches 1439, that day is complete.
+                        if (loopEndTime >= 1439)
                         {
                             if (lastDayProcessed < DayOfWeek.Saturday)
                                 lastDayProcessed++;
@@ -392,11 +392,11 @@ namespace ProtectorNet.WebServices.FloorTimeZonesService
                         loopStartTime = loopEndTime + 1; //loop startTime ends up always +1 a loops endtime (so on the loop number 2, we start at 60)
                     }
                     
-                    // A day whose last stop is below 1339 leaves the end of the day uncovered and
+                    // A day whose last stop is below 1439 leaves the end of the day uncovered and
                     // is reported.
-                    if (loopEndTime < 1339)
+                    if (loopEndTime < 1439)
                     {
-                        result.Add(new ValidationResult(String.Format("Expected a TimeSpan on {1} Stopping at 1339 but TimeSpan Stopped at {0} this is invalid", loopEndTime, group.Key)));
+                        result.Add(new ValidationResult(String.Format("Expected a TimeSpan on {1} Stopping at 1439 but TimeSpan Stopped at {0} this is invalid", loopEndTime, group.Key)));
                         loopEndTime = 0; //reset it since its a mismatch
                     }
                 }
