@@ -11,7 +11,7 @@ namespace ProtectorNet.WebServices.FloorTimeZonesService
 {
     /// <summary>
     /// Request to replace all time spans of one floor time zone; each day must be covered from 0 to
-    /// 1339 by back-to-back spans, at most 8 per day.
+    /// 1439 by back-to-back spans, at most 8 per day.
     /// </summary>
     [Route("/api/FloorTimeZones/{Id}/TimeSpans", "Put")]
     public class UpdateTimeSpans : IValidatableObject
@@ -73,9 +73,9 @@ namespace ProtectorNet.WebServices.FloorTimeZonesService
 
                         // find the end
                         lastTime = span.StopTime;
-                        // Reaching 1339 closes the day; currentDoW is only advanced here and is
+                        // Reaching 1439 closes the day; currentDoW is only advanced here and is
                         // not otherwise read.
-                        if (lastTime >= 1339)
+                        if (lastTime >= 1439)
                         {
                             // the day is complete, move on to the next day
                             if (currentDoW >= DayOfWeek.Saturday)
@@ -93,10 +93,10 @@ namespace ProtectorNet.WebServices.FloorTimeZonesService
                     }
 
 
-                    // A day whose last span stops before 1339 is incomplete.
-                    if (lastTime < 1339)
+                    // A day whose last span stops before 1439 is incomplete.
+                    if (lastTime < 1439)
                     {
-                        failures.Add(new ValidationResult(String.Format("Expected a TimeSpan on {1} Stopping at 1339 but TimeSpan Stopped at {0} this is invalid", lastTime, group.Key - 1)));
+                        failures.Add(new ValidationResult(String.Format("Expected a TimeSpan on {1} Stopping at 1439 but TimeSpan Stopped at {0} this is invalid", lastTime, group.Key - 1)));
                         lastTime = 0;
                     }
                 }
