@@ -448,8 +448,8 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
                             TimeSpans.Count)));
                 }
                 // The first span must start at minute 0. Every later span must start one minute
-                // after the previous span's stop. For example, 0–599 followed by 600–1339 passes,
-                // while 0–599 followed by 599–1339 fails because 600 was expected.
+                // after the previous span's stop. For example, 0–599 followed by 600–1439 passes,
+                // while 0–599 followed by 599–1439 fails because 600 was expected.
                 var startTime = 0;
                 var endTime = 0;
 
@@ -468,11 +468,11 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
                     startTime = endTime + 1;
                 }
 
-                // The last span's stop must be at least 1339. A later stop is accepted.
-                if (endTime < 1339)
+                // The last span's stop must be at least 1439. A later stop is accepted.
+                if (endTime < 1439)
                 {
                     returnValue.Add(new ValidationResult(string.Format(
-                        "Expected a TimeSpan Stopping at 1339 but TimeSpan Stopped at {0} this is invalid", endTime)));
+                        "Expected a TimeSpan Stopping at 1439 but TimeSpan Stopped at {0} this is invalid", endTime)));
                 }
             }
             else
@@ -545,7 +545,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
                             TimeSpans.Count)));
                 }
                 // The first span must start at 0, and each later span must start at the previous
-                // stop plus 1. For example, 0–719 then 720–1339 passes.
+                // stop plus 1. For example, 0–719 then 720–1439 passes.
                 var startTime = 0;
                 var endTime = 0;
 
@@ -564,11 +564,11 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
                     startTime = endTime + 1;
                 }
 
-                // The last stop must reach at least 1339. A stop above 1339 is accepted.
-                if (endTime < 1339)
+                // The last stop must reach at least 1439. A stop above 1439 is accepted.
+                if (endTime < 1439)
                 {
                     returnValue.Add(new ValidationResult(string.Format(
-                        "Expected a TimeSpan Stopping at 1339 but TimeSpan Stopped at {0} this is invalid", endTime)));
+                        "Expected a TimeSpan Stopping at 1439 but TimeSpan Stopped at {0} this is invalid", endTime)));
                 }
             }
             else
