@@ -57,8 +57,8 @@ namespace ProtectorNet.WebServices.InputTimeZonesService
 
         private IEnumerable<ValidationResult> ValidateTimeSpans(ValidationContext validationContext)
         {
-            // Advances only when a span reaches 1339; once Saturday is reached, a span ending at
-            // 1339 or later stops that day's loop early.
+            // Advances only when a span reaches 1439; once Saturday is reached, a span ending at
+            // 1439 or later stops that day's loop early.
             var currentDay = System.DayOfWeek.Sunday;
             List<ValidationResult> results = new List<ValidationResult>();
             if (TimeSpans != null && TimeSpans.Count > 0)
@@ -73,7 +73,7 @@ namespace ProtectorNet.WebServices.InputTimeZonesService
                     // within a day.
                     IOrderedEnumerable<InputTimeSpan> daySpans = day.OrderBy(a => a.StartTime);
                     // Each day must start at minute 0 and chain with no gaps: the next start is
-                    // the previous stop plus one, e.g. 0-479 then 480-1339.
+                    // the previous stop plus one, e.g. 0-479 then 480-1439.
                     int expectedStart = 0;
                     int expectedStop = 0; //reset values to invalid
                     // More than five spans is reported but the coverage check still runs, so
@@ -91,9 +91,9 @@ namespace ProtectorNet.WebServices.InputTimeZonesService
                         }
 
                         expectedStop = daySpan.StopTime;
-                        // 1339 is the end-of-day threshold: a stop at or past it counts as the day
+                        // 1439 is the end-of-day threshold: a stop at or past it counts as the day
                         // being fully covered.
-                        if (expectedStop >= 1339)
+                        if (expectedStop >= 1439)
                         {
                             //day ends
                             if (Convert.ToInt32(currentDay) >= Convert.ToInt32(System.DayOfWeek.Saturday))
@@ -105,10 +105,10 @@ namespace ProtectorNet.WebServices.InputTimeZonesService
                         expectedStart = expectedStop + 1;
                     }
 
-                    // A day whose last span stops short of 1339 leaves the day uncovered.
-                    if (expectedStop < 1339)
+                    // A day whose last span stops short of 1439 leaves the day uncovered.
+                    if (expectedStop < 1439)
                     {
-                        results.Add(new ValidationResult(string.Format("Expected a TimeSpan on {1} Stopping at 1339 but TimeSpan Stopped at {0} this is invalid", expectedStop, day.Key - 1)));
+                        results.Add(new ValidationResult(string.Format("Expected a TimeSpan on {1} Stopping at 1439 but TimeSpan Stopped at {0} this is invalid", expectedStop, day.Key - 1)));
                         expectedStop = 0;
                     }
                     
