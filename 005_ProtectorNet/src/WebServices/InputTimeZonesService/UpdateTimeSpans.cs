@@ -39,8 +39,8 @@ namespace ProtectorNet.WebServices.InputTimeZonesService
 
         private IEnumerable<ValidationResult> ValidateTimeSpans(ValidationContext validationContext)
         {
-            // Moves forward only when a span reaches 1339, and once it is Saturday a span ending
-            // at 1339 or later ends that day's loop early.
+            // Moves forward only when a span reaches 1439, and once it is Saturday a span ending
+            // at 1439 or later ends that day's loop early.
             var currentDay = System.DayOfWeek.Sunday;
             List<ValidationResult> results = new List<ValidationResult>();
             if (TimeSpans != null && TimeSpans.Count > 0)
@@ -71,8 +71,8 @@ namespace ProtectorNet.WebServices.InputTimeZonesService
                         }
 
                         expectedStop = daySpan.StopTime;
-                        // A stop of 1339 or later closes out the day.
-                        if (expectedStop >= 1339)
+                        // A stop of 1439 or later closes out the day.
+                        if (expectedStop >= 1439)
                         {
                             //day ends
                             if (Convert.ToInt32(currentDay) >= Convert.ToInt32(System.DayOfWeek.Saturday))
@@ -84,10 +84,10 @@ namespace ProtectorNet.WebServices.InputTimeZonesService
                         expectedStart = expectedStop + 1;
                     }
 
-                    // Raised when the final span of a day stops before 1339.
-                    if (expectedStop < 1339)
+                    // Raised when the final span of a day stops before 1439.
+                    if (expectedStop < 1439)
                     {
-                        results.Add(new ValidationResult(string.Format("Expected a TimeSpan on {1} Stopping at 1339 but TimeSpan Stopped at {0} this is invalid", expectedStop, day.Key - 1)));
+                        results.Add(new ValidationResult(string.Format("Expected a TimeSpan on {1} Stopping at 1439 but TimeSpan Stopped at {0} this is invalid", expectedStop, day.Key - 1)));
                         expectedStop = 0;
                     }
                 
