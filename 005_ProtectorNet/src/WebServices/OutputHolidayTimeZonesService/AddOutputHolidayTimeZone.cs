@@ -48,7 +48,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
 
         /// <summary>
         /// Spans must follow on with no gap or overlap, starting at minute 0, and there may be at
-        /// most 5 of them. For example, 0-599, 600-1339 is valid; 0-599, 601-1339 fails at the
+        /// most 5 of them. For example, 0-599, 600-1439 is valid; 0-599, 601-1439 fails at the
         /// second span.
         /// </summary>
         private IEnumerable<ValidationResult> ValidateTimeSpans(ValidationContext validationContext)
@@ -80,12 +80,12 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
                     expectedStartInMinutes = stoppingTime + 1;
                 }
 
-                // Only the final StopTime is compared with 1339. A final stop above 1339 passes
+                // Only the final StopTime is compared with 1439. A final stop above 1439 passes
                 // this check.
-                if (stoppingTime < 1339)
+                if (stoppingTime < 1439)
                 {
                     errors.Add(new ValidationResult(
-                        $"Expected a TimeSpan Stopping at 1339 but TimeSpan Stopped at {stoppingTime} this is invalid"));
+                        $"Expected a TimeSpan Stopping at 1439 but TimeSpan Stopped at {stoppingTime} this is invalid"));
                     // ReSharper disable once RedundantAssignment
                    stoppingTime = 0;
                 }
