@@ -23,7 +23,7 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService {
     /// <summary>
     /// Creates an output schedule in the listed partitions. Name is 2 to 60 characters and
     /// Description is at most 255, and neither may contain the listed symbols. The spans must cover
-    /// each present weekday from 0 to 1339 with no gaps.
+    /// each present weekday from 0 to 1439 with no gaps.
     /// </summary>
     [Route("/api/OutputTimeZones", "POST")]
     public class AddOutputTimeZone : IValidatableObject
@@ -103,8 +103,8 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService {
                         }
 
 
-                        // A stop of 1339 or more counts as reaching the end of the day.
-                        if ((lastStopTime = currentTimeSpan.StopTime) >= 1339)
+                        // A stop of 1439 or more counts as reaching the end of the day.
+                        if ((lastStopTime = currentTimeSpan.StopTime) >= 1439)
                         {
                             if (curDay == DayOfWeek.Saturday)
                                 break;
@@ -114,13 +114,13 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService {
                         expectedStartTime = lastStopTime + 1;
                     }
 
-                    // The last span of the day must reach 1339, otherwise the day is left
+                    // The last span of the day must reach 1439, otherwise the day is left
                     // uncovered and an error is added.
-                    if (lastStopTime < 1339)
+                    if (lastStopTime < 1439)
                     {
                         validationResults.Add(
                             new ValidationResult(
-                                $"Expected a TimeSpan on {singleDayTimeSpans.Key - 1} Stopping at 1339 but TimeSpan Stopped at {lastStopTime} this is invalid"));
+                                $"Expected a TimeSpan on {singleDayTimeSpans.Key - 1} Stopping at 1439 but TimeSpan Stopped at {lastStopTime} this is invalid"));
                         lastStopTime = 0;
                     }
 
@@ -146,7 +146,7 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService {
 
     /// <summary>
     /// Replaces the spans of an existing schedule and applies the same per-day coverage rules as
-    /// creation: start at 0, run back to back, end at 1339, and hold at most eleven spans per day.
+    /// creation: start at 0, run back to back, end at 1439, and hold at most eleven spans per day.
     /// </summary>
     [Route("/api/OutputTimeZones/{Id}/TimeSpans", "Put")]
     public class UpdateTimeSpans : IValidatableObject
@@ -204,7 +204,7 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService {
                         }
 
 
-                        if ((lastStopTime = currentTimeSpan.StopTime) >= 1339)
+                        if ((lastStopTime = currentTimeSpan.StopTime) >= 1439)
                         {
                             if (curDay == DayOfWeek.Saturday)
                                 break;
@@ -214,11 +214,11 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService {
                         expectedStartTime = lastStopTime + 1;
                     }
 
-                    if (lastStopTime < 1339)
+                    if (lastStopTime < 1439)
                     {
                         validationResults.Add(
                             new ValidationResult(
-                                $"Expected a TimeSpan on {singleDayTimeSpans.Key - 1} Stopping at 1339 but TimeSpan Stopped at {lastStopTime} this is invalid"));
+                                $"Expected a TimeSpan on {singleDayTimeSpans.Key - 1} Stopping at 1439 but TimeSpan Stopped at {lastStopTime} this is invalid"));
                         lastStopTime = 0;
                     }
 
