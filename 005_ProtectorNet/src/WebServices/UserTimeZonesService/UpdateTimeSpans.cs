@@ -66,9 +66,9 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
                             validationResults.Add(new ValidationResult(string.Format(
                                 "Expected a TimeSpan on {2} Starting at {0} but TimeSpan Started at {1} this is invalid",expectedEndNumber,endNumber,span.DayOfWeek)));
                         }
-                        // A stop at 1339 or above closes the day; the counter is advanced at most
+                        // A stop at 1439 or above closes the day; the counter is advanced at most
                         // up to Saturday, then the loop stops.
-                        if ((actualEndNumber = span.StopTime) >= 1339)
+                        if ((actualEndNumber = span.StopTime) >= 1439)
                         {
                             if (expectedditionalDays >= DayOfWeek.Saturday)
                             {
@@ -78,12 +78,12 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
                         }
                         expectedEndNumber = actualEndNumber+1;
                     }
-                    // A day whose last span stops before 1339 leaves part of the day uncovered.
-                    if (actualEndNumber < 1339)
+                    // A day whose last span stops before 1439 leaves part of the day uncovered.
+                    if (actualEndNumber < 1439)
                     {
                         validationResults.Add(new ValidationResult(
                         string.Format(
-                            "Expected a TimeSpan on {1} Stopping at 1339 but TimeSpan Stopped at {0} this is invalid",actualEndNumber,dayGroup.Key - 1)));
+                            "Expected a TimeSpan on {1} Stopping at 1439 but TimeSpan Stopped at {0} this is invalid",actualEndNumber,dayGroup.Key - 1)));
                         actualEndNumber = 0;
                     }
                 }
