@@ -403,9 +403,9 @@ namespace ProtectorNet.WebServices.DoorHolidayTimeZonesService
                     nextStart = stopTime + 1;
                 }
                 // This checks the last span's stop, because stopTime holds the value from the
-                // final iteration. Any stop of 1439 or more passes, and this check runs even when
+                // final iteration. Only a stop of exactly 1439 passes, and this check runs even when
                 // the count check above has already failed.
-                if (stopTime < 1439)
+                if (stopTime != 1439)
                 {
                     result.Add(
                                new ValidationResult(
@@ -490,7 +490,7 @@ namespace ProtectorNet.WebServices.DoorHolidayTimeZonesService
                 }
                 // Compares the final span's stop only; the minute range in DoorTimeSpan's
                 // descriptions is not enforced here.
-                if (stopTime < 1439)
+                if (stopTime != 1439)
                 {
                     result.Add(
                                new ValidationResult(
