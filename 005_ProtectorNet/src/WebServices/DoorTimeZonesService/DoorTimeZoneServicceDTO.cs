@@ -131,7 +131,7 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
                     // A day whose last span stops before 1439 leaves the end of that day
                     // uncovered. The message names the day before the group's key, so a Monday
                     // group is reported as Sunday.
-                    if (endPointer < 1439)
+                    if (endPointer != 1439)
                     {
                         returnValue.Add(
                             new ValidationResult(
@@ -215,7 +215,7 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
                         }
                         startPointer = endPointer + 1;
                     }
-                    if (endPointer < 1439)
+                    if (endPointer != 1439)
                     {
                         returnValue.Add(
                             new ValidationResult(
