@@ -394,7 +394,7 @@ namespace ProtectorNet.WebServices.FloorTimeZonesService
                     
                     // A day whose last stop is below 1439 leaves the end of the day uncovered and
                     // is reported.
-                    if (loopEndTime < 1439)
+                    if (loopEndTime != 1439)
                     {
                         result.Add(new ValidationResult(String.Format("Expected a TimeSpan on {1} Stopping at 1439 but TimeSpan Stopped at {0} this is invalid", loopEndTime, group.Key)));
                         loopEndTime = 0; //reset it since its a mismatch
