@@ -94,7 +94,7 @@ namespace ProtectorNet.WebServices.FloorTimeZonesService
 
 
                     // A day whose last span stops before 1439 is incomplete.
-                    if (lastTime < 1439)
+                    if (lastTime != 1439)
                     {
                         failures.Add(new ValidationResult(String.Format("Expected a TimeSpan on {1} Stopping at 1439 but TimeSpan Stopped at {0} this is invalid", lastTime, group.Key - 1)));
                         lastTime = 0;
