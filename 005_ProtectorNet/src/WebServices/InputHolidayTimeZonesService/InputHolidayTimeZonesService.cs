@@ -468,8 +468,8 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
                     startTime = endTime + 1;
                 }
 
-                // The last span's stop must be at least 1439. A later stop is accepted.
-                if (endTime < 1439)
+                // The last span's stop must be exactly 1439.
+                if (endTime != 1439)
                 {
                     returnValue.Add(new ValidationResult(string.Format(
                         "Expected a TimeSpan Stopping at 1439 but TimeSpan Stopped at {0} this is invalid", endTime)));
@@ -564,8 +564,8 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
                     startTime = endTime + 1;
                 }
 
-                // The last stop must reach at least 1439. A stop above 1439 is accepted.
-                if (endTime < 1439)
+                // The last stop must be exactly 1439.
+                if (endTime != 1439)
                 {
                     returnValue.Add(new ValidationResult(string.Format(
                         "Expected a TimeSpan Stopping at 1439 but TimeSpan Stopped at {0} this is invalid", endTime)));
