@@ -85,7 +85,7 @@ namespace ProtectorNet.WebServices.InputTimeZonesService
                     }
 
                     // Raised when the final span of a day stops before 1439.
-                    if (expectedStop < 1439)
+                    if (expectedStop != 1439)
                     {
                         results.Add(new ValidationResult(string.Format("Expected a TimeSpan on {1} Stopping at 1439 but TimeSpan Stopped at {0} this is invalid", expectedStop, day.Key - 1)));
                         expectedStop = 0;
