@@ -80,9 +80,8 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
                     expectedStartInMinutes = stoppingTime + 1;
                 }
 
-                // Only the final StopTime is compared with 1439. A final stop above 1439 passes
-                // this check.
-                if (stoppingTime < 1439)
+                // Only the final StopTime is compared with 1439, and it must equal it.
+                if (stoppingTime != 1439)
                 {
                     errors.Add(new ValidationResult(
                         $"Expected a TimeSpan Stopping at 1439 but TimeSpan Stopped at {stoppingTime} this is invalid"));
