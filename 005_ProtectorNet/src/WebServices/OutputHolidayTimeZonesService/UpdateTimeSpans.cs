@@ -26,7 +26,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
 
         /// <summary>
         /// Same rules as AddOutputHolidayTimeZone: at most 5 spans, the first starting at 0, each
-        /// one starting at the previous StopTime + 1, and the last stopping no earlier than 1439.
+        /// one starting at the previous StopTime + 1, and the last stopping at 1439.
         /// </summary>
         private IEnumerable<ValidationResult> ValidateTimeSpans(ValidationContext validationContext)
         {
@@ -57,8 +57,8 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
                     expectedStartInMinutes = stoppingTime + 1;
                 }
 
-                // Only the final StopTime is compared with 1439; a larger final value passes.
-                if (stoppingTime < 1439)
+                // Only the final StopTime is compared with 1439, and it must equal it.
+                if (stoppingTime != 1439)
                 {
                     errors.Add(new ValidationResult(
                         $"Expected a TimeSpan Stopping at 1439 but TimeSpan Stopped at {stoppingTime} this is invalid"));
