@@ -116,7 +116,7 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService {
 
                     // The last span of the day must reach 1439, otherwise the day is left
                     // uncovered and an error is added.
-                    if (lastStopTime < 1439)
+                    if (lastStopTime != 1439)
                     {
                         validationResults.Add(
                             new ValidationResult(
@@ -214,7 +214,7 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService {
                         expectedStartTime = lastStopTime + 1;
                     }
 
-                    if (lastStopTime < 1439)
+                    if (lastStopTime != 1439)
                     {
                         validationResults.Add(
                             new ValidationResult(
