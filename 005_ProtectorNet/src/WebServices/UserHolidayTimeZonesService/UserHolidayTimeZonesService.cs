@@ -370,10 +370,9 @@ namespace ProtectorNet.WebServices.UserHolidayTimeZonesService
                         expectedTimeSpanStart = endTime + 1; // Ensure tha the next timespan starts at the end of the previous timespan
                     }
 
-                    // Spans must reach at least 1439; anything past 1439 also passes, since only a
-                    // shortfall is reported. Example: spans 0-599 and 600-1439 pass, but a last
-                    // span ending at 1200 fails.
-                    if (endTime < 1439)
+                    // Spans must stop at exactly 1439. Example: spans 0-599 and 600-1439 pass, but
+                    // a last span ending at 1200 or 1440 fails.
+                    if (endTime != 1439)
                     {
                         results.Add(new ValidationResult(String.Format("Expected a TimeSpan Stopping at 1439 but TimeSpan Stopped at {0} this is invalid", endTime)));
                     }
@@ -437,7 +436,7 @@ namespace ProtectorNet.WebServices.UserHolidayTimeZonesService
                         expectedTimeSpanStart = endTime + 1; // Ensure tha the next timespan starts at the end of the previous timespan
                     }
 
-                    if (endTime < 1439)
+                    if (endTime != 1439)
                     {
                         results.Add(new ValidationResult(String.Format("Expected a TimeSpan Stopping at 1439 but TimeSpan Stopped at {0} this is invalid", endTime)));
                     }
