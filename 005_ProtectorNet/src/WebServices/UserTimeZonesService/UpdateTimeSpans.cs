@@ -79,7 +79,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
                         expectedEndNumber = actualEndNumber+1;
                     }
                     // A day whose last span stops before 1439 leaves part of the day uncovered.
-                    if (actualEndNumber < 1439)
+                    if (actualEndNumber != 1439)
                     {
                         validationResults.Add(new ValidationResult(
                         string.Format(
