@@ -232,9 +232,9 @@ namespace ProtectorNet.WebServices.ReportsService
                 if(request.Include.IncludeAccessGroups)
                 {
                     headings.Add("Access Groups");
-                    // The joined group names are wrapped in double quotes so their commas stay
+                    // The CSV generator quotes the joined group names, so their commas stay
                     // inside one CSV cell. For example, groups A and B become "A,B".
-                    rows.Add(a => "\"" + string.Join(",", a.AccessGroups) + "\"");
+                    rows.Add(a => string.Join(",", a.AccessGroups));
                 }
 
                 if(request.Include.IncludeCustomFields)
