@@ -412,15 +412,16 @@ namespace ProtectorNet.WebServices.ReportsService
             using (var db = new MainDatabaseContext(session))
             {
                 var query = BuildAdminReportQuery(request, session, db);
+                var timezone = SystemTimeZoneHelper.FindTimeZoneByStandardName(request.TimeZone);
 
                 return new HttpResult(
                     GenerateCSVContent(
                         "Administrative History Report",
-                        request.StartDate, request.StopDate, SystemTimeZoneHelper.FindTimeZoneByStandardName(request.TimeZone),
+                        TimeZoneInfo.ConvertTime(request.StartDate.Value, TimeZoneInfo.Utc, timezone), TimeZoneInfo.ConvertTime(request.StopDate.Value, TimeZoneInfo.Utc, timezone), timezone,
                         query, new [] { "Time", "Message" },
                         new Expression<Func<AdministrativeLogEntry, string>>[] 
                         { 
-                            a => a.ChangedOn.ToString("yyyy-MM-dd hh:mm:ss tt"), a => a.LogEntry
+                            a => TimeZoneInfo.ConvertTime(a.ChangedOn, TimeZoneInfo.Utc, timezone).ToString("yyyy-MM-dd hh:mm:ss tt"), a => a.LogEntry
                         }), "application/csv")
                 {
                     Headers = { { "Content-Disposition", "attachment;filename=Report.csv" } }
