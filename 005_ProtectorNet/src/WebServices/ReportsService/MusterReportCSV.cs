@@ -10,7 +10,6 @@ namespace ProtectorNet.WebServices.ReportsService
     [Route("/api/Reports/Muster/CSV", "GET")]
     [Route("/api/Reports/Muster/{ReportType}/CSV", "GET")]
     [LiceningBlockedGetRequestFilter]
-    [DataContract]
     public class MusterReportCSV : MusterReport
     {
 
