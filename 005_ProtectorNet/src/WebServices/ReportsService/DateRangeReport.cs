@@ -3,6 +3,7 @@ using ProtectorNet.Db;
 using ServiceStack.ServiceInterface;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel;
+using System.Runtime.Serialization;
 
 namespace ProtectorNet.WebServices.ReportsService
 {
@@ -25,6 +26,7 @@ namespace ProtectorNet.WebServices.ReportsService
 		/// <summary>
 		/// The report start date/time.
 		/// </summary>
+		[DataMember]
 		[DisplayName("Start Date")]
 		[Required]
 		[Description("Report Start Date")]
@@ -33,6 +35,7 @@ namespace ProtectorNet.WebServices.ReportsService
 		/// <summary>
 		/// The report stop date/time.
 		/// </summary>
+		[DataMember]
 		[DisplayName("Stop Date")]
 		[Required]
 		[Description("Report End Date")]
@@ -41,6 +44,7 @@ namespace ProtectorNet.WebServices.ReportsService
 		/// <summary>
 		/// The timezone for the date/time interval (encapsulated in the StartDate and StopDate fields).
 		/// </summary>
+		[DataMember]
 		[Required]
 		[DisplayName("Time Zone")]
 		[Description("Timezone of the Start/End Dates")]
