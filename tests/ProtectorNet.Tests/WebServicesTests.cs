@@ -4,7 +4,10 @@ using System.Collections.Specialized;
 using System.ComponentModel.DataAnnotations;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
+using System.Linq.Expressions;
 using System.Net;
+using System.Reflection;
 using System.Runtime.Serialization;
 using System.Text;
 using ProtectorNet.Dao;
@@ -248,6 +251,69 @@ namespace ProtectorNet.Tests
             {
                 Directory.Delete(dir, true);
             }
+        }
+
+        [Fact]
+        public void CustomFieldQuery_Parse_reads_a_lone_wildcard_as_contains_empty()
+        {
+            var query = ProtectorNet.WebServices.ReportsService.CustomFieldQuery.Parse("Department=*");
+
+            Assert.Equal(ProtectorNet.WebServices.ReportsService.CustomFieldOperator.Contains, query.Operator);
+            Assert.Equal("", query.FieldValue);
+        }
+
+        [Fact]
+        public void Report_CSV_quotes_a_value_holding_a_comma()
+        {
+            var service = FormatterServices.GetUninitializedObject(typeof(ProtectorNet.WebServices.ReportsService.ReportsService));
+            var generate = typeof(ProtectorNet.WebServices.ReportsService.ReportsService).GetMethod("GenerateCSVContent", BindingFlags.NonPublic | BindingFlags.Instance).MakeGenericMethod(typeof(string));
+            var rowData = new Expression<Func<string, string>>[] { a => a, a => "x" };
+
+            var csv = (byte[])generate.Invoke(service, new object[] { "Report", null, null, null, new[] { "Smith, John" }, new[] { "Name", "Other" }, rowData });
+
+            var lines = Encoding.UTF8.GetString(csv).TrimStart('\uFEFF').Split('\n');
+            Assert.Equal("\"Smith, John\",x", lines[1]);
+        }
+
+        [Fact]
+        public void Time_zone_HTML_report_keeps_each_span_under_its_weekday()
+        {
+            var service = FormatterServices.GetUninitializedObject(typeof(ProtectorNet.WebServices.ReportsService.ReportsService));
+            var generate = typeof(ProtectorNet.WebServices.ReportsService.ReportsService).GetMethods(BindingFlags.NonPublic | BindingFlags.Instance)
+                .Single(m => m.Name == "GenerateHtmlContent" && m.GetParameters().Length == 3 && m.GetParameters()[1].ParameterType == typeof(bool))
+                .MakeGenericMethod(typeof(object));
+            var monday = new ProtectorNet.WebServices.ReportsService.TimeZoneConfigurationItem
+            {
+                Name = "Office",
+                PartitionName = "Main",
+                TimeSpans = new List<ProtectorNet.WebServices.ReportsService.TimeZoneConfigurationItem.TimeZoneConfigurationItemSpan>
+                {
+                    new ProtectorNet.WebServices.ReportsService.TimeZoneConfigurationItem.TimeZoneConfigurationItemSpan { DayOfWeek = DayOfWeek.Monday, StartTime = new DateTime(2026, 1, 5, 8, 0, 0), EndTime = new DateTime(2026, 1, 5, 17, 0, 0), Mode = "Access" }
+                }
+            };
+
+            var html = (string)generate.Invoke(service, new object[] { "Time Zones", true, new[] { monday } });
+
+            var row = html.Substring(html.IndexOf("<td>Office</td>"));
+            row = row.Substring(0, row.IndexOf("</tr>"));
+            var cells = row.Split(new[] { "<td>" }, StringSplitOptions.None).Skip(1).ToArray();
+            Assert.Equal(8, cells.Length);
+            Assert.Contains("08:00", cells[2]);
+        }
+
+        [Fact]
+        public void AddUserTimeZone_refuses_days_that_stop_before_the_last_minute()
+        {
+            var request = new ProtectorNet.WebServices.UserTimeZonesService.AddUserTimeZone
+            {
+                TimeSpans = Enum.GetValues(typeof(DayOfWeek)).Cast<DayOfWeek>()
+                    .Select(d => new ProtectorNet.WebServices.UserTimeZonesService.UserTimeSpan { DayOfWeek = d, StartTime = 0, StopTime = 1339 })
+                    .ToList()
+            };
+
+            var results = request.Validate(new ValidationContext(request, null, null));
+
+            Assert.Contains(results, r => r != ValidationResult.Success);
         }
     }
 }
