@@ -44,39 +44,39 @@ namespace ProtectorNet.WebServices.ReportsService
                         break;
                     case CustomFieldOperator.EqualsDate:
                         if (DateTime.TryParse(customField.FieldValue, out DateTime startDate))
-                            query = query.Where(a => a.CustomFieldValues.Where(b => b.DescriptionFieldId == fieldId && DbFunctions.TruncateTime(System.Data.Entity.SqlServer.SqlFunctions.DateAdd("day", 0, b.Value)) == DbFunctions.TruncateTime((DateTime?)startDate)).Any());
+                            query = query.Where(a => a.CustomFieldValues.Where(b => b.DescriptionFieldId == fieldId && DbFunctions.TruncateTime((System.Data.Entity.SqlServer.SqlFunctions.IsDate(b.Value) == 1 ? System.Data.Entity.SqlServer.SqlFunctions.DateAdd("day", 0, b.Value) : null)) == DbFunctions.TruncateTime((DateTime?)startDate)).Any());
                         break;
                     case CustomFieldOperator.EqualsTime:
                         if (DateTime.TryParse(customField.FieldValue, out startDate))
-                            query = query.Where(a => a.CustomFieldValues.Where(b => b.DescriptionFieldId == fieldId && System.Data.Entity.SqlServer.SqlFunctions.DateAdd("day", 0, b.Value) == (DateTime?)startDate).Any());
+                            query = query.Where(a => a.CustomFieldValues.Where(b => b.DescriptionFieldId == fieldId && (System.Data.Entity.SqlServer.SqlFunctions.IsDate(b.Value) == 1 ? System.Data.Entity.SqlServer.SqlFunctions.DateAdd("day", 0, b.Value) : null) == (DateTime?)startDate).Any());
                         break;
                     case CustomFieldOperator.StartsOn:
                         // The empty check is covered by TryParse, which already fails on null or
                         // empty input.
                         if (!string.IsNullOrEmpty(customField.FieldValue) && DateTime.TryParse(customField.FieldValue, out startDate))
-                            query = query.Where(a => a.CustomFieldValues.Where(b => b.DescriptionFieldId == fieldId && DbFunctions.TruncateTime(System.Data.Entity.SqlServer.SqlFunctions.DateAdd("day", 0, b.Value)) >= DbFunctions.TruncateTime((DateTime?)startDate)).Any());
+                            query = query.Where(a => a.CustomFieldValues.Where(b => b.DescriptionFieldId == fieldId && DbFunctions.TruncateTime((System.Data.Entity.SqlServer.SqlFunctions.IsDate(b.Value) == 1 ? System.Data.Entity.SqlServer.SqlFunctions.DateAdd("day", 0, b.Value) : null)) >= DbFunctions.TruncateTime((DateTime?)startDate)).Any());
                         break;
                     case CustomFieldOperator.StartsOnTime:
                         if (!string.IsNullOrEmpty(customField.FieldValue) && DateTime.TryParse(customField.FieldValue, out startDate))
-                            query = query.Where(a => a.CustomFieldValues.Where(b => b.DescriptionFieldId == fieldId && System.Data.Entity.SqlServer.SqlFunctions.DateAdd("day", 0, b.Value) >= startDate).Any());
+                            query = query.Where(a => a.CustomFieldValues.Where(b => b.DescriptionFieldId == fieldId && (System.Data.Entity.SqlServer.SqlFunctions.IsDate(b.Value) == 1 ? System.Data.Entity.SqlServer.SqlFunctions.DateAdd("day", 0, b.Value) : null) >= startDate).Any());
                         break;
                     case CustomFieldOperator.EndsOn:
                         if (!string.IsNullOrEmpty(customField.FieldValue) && DateTime.TryParse(customField.FieldValue, out DateTime endDate))
-                            query = query.Where(a => a.CustomFieldValues.Where(b => b.DescriptionFieldId == fieldId && DbFunctions.TruncateTime(System.Data.Entity.SqlServer.SqlFunctions.DateAdd("day", 0, b.Value)) <= DbFunctions.TruncateTime((DateTime?)endDate)).Any());
+                            query = query.Where(a => a.CustomFieldValues.Where(b => b.DescriptionFieldId == fieldId && DbFunctions.TruncateTime((System.Data.Entity.SqlServer.SqlFunctions.IsDate(b.Value) == 1 ? System.Data.Entity.SqlServer.SqlFunctions.DateAdd("day", 0, b.Value) : null)) <= DbFunctions.TruncateTime((DateTime?)endDate)).Any());
                         break;
                     case CustomFieldOperator.EndsOnTime:
                         if (!string.IsNullOrEmpty(customField.FieldValue) && DateTime.TryParse(customField.FieldValue, out endDate))
-                            query = query.Where(a => a.CustomFieldValues.Where(b => b.DescriptionFieldId == fieldId && System.Data.Entity.SqlServer.SqlFunctions.DateAdd("day", 0, b.Value) <= endDate).Any());
+                            query = query.Where(a => a.CustomFieldValues.Where(b => b.DescriptionFieldId == fieldId && (System.Data.Entity.SqlServer.SqlFunctions.IsDate(b.Value) == 1 ? System.Data.Entity.SqlServer.SqlFunctions.DateAdd("day", 0, b.Value) : null) <= endDate).Any());
                         break;
                     case CustomFieldOperator.Between:
                         // The range is applied only when both values parse; if either one fails,
                         // no date filter is added at all.
                         if (!string.IsNullOrEmpty(customField.FieldValue) && DateTime.TryParse(customField.FieldValue, out startDate) && DateTime.TryParse(customField.FieldValue2, out endDate))
-                            query = query.Where(a => a.CustomFieldValues.Where(b => b.DescriptionFieldId == fieldId && DbFunctions.TruncateTime(System.Data.Entity.SqlServer.SqlFunctions.DateAdd("day", 0, b.Value)) >= DbFunctions.TruncateTime((DateTime?)startDate) && DbFunctions.TruncateTime(System.Data.Entity.SqlServer.SqlFunctions.DateAdd("day", 0, b.Value)) <= DbFunctions.TruncateTime((DateTime?)endDate)).Any());
+                            query = query.Where(a => a.CustomFieldValues.Where(b => b.DescriptionFieldId == fieldId && DbFunctions.TruncateTime((System.Data.Entity.SqlServer.SqlFunctions.IsDate(b.Value) == 1 ? System.Data.Entity.SqlServer.SqlFunctions.DateAdd("day", 0, b.Value) : null)) >= DbFunctions.TruncateTime((DateTime?)startDate) && DbFunctions.TruncateTime((System.Data.Entity.SqlServer.SqlFunctions.IsDate(b.Value) == 1 ? System.Data.Entity.SqlServer.SqlFunctions.DateAdd("day", 0, b.Value) : null)) <= DbFunctions.TruncateTime((DateTime?)endDate)).Any());
                         break;
                     case CustomFieldOperator.BetweenTime:
                         if (!string.IsNullOrEmpty(customField.FieldValue) && DateTime.TryParse(customField.FieldValue, out startDate) && DateTime.TryParse(customField.FieldValue2, out endDate))
-                            query = query.Where(a => a.CustomFieldValues.Where(b => b.DescriptionFieldId == fieldId && System.Data.Entity.SqlServer.SqlFunctions.DateAdd("day", 0, b.Value) >= startDate && System.Data.Entity.SqlServer.SqlFunctions.DateAdd("day", 0, b.Value) <= endDate).Any());
+                            query = query.Where(a => a.CustomFieldValues.Where(b => b.DescriptionFieldId == fieldId && (System.Data.Entity.SqlServer.SqlFunctions.IsDate(b.Value) == 1 ? System.Data.Entity.SqlServer.SqlFunctions.DateAdd("day", 0, b.Value) : null) >= startDate && (System.Data.Entity.SqlServer.SqlFunctions.IsDate(b.Value) == 1 ? System.Data.Entity.SqlServer.SqlFunctions.DateAdd("day", 0, b.Value) : null) <= endDate).Any());
                         break;
                 }
             }
