@@ -236,13 +236,16 @@ namespace ProtectorNet.CommServer
 
 
         /// <summary>
-        /// Walks each event's invocation list and removes the handlers one by one.
+        /// Clears each event's handlers, since RemoveHandlerFromEvent changes only a copy.
         /// </summary>
         public void Dispose()
         {
             RemoveHandlerFromEvent(CommandFailed);
             RemoveHandlerFromEvent(CommandSuccessful);
             RemoveHandlerFromEvent(CommandComplete);
+            CommandFailed = null;
+            CommandSuccessful = null;
+            CommandComplete = null;
 
         }
 
