@@ -337,6 +337,20 @@ namespace ProtectorNet.Tests
             Assert.Equal(when, position.UpdatedOn);
             Assert.Equal(new[] { Tuple.Create(12, 3456), Tuple.Create(12, 3457) }, position.Cards);
         }
+
+        [Fact]
+        public void DailyResetExpiryIsTheNextResetHourInTheSiteTimeZone()
+        {
+            // A site eight or more hours ahead of UTC: 04:00 there is past today's 03:00 reset.
+            var zone = SystemTimeZoneHelper.FindTimeZoneByStandardName(TimeZoneInfo.GetSystemTimeZones().First(z => z.BaseUtcOffset >= TimeSpan.FromHours(8)).StandardName);
+            var site = new Site("Main", "", zone.StandardName) { ResetAPBDaily = true, ResetAPBOnHour = 3 };
+            var update = TimeZoneInfo.ConvertTimeToUtc(new DateTime(2026, 1, 11, 4, 0, 0), zone);
+            var apb = (APBManager)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(APBManager));
+
+            var expiry = (DateTime?)CommServerSetup.Call(apb, "GetSiteExpiryTime", site, update);
+
+            Assert.Equal(TimeZoneInfo.ConvertTimeToUtc(new DateTime(2026, 1, 12, 3, 0, 0), zone), expiry);
+        }
     }
 
     public class CommServerPanelUpdateTests
