@@ -421,6 +421,23 @@ namespace ProtectorNet.Tests
         }
 
         [Fact]
+        public void UserTimeZonesOfTheNextIndexOnTheSameDayGoIntoThatIndex()
+        {
+            var table = new ODMUserTimeZoneTableCollection(1, new[]
+            {
+                new ODMUserTimeZoneTable { Index = 0, DayOfWeek = DayOfWeek.Monday, Hour = 8, Min = 0, Mode = 1 },
+                new ODMUserTimeZoneTable { Index = 1, DayOfWeek = DayOfWeek.Monday, Hour = 9, Min = 15, Mode = 1 },
+            });
+            var formatter = new ODMUserTimeZoneTableFormatter(1);
+            formatter.PopulateDataArray(new Customer(), table);
+
+            // Index 1, Monday starts at byte 224 + 32 = 256, the first byte of sector 1.
+            var packets = formatter.GetTablePackets().ToList();
+            Assert.Equal(new byte[] { 8, 0, 1 }, Payload(packets.Single(p => p.PacketData[1] == 0)).Skip(32).Take(3).ToArray());
+            Assert.Equal(new byte[] { 9, 15, 1 }, Payload(packets.Single(p => p.PacketData[1] == 1)).Take(3).ToArray());
+        }
+
+        [Fact]
         public async Task FormattedTableIsWrittenToItsFileAndReadBackForSending()
         {
             CommServerSetup.Init();
