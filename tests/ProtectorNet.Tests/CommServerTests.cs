@@ -524,5 +524,15 @@ namespace ProtectorNet.Tests
             Assert.Equal(new byte[] { 192, 168, 1, 21 }, first.Skip(4).Take(4).ToArray());
             Assert.Equal(new byte[] { 192, 168, 1, 20 }, first.Skip(8).Take(4).ToArray());
         }
+
+        [Fact]
+        public void IOPanelConfigRowPassesTheMotionSamplingRange()
+        {
+            var data = new IO64PanelConfigTableCollection(700, new[] { new IO64PanelConfigTable { PanelId = 700 } });
+
+            var errors = data.Validate(new System.ComponentModel.DataAnnotations.ValidationContext(data)).Where(a => a != null);
+
+            Assert.DoesNotContain(errors, e => e.MemberNames.Contains("MotionTotalSampling"));
+        }
     }
 }
