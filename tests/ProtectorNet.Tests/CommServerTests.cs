@@ -162,6 +162,25 @@ namespace ProtectorNet.Tests
         }
     }
 
+    public class CommServerPanelMessageTests
+    {
+        [Fact]
+        public void NewFormatLoginReadsThePanelNameAfterTheAreaName()
+        {
+            var data = new byte[97];
+            new byte[] { 0, 0x11, 0x22, 0x33, 0x44, 0x55 }.CopyTo(data, 0);
+            System.Text.Encoding.ASCII.GetBytes("Lobby").CopyTo(data, 6);
+            System.Text.Encoding.ASCII.GetBytes("Front Door").CopyTo(data, 22);
+            new byte[] { 0x40, 0x24, 0x09, 0x13 }.CopyTo(data, 75); // firmware 13092440
+            new byte[] { 24, 3, 10, 12, 30, 0 }.CopyTo(data, 83);   // login time 2024-03-10 12:30:00
+
+            var login = LoginPanelCommand.PopulateFieldsFromData(data, true);
+
+            Assert.Equal("Lobby", login.AreaName);
+            Assert.Equal("Front Door", login.PanelName);
+        }
+    }
+
     public class CommServerConnectionTests : IDisposable
     {
         private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
