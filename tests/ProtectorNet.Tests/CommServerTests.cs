@@ -179,6 +179,25 @@ namespace ProtectorNet.Tests
             Assert.Equal("Lobby", login.AreaName);
             Assert.Equal("Front Door", login.PanelName);
         }
+
+        [Fact]
+        public async Task IOBoardInputBlockOneStartsAtInput32()
+        {
+            CommServerSetup.Init();
+            var reported = new List<uint>();
+            var reporter = new Mock<IRealtimeNotificationReporter>();
+            reporter.Setup(a => a.InputStatus(It.IsAny<IPanelSession>(), It.IsAny<uint>(), It.IsAny<InputStatus?>(), null, null))
+                .Callback<IPanelSession, uint, InputStatus?, OffOn?, OffOn?>((panel, index, status, overridden, enabled) => reported.Add(index))
+                .Returns(Task.FromResult(0));
+            var director = (PanelDirectorV1)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(PanelDirectorV1));
+            typeof(PanelDirectorV1).GetField("realtimeReporter", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(director, reporter.Object);
+            var header = Mock.Of<IPanelHeader>(a => a.Content == new byte[] { 1, (byte)InputStatus.On, (byte)InputStatus.Off });
+
+            await (Task)CommServerSetup.Call(director, "HandleChangedIOBoardInputStatus", Mock.Of<IPanelSession>(), header);
+
+            // Inputs 32 and 33, zero-based.
+            Assert.Equal(new uint[] { 31, 32 }, reported);
+        }
     }
 
     public class CommServerConnectionTests : IDisposable
