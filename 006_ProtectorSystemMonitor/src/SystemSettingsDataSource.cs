@@ -184,7 +184,7 @@ namespace ProtectorSystemMonitor
         }
 
         /// <summary>
-        /// Writes PathToWebApp to the registry and the current connection string back into the
+        /// Writes PathToInstallation to the registry and the current connection string back into the
         /// config file; returns false only when no installation path is known.
         /// </summary>
         internal static bool Save()
@@ -220,7 +220,7 @@ namespace ProtectorSystemMonitor
             string webConfig = installationPath + @"WebServer\ProtectorNet.exe.config";
             // The registry value is written before the config file is checked, so it stays changed
             // even when the file is missing.
-            rootKey.SetValue("PathToWebApp", installationPath);
+            rootKey.SetValue("PathToInstallation", installationPath);
 
             if (!File.Exists(webConfig))
                 throw new FileNotFoundException("Web.Config not found in Web Application Path");
