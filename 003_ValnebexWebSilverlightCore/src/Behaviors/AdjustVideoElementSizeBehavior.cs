@@ -11,7 +11,7 @@ namespace Valnebex.Web.Silverlight.Core.Behaviors
     {
         public static readonly DependencyProperty VideoWidthProperty = DependencyProperty.RegisterAttached("VideoWidth", typeof(double), typeof(AdjustVideoElementSizeBehavior), new PropertyMetadata((double)0, VideoWidthChanged));
         public static readonly DependencyProperty VideoHeightProperty = DependencyProperty.RegisterAttached("VideoHeight", typeof(double), typeof(AdjustVideoElementSizeBehavior), new PropertyMetadata((double)0, VideoHeightChanged));
-        public static readonly DependencyProperty MaintainAspectRatioProperty = DependencyProperty.RegisterAttached("MaintainAspectRatio", typeof(bool), typeof(AdjustVideoElementSizeBehavior), new PropertyMetadata((bool)true, MaintainAspectRatioChanged));
+        public static readonly DependencyProperty MaintainAspectRatioProperty = DependencyProperty.RegisterAttached("MaintainAspectRatio", typeof(bool), typeof(AdjustVideoElementSizeBehavior), new PropertyMetadata(true, MaintainAspectRatioChanged));
 
         private const string s4on3AspectRatio = "1.33";
         private const string s16on9AspectRatio = "1.78";
