@@ -80,8 +80,7 @@ namespace Valnebex.Web.Silverlight.ThinClient
                 if (Application.Current.Host.Source.AbsoluteUri.Contains("ClientBin/VNWeb.Control.xap"))
                 {
                     int index = Application.Current.Host.Source.AbsoluteUri.IndexOf("ClientBin/VNWeb.Control.xap");
-                    var basicUrl = Application.Current.Host.Source.AbsoluteUri.Remove(index);
-                    return basicUrl;
+                    return Application.Current.Host.Source.AbsoluteUri.Remove(index);
                 }
                 return Application.Current.Host.Source.AbsoluteUri;
             }
