@@ -54,8 +54,7 @@ namespace Valnebex.Web.Silverlight.Core.Services
                     // Any parse failure, including malformed XML, becomes a failed response with
                     // an empty description rather than an exception.
                     XmlSerializer deserializer = new XmlSerializer(typeof(Response));
-                    Response response = (Response) deserializer.Deserialize(stream);
-                    return response;
+                    return (Response) deserializer.Deserialize(stream);
                 }
                 catch ( Exception )
                 {
@@ -104,8 +103,7 @@ namespace Valnebex.Web.Silverlight.Core.Services
                 HttpWebResponse webResponse = (HttpWebResponse)request.EndGetResponse(result);
                 Stream stream = webResponse.GetResponseStream();
                 StreamReader reader = new StreamReader(stream);
-                string sResponse = reader.ReadToEnd();
-                return sResponse;                
+                return reader.ReadToEnd();
             }
             catch( Exception )
             {
@@ -136,15 +134,12 @@ namespace Valnebex.Web.Silverlight.Core.Services
                 stream.Position = 0;
                 XmlSerializer ds = XmlSerializerCache.GetResponseSerializer();
 
-                Response response = (Response) ds.Deserialize(stream);
-
-                return response;
+                return (Response) ds.Deserialize(stream);
             }
             else
             {
                 XmlSerializer deserializer = XmlSerializerCache.GetResponseSerializer();
-                Response response = (Response) deserializer.Deserialize(reader);
-                return response;
+                return (Response) deserializer.Deserialize(reader);
             }
         }
 
