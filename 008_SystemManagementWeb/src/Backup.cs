@@ -127,8 +127,7 @@ namespace SystemManagementWeb
                     using (var jsonRead = new Newtonsoft.Json.JsonTextReader(streamRead))
                     {
                         var serializer = new Newtonsoft.Json.JsonSerializer();
-                        var source = serializer.Deserialize<BackupRunnerSettings>(jsonRead);
-                        return source;
+                        return serializer.Deserialize<BackupRunnerSettings>(jsonRead);
 
                     }
                 }
