@@ -314,16 +314,16 @@ namespace Valnebex.Web.Silverlight.Core.Controls
                 // do to the the mouse events occuring at such a high rate 
                 if (_bIsWaitingForPtzReply == false || command == PtzCommandEnum.StopAll)
                 {
-                    LiveCamera carControl;
+                    LiveCamera liveCamera;
                     // With no LiveCamera selected, nothing is sent and the waiting flag is left
                     // unchanged.
-                    carControl = SelectedDevice as LiveCamera;
-                    if (carControl == null)
+                    liveCamera = SelectedDevice as LiveCamera;
+                    if (liveCamera == null)
                     {
                         return;
                     }
                     // Do we care if it is transfer sucessfully
-                    PtzService.RequestPerformPtzAction(carControl.ContextId, command, nParam1, nParam2);
+                    PtzService.RequestPerformPtzAction(liveCamera.ContextId, command, nParam1, nParam2);
                     _bIsWaitingForPtzReply = true;
                 }
             }
