@@ -110,10 +110,10 @@ namespace Valnebex.Web.Silverlight.Core.Events
             _frameHandlers = new List<IFrameHandler>();
             _eventHandlers = new List<IEventHandler>();
 
-            var m_BrowserName = HtmlPage.BrowserInformation.Name;
+            var browserName = HtmlPage.BrowserInformation.Name;
 
             // Internet Explorer gets a much lower restart threshold than other browsers.
-            if (m_BrowserName.Contains("Internet Explorer"))
+            if (browserName.Contains("Internet Explorer"))
                 _positionToRestartSession = 66060288;
             else
                 _positionToRestartSession = 1072693248;
