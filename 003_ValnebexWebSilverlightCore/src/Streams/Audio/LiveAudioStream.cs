@@ -382,48 +382,46 @@ namespace Valnebex.Web.Silverlight.Core.Streams.Audio
                 {
                     oMasterViewModel.RemoveOperation(this);
                 }
+                if (!Valnebex.Web.Silverlight.Core.Services.ResponseHelper.IsResponseOk(oResponse))
                 {
-                    if (!Valnebex.Web.Silverlight.Core.Services.ResponseHelper.IsResponseOk(oResponse))
+                    // When the server refuses the start, the stream returns to Deactivated and
+                    // listeners get a failed activation.
+                    if (null != oMasterViewModel)
                     {
-                        // When the server refuses the start, the stream returns to Deactivated and
-                        // listeners get a failed activation.
-                        if (null != oMasterViewModel)
-                        {
-                            oMasterViewModel.AddError(
-                                Valnebex.Web.Silverlight.Core.Localization.LocalizationManager.Instance.LoadString(
-                                "StartMicrophoneFailed", oDevice.Name, oDevice.SiteName, oResponse.Header.Result));
-                        }
+                        oMasterViewModel.AddError(
+                            Valnebex.Web.Silverlight.Core.Localization.LocalizationManager.Instance.LoadString(
+                            "StartMicrophoneFailed", oDevice.Name, oDevice.SiteName, oResponse.Header.Result));
+                    }
 
-                        _bDelayDeactivate = false;
-                        CurrentState = Stream.State.Deactivated;
-                        RaiseActivatedEvent(false);
+                    _bDelayDeactivate = false;
+                    CurrentState = Stream.State.Deactivated;
+                    RaiseActivatedEvent(false);
+                }
+                else
+                {
+                    // Register to video events
+                    Valnebex.Web.Silverlight.Core.Events.EventsManager.Instance.Register(this);
+
+                    // The state must be Activated before the queued stop runs, because
+                    // Deactivate only proceeds from Activated.
+                    CurrentState = Stream.State.Activated;
+
+
+                    // A stop was requested during activation. It is run now in place of
+                    // reporting success, so listeners see only the deactivation result.
+                    if (_bDelayDeactivate)
+                    {
+                        Valnebex.Web.Silverlight.Core.Services.Logs.LogService.LogInfo("LiveVideoStream::HandleActivationReply: Calling Deactivate");
+                        if (!Deactivate())
+                        {
+                            RaiseDeactivatedEvent(false);
+                        }
                     }
                     else
                     {
-                        // Register to video events
-                        Valnebex.Web.Silverlight.Core.Events.EventsManager.Instance.Register(this);
-
-                        // The state must be Activated before the queued stop runs, because
-                        // Deactivate only proceeds from Activated.
-                        CurrentState = Stream.State.Activated;
-
-
-                        // A stop was requested during activation. It is run now in place of
-                        // reporting success, so listeners see only the deactivation result.
-                        if (_bDelayDeactivate)
-                        {
-                            Valnebex.Web.Silverlight.Core.Services.Logs.LogService.LogInfo("LiveVideoStream::HandleActivationReply: Calling Deactivate");
-                            if (!Deactivate())
-                            {
-                                RaiseDeactivatedEvent(false);
-                            }
-                        }
-                        else
-                        {
-                            RaiseActivatedEvent(true);
-                        }
+                        RaiseActivatedEvent(true);
                     }
-                }                
+                }
             }
         }
 
