@@ -51,7 +51,7 @@ namespace SystemManagementWeb
         public object Get(GetSystemSettings request)
         {
             var multiTenantConfiguration = TenantConfigManager.LoadConfiguration();
-            var ret = SystemSettingsDataSource.Load();
+            var settings = SystemSettingsDataSource.Load();
 
             return new SystemSettings
             {
@@ -60,7 +60,7 @@ namespace SystemManagementWeb
                 DealerPhone = multiTenantConfiguration.DealerPhone,
                 DealerEmail = multiTenantConfiguration.DealerEmail,
                 DealerSite = multiTenantConfiguration.DealerSite,
-                ConnectionString = ret.ConnectionString,
+                ConnectionString = settings.ConnectionString,
             };
         }
 
@@ -139,13 +139,13 @@ namespace SystemManagementWeb
             bool multiTenantMode = TenantConfigManager.MultiTenantMode;
             if (!multiTenantMode)
             {
-                var connStr = SystemSettingsDataSource.Load();
-                var retVal = connStr.ConnectionString.Split(';').FirstOrDefault(e => e.Contains("Data Source="));
-                if (string.IsNullOrEmpty(retVal) || retVal.IndexOf("\\", StringComparison.Ordinal) == -1)
+                var settings = SystemSettingsDataSource.Load();
+                var dataSource = settings.ConnectionString.Split(';').FirstOrDefault(e => e.Contains("Data Source="));
+                if (string.IsNullOrEmpty(dataSource) || dataSource.IndexOf("\\", StringComparison.Ordinal) == -1)
                 {
                     return services;
                 }
-                services.Add(SqlServicePrefix+retVal.Substring(retVal.IndexOf("\\", StringComparison.Ordinal) + 1));
+                services.Add(SqlServicePrefix+dataSource.Substring(dataSource.IndexOf("\\", StringComparison.Ordinal) + 1));
                 return services;
             }
             var config = TenantConfigManager.LoadConfiguration();
