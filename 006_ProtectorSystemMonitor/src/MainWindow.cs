@@ -233,9 +233,7 @@ namespace ProtectorSystemMonitor {
         private bool HaveEscalatedPrivileges() {
             var identity = System.Security.Principal.WindowsIdentity.GetCurrent();
             var principal = new System.Security.Principal.WindowsPrincipal(identity);
-            var isAdmin = principal.IsInRole(System.Security.Principal.WindowsBuiltInRole.Administrator);
-
-            return isAdmin;
+            return principal.IsInRole(System.Security.Principal.WindowsBuiltInRole.Administrator);
         }
 
         private void EscalatePrivileges() {
