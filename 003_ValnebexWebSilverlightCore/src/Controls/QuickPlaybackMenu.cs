@@ -35,8 +35,7 @@ namespace Valnebex.Web.Silverlight.Core.Controls
 
         private MenuItem CreateMenuItem(string header)
         {
-            var result = new MenuItem { Header = LocalizationManager.Instance.LoadString(header), IsEnabled = false };
-            return result;
+            return new MenuItem { Header = LocalizationManager.Instance.LoadString(header), IsEnabled = false };
         }
 
         private MenuItem CreateMenuItem(string header, object tag)
