@@ -130,7 +130,7 @@ namespace Valnebex.Web.Silverlight.Core.Controls
 
             uint testByte = 0x80;
             int byteNum;
-            int bitNum = (int)(row * this.BlocksPerRow + col);
+            int bitNum = row * this.BlocksPerRow + col;
             byteNum = bitNum / 8;
             idx = (uint)(bitNum % 8);
             testByte >>= (int)idx;

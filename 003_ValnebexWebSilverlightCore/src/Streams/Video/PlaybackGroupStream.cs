@@ -381,10 +381,10 @@ namespace Valnebex.Web.Silverlight.Core.Streams.Video
                 // 100-nanosecond ticks for FromFileTimeUtc. This is the inverse of
                 // ConvertDateTimeToLong.
                 var lFileTime = (long) timeStamp*10000;
-                LogService.LogRepeatedInfo("PlaybackGroupStream: HandleNewVideoFrame: Timestamp for video frame is - " + DateTime.FromFileTimeUtc((long)lFileTime).ToString("hh:mm:ss.fff"), GetType() );
+                LogService.LogRepeatedInfo("PlaybackGroupStream: HandleNewVideoFrame: Timestamp for video frame is - " + DateTime.FromFileTimeUtc(lFileTime).ToString("hh:mm:ss.fff"), GetType() );
 
                 LogService.LogRepeatedInfo("PlaybackGroupStream::HandleNewVideoFrame: DiffFromLastTimestamp - " + videoFrame.DiffFromLastTimestamp.ToString(), GetType());
-                videoFrame.DiffFromLastTimestamp = CalcActualFramesDiffForPlaybackStream( (Int64) videoFrame.DiffFromLastTimestamp);
+                videoFrame.DiffFromLastTimestamp = CalcActualFramesDiffForPlaybackStream( videoFrame.DiffFromLastTimestamp);
                 
                 // The timestamps are unsigned, so a frame older than the previous one wraps around
                 // in the subtraction. The cast to long turns that back into a negative number, and
@@ -392,7 +392,7 @@ namespace Valnebex.Web.Silverlight.Core.Streams.Video
                 if (videoFrame.DiffFromLastTimestamp < 0)
                 {
                     // Just in case somehow the sequence is wrong.
-                    videoFrame.DiffFromLastTimestamp = Math.Abs((long)videoFrame.DiffFromLastTimestamp);
+                    videoFrame.DiffFromLastTimestamp = Math.Abs(videoFrame.DiffFromLastTimestamp);
                 }
 
                 // A gap of more than 1000 is treated as a jump, such as after a seek or a speed

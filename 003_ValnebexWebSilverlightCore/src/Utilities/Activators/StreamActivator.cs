@@ -199,7 +199,7 @@ namespace Valnebex.Web.Silverlight.Core.Utilities.Activators
                     liveSite.Devices.Clear();
                     for (int i = 0; i < devices.Count; i++)
                     {
-                        LiveDevice liveDevice = (LiveDevice)devices[i];
+                        LiveDevice liveDevice = devices[i];
                         liveDevice.SiteName = liveSite.Name;
                         liveSite.Devices.Add(liveDevice);
                     }
