@@ -60,7 +60,7 @@ namespace SyleLio.NCE.Expressions
                 }
 
                 // Check if the values are correct
-                var values = eTokens[1].Split(',');
+                var values = eTokens[1].Split(VALUE_SEPERATOR);
                 // Every value must pass the field's check before any text is built; an empty value
                 // such as "EID=1," is also handed to the check.
                 foreach (string value in values)
