@@ -839,30 +839,30 @@ namespace ProtectorNet.CommServer
             switch (eventType)
             {
                 case 2:
-                    var card___ = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
-                    var cardName1 = (card___ == null || null == card___.User) ? "Unknown User" : card___.User.FirstName + " " + card___.User.LastName;
+                    var cardWrongTimeZone = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardNameWrongTimeZone = (cardWrongTimeZone == null || null == cardWrongTimeZone.User) ? "Unknown User" : cardWrongTimeZone.User.FirstName + " " + cardWrongTimeZone.User.LastName;
 
-                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.AccessDenied, card___ != null ? card___.User : null, card___);
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.AccessDenied, cardWrongTimeZone != null ? cardWrongTimeZone.User : null, cardWrongTimeZone);
 
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderWrongTimeZoneNotification(panelEvent, site, panel, reader, card___, (null == card___) ? null : card___.User, readerName, cardName1, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderWrongTimeZoneNotification(panelEvent, site, panel, reader, cardWrongTimeZone, (null == cardWrongTimeZone) ? null : cardWrongTimeZone.User, readerName, cardNameWrongTimeZone, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 3: //CommServer.EventReader.EventReaderPanelCardAccessed_NoPrivilege:
-                    var card_______ = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
-                    var cardName2 = (card_______ == null || null == card_______.User) ? "Unknown User" : card_______.User.FirstName + " " + card_______.User.LastName;
-                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.AccessDenied, card_______ != null ? card_______.User : null, card_______);
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderNoPrivilegeNotification(panelEvent, site, panel, reader, (null == card_______) ? null : card_______.User, card_______, readerName, cardName2, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+                    var cardNoPrivilege = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardNameNoPrivilege = (cardNoPrivilege == null || null == cardNoPrivilege.User) ? "Unknown User" : cardNoPrivilege.User.FirstName + " " + cardNoPrivilege.User.LastName;
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.AccessDenied, cardNoPrivilege != null ? cardNoPrivilege.User : null, cardNoPrivilege);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderNoPrivilegeNotification(panelEvent, site, panel, reader, (null == cardNoPrivilege) ? null : cardNoPrivilege.User, cardNoPrivilege, readerName, cardNameNoPrivilege, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 0: //CommServer.EventReader.EventReaderPanelCardAccessError_CardInvalid:
-                    var card_ = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
-                    var cardName = (card_ == null || null == card_.User) ? "Unknown User" : card_.User.FirstName + " " + card_.User.LastName;
-                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.AccessDenied, card_ != null ? card_.User : null, card_);
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardInvalidNotification(panelEvent, site, panel, card_ == null ? null : card_.User, card_, reader, readerName, cardName, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+                    var cardInvalid = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardNameInvalid = (cardInvalid == null || null == cardInvalid.User) ? "Unknown User" : cardInvalid.User.FirstName + " " + cardInvalid.User.LastName;
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.AccessDenied, cardInvalid != null ? cardInvalid.User : null, cardInvalid);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardInvalidNotification(panelEvent, site, panel, cardInvalid == null ? null : cardInvalid.User, cardInvalid, reader, readerName, cardNameInvalid, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 1: //CommServer.EventReader.EventReaderPanelCardAccessGranted:
-                    var card__ = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
-                    var cardName_card = (card__ == null || null == card__.User) ? "Unknown User" : card__.User.FirstName + " " + card__.User.LastName;
-                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.AccessGranted, card__ != null ? card__.User : null, card__);
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardValidNotification(panelEvent, site, panel, reader, card__ == null ? null : card__.User, card__, readerName, cardName_card, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+                    var cardGranted = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardNameGranted = (cardGranted == null || null == cardGranted.User) ? "Unknown User" : cardGranted.User.FirstName + " " + cardGranted.User.LastName;
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.AccessGranted, cardGranted != null ? cardGranted.User : null, cardGranted);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardValidNotification(panelEvent, site, panel, reader, cardGranted == null ? null : cardGranted.User, cardGranted, readerName, cardNameGranted, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 5: //CommServer.EventReader.EventReaderPanelKeypadAccessBlocked:
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderKeypadBlockedTemperatelyNotification(panelEvent, site, panel, reader, readerName);
@@ -871,37 +871,37 @@ namespace ProtectorNet.CommServer
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderPinIncorrectNotification(panelEvent, site, panel, reader, readerName);
 
                 case 6: //CommServer.EventReader.EventReaderPanelCardAccessError_WorkingDateStart:
-                    var card_____ = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
-                    var cardName_cardworkdsart = (card_____ == null || null == card_____.User) ? "Unknown User" : card_____.User.FirstName + " " + card_____.User.LastName;
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardStartWorkingDateInvalidNotificaiton(panelEvent, site, panel, (null == card_____) ? null : card_____.User, card_____, reader, readerName, cardName_cardworkdsart, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+                    var cardStartDateInvalid = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardNameStartDateInvalid = (cardStartDateInvalid == null || null == cardStartDateInvalid.User) ? "Unknown User" : cardStartDateInvalid.User.FirstName + " " + cardStartDateInvalid.User.LastName;
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardStartWorkingDateInvalidNotificaiton(panelEvent, site, panel, (null == cardStartDateInvalid) ? null : cardStartDateInvalid.User, cardStartDateInvalid, reader, readerName, cardNameStartDateInvalid, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 7: //CommServer.EventReader.EventReaderPanelCardAccessError_WorkingDateLast:
-                    var card______ = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
-                    var cardName_lastworkingday = (card______ == null || null == card______.User) ? "Unknown User" : card______.User.FirstName + " " + card______.User.LastName;
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardLastWorkingDateInvalidNotificaiton(panelEvent, site, panel, (null == card______) ? null : card______.User, card______, reader, readerName, cardName_lastworkingday, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+                    var cardLastDateInvalid = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardNameLastDateInvalid = (cardLastDateInvalid == null || null == cardLastDateInvalid.User) ? "Unknown User" : cardLastDateInvalid.User.FirstName + " " + cardLastDateInvalid.User.LastName;
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardLastWorkingDateInvalidNotificaiton(panelEvent, site, panel, (null == cardLastDateInvalid) ? null : cardLastDateInvalid.User, cardLastDateInvalid, reader, readerName, cardNameLastDateInvalid, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 8: //CommServer.EventReader.EventReaderPanelCardAccessGrantedMaster:
-                    var card_______1 = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
-                    var cardName_master = (card_______1 == null || null == card_______1.User) ? "Unknown User" : card_______1.User.FirstName + " " + card_______1.User.LastName;
-                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.AccessGranted, card_______1 != null ? card_______1.User : null, card_______1);
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardMasterNotificaiton(panelEvent, site, panel, (null == card_______1) ? null : card_______1.User, card_______1, reader, readerName, cardName_master, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+                    var cardMaster = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardNameMaster = (cardMaster == null || null == cardMaster.User) ? "Unknown User" : cardMaster.User.FirstName + " " + cardMaster.User.LastName;
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.AccessGranted, cardMaster != null ? cardMaster.User : null, cardMaster);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardMasterNotificaiton(panelEvent, site, panel, (null == cardMaster) ? null : cardMaster.User, cardMaster, reader, readerName, cardNameMaster, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 9: //CommServer.EventReader.EventReaderPanelCardAccessGranted_WaitingForPin:
-                    var card_______2 = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
-                    var cardName_waitingforpin = (card_______2 == null || null == card_______2.User) ? "Unknown User" : card_______2.User.FirstName + " " + card_______2.User.LastName;
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardExpectPinNotificaiton(panelEvent, site, panel, reader, (null == card_______2) ? null : card_______2.User, card_______2, readerName, cardName_waitingforpin);
+                    var cardWaitingForPin = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardNameWaitingForPin = (cardWaitingForPin == null || null == cardWaitingForPin.User) ? "Unknown User" : cardWaitingForPin.User.FirstName + " " + cardWaitingForPin.User.LastName;
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardExpectPinNotificaiton(panelEvent, site, panel, reader, (null == cardWaitingForPin) ? null : cardWaitingForPin.User, cardWaitingForPin, readerName, cardNameWaitingForPin);
 
                 case 10: //CommServer.EventReader.EventReaderPanelCardAccessGrantedPinValid:
-                    var card_______3 = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
-                    var cardName_cardpinvalid = (card_______3 == null || null == card_______3.User) ? "Unknown User" : card_______3.User.FirstName + " " + card_______3.User.LastName;
-                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.AccessGranted, card_______3 != null ? card_______3.User : null, card_______3);
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardPinValidNotificaiton(panelEvent, site, panel, reader, (null == card_______3) ? null : card_______3.User, card_______3, readerName, cardName_cardpinvalid, (int)panelEvent.DParam);
+                    var cardPinValid = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardNamePinValid = (cardPinValid == null || null == cardPinValid.User) ? "Unknown User" : cardPinValid.User.FirstName + " " + cardPinValid.User.LastName;
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.AccessGranted, cardPinValid != null ? cardPinValid.User : null, cardPinValid);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardPinValidNotificaiton(panelEvent, site, panel, reader, (null == cardPinValid) ? null : cardPinValid.User, cardPinValid, readerName, cardNamePinValid, (int)panelEvent.DParam);
 
                 case 11: case 21: //CommServer.EventReader.EventReaderPanelCardAccessGrantedFirstFirstCardInGranted:
-                    var card_______4 = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
-                    var cardName_card1cardin = (card_______4 == null || null == card_______4.User) ? "Unknown User" : card_______4.User.FirstName + " " + card_______4.User.LastName;
-                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.FirstCardIn, card_______4 != null ? card_______4.User : null, card_______4);
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventFirstFirstCardInPrivilegeNotification(panelEvent, site, panel, (null == card_______4) ? null : card_______4.User, card_______4, reader, readerName, cardName_card1cardin, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+                    var cardFirstCardIn = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardNameFirstCardIn = (cardFirstCardIn == null || null == cardFirstCardIn.User) ? "Unknown User" : cardFirstCardIn.User.FirstName + " " + cardFirstCardIn.User.LastName;
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.FirstCardIn, cardFirstCardIn != null ? cardFirstCardIn.User : null, cardFirstCardIn);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventFirstFirstCardInPrivilegeNotification(panelEvent, site, panel, (null == cardFirstCardIn) ? null : cardFirstCardIn.User, cardFirstCardIn, reader, readerName, cardNameFirstCardIn, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 12: //CommServer.EventReader.EventReaderPanelCardAccessGrantedTripleSwipe:
                     var cardTripleSwipe = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
@@ -984,28 +984,28 @@ namespace ProtectorNet.CommServer
             switch (eventType)
             {
                 case 2:
-                    var card = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
-                    var cardName = (card == null || null == card.User) ? "Unknown User" : card.User.FirstName + " " + card.User.LastName;
-                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.AccessDenied, card != null ? card.User : null, card);
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderWrongTimeZoneNotification(panelEvent, site, panel, reader, card, (null == card) ? null : card.User, readerName, cardName, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+                    var cardWrongTimeZone = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardNameWrongTimeZone = (cardWrongTimeZone == null || null == cardWrongTimeZone.User) ? "Unknown User" : cardWrongTimeZone.User.FirstName + " " + cardWrongTimeZone.User.LastName;
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.AccessDenied, cardWrongTimeZone != null ? cardWrongTimeZone.User : null, cardWrongTimeZone);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderWrongTimeZoneNotification(panelEvent, site, panel, reader, cardWrongTimeZone, (null == cardWrongTimeZone) ? null : cardWrongTimeZone.User, readerName, cardNameWrongTimeZone, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 3: //CommServer.EventReader.EventReaderPanelCardAccessed_NoPrivilege:
-                    var card1 = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
-                    var cardName1 = (card1 == null || null == card1.User) ? "Unknown User" : card1.User.FirstName + " " + card1.User.LastName;
-                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.AccessDenied, card1 != null ? card1.User : null, card1);
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderNoPrivilegeNotification(panelEvent, site, panel, reader, (null == card1) ? null : card1.User, card1, readerName, cardName1, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+                    var cardNoPrivilege = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardNameNoPrivilege = (cardNoPrivilege == null || null == cardNoPrivilege.User) ? "Unknown User" : cardNoPrivilege.User.FirstName + " " + cardNoPrivilege.User.LastName;
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.AccessDenied, cardNoPrivilege != null ? cardNoPrivilege.User : null, cardNoPrivilege);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderNoPrivilegeNotification(panelEvent, site, panel, reader, (null == cardNoPrivilege) ? null : cardNoPrivilege.User, cardNoPrivilege, readerName, cardNameNoPrivilege, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 0: //CommServer.EventReader.EventReaderPanelCardAccessError_CardInvalid:
-                    var card2 = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
-                    var cardName2 = (card2 == null || null == card2.User) ? "Unknown User" : card2.User.FirstName + " " + card2.User.LastName;
-                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.AccessDenied, card2 != null ? card2.User : null, card2);
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardInvalidNotification(panelEvent, site, panel, card2 == null ? null : card2.User, card2, reader, readerName, cardName2, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+                    var cardInvalid = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardNameInvalid = (cardInvalid == null || null == cardInvalid.User) ? "Unknown User" : cardInvalid.User.FirstName + " " + cardInvalid.User.LastName;
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.AccessDenied, cardInvalid != null ? cardInvalid.User : null, cardInvalid);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardInvalidNotification(panelEvent, site, panel, cardInvalid == null ? null : cardInvalid.User, cardInvalid, reader, readerName, cardNameInvalid, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 1: //CommServer.EventReader.EventReaderPanelCardAccessGranted:
-                    var card_ = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
-                    var cardName_ = (card_ == null || null == card_.User) ? "Unknown User" : card_.User.FirstName + " " + card_.User.LastName;
-                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.AccessGranted, card_ != null ? card_.User : null, card_);
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardValidNotification(panelEvent, site, panel, reader, card_ == null ? null : card_.User, card_, readerName, cardName_, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+                    var cardGranted = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardNameGranted = (cardGranted == null || null == cardGranted.User) ? "Unknown User" : cardGranted.User.FirstName + " " + cardGranted.User.LastName;
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.AccessGranted, cardGranted != null ? cardGranted.User : null, cardGranted);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardValidNotification(panelEvent, site, panel, reader, cardGranted == null ? null : cardGranted.User, cardGranted, readerName, cardNameGranted, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 5: //CommServer.EventReader.EventReaderPanelKeypadAccessBlocked:
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderKeypadBlockedTemperatelyNotification(panelEvent, site, panel, reader, readerName);
@@ -1014,32 +1014,32 @@ namespace ProtectorNet.CommServer
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderPinIncorrectNotification(panelEvent, site, panel, reader, readerName);
 
                 case 6: //CommServer.EventReader.EventReaderPanelCardAccessError_WorkingDateStart:
-                    var card3 = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
-                    var cardName3 = (card3 == null || null == card3.User) ? "Unknown User" : card3.User.FirstName + " " + card3.User.LastName;
+                    var cardStartDateInvalid = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardNameStartDateInvalid = (cardStartDateInvalid == null || null == cardStartDateInvalid.User) ? "Unknown User" : cardStartDateInvalid.User.FirstName + " " + cardStartDateInvalid.User.LastName;
 
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardStartWorkingDateInvalidNotificaiton(panelEvent, site, panel, (null == card3) ? null : card3.User, card3, reader, readerName, cardName3, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardStartWorkingDateInvalidNotificaiton(panelEvent, site, panel, (null == cardStartDateInvalid) ? null : cardStartDateInvalid.User, cardStartDateInvalid, reader, readerName, cardNameStartDateInvalid, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 7: //CommServer.EventReader.EventReaderPanelCardAccessError_WorkingDateLast:
-                    var card4 = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
-                    var cardName4 = (card4 == null || null == card4.User) ? "Unknown User" : card4.User.FirstName + " " + card4.User.LastName;
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardLastWorkingDateInvalidNotificaiton(panelEvent, site, panel, (null == card4) ? null : card4.User, card4, reader, readerName, cardName4, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+                    var cardLastDateInvalid = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardNameLastDateInvalid = (cardLastDateInvalid == null || null == cardLastDateInvalid.User) ? "Unknown User" : cardLastDateInvalid.User.FirstName + " " + cardLastDateInvalid.User.LastName;
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardLastWorkingDateInvalidNotificaiton(panelEvent, site, panel, (null == cardLastDateInvalid) ? null : cardLastDateInvalid.User, cardLastDateInvalid, reader, readerName, cardNameLastDateInvalid, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 8: //CommServer.EventReader.EventReaderPanelCardAccessGrantedMaster:
-                    var card5 = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
-                    var cardName5 = (card5 == null || null == card5.User) ? "Unknown User" : card5.User.FirstName + " " + card5.User.LastName;
-                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.AccessGranted, card5 != null ? card5.User : null, card5);
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardMasterNotificaiton(panelEvent, site, panel, (null == card5) ? null : card5.User, card5, reader, readerName, cardName5, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+                    var cardMaster = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardNameMaster = (cardMaster == null || null == cardMaster.User) ? "Unknown User" : cardMaster.User.FirstName + " " + cardMaster.User.LastName;
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.AccessGranted, cardMaster != null ? cardMaster.User : null, cardMaster);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardMasterNotificaiton(panelEvent, site, panel, (null == cardMaster) ? null : cardMaster.User, cardMaster, reader, readerName, cardNameMaster, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 9:
-                    var card6 = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
-                    var cardName6 = (card6 == null || null == card6.User) ? "Unknown User" : card6.User.FirstName + " " + card6.User.LastName;
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardExpectPinNotificaiton(panelEvent, site, panel, reader, (null == card6) ? null : card6.User, card6, readerName, cardName6);
+                    var cardWaitingForPin = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardNameWaitingForPin = (cardWaitingForPin == null || null == cardWaitingForPin.User) ? "Unknown User" : cardWaitingForPin.User.FirstName + " " + cardWaitingForPin.User.LastName;
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardExpectPinNotificaiton(panelEvent, site, panel, reader, (null == cardWaitingForPin) ? null : cardWaitingForPin.User, cardWaitingForPin, readerName, cardNameWaitingForPin);
 
                 case 10: //CommServer.EventReader.EventReaderPanelCardAccessGrantedPinValid:
-                    var card7 = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
-                    var cardName7 = (card7 == null || null == card7.User) ? "Unknown User" : card7.User.FirstName + " " + card7.User.LastName;
-                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.AccessGranted, card7 != null ? card7.User : null, card7);
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardPinValidNotificaiton(panelEvent, site, panel, reader, (null == card7) ? null : card7.User, card7, readerName, cardName7, (int)panelEvent.DParam);
+                    var cardPinValid = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardNamePinValid = (cardPinValid == null || null == cardPinValid.User) ? "Unknown User" : cardPinValid.User.FirstName + " " + cardPinValid.User.LastName;
+                    linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.AccessGranted, cardPinValid != null ? cardPinValid.User : null, cardPinValid);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardPinValidNotificaiton(panelEvent, site, panel, reader, (null == cardPinValid) ? null : cardPinValid.User, cardPinValid, readerName, cardNamePinValid, (int)panelEvent.DParam);
 
                 case 30: //CommServer.EventReader.EventReaderPanelCardLockedCardFormatFormat:
                     var readerformatnumber = (ushort)panelEvent.WParam;
