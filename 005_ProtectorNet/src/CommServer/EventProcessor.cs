@@ -36,7 +36,7 @@ namespace ProtectorNet.CommServer
         }
 
         /// <summary>
-        /// Issue #3917
+        /// Sets the notification's camera association (device, and the time in the camera's time zone) when its source or actor has a camera.
         /// </summary>
         /// <param name="session"></param>
         /// <param name="notification"></param>
@@ -87,7 +87,6 @@ namespace ProtectorNet.CommServer
                 {
                     notification.CameraAssociationDevice = cameraAssociation.DeviceType + "::" + cameraAssociation.DeviceId;
 
-                    // Issue #3919
                     var clientTimeZone = SystemTimeZoneHelper.FindTimeZoneByStandardName(cameraAssociation.TimeZone);
                     var clientTime = TimeZoneInfo.ConvertTime(notification.UtcTime, TimeZoneInfo.Utc, clientTimeZone);
                     notification.CameraAssociationTime = clientTime.ToString("yyyy-MM-ddTHH:mm:ss.fff");
@@ -409,7 +408,7 @@ namespace ProtectorNet.CommServer
             }
             var site = await dataManager.FindSite(session, panel.SiteId);
 
-#if true// Issue #4828
+#if true
             var doorName = door == null ? "Unknown: " + panelEvent.DeviceId : door.Name;
             var panelName = panel == null ? "Unknown: " + panelEvent.DeviceId : panel.Name; // we need panel name for more information, so we add a panelName here.
 #endif
@@ -912,12 +911,12 @@ namespace ProtectorNet.CommServer
                 case 13: //EventReader.EventReaderTripleSwipeAction:
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventTripleSwipeActionActivated(panelEvent, site, panel, reader, readerName, (ReaderSpecialActionCode)panelEvent.DParam, (ushort)panelEvent.WParam);
 
-                case 14: //Issue #4886
+                case 14:
                     var cardWrongSecLevel = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardNameWrongSecLevel = (cardWrongSecLevel == null || null == cardWrongSecLevel.User) ? "Unknown User" : cardWrongSecLevel.User.FirstName + " " + cardWrongSecLevel.User.LastName;
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardWrongSecurityLevelNotification(panelEvent, site, panel, (null == cardWrongSecLevel) ? null : cardWrongSecLevel.User, cardWrongSecLevel, reader, readerName, cardNameWrongSecLevel, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
 
-                case 20: //Issue #4878
+                case 20:
                     var cardBanned = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardNameBanned = (cardBanned == null || null == cardBanned.User) ? "Unknown User" : cardBanned.User.FirstName + " " + cardBanned.User.LastName;
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderDoorBannedFromUnlockingNotification(panelEvent, site, panel, (null == cardBanned) ? null : cardBanned.User, cardBanned, reader, readerName, cardNameBanned, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
