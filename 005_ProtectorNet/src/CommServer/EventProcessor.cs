@@ -838,30 +838,30 @@ namespace ProtectorNet.CommServer
             switch (eventType)
             {
                 case 2:
-                    var cardWrongTimeZone = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardWrongTimeZone = await dataManager.FindCard(session, panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardNameWrongTimeZone = (cardWrongTimeZone == null || null == cardWrongTimeZone.User) ? "Unknown User" : cardWrongTimeZone.User.FirstName + " " + cardWrongTimeZone.User.LastName;
 
                     linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.AccessDenied, cardWrongTimeZone != null ? cardWrongTimeZone.User : null, cardWrongTimeZone);
 
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderWrongTimeZoneNotification(panelEvent, site, panel, reader, cardWrongTimeZone, (null == cardWrongTimeZone) ? null : cardWrongTimeZone.User, readerName, cardNameWrongTimeZone, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderWrongTimeZoneNotification(panelEvent, site, panel, reader, cardWrongTimeZone, (null == cardWrongTimeZone) ? null : cardWrongTimeZone.User, readerName, cardNameWrongTimeZone, panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 3: //EventReader.EventReaderNoPrivilege:
-                    var cardNoPrivilege = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardNoPrivilege = await dataManager.FindCard(session, panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardNameNoPrivilege = (cardNoPrivilege == null || null == cardNoPrivilege.User) ? "Unknown User" : cardNoPrivilege.User.FirstName + " " + cardNoPrivilege.User.LastName;
                     linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.AccessDenied, cardNoPrivilege != null ? cardNoPrivilege.User : null, cardNoPrivilege);
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderNoPrivilegeNotification(panelEvent, site, panel, reader, (null == cardNoPrivilege) ? null : cardNoPrivilege.User, cardNoPrivilege, readerName, cardNameNoPrivilege, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderNoPrivilegeNotification(panelEvent, site, panel, reader, (null == cardNoPrivilege) ? null : cardNoPrivilege.User, cardNoPrivilege, readerName, cardNameNoPrivilege, panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 0: //EventReader.EventReaderCardInvalid:
-                    var cardInvalid = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardInvalid = await dataManager.FindCard(session, panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardNameInvalid = (cardInvalid == null || null == cardInvalid.User) ? "Unknown User" : cardInvalid.User.FirstName + " " + cardInvalid.User.LastName;
                     linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.AccessDenied, cardInvalid != null ? cardInvalid.User : null, cardInvalid);
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardInvalidNotification(panelEvent, site, panel, cardInvalid == null ? null : cardInvalid.User, cardInvalid, reader, readerName, cardNameInvalid, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardInvalidNotification(panelEvent, site, panel, cardInvalid == null ? null : cardInvalid.User, cardInvalid, reader, readerName, cardNameInvalid, panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 1: //EventReader.EventReaderCardValid:
-                    var cardGranted = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardGranted = await dataManager.FindCard(session, panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardNameGranted = (cardGranted == null || null == cardGranted.User) ? "Unknown User" : cardGranted.User.FirstName + " " + cardGranted.User.LastName;
                     linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.AccessGranted, cardGranted != null ? cardGranted.User : null, cardGranted);
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardValidNotification(panelEvent, site, panel, reader, cardGranted == null ? null : cardGranted.User, cardGranted, readerName, cardNameGranted, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardValidNotification(panelEvent, site, panel, reader, cardGranted == null ? null : cardGranted.User, cardGranted, readerName, cardNameGranted, panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 5: //EventReader.EventReaderKeypadBlockedTemporally:
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderKeypadBlockedTemperatelyNotification(panelEvent, site, panel, reader, readerName);
@@ -870,73 +870,73 @@ namespace ProtectorNet.CommServer
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderPinIncorrectNotification(panelEvent, site, panel, reader, readerName);
 
                 case 6: //EventReader.EventReaderCardStartWorkingDateInvalid:
-                    var cardStartDateInvalid = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardStartDateInvalid = await dataManager.FindCard(session, panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardNameStartDateInvalid = (cardStartDateInvalid == null || null == cardStartDateInvalid.User) ? "Unknown User" : cardStartDateInvalid.User.FirstName + " " + cardStartDateInvalid.User.LastName;
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardStartWorkingDateInvalidNotificaiton(panelEvent, site, panel, (null == cardStartDateInvalid) ? null : cardStartDateInvalid.User, cardStartDateInvalid, reader, readerName, cardNameStartDateInvalid, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardStartWorkingDateInvalidNotificaiton(panelEvent, site, panel, (null == cardStartDateInvalid) ? null : cardStartDateInvalid.User, cardStartDateInvalid, reader, readerName, cardNameStartDateInvalid, panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 7: //EventReader.EventReaderCardLastWorkingDateInvalid:
-                    var cardLastDateInvalid = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardLastDateInvalid = await dataManager.FindCard(session, panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardNameLastDateInvalid = (cardLastDateInvalid == null || null == cardLastDateInvalid.User) ? "Unknown User" : cardLastDateInvalid.User.FirstName + " " + cardLastDateInvalid.User.LastName;
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardLastWorkingDateInvalidNotificaiton(panelEvent, site, panel, (null == cardLastDateInvalid) ? null : cardLastDateInvalid.User, cardLastDateInvalid, reader, readerName, cardNameLastDateInvalid, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardLastWorkingDateInvalidNotificaiton(panelEvent, site, panel, (null == cardLastDateInvalid) ? null : cardLastDateInvalid.User, cardLastDateInvalid, reader, readerName, cardNameLastDateInvalid, panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 8: //EventReader.EventReaderCardMaster:
-                    var cardMaster = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardMaster = await dataManager.FindCard(session, panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardNameMaster = (cardMaster == null || null == cardMaster.User) ? "Unknown User" : cardMaster.User.FirstName + " " + cardMaster.User.LastName;
                     linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.AccessGranted, cardMaster != null ? cardMaster.User : null, cardMaster);
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardMasterNotificaiton(panelEvent, site, panel, (null == cardMaster) ? null : cardMaster.User, cardMaster, reader, readerName, cardNameMaster, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardMasterNotificaiton(panelEvent, site, panel, (null == cardMaster) ? null : cardMaster.User, cardMaster, reader, readerName, cardNameMaster, panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 9: //EventReader.EventReaderCardExpectPin:
-                    var cardWaitingForPin = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardWaitingForPin = await dataManager.FindCard(session, panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardNameWaitingForPin = (cardWaitingForPin == null || null == cardWaitingForPin.User) ? "Unknown User" : cardWaitingForPin.User.FirstName + " " + cardWaitingForPin.User.LastName;
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardExpectPinNotificaiton(panelEvent, site, panel, reader, (null == cardWaitingForPin) ? null : cardWaitingForPin.User, cardWaitingForPin, readerName, cardNameWaitingForPin);
 
                 case 10: //EventReader.EventReaderCardPinValid:
-                    var cardPinValid = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardPinValid = await dataManager.FindCard(session, panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardNamePinValid = (cardPinValid == null || null == cardPinValid.User) ? "Unknown User" : cardPinValid.User.FirstName + " " + cardPinValid.User.LastName;
                     linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.AccessGranted, cardPinValid != null ? cardPinValid.User : null, cardPinValid);
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardPinValidNotificaiton(panelEvent, site, panel, reader, (null == cardPinValid) ? null : cardPinValid.User, cardPinValid, readerName, cardNamePinValid, (int)panelEvent.DParam);
 
                 case 11: case 21: //EventReader.EventReaderCardFirstFirstCardInPrivilege, EventReader.EventReaderCardMasterFirstFirstCardInPrivilege:
-                    var cardFirstCardIn = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardFirstCardIn = await dataManager.FindCard(session, panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardNameFirstCardIn = (cardFirstCardIn == null || null == cardFirstCardIn.User) ? "Unknown User" : cardFirstCardIn.User.FirstName + " " + cardFirstCardIn.User.LastName;
                     linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.FirstCardIn, cardFirstCardIn != null ? cardFirstCardIn.User : null, cardFirstCardIn);
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventFirstFirstCardInPrivilegeNotification(panelEvent, site, panel, (null == cardFirstCardIn) ? null : cardFirstCardIn.User, cardFirstCardIn, reader, readerName, cardNameFirstCardIn, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventFirstFirstCardInPrivilegeNotification(panelEvent, site, panel, (null == cardFirstCardIn) ? null : cardFirstCardIn.User, cardFirstCardIn, reader, readerName, cardNameFirstCardIn, panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 12: //EventReader.EventReaderCardTripleSwipe:
-                    var cardTripleSwipe = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardTripleSwipe = await dataManager.FindCard(session, panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardName_TripleSwipeActivated = (cardTripleSwipe == null || null == cardTripleSwipe.User) ? "Unknown User" : cardTripleSwipe.User.FirstName + " " + cardTripleSwipe.User.LastName;
                     linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.TripleSwipe, cardTripleSwipe != null ? cardTripleSwipe.User : null, cardTripleSwipe);
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventTripleSwipeActivated(panelEvent, site, panel, (null == cardTripleSwipe) ? null : cardTripleSwipe.User, cardTripleSwipe, reader, readerName, cardName_TripleSwipeActivated, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventTripleSwipeActivated(panelEvent, site, panel, (null == cardTripleSwipe) ? null : cardTripleSwipe.User, cardTripleSwipe, reader, readerName, cardName_TripleSwipeActivated, panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 13: //EventReader.EventReaderTripleSwipeAction:
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventTripleSwipeActionActivated(panelEvent, site, panel, reader, readerName, (ReaderSpecialActionCode)panelEvent.DParam, (ushort)panelEvent.WParam);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventTripleSwipeActionActivated(panelEvent, site, panel, reader, readerName, (ReaderSpecialActionCode)panelEvent.DParam, panelEvent.WParam);
 
                 case 14:
-                    var cardWrongSecLevel = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardWrongSecLevel = await dataManager.FindCard(session, panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardNameWrongSecLevel = (cardWrongSecLevel == null || null == cardWrongSecLevel.User) ? "Unknown User" : cardWrongSecLevel.User.FirstName + " " + cardWrongSecLevel.User.LastName;
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardWrongSecurityLevelNotification(panelEvent, site, panel, (null == cardWrongSecLevel) ? null : cardWrongSecLevel.User, cardWrongSecLevel, reader, readerName, cardNameWrongSecLevel, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardWrongSecurityLevelNotification(panelEvent, site, panel, (null == cardWrongSecLevel) ? null : cardWrongSecLevel.User, cardWrongSecLevel, reader, readerName, cardNameWrongSecLevel, panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 20:
-                    var cardBanned = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardBanned = await dataManager.FindCard(session, panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardNameBanned = (cardBanned == null || null == cardBanned.User) ? "Unknown User" : cardBanned.User.FirstName + " " + cardBanned.User.LastName;
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderDoorBannedFromUnlockingNotification(panelEvent, site, panel, (null == cardBanned) ? null : cardBanned.User, cardBanned, reader, readerName, cardNameBanned, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderDoorBannedFromUnlockingNotification(panelEvent, site, panel, (null == cardBanned) ? null : cardBanned.User, cardBanned, reader, readerName, cardNameBanned, panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 19: //EventReader.EventReaderApbViolatedButAllowed:
-                    var cardapbforgiven = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardapbforgiven = await dataManager.FindCard(session, panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardnameapbforgiven = (cardapbforgiven == null || null == cardapbforgiven.User) ? "Unknown User" : cardapbforgiven.User.FirstName + " " + cardapbforgiven.User.LastName;
                     linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.APBSoftViolation, cardapbforgiven != null ? cardapbforgiven.User : null, cardapbforgiven);
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderApbViolatedButAllowedNotification(panelEvent, site, panel, (null == cardapbforgiven) ? null : cardapbforgiven.User, cardapbforgiven, reader, readerName, cardnameapbforgiven, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderApbViolatedButAllowedNotification(panelEvent, site, panel, (null == cardapbforgiven) ? null : cardapbforgiven.User, cardapbforgiven, reader, readerName, cardnameapbforgiven, panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 18: //EventReader.EventReaderApbViolatedNotAllowed:
-                    var cardApbviolatednoallowed = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardApbviolatednoallowed = await dataManager.FindCard(session, panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardnameapbviolatednotallow = (cardApbviolatednoallowed == null || null == cardApbviolatednoallowed.User) ? "Unknown User" : cardApbviolatednoallowed.User.FirstName + " " + cardApbviolatednoallowed.User.LastName;
                     linkingManager.TriggerReader(session, panelEvent, session, site, panel, door, reader, Linking.Triggers.ReaderTriggers.APBHardViolation, cardApbviolatednoallowed != null ? cardApbviolatednoallowed.User : null, cardApbviolatednoallowed);
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderApbViolatedNotAllowedNotification(panelEvent, site, panel, (null == cardApbviolatednoallowed) ? null : cardApbviolatednoallowed.User, cardApbviolatednoallowed, reader, readerName, cardnameapbviolatednotallow, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderApbViolatedNotAllowedNotification(panelEvent, site, panel, (null == cardApbviolatednoallowed) ? null : cardApbviolatednoallowed.User, cardApbviolatednoallowed, reader, readerName, cardnameapbviolatednotallow, panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 30: //EventReader.EventReaderLockedCardFormat:
                     if (panel.SuppressInvalidCardFormatEvents) { return null; }
-                    var readerformatnumber = (ushort)panelEvent.WParam;
-                    var readerformatcode = (uint)panelEvent.DParam;
+                    var readerformatnumber = panelEvent.WParam;
+                    var readerformatcode = panelEvent.DParam;
                     var lockedCardFormat = string.Format("{0}-{1}", readerformatnumber, readerformatcode);
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderLockedCardFormatNotification(panelEvent, site, panel, reader, readerName, lockedCardFormat);
 
@@ -983,28 +983,28 @@ namespace ProtectorNet.CommServer
             switch (eventType)
             {
                 case 2:
-                    var cardWrongTimeZone = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardWrongTimeZone = await dataManager.FindCard(session, panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardNameWrongTimeZone = (cardWrongTimeZone == null || null == cardWrongTimeZone.User) ? "Unknown User" : cardWrongTimeZone.User.FirstName + " " + cardWrongTimeZone.User.LastName;
                     linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.AccessDenied, cardWrongTimeZone != null ? cardWrongTimeZone.User : null, cardWrongTimeZone);
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderWrongTimeZoneNotification(panelEvent, site, panel, reader, cardWrongTimeZone, (null == cardWrongTimeZone) ? null : cardWrongTimeZone.User, readerName, cardNameWrongTimeZone, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderWrongTimeZoneNotification(panelEvent, site, panel, reader, cardWrongTimeZone, (null == cardWrongTimeZone) ? null : cardWrongTimeZone.User, readerName, cardNameWrongTimeZone, panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 3: //EventReader.EventReaderNoPrivilege:
-                    var cardNoPrivilege = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardNoPrivilege = await dataManager.FindCard(session, panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardNameNoPrivilege = (cardNoPrivilege == null || null == cardNoPrivilege.User) ? "Unknown User" : cardNoPrivilege.User.FirstName + " " + cardNoPrivilege.User.LastName;
                     linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.AccessDenied, cardNoPrivilege != null ? cardNoPrivilege.User : null, cardNoPrivilege);
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderNoPrivilegeNotification(panelEvent, site, panel, reader, (null == cardNoPrivilege) ? null : cardNoPrivilege.User, cardNoPrivilege, readerName, cardNameNoPrivilege, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderNoPrivilegeNotification(panelEvent, site, panel, reader, (null == cardNoPrivilege) ? null : cardNoPrivilege.User, cardNoPrivilege, readerName, cardNameNoPrivilege, panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 0: //EventReader.EventReaderCardInvalid:
-                    var cardInvalid = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardInvalid = await dataManager.FindCard(session, panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardNameInvalid = (cardInvalid == null || null == cardInvalid.User) ? "Unknown User" : cardInvalid.User.FirstName + " " + cardInvalid.User.LastName;
                     linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.AccessDenied, cardInvalid != null ? cardInvalid.User : null, cardInvalid);
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardInvalidNotification(panelEvent, site, panel, cardInvalid == null ? null : cardInvalid.User, cardInvalid, reader, readerName, cardNameInvalid, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardInvalidNotification(panelEvent, site, panel, cardInvalid == null ? null : cardInvalid.User, cardInvalid, reader, readerName, cardNameInvalid, panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 1: //EventReader.EventReaderCardValid:
-                    var cardGranted = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardGranted = await dataManager.FindCard(session, panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardNameGranted = (cardGranted == null || null == cardGranted.User) ? "Unknown User" : cardGranted.User.FirstName + " " + cardGranted.User.LastName;
                     linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.AccessGranted, cardGranted != null ? cardGranted.User : null, cardGranted);
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardValidNotification(panelEvent, site, panel, reader, cardGranted == null ? null : cardGranted.User, cardGranted, readerName, cardNameGranted, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardValidNotification(panelEvent, site, panel, reader, cardGranted == null ? null : cardGranted.User, cardGranted, readerName, cardNameGranted, panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 5: //EventReader.EventReaderKeypadBlockedTemporally:
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderKeypadBlockedTemperatelyNotification(panelEvent, site, panel, reader, readerName);
@@ -1013,36 +1013,36 @@ namespace ProtectorNet.CommServer
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderPinIncorrectNotification(panelEvent, site, panel, reader, readerName);
 
                 case 6: //EventReader.EventReaderCardStartWorkingDateInvalid:
-                    var cardStartDateInvalid = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardStartDateInvalid = await dataManager.FindCard(session, panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardNameStartDateInvalid = (cardStartDateInvalid == null || null == cardStartDateInvalid.User) ? "Unknown User" : cardStartDateInvalid.User.FirstName + " " + cardStartDateInvalid.User.LastName;
 
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardStartWorkingDateInvalidNotificaiton(panelEvent, site, panel, (null == cardStartDateInvalid) ? null : cardStartDateInvalid.User, cardStartDateInvalid, reader, readerName, cardNameStartDateInvalid, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardStartWorkingDateInvalidNotificaiton(panelEvent, site, panel, (null == cardStartDateInvalid) ? null : cardStartDateInvalid.User, cardStartDateInvalid, reader, readerName, cardNameStartDateInvalid, panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 7: //EventReader.EventReaderCardLastWorkingDateInvalid:
-                    var cardLastDateInvalid = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardLastDateInvalid = await dataManager.FindCard(session, panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardNameLastDateInvalid = (cardLastDateInvalid == null || null == cardLastDateInvalid.User) ? "Unknown User" : cardLastDateInvalid.User.FirstName + " " + cardLastDateInvalid.User.LastName;
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardLastWorkingDateInvalidNotificaiton(panelEvent, site, panel, (null == cardLastDateInvalid) ? null : cardLastDateInvalid.User, cardLastDateInvalid, reader, readerName, cardNameLastDateInvalid, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardLastWorkingDateInvalidNotificaiton(panelEvent, site, panel, (null == cardLastDateInvalid) ? null : cardLastDateInvalid.User, cardLastDateInvalid, reader, readerName, cardNameLastDateInvalid, panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 8: //EventReader.EventReaderCardMaster:
-                    var cardMaster = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardMaster = await dataManager.FindCard(session, panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardNameMaster = (cardMaster == null || null == cardMaster.User) ? "Unknown User" : cardMaster.User.FirstName + " " + cardMaster.User.LastName;
                     linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.AccessGranted, cardMaster != null ? cardMaster.User : null, cardMaster);
-                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardMasterNotificaiton(panelEvent, site, panel, (null == cardMaster) ? null : cardMaster.User, cardMaster, reader, readerName, cardNameMaster, (ushort)panelEvent.WParam, (int)panelEvent.DParam);
+                    return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardMasterNotificaiton(panelEvent, site, panel, (null == cardMaster) ? null : cardMaster.User, cardMaster, reader, readerName, cardNameMaster, panelEvent.WParam, (int)panelEvent.DParam);
 
                 case 9:
-                    var cardWaitingForPin = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardWaitingForPin = await dataManager.FindCard(session, panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardNameWaitingForPin = (cardWaitingForPin == null || null == cardWaitingForPin.User) ? "Unknown User" : cardWaitingForPin.User.FirstName + " " + cardWaitingForPin.User.LastName;
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardExpectPinNotificaiton(panelEvent, site, panel, reader, (null == cardWaitingForPin) ? null : cardWaitingForPin.User, cardWaitingForPin, readerName, cardNameWaitingForPin);
 
                 case 10: //EventReader.EventReaderCardPinValid:
-                    var cardPinValid = await dataManager.FindCard(session, (ushort)panelEvent.WParam, (int)panelEvent.DParam, true);
+                    var cardPinValid = await dataManager.FindCard(session, panelEvent.WParam, (int)panelEvent.DParam, true);
                     var cardNamePinValid = (cardPinValid == null || null == cardPinValid.User) ? "Unknown User" : cardPinValid.User.FirstName + " " + cardPinValid.User.LastName;
                     linkingManager.TriggerReader(session, panelEvent, session, site, panel, elevator, reader, Linking.Triggers.ReaderTriggers.AccessGranted, cardPinValid != null ? cardPinValid.User : null, cardPinValid);
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderEventReaderCardPinValidNotificaiton(panelEvent, site, panel, reader, (null == cardPinValid) ? null : cardPinValid.User, cardPinValid, readerName, cardNamePinValid, (int)panelEvent.DParam);
 
                 case 30: //EventReader.EventReaderLockedCardFormat:
-                    var readerformatnumber = (ushort)panelEvent.WParam;
-                    var readerformatcode = (uint)panelEvent.DParam;
+                    var readerformatnumber = panelEvent.WParam;
+                    var readerformatcode = panelEvent.DParam;
                     if (panel.SuppressInvalidCardFormatEvents) { return null; }
                     var lockedCardFormat = string.Format("{0}-{1}", readerformatnumber, readerformatcode);
                     return ProtectorNet.Notifications.NotificationFactory.PanelEventNotifications.CreateReaderLockedCardFormatNotification(panelEvent, site, panel, reader, readerName, lockedCardFormat);
