@@ -43,7 +43,7 @@ namespace ProtectorNet.Helpers
                 case TableCellAlignment.Center: cssCls = "align_center"; break;
             }
             var writer = html.ViewContext.Writer;
-            writer.Write(string.Format("<td class='{0}'>", (object) cssCls));
+            writer.Write(string.Format("<td class='{0}'>", cssCls));
             return new ClosingTagHelper(writer, "</td>");
         }
     }
