@@ -480,7 +480,7 @@ namespace ProtectorNet.WebServices.DoorsService
                 result.DoSoftDelete();
 
                 //Clean up mapobjects and camera associations
-                db.Database.ExecuteSqlCommand("DELETE FROM MapObjects WHERE DoorId = @p0", new object[] { (object)result.Id });
+                db.Database.ExecuteSqlCommand("DELETE FROM MapObjects WHERE DoorId = @p0", new object[] { result.Id });
 
                 // ToList takes a copy first, because removing entities changes the Associations
                 // collection being iterated.
