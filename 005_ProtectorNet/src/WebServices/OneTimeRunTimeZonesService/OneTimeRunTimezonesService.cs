@@ -537,7 +537,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
                     // the per-floor limit, so expired zones do not use up slots.
                     if ( floorRec.OTRTimeZones
                         .Where( a => a.StopTime >= DateTime.UtcNow && !a.DeletedOn.HasValue )
-                        .Count() >= 32 )
+                        .Count() >= FloorOneTimeRunTimeZone.MAX_PER_FLOOR )
                     { return ReturnValidationError( Request, Response, request, new ValidationResult( string.Format( "Maximum Number of One Time Run Time Zones Per Floor is {0}", FloorOneTimeRunTimeZone.MAX_PER_FLOOR ) ) ); }
                     // This uses the same closed-interval overlap rule as for doors. Touching
                     // endpoints count as an overlap, and soft-deleted zones are ignored.
