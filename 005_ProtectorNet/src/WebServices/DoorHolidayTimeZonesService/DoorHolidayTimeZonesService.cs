@@ -367,12 +367,12 @@ namespace ProtectorNet.WebServices.DoorHolidayTimeZonesService
             {
                 // The count limit is reported alongside, not instead of, the chaining errors
                 // below, so a request with five spans can return several messages.
-                if (TimeSpans.Count > 4)
+                if (TimeSpans.Count > SystemLimitations.DeviceLimitations.ODMV1Limitations.MaxDoorHolidayTimeZoneTimeSpans)
                 {
                     result.Add(
                         new ValidationResult(
                             String.Format("Door Holiday Time Zone only Supports {0} spans but Time Zone contains {1}",
-                                          4, TimeSpans.Count)));
+                                          SystemLimitations.DeviceLimitations.ODMV1Limitations.MaxDoorHolidayTimeZoneTimeSpans, TimeSpans.Count)));
                 }
 
                 var nextStart = 0;
@@ -459,12 +459,12 @@ namespace ProtectorNet.WebServices.DoorHolidayTimeZonesService
 
             if (TimeSpans != null && TimeSpans.Count > 0)
             {
-                if (TimeSpans.Count > 4)
+                if (TimeSpans.Count > SystemLimitations.DeviceLimitations.ODMV1Limitations.MaxDoorHolidayTimeZoneTimeSpans)
                 {
                     result.Add(
                         new ValidationResult(
                             String.Format("Door Holiday Time Zone only Supports {0} spans but Time Zone contains {1}",
-                                          4, TimeSpans.Count)));
+                                          SystemLimitations.DeviceLimitations.ODMV1Limitations.MaxDoorHolidayTimeZoneTimeSpans, TimeSpans.Count)));
                 }
 
                 var nextStart = 0;
