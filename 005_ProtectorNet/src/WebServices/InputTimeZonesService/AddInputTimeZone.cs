@@ -78,9 +78,9 @@ namespace ProtectorNet.WebServices.InputTimeZonesService
                     int expectedStop = 0; //reset values to invalid
                     // More than five spans is reported but the coverage check still runs, so
                     // several errors can come back together.
-                    if (daySpans.Count() > 5)
+                    if (daySpans.Count() > SystemLimitations.DeviceLimitations.IO8Limitations.MaxInputTimeZoneTimeSpans)
                     {
-                        results.Add(new ValidationResult(string.Format("Input Time Zone only Supports {0} spans but Time Zone for {1} contains {2}", 5, day.Key, daySpans.Count())));
+                        results.Add(new ValidationResult(string.Format("Input Time Zone only Supports {0} spans but Time Zone for {1} contains {2}", SystemLimitations.DeviceLimitations.IO8Limitations.MaxInputTimeZoneTimeSpans, day.Key, daySpans.Count())));
                     }
                     foreach (InputTimeSpan daySpan in daySpans)
                     {
