@@ -439,12 +439,12 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
             {
                 // Having more than five spans adds an error but does not stop checking, so the
                 // order errors below are still reported in the same response.
-                if (TimeSpans.Count > 5)
+                if (TimeSpans.Count > SystemLimitations.DeviceLimitations.IO8Limitations.MaxInputHolidayTimeZoneTimeSpans)
                 {
                     returnValue.Add(
                         new ValidationResult(string.Format(
                             "Input Holiday Time Zone only Supports {0} spans but Time Zone contains {1}",
-                            5,
+                            SystemLimitations.DeviceLimitations.IO8Limitations.MaxInputHolidayTimeZoneTimeSpans,
                             TimeSpans.Count)));
                 }
                 // The first span must start at minute 0. Every later span must start one minute
@@ -536,12 +536,12 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
             {
                 // More than five spans adds an error but checking goes on, so the order errors
                 // below are reported as well.
-                if (TimeSpans.Count > 5)
+                if (TimeSpans.Count > SystemLimitations.DeviceLimitations.IO8Limitations.MaxInputHolidayTimeZoneTimeSpans)
                 {
                     returnValue.Add(
                         new ValidationResult(string.Format(
                             "Input Holiday Time Zone only Supports {0} spans but Time Zone contains {1}",
-                            5,
+                            SystemLimitations.DeviceLimitations.IO8Limitations.MaxInputHolidayTimeZoneTimeSpans,
                             TimeSpans.Count)));
                 }
                 // The first span must start at 0, and each later span must start at the previous
