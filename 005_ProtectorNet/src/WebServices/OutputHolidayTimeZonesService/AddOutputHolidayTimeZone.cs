@@ -58,7 +58,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
             {
                 // This check does not stop the loop, so the order errors are still reported as
                 // well.
-                if (TimeSpans.Count > 5)
+                if (TimeSpans.Count > SystemLimitations.DeviceLimitations.IO8Limitations.MaxOutputHolidayTimeZoneTimeSpans)
                 {
                     errors.Add(new ValidationResult(
                         $"Output Holiday Time Zone only Supports 5 spans but Time Zone contains {TimeSpans.Count}"));

@@ -34,7 +34,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
             // A null or empty list is rejected, so an update can never leave a zone with no spans.
             if (TimeSpans != null && TimeSpans.Count > 0)
             {
-                if (TimeSpans.Count > 5)
+                if (TimeSpans.Count > SystemLimitations.DeviceLimitations.IO8Limitations.MaxOutputHolidayTimeZoneTimeSpans)
                 {
                     errors.Add(new ValidationResult(
                         $"Output Holiday Time Zone only Supports 5 spans but Time Zone contains {TimeSpans.Count}"));
