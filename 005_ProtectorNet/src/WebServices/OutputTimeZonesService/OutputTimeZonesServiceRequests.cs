@@ -80,7 +80,7 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService {
 
                     // More than eleven spans on one day adds an error. The back-to-back checks
                     // still run, so a single request can report several errors.
-                    if (ascStartTimeList.Count() > 11)
+                    if (ascStartTimeList.Count() > SystemLimitations.DeviceLimitations.IO8Limitations.MaxOutputTimeZoneTimeSpans)
                     {
                         validationResults.Add(
                         new ValidationResult(
@@ -183,7 +183,7 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService {
                     int expectedStartTime = 0;
                     int lastStopTime = 0;
 
-                    if (ascStartTimeList.Count() > 11)
+                    if (ascStartTimeList.Count() > SystemLimitations.DeviceLimitations.IO8Limitations.MaxOutputTimeZoneTimeSpans)
                     {
                         validationResults.Add(
                         new ValidationResult(
