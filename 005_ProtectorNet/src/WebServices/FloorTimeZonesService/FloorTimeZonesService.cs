@@ -361,9 +361,9 @@ namespace ProtectorNet.WebServices.FloorTimeZonesService
                     var loopEndTime = 0;
                     
                     // A day may hold at most 8 spans.
-                    if (currentSpans.Count() > 8)
+                    if (currentSpans.Count() > SystemLimitations.DeviceLimitations.ElevatorV1Limitations.MaxFloorTimeZoneTimeSpans)
                     {
-                        result.Add(new ValidationResult(String.Format("Floor Time Zone only Supports {0} spans but Time Zone for {1} contains {2}", 8, group.Key, currentSpans.Count())));
+                        result.Add(new ValidationResult(String.Format("Floor Time Zone only Supports {0} spans but Time Zone for {1} contains {2}", SystemLimitations.DeviceLimitations.ElevatorV1Limitations.MaxFloorTimeZoneTimeSpans, group.Key, currentSpans.Count())));
                     }
 
                     foreach (var span in currentSpans)

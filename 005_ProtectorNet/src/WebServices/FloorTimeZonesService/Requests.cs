@@ -56,9 +56,9 @@ namespace ProtectorNet.WebServices.FloorTimeZonesService
                     Int32 lastTime = 0;
                     // Exceeding 8 spans is reported but the day is still checked for gaps, so one
                     // day can produce several failures.
-                    if (orderedSpans.Count() > 8)
+                    if (orderedSpans.Count() > SystemLimitations.DeviceLimitations.ElevatorV1Limitations.MaxFloorTimeZoneTimeSpans)
                     {
-                        failures.Add(new ValidationResult($"Floor Time Zone only Supports {8} spans but Time Zone for {group.Key} contains {orderedSpans.Count()}"));
+                        failures.Add(new ValidationResult($"Floor Time Zone only Supports {SystemLimitations.DeviceLimitations.ElevatorV1Limitations.MaxFloorTimeZoneTimeSpans} spans but Time Zone for {group.Key} contains {orderedSpans.Count()}"));
                     }
                     foreach (var span in orderedSpans)
                     {
