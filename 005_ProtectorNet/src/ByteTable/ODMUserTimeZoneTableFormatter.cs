@@ -152,7 +152,7 @@ namespace ProtectorNet.ByteTable
                 }
                 tableRawByte[tableDataIndex++] = (byte)orderedByIndexArray[i].Hour;
                 tableRawByte[tableDataIndex++] = (byte)orderedByIndexArray[i].Min;
-                tableRawByte[tableDataIndex++] = (byte)(byte)orderedByIndexArray[i].Mode;
+                tableRawByte[tableDataIndex++] = (byte)orderedByIndexArray[i].Mode;
             }
 
 
