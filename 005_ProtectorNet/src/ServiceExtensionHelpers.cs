@@ -71,7 +71,7 @@ namespace ProtectorNet
         public static IQueryable<T> FilterByPartitionAccess<T>( this IQueryable<T> query, IAdminSession session ) where T : class, IBelongToAPartition
         {
             // Records are always limited to the session's customer, sys admins included.
-            query = query = query.Where( a => a.Partition.CustomerId == session.CustomerId );
+            query = query.Where( a => a.Partition.CustomerId == session.CustomerId );
 
             if( !session.IsSysAdmin ) {
                 // Any privilege of this administrator on the partition grants access, whatever the
@@ -94,7 +94,7 @@ namespace ProtectorNet
             if( privilegesRequired == null || privilegesRequired.Length == 0 )
                 return query;
 
-            query = query = query.Where( a => a.Partition.CustomerId == session.CustomerId );
+            query = query.Where( a => a.Partition.CustomerId == session.CustomerId );
 
             if( !session.IsSysAdmin ) {
                 // One Where per permission, so the administrator must hold every listed permission
@@ -117,7 +117,7 @@ namespace ProtectorNet
         /// </summary>
         public static IQueryable<T> FilterByPartitionAccessWithFailover<T>( this IQueryable<T> query, IAdminSession session, params Permissions[] perms ) where T : class, IBelongToAPartition
         {
-            query = query = query.Where( a => a.Partition.CustomerId == session.CustomerId );
+            query = query.Where( a => a.Partition.CustomerId == session.CustomerId );
 
             if( !session.IsSysAdmin ) {
                 var paramData = new List<string>();
@@ -142,7 +142,7 @@ namespace ProtectorNet
             if( privilegesRequired == null || privilegesRequired.Length == 0 )
                 return query;
 
-            query = query = query.Where( a => a.CustomerId == session.CustomerId );
+            query = query.Where( a => a.CustomerId == session.CustomerId );
 
             if( !session.IsSysAdmin ) {
                 foreach( var priv in privilegesRequired ) {
