@@ -50,9 +50,9 @@ namespace ProtectorNet.Linking.Server
 
         public ActionScheduler()
         {
-            var a = ConfigurationManager.AppSettings[ExpensiveActionsConfigurationKey];
-            var b = ConfigurationManager.AppSettings[CheapActionsConfigurationKey];
-            var c= ConfigurationManager.AppSettings[LongRunningActionsConfigurationKey];
+            var expensiveSetting = ConfigurationManager.AppSettings[ExpensiveActionsConfigurationKey];
+            var cheapSetting = ConfigurationManager.AppSettings[CheapActionsConfigurationKey];
+            var longRunningSetting= ConfigurationManager.AppSettings[LongRunningActionsConfigurationKey];
 
             int expensiveConcurrency;
             int cheapConcurrency;
@@ -60,15 +60,15 @@ namespace ProtectorNet.Linking.Server
             // A missing or non-numeric setting falls back to a multiple of the core count; with 8
             // cores: 16 expensive, 32 cheap, 120 long-running. A parsed value is used as is, with
             // no range check.
-            if (a == null || !Int32.TryParse(a, out expensiveConcurrency))
+            if (expensiveSetting == null || !Int32.TryParse(expensiveSetting, out expensiveConcurrency))
             {
                 expensiveConcurrency = Environment.ProcessorCount *2;
             }
-            if (b == null || !Int32.TryParse(b, out cheapConcurrency))
+            if (cheapSetting == null || !Int32.TryParse(cheapSetting, out cheapConcurrency))
             {
                 cheapConcurrency = Environment.ProcessorCount* 4;
             }
-            if (c == null || !Int32.TryParse(c, out longRunningConcurrency))
+            if (longRunningSetting == null || !Int32.TryParse(longRunningSetting, out longRunningConcurrency))
             {
                longRunningConcurrency = Environment.ProcessorCount * 15;
             }
