@@ -987,13 +987,13 @@ namespace ProtectorNet.Linking.Server
             DateTime? start = null;
             DateTime? end = null;
 
-            // Despite the name, this is the current time in the given zone, not UTC. Day and
+            // This is the current time in the given zone, not UTC. Day and
             // time-of-day checks below use it.
-            DateTime panTimeUtc = TimeZoneInfo.ConvertTime(DateTime.UtcNow, origTz);
+            DateTime nowInZone = TimeZoneInfo.ConvertTime(DateTime.UtcNow, origTz);
 
             // Days is a flag set. The current local weekday's flag must be set, so with no days
             // selected the method never returns true.
-            switch (panTimeUtc.DayOfWeek)
+            switch (nowInZone.DayOfWeek)
             {
                 case DayOfWeek.Sunday:
                     if ((trigger.Days & DayOfWeekMultiSelection.Sunday) != DayOfWeekMultiSelection.Sunday)
@@ -1040,17 +1040,17 @@ namespace ProtectorNet.Linking.Server
             // after the start or before the end is accepted.
             if (end != null && start != null && end.Value.TimeOfDay < start.Value.TimeOfDay)
             {
-                return start.Value.TimeOfDay < panTimeUtc.TimeOfDay || end.Value.TimeOfDay > panTimeUtc.TimeOfDay;
+                return start.Value.TimeOfDay < nowInZone.TimeOfDay || end.Value.TimeOfDay > nowInZone.TimeOfDay;
             }
 
             // Otherwise the current time must be strictly after the start. A time exactly equal to
             // the start is rejected.
-            if (!(start == null || start.Value.TimeOfDay < panTimeUtc.TimeOfDay))
+            if (!(start == null || start.Value.TimeOfDay < nowInZone.TimeOfDay))
                 return false;
 
             // The current time must be strictly before the end, so the end minute itself is
             // excluded.
-            if (!(end == null || end.Value.TimeOfDay > panTimeUtc.TimeOfDay))
+            if (!(end == null || end.Value.TimeOfDay > nowInZone.TimeOfDay))
                 return false;
             return true;
         }
