@@ -45,7 +45,7 @@ namespace ProtectorNet.Linking.ActionVariables
                 }
                 // Replaces the first occurrence only, so repeated identical placeholders are
                 // handled one per match, left to right.
-                result = result.ReplaceFirst(match.Value, static_result == null ? string.Empty : static_result.ToString());
+                result = result.ReplaceFirst(match.Value, static_result == null ? string.Empty : static_result);
             }
             return result;
         }
