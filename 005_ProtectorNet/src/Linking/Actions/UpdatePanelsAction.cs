@@ -90,7 +90,6 @@ namespace ProtectorNet.Linking.Actions
 			{
 				this.ValidateParameters(context, true);
 				ILinkingDataManager iLinkingDataManager = IOC.R<ILinkingDataManager>(true);
-				ITenantConfig tenant = context.Tenant;
 				
 				IEnumerable<HardwarePanel> panels = await iLinkingDataManager.FindPanelsByPartition(context);
 				// An empty partition sends an empty array through to the updater.
