@@ -24,8 +24,6 @@ namespace ProtectorNet.TaskManager
                 // The cutoff is taken in UTC once per run, so every tenant uses the same cutoff.
                 var date = DateTime.UtcNow.AddDays(-1 * numOfDaysOld);
 
-                var runningTasks = new List<Task>();
-
                 // With no tenants configured, the single MainDatabaseContext connection string is
                 // used, so single-tenant installs are still cleaned.
                 var items = config.ConfigurationItems.Count() > 0 ? config.ConfigurationItems : new List<MultiTenantConfigurationItem>() {
@@ -64,8 +62,6 @@ namespace ProtectorNet.TaskManager
                 var config = IOC.R<IMultiTenantConfigurationManager>().LoadConfiguration();
 
                 var date = DateTime.UtcNow.AddDays(-1 * numOfDaysOld);
-
-                var runningTasks = new List<Task>();
 
                 var items = config.ConfigurationItems.Count() > 0 ? config.ConfigurationItems : new List<MultiTenantConfigurationItem>() {
 
