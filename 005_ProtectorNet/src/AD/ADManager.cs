@@ -230,7 +230,7 @@ namespace ProtectorNet.AD
 
                             // Get the tokens
                             var groupToken = persistenceManager.RetreiveToken(PersistenceFileType.Group);
-                            var tokenToken = persistenceManager.RetreiveToken(PersistenceFileType.User);
+                            var userToken = persistenceManager.RetreiveToken(PersistenceFileType.User);
 
                             using (var root = new DirectoryEntry(config.ConnectionString))
                             {
@@ -243,7 +243,7 @@ namespace ProtectorNet.AD
                                     var newUserIds = await DoGroupSync(db, config, syncMode, src, groupToken, customFields);
 
                                     // Now Sync the Users
-                                    await DoUserSync(db, config, syncMode, src, tokenToken, customFields, newUserIds);
+                                    await DoUserSync(db, config, syncMode, src, userToken, customFields, newUserIds);
 
                                     // Save any changes from the directory sync
                                     await db.SaveChangesAsync();
@@ -267,7 +267,7 @@ namespace ProtectorNet.AD
                                 }
                             }
                             groupToken = null;
-                            tokenToken = null;
+                            userToken = null;
                         }
                     }
                     catch (Exception ex)
