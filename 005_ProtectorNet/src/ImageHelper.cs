@@ -25,11 +25,9 @@ namespace ProtectorNet
 
 			// The stream must stay open for the lifetime of the returned image.
 			var ms = new MemoryStream(content, 0, content.Length);
-			{
-				ms.Write(content, 0, content.Length);
-				ms.Position = 0;
-				return Image.FromStream(ms, true);
-			}
+			ms.Write(content, 0, content.Length);
+			ms.Position = 0;
+			return Image.FromStream(ms, true);
 		}
 
 		public static void DeleteImage(ITenantConfig config, int id, string folder)
