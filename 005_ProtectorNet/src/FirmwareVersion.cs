@@ -125,7 +125,7 @@ namespace ProtectorNet
             {
                 // This always gives MaxMajorVersion; e.g. lo 8 gives major 7 and Mode Testing.
                 // Mode is set only in this branch.
-                MajorVersion = (uint)(lo - (lo - MaxMajorVersion));
+                MajorVersion = (uint)MaxMajorVersion;
                 Mode = (FirmwareMode)((byte)lo - MaxMajorVersion);
                 
             }
