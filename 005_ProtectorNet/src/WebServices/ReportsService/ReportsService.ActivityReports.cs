@@ -34,7 +34,7 @@ namespace ProtectorNet.WebServices.ReportsService
                 var dbQuery = HandleOrderBy(BuildOutputHistoryQuery(request, session, mainContext, request.NotificationTypes != null && request.NotificationTypes.Count > 0 ? request.NotificationTypes.Select(a => (int)a).ToList() : null), request.OrderBy);
                 // The header shows the requested UTC range in the operator's zone. The .Value
                 // calls need both dates to be set once the date correction above has run.
-                string pdfData = GenerateHtmlContent("Output Activity Report", TimeZoneInfo.ConvertTime(request.StartDate.Value, TimeZoneInfo.Utc, tzInfo),
+                string html = GenerateHtmlContent("Output Activity Report", TimeZoneInfo.ConvertTime(request.StartDate.Value, TimeZoneInfo.Utc, tzInfo),
                     TimeZoneInfo.ConvertTime(request.StopDate.Value, TimeZoneInfo.Utc, tzInfo), tzInfo, dbQuery, new string[] { "Time", "Panel", "Output", "Message" },
                     a => (TimeZoneInfo.ConvertTime(a.UtcTime, TimeZoneInfo.Utc, tzInfo).ToString("yyyy-MM-dd hh:mm:ss tt")),
                     a => a.PanelName,
@@ -48,7 +48,7 @@ namespace ProtectorNet.WebServices.ReportsService
                         // the text would stay in the writer's buffer and ToArray would return
                         // missing or partial bytes.
                         writer.AutoFlush = true;
-                        writer.Write(pdfData);
+                        writer.Write(html);
                         // ToArray copies the bytes, so the result stays valid after both streams
                         // are disposed at the end of the using blocks.
                         return new HttpResult(memoryStream.ToArray(), "application/html")
@@ -120,14 +120,14 @@ namespace ProtectorNet.WebServices.ReportsService
 
                 // The query is enumerated while building the content, which has to happen before
                 // mainContext is disposed.
-                byte[] pdfData = GenerateCSVContent("Input Activity Report", TimeZoneInfo.ConvertTime(request.StartDate.Value, TimeZoneInfo.Utc, tzInfo),
+                byte[] csv = GenerateCSVContent("Input Activity Report", TimeZoneInfo.ConvertTime(request.StartDate.Value, TimeZoneInfo.Utc, tzInfo),
                      TimeZoneInfo.ConvertTime(request.StopDate.Value, TimeZoneInfo.Utc, tzInfo), tzInfo, dbQuery, new string[] { "Time", "Panel", "Input", "Message" },
                      a => (TimeZoneInfo.ConvertTime(a.UtcTime, TimeZoneInfo.Utc, tzInfo).ToString("yyyy-MM-dd hh:mm:ss tt")),
                      a => a.PanelName,
                      a => a.InputName,
                      a => a.Message);
                 // The CSV content is returned as bytes.
-                return new HttpResult(pdfData, "application/csv")
+                return new HttpResult(csv, "application/csv")
                 {
                     Headers = { { "Content-Disposition", "attachment;filename=Report.csv" } }
                 };
@@ -145,7 +145,7 @@ namespace ProtectorNet.WebServices.ReportsService
             using (var mainContext = new MainDatabaseContext(session))
             {
                 var dbQuery = HandleOrderBy(BuildInputHistoryQuery(request, session, mainContext, request.NotificationTypes != null && request.NotificationTypes.Count > 0 ? request.NotificationTypes.Select(a => (int)a).ToList() : null), request.OrderBy);
-                string pdfData = GenerateHtmlContent("Input Activity Report", TimeZoneInfo.ConvertTime(request.StartDate.Value, TimeZoneInfo.Utc, tzInfo),
+                string html = GenerateHtmlContent("Input Activity Report", TimeZoneInfo.ConvertTime(request.StartDate.Value, TimeZoneInfo.Utc, tzInfo),
                     TimeZoneInfo.ConvertTime(request.StopDate.Value, TimeZoneInfo.Utc, tzInfo), tzInfo, dbQuery, new string[] { "Time", "Panel", "Input", "Message" },
                     a => (TimeZoneInfo.ConvertTime(a.UtcTime, TimeZoneInfo.Utc, tzInfo).ToString("yyyy-MM-dd hh:mm:ss tt")),
                     a => a.PanelName,
@@ -158,7 +158,7 @@ namespace ProtectorNet.WebServices.ReportsService
                     using (StreamWriter writer = new StreamWriter(memoryStream))
                     {
                         writer.AutoFlush = true;
-                        writer.Write(pdfData);
+                        writer.Write(html);
                         return new HttpResult(memoryStream.ToArray(), "application/html")
                         {
                             Headers = { { "Content-Disposition", "attachment;filename=Report.html" } }
@@ -215,7 +215,7 @@ namespace ProtectorNet.WebServices.ReportsService
                 var dbQuery = BuildFloorAcitivtyQuery(request, session, mainContext, request.NotificationTypes != null && request.NotificationTypes.Count > 0 ? request.NotificationTypes.Select(a => (int)a).ToList() : null);
                 dbQuery = HandleOrderBy(dbQuery, request.OrderBy);
 
-                byte[] pdfData = GenerateCSVContent("Floor Activity Report", TimeZoneInfo.ConvertTime(request.StartDate.Value, TimeZoneInfo.Utc, tzInfo),
+                byte[] csv = GenerateCSVContent("Floor Activity Report", TimeZoneInfo.ConvertTime(request.StartDate.Value, TimeZoneInfo.Utc, tzInfo),
                      TimeZoneInfo.ConvertTime(request.StopDate.Value, TimeZoneInfo.Utc, tzInfo), tzInfo, dbQuery, new string[] { "Time", "Site", "Elevator", "Floor", "User", "Card Number", "Message" },
                      a => (TimeZoneInfo.ConvertTime(a.UtcTime, TimeZoneInfo.Utc, tzInfo).ToString("yyyy-MM-dd hh:mm:ss tt")),
                      a => a.SiteName,
@@ -224,7 +224,7 @@ namespace ProtectorNet.WebServices.ReportsService
                      a => a.UserName,
                      a => a.CardNumber != null ? a.SiteCode + "-" + a.CardNumber : null,
                      a => a.Message);
-                return new HttpResult(pdfData, "application/csv")
+                return new HttpResult(csv, "application/csv")
                 {
                     Headers = { { "Content-Disposition", "attachment;filename=Report.csv" } }
                 };
@@ -244,7 +244,7 @@ namespace ProtectorNet.WebServices.ReportsService
                 var dbQuery = BuildFloorAcitivtyQuery(request, session, mainContext, request.NotificationTypes != null && request.NotificationTypes.Count > 0 ? request.NotificationTypes.Select(a => (int)a).ToList() : null);
                 dbQuery = HandleOrderBy(dbQuery, request.OrderBy);
 
-                string pdfData = GenerateHtmlContent("Floor Activity Report", TimeZoneInfo.ConvertTime(request.StartDate.Value, TimeZoneInfo.Utc, tzInfo),
+                string html = GenerateHtmlContent("Floor Activity Report", TimeZoneInfo.ConvertTime(request.StartDate.Value, TimeZoneInfo.Utc, tzInfo),
                     TimeZoneInfo.ConvertTime(request.StopDate.Value, TimeZoneInfo.Utc, tzInfo), tzInfo, dbQuery, new string[] { "Time", "Site", "Elevator", "Floor", "User", "Card Number", "Message" },
                     a => (TimeZoneInfo.ConvertTime(a.UtcTime, TimeZoneInfo.Utc, tzInfo).ToString("yyyy-MM-dd hh:mm:ss tt")),
                     a => a.SiteName,
@@ -258,7 +258,7 @@ namespace ProtectorNet.WebServices.ReportsService
                     using (StreamWriter writer = new StreamWriter(memoryStream))
                     {
                         writer.AutoFlush = true;
-                        writer.Write(pdfData);
+                        writer.Write(html);
                         return new HttpResult(memoryStream.ToArray(), "application/html")
                         {
                             Headers = { { "Content-Disposition", "attachment;filename=Report.html" } }
@@ -346,7 +346,7 @@ namespace ProtectorNet.WebServices.ReportsService
                 var dbQuery = BuildDoorAcitivtyQuery(request, session, mainContext);
                 dbQuery = HandleOrderBy(dbQuery, request.OrderBy);
 
-                byte[] pdfData = GenerateCSVContent("Door Activity Report", TimeZoneInfo.ConvertTime(request.StartDate.Value, TimeZoneInfo.Utc, tzInfo),
+                byte[] csv = GenerateCSVContent("Door Activity Report", TimeZoneInfo.ConvertTime(request.StartDate.Value, TimeZoneInfo.Utc, tzInfo),
                      TimeZoneInfo.ConvertTime(request.StopDate.Value, TimeZoneInfo.Utc, tzInfo), tzInfo, dbQuery, new string[] { "Time", "Site", "Door", "Reader", "User", "Card Number", "Message" },
                      a => (TimeZoneInfo.ConvertTime(a.UtcTime, TimeZoneInfo.Utc, tzInfo).ToString("yyyy-MM-dd hh:mm:ss tt")),
                      a => a.SiteName,
@@ -355,7 +355,7 @@ namespace ProtectorNet.WebServices.ReportsService
                      a => a.UserName,
                      a => a.CardNumber != null ? a.SiteCode + "-" + a.CardNumber : null,
                      a => a.Message);
-                return new HttpResult(pdfData, "application/csv")
+                return new HttpResult(csv, "application/csv")
                 {
                     Headers = { { "Content-Disposition", "attachment;filename=Report.csv" } }
                 };
@@ -375,7 +375,7 @@ namespace ProtectorNet.WebServices.ReportsService
                 var dbQuery = BuildDoorAcitivtyQuery(request, session, mainContext);
                 dbQuery = HandleOrderBy(dbQuery, request.OrderBy);
 
-                string pdfData = GenerateHtmlContent("Door Activity Report", TimeZoneInfo.ConvertTime(request.StartDate.Value, TimeZoneInfo.Utc, tzInfo),
+                string html = GenerateHtmlContent("Door Activity Report", TimeZoneInfo.ConvertTime(request.StartDate.Value, TimeZoneInfo.Utc, tzInfo),
                     TimeZoneInfo.ConvertTime(request.StopDate.Value, TimeZoneInfo.Utc, tzInfo), tzInfo, dbQuery, new string[] { "Time", "Site", "Door", "Reader", "User", "Card Number", "Message" },
                     a => (TimeZoneInfo.ConvertTime(a.UtcTime, TimeZoneInfo.Utc, tzInfo).ToString("yyyy-MM-dd hh:mm:ss tt")),
                     a => a.SiteName,
@@ -391,7 +391,7 @@ namespace ProtectorNet.WebServices.ReportsService
                         // AutoFlush has to be set before Write so the MemoryStream holds the full
                         // text when ToArray runs.
                         writer.AutoFlush = true;
-                        writer.Write(pdfData);
+                        writer.Write(html);
                         return new HttpResult(memoryStream.ToArray(), "application/html")
                         {
                             Headers = { { "Content-Disposition", "attachment;filename=Report.html" } }
@@ -449,7 +449,7 @@ namespace ProtectorNet.WebServices.ReportsService
                 // Device 1 and Device 2 share their columns between kinds of event. A row with a
                 // reader shows reader and door, and a row without one falls back to floor and
                 // elevator. This keeps door and floor events in one table.
-                byte[] pdfData = GenerateCSVContent("User Activity Report", TimeZoneInfo.ConvertTime(request.StartDate.Value, TimeZoneInfo.Utc, tzInfo),
+                byte[] csv = GenerateCSVContent("User Activity Report", TimeZoneInfo.ConvertTime(request.StartDate.Value, TimeZoneInfo.Utc, tzInfo),
                      TimeZoneInfo.ConvertTime(request.StopDate.Value, TimeZoneInfo.Utc, tzInfo), tzInfo, dbQuery, new string[] { "Time", "Site", "User", "Card Number", "Device 1", "Device 2", "Message" },
                      a => (TimeZoneInfo.ConvertTime(a.UtcTime, TimeZoneInfo.Utc, tzInfo).ToString("yyyy-MM-dd hh:mm:ss tt")),
                      a => a.SiteName,
@@ -458,7 +458,7 @@ namespace ProtectorNet.WebServices.ReportsService
                      a => a.ReaderName != null ? a.ReaderName : a.Floorname,
                      a => a.Doorname != null ? a.Doorname : a.Elevatorname,
                      a => a.Message);
-                return new HttpResult(pdfData, "application/csv")
+                return new HttpResult(csv, "application/csv")
                 {
                     Headers = { { "Content-Disposition", "attachment;filename=Report.csv" } }
                 };
