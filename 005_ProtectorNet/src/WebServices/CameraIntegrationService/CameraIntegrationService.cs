@@ -161,9 +161,9 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
                 }
 
                 var result = httpClient.SendAsync(httpRequest);
-                var tresult = result.Result;                    
+                var response = result.Result;                    
 
-                return FormatHttpProxyResponse(tresult);
+                return FormatHttpProxyResponse(response);
             }
         }
 
