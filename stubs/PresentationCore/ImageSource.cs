@@ -1,4 +1,4 @@
-// Stands in for WPF's System.Windows.Media.ImageSource (PresentationCore) when 003 runs under Mono
+// Stands in for WPF's System.Windows.Media.ImageSource (PresentationCore) when Valnebex.Web.Silverlight.Core runs under Mono
 // in the tests: LiveCamera and PlaybackCamera keep a field of this type.
 namespace System.Windows.Media
 {
