@@ -413,7 +413,7 @@ namespace ProtectorNet.AD
             var sb = new StringBuilder("(&(objectClass=group)(|");
             foreach (var group in config.GroupsToWatch)
             {
-                sb.AppendFormat("(objectGUID={0})", GetOctetString(group));
+                sb.AppendFormat("(objectGUID={0})", GetOctetString(group.Id));
             }
             sb.Append(")");
             sb.Append(")");
@@ -515,11 +515,11 @@ namespace ProtectorNet.AD
         /// which is the form an objectGUID filter compares; for example, a first byte of 0x4F
         /// becomes \4f.
         /// </summary>
-        private static string GetOctetString(ADGroupInfo group)
+        private static string GetOctetString(Guid id)
         {
             string result;
             result = "";
-            foreach (byte b in group.Id.ToByteArray())
+            foreach (byte b in id.ToByteArray())
                 result = result + "\\" + b.ToString("x2");
             return result;
         }
@@ -632,7 +632,7 @@ namespace ProtectorNet.AD
                 using (var ds = new DirectorySearcher(root))
                 {
                     ds.Asynchronous = false;
-                    ds.Filter = string.Format("(&(objectClass=user)(objectGUID={0}))", GetOctetString(new ADGroupInfo() { Id = userId }));
+                    ds.Filter = string.Format("(&(objectClass=user)(objectGUID={0}))", GetOctetString(userId));
                     return Task.FromResult(ds.FindOne());
                 }
             }
