@@ -200,7 +200,6 @@ namespace ProtectorNet.WebServices.ReportsService
                     // under its own weekday heading.
                     string currentWeekDay = null;
                     StringBuilder sb = null;
-                    var weekDays = new[] { "Sunday", "Monday", "Tuesday", "Wednesday", "Thursday", "Friday", "Saturday" };
                     int nextDay = 0;
 
                     bool first = true;
@@ -217,7 +216,7 @@ namespace ProtectorNet.WebServices.ReportsService
                                 sb.Append("</td>");
                                 output.Append(sb);
                             }
-                            int dayIndex = Array.IndexOf(weekDays, currentWeekDay);
+                            int dayIndex = tsw.DayOfWeek.HasValue ? (int)tsw.DayOfWeek.Value : -1;
                             for (; nextDay < dayIndex; nextDay++)
                             {
                                 output.Append("<td></td>");
@@ -239,7 +238,7 @@ namespace ProtectorNet.WebServices.ReportsService
                         sb.Append("</td>");
                         output.Append(sb);
                     }
-                    for (; nextDay < weekDays.Length; nextDay++)
+                    for (; nextDay <= (int)System.DayOfWeek.Saturday; nextDay++)
                     {
                         output.Append("<td></td>");
                     }
