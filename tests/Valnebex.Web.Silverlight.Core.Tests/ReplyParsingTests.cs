@@ -2,12 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Windows.Browser;
 using Valnebex.Web.Silverlight.Core.DomainModel;
 using Valnebex.Web.Silverlight.Core.DomainModel.Alarms;
 using Valnebex.Web.Silverlight.Core.Events;
 using Valnebex.Web.Silverlight.Core.Services;
+using Valnebex.Web.Silverlight.Core.Services.Login;
 using Valnebex.Web.Silverlight.Core.Services.ServiceModel;
 using Valnebex.Web.Silverlight.Core.Streams;
 using Valnebex.Web.Silverlight.Core.Utilities.HTTP;
@@ -16,8 +19,8 @@ using Xunit;
 namespace Valnebex.Web.Silverlight.Core.Tests
 {
     /// <summary>
-    /// The client's reading of server replies: the XML replies of the HTTP layer and the parts of
-    /// the media channel, served from 127.0.0.1.
+    /// The client's requests and its reading of server replies: the XML replies of the HTTP layer
+    /// and the parts of the media channel, served from 127.0.0.1.
     /// </summary>
     public class ReplyParsingTests
     {
@@ -45,6 +48,33 @@ namespace Valnebex.Web.Silverlight.Core.Tests
                 Assert.Equal(expectedResult, login.Header.Result);
                 Assert.Equal(expectedResult == 0, ResponseHelper.IsResponseOk(login));
                 Assert.Equal(expectedId, login.Data.ValnebexId);
+            }
+        }
+
+        [Theory]
+        [InlineData("Safari", "username=ann%40site&password=p%26ss%3D1", null)]
+        [InlineData("Chrome", "", "Basic YW5uQHNpdGU6cCZzcz0x")]
+        public void LoginKeepsTheCredentialsOutOfTheUrl(string browser, string expectedBody, string expectedAuthorization)
+        {
+            // Only the request is checked: Mono's dispatcher cannot hand the reply to a UI thread.
+            using (var server = new ReplyServer("<Response />", keepOpen: false))
+            {
+                string previous = SourceHost.BasicUrl;
+                SourceHost.BasicUrl = server.BaseUrl;
+                HtmlPage.BrowserInformation.ProductName = browser;
+                try
+                {
+                    typeof(LoginService).GetMethod("TryLogin", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { "ann@site", "p&ss=1" });
+                    Assert.True(server.Received.WaitOne(10000));
+                }
+                finally
+                {
+                    HtmlPage.BrowserInformation.ProductName = string.Empty;
+                    SourceHost.BasicUrl = previous;
+                }
+                Assert.Equal("/session?type=webclient", server.LastPathAndQuery);
+                Assert.Equal(expectedBody, server.LastBody);
+                Assert.Equal(expectedAuthorization, server.LastAuthorization);
             }
         }
 
@@ -172,6 +202,12 @@ namespace Valnebex.Web.Silverlight.Core.Tests
                         {
                             HttpListenerContext context = _listener.GetContext();
                             LastPathAndQuery = context.Request.Url.PathAndQuery;
+                            LastAuthorization = context.Request.Headers["Authorization"];
+                            using (var reader = new System.IO.StreamReader(context.Request.InputStream))
+                            {
+                                LastBody = reader.ReadToEnd();
+                            }
+                            Received.Set();
                             byte[] bytes = Encoding.UTF8.GetBytes(body);
                             if (keepOpen)
                             {
@@ -197,6 +233,9 @@ namespace Valnebex.Web.Silverlight.Core.Tests
 
             public string BaseUrl { get; private set; }
             public string LastPathAndQuery { get; private set; }
+            public string LastBody { get; private set; }
+            public string LastAuthorization { get; private set; }
+            public readonly ManualResetEvent Received = new ManualResetEvent(false);
 
             public void Dispose()
             {

@@ -17,19 +17,21 @@ namespace Valnebex.Web.Silverlight.Core.Services.Login
         public static event EventHandler<LoginSucceedEventArgs> LoginSucceed;
 
         /// <summary>
-        /// Safari gets the credentials in the query string, every other browser gets a Basic
+        /// Safari gets the credentials in the form body, every other browser gets a Basic
         /// Authorization header; both post to the same session resource.
         /// </summary>
         internal static void TryLogin(string user, string password)
         {
             //SAFARI login workaround
             string URI = string.Empty;
+            string body = null;
             Dictionary<string, string> headers = new Dictionary<string, string>();
             if (System.Windows.Browser.HtmlPage.BrowserInformation.ProductName == "Safari")
             {
                 // Null credentials become empty strings and both values are escaped, so characters
-                // such as '&' or '=' cannot split the query.
-                URI = string.Format("{0}session?type=webclient&username={1}&password={2}", SourceHost.BasicUrl, Uri.EscapeDataString(user ?? string.Empty), Uri.EscapeDataString(password ?? string.Empty));
+                // such as '&' or '=' cannot split the body.
+                URI = string.Format("{0}session?type=webclient", SourceHost.BasicUrl);
+                body = string.Format("username={0}&password={1}", Uri.EscapeDataString(user ?? string.Empty), Uri.EscapeDataString(password ?? string.Empty));
             }
             else
             {
@@ -42,7 +44,7 @@ namespace Valnebex.Web.Silverlight.Core.Services.Login
                 headers["Authorization"] = "Basic " + _64encoding;
             }
 
-            HttpUtil.RequestGetWebResponse(URI, HttpUtil.POST, headers, OnReplyLogin, null);
+            HttpUtil.RequestGetWebResponse(URI, HttpUtil.POST, body, headers, OnReplyLogin, null);
         }
 
         /// <summary>
