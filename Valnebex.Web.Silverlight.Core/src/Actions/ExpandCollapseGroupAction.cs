@@ -72,6 +72,12 @@ namespace Valnebex.Web.Silverlight.Core.Actions
         {
             MasterViewModel mainModel = ApplicationDataManager.Instance.ApplicationModel.CurrentMasterViewModel;
 
+            // Another group's reply: this group's own reply is still to come.
+            if (e.GroupUri != _group.Uri)
+            {
+                return;
+            }
+
             GroupsTreeService.RequestGroupDevicesCompleted -= new EventHandler<RequestGroupDevicesEventArgs>(GroupsTreeService_RequestGroupDevicesCompleted);
             GroupsTreeService.RequestFailed -= new EventHandler<RequestFailedEventArgs>(GroupsTreeService_RequestFailed);
 

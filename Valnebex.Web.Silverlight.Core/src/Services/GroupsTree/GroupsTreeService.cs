@@ -10,8 +10,8 @@ using Valnebex.Web.Silverlight.Core.Services.LiveTree;
 namespace Valnebex.Web.Silverlight.Core.Services.GroupsTree
 {
     /// <summary>
-    /// Each request raises either RequestFailed or its own completed event on the UI thread;
-    /// replies carry no state, so overlapping requests cannot be told apart.
+    /// Each request raises either RequestFailed or its own completed event on the UI thread; a
+    /// group's devices reply carries the group's URI, the failures carry no state.
     /// </summary>
     public static class GroupsTreeService
     {
@@ -65,7 +65,7 @@ namespace Valnebex.Web.Silverlight.Core.Services.GroupsTree
             // The group id is inserted unescaped into the path, so it must already be valid in a
             // URL.
             string URI = string.Format("{0}groups/{1}/devices", SourceHost.BasicUrl, sGroupUri);
-            HttpUtil.RequestGetWebResponse(URI, null, OnReplyGetListOfGroupDevices, null);
+            HttpUtil.RequestGetWebResponse(URI, null, OnReplyGetListOfGroupDevices, sGroupUri);
         }
         private static void OnReplyGetListOfGroupDevices(WebResponse webResponse, object state)
         {
@@ -85,7 +85,7 @@ namespace Valnebex.Web.Silverlight.Core.Services.GroupsTree
             Execute.Instance.SendToUiThread(
                 delegate
                 {
-                    RaiseRequestGetListOfGroupDevicesCompleted(new RequestGroupDevicesEventArgs(response.Data.Devices));
+                    RaiseRequestGetListOfGroupDevicesCompleted(new RequestGroupDevicesEventArgs(response.Data.Devices) { GroupUri = state as string });
                 },
                 null);
         }
@@ -132,6 +132,14 @@ namespace Valnebex.Web.Silverlight.Core.Services.GroupsTree
         {
             get;
             private set;
+        }
+        /// <summary>
+        /// The URI of the group whose devices were requested.
+        /// </summary>
+        public string GroupUri
+        {
+            get;
+            set;
         }
     }
 
