@@ -16,20 +16,17 @@ namespace Valnebex.Web.Silverlight.Core.Services
 
         public static XmlSerializer GetSerializer(Type type)
         {
-            // The unlocked check makes cache hits fast. It is repeated inside the lock so that two
-            // threads cannot both Add the same type, which would throw.
-            if (!s_serializers.ContainsKey(type))
+            // Every read and Add is made under the lock: the dictionary is not safe to read while
+            // another thread adds to it, and two threads cannot both Add the same type.
+            lock (s_locker)
             {
-                lock (s_locker)
+                if (!s_serializers.ContainsKey(type))
                 {
-                    if (!s_serializers.ContainsKey(type))
-                    {
-                        s_serializers.Add(type, new XmlSerializer(type));
-                    }
+                    s_serializers.Add(type, new XmlSerializer(type));
                 }
-            }
 
-            return s_serializers[type];
+                return s_serializers[type];
+            }
         }
 
         public static XmlSerializer GetResponseSerializer()
