@@ -54,7 +54,7 @@ namespace Valnebex.Web.Silverlight.Core.Actions
             LoginService.LoginSucceed -= new EventHandler<LoginSucceedEventArgs>(LoginService_LoginSucceed);
             LoginService.LoginFailed -= new EventHandler<LoginFailedEventArgs>(LoginService_LoginFailed);
 
-            ApplicationDataManager.Instance.ApplicationModel.CurrentMasterViewModel = new AppModel.MainViewModel("") { LoggedInUserName = mainModel.User };
+            ApplicationDataManager.Instance.ApplicationModel.CurrentMasterViewModel = new AppModel.MainViewModel(e.SessionValnebexId) { LoggedInUserName = mainModel.User };
         }
 
         void LoginService_LoginFailed(object sender, LoginFailedEventArgs e)
