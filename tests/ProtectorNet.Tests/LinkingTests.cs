@@ -186,6 +186,16 @@ namespace ProtectorNet.Tests
             Assert.Equal("Front Door", variable.GetValue(context));
         }
 
+        [Theory]
+        [InlineData("@[1+2] and @[3+4]", "3 and 7")]
+        [InlineData("@[[1,2][1]+1] items", "3 items")]
+        public void String_variable_runs_each_script_of_its_text(string text, string expected)
+        {
+            var variable = new ProtectorNet.Linking.ActionVariables.StringActionVariable(text);
+
+            Assert.Equal(expected, variable.GetValue(new ActionContext(null, null, null, new Dictionary<string, object>())));
+        }
+
         [Fact]
         public void Collection_variable_reads_an_empty_list_as_no_items()
         {

@@ -160,7 +160,7 @@ namespace ProtectorNet.Linking.ActionVariables
         /// Matched text includes the @{ and } delimiters, which callers strip by position.
         /// </summary>
         public const string variableExpression = @"\@\{(?<VariableName>[A-Za-z0-9\s\.\[\]]{0,})\}+";
-        public const string extendedExpression = @"\@\[(?<Expression>[A-Za-z0-9\,\.\[\]\""\+\-\*\/\}\{\@-_\)\(\:\;\&\=\|\!\%\<\>\'\s*]{0,})\]+";
+        public const string extendedExpression = @"\@\[(?<Expression>(?:(?!\@\[)[A-Za-z0-9\,\.\[\]\""\+\-\*\/\}\{\@-_\)\(\:\;\&\=\|\!\%\<\>\'\s*]){0,})\]+";
         public const int Max_Recursion_Depth = 3;
     }
 
