@@ -79,13 +79,14 @@ namespace ProtectorNet
             DropForeignKey("dbo.HolidayIOGroupAssignments", "HolidayId", "dbo.Holidays");
             DropForeignKey("dbo.HolidayIOGroupAssignments", "DeviceGroupId", "dbo.HolidayIOGroups");
             DropTable("dbo.HolidayIOGroupAssignments");
+            // The old name comes back before the keys that point at it.
+            RenameTable("dbo.HolidayIOGroups", "HolidayDeviceGroups");
             AddForeignKey("dbo.HolidayInputGroupAssignments", "TimeZoneId", "dbo.HolidayInputGroupTimeZones", "Id", cascadeDelete: true);
             AddForeignKey("dbo.HolidayInputGroupAssignments", "InputGroupId", "dbo.HolidayDeviceGroups", "Id", cascadeDelete: true);
             AddForeignKey("dbo.HolidayOutputGroupAssignments", "TimeZoneId", "dbo.HolidayOutputGroupTimeZones", "Id", cascadeDelete: true);
             AddForeignKey("dbo.HolidayOutputGroupAssignments", "OutputGroupId", "dbo.HolidayDeviceGroups", "Id", cascadeDelete: true);
             AddForeignKey("dbo.HolidayOutputGroupAssignments", "HolidayId", "dbo.Holidays", "Id", cascadeDelete: true);
             AddForeignKey("dbo.HolidayInputGroupAssignments", "HolidayId", "dbo.Holidays", "Id", cascadeDelete: true);
-            RenameTable("dbo.HolidayIOGroups", "HolidayDeviceGroups");
         }
     }
 }
