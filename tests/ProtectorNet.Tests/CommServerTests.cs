@@ -351,6 +351,25 @@ namespace ProtectorNet.Tests
         }
 
         [Fact]
+        public void DisabledUserCardsGoOnlyToPanelsOfTheMainDatabase()
+        {
+            CommServerSetup.Init();
+            var config = new TCPServerConfiguration();
+            config.SetDefaults();
+            var server = new CommunicationServer(config);
+            var mainSent = new List<ICommand>();
+            var otherSent = new List<ICommand>();
+            CommServerSetup.ConnectedPanel(Guid.Empty.ToString(), 11, 4111, mainSent);
+            CommServerSetup.ConnectedPanel(Guid.NewGuid().ToString(), 12, 4112, otherSent);
+
+            // The AD manager disables a user of the main database that has one card.
+            CommServerSetup.Call(server, "adDataManager_UserDisabled", new object(), new UserDisabledEventArgs(new List<Card> { new Card { SiteCode = 12, CardNumber = 3456 } }));
+
+            Assert.Equal(11u, Assert.IsType<UserDisableCommand>(Assert.Single(mainSent)).PanelId);
+            Assert.Empty(otherSent);
+        }
+
+        [Fact]
         public void UserInQueuesThePositionWithItsCardsAndOriginatingPanel()
         {
             CommServerSetup.Init();

@@ -242,9 +242,10 @@ namespace ProtectorNet.CommServer
 
         private async void adDataManager_UserDisabled( object sender, UserDisabledEventArgs e )
         {
-            // Every connected panel receives one disable command per card, whatever tenant it
-            // belongs to. Site code is cut to 16 bits and card number to 32 bits.
-            var panels = await panelStateManager.AllConnected();
+            // The cards are of the main database, which the AD manager syncs, so each connected
+            // panel of its tenant (the empty id) receives one disable command per card. Site code
+            // is cut to 16 bits and card number to 32 bits.
+            var panels = await panelStateManager.Connected( new MultiTenantConfigurationItem().AsTenantConfig() );
             foreach ( var panel in panels )
             {
                 foreach ( var card in e.ToDisable )
