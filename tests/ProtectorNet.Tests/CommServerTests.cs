@@ -263,6 +263,24 @@ namespace ProtectorNet.Tests
             }
         }
 
+        /// <summary>
+        /// The session as ProcessAccept builds it, on the accepted socket.
+        /// </summary>
+        private PanelSession AcceptedSession(Socket accepted)
+        {
+            var receiveArgs = new SocketAsyncEventArgs();
+            var sendArgs = new SocketAsyncEventArgs();
+            sendArgs.SetBuffer(new byte[288], 0, 288);
+            var session = new PanelSession(server, receiveArgs, sendArgs) { IsNewFormat = true, PanelId = 77, MacAddress = "AA:BB:CC:DD:EE:FF" };
+            receiveArgs.UserToken = session;
+            sendArgs.UserToken = session;
+            sendArgs.Completed += (EventHandler<SocketAsyncEventArgs>)Delegate.CreateDelegate(typeof(EventHandler<SocketAsyncEventArgs>), server,
+                typeof(CommunicationServer).GetMethod("IO_Send", BindingFlags.Instance | BindingFlags.NonPublic));
+            receiveArgs.AcceptSocket = accepted;
+            sendArgs.AcceptSocket = accepted;
+            return session;
+        }
+
         [Fact]
         public async Task QueueSendsOnePacketAtATimeMatchesTheAckAndResendsAfterTheTimeout()
         {
@@ -270,18 +288,7 @@ namespace ProtectorNet.Tests
             {
                 client.Connect(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
                 var accepted = listener.AcceptSocket();
-
-                // The session as ProcessAccept builds it, on the accepted socket.
-                var receiveArgs = new SocketAsyncEventArgs();
-                var sendArgs = new SocketAsyncEventArgs();
-                sendArgs.SetBuffer(new byte[288], 0, 288);
-                var session = new PanelSession(server, receiveArgs, sendArgs) { IsNewFormat = true, PanelId = 77, MacAddress = "AA:BB:CC:DD:EE:FF" };
-                receiveArgs.UserToken = session;
-                sendArgs.UserToken = session;
-                sendArgs.Completed += (EventHandler<SocketAsyncEventArgs>)Delegate.CreateDelegate(typeof(EventHandler<SocketAsyncEventArgs>), server,
-                    typeof(CommunicationServer).GetMethod("IO_Send", BindingFlags.Instance | BindingFlags.NonPublic));
-                receiveArgs.AcceptSocket = accepted;
-                sendArgs.AcceptSocket = accepted;
+                var session = AcceptedSession(accepted);
 
                 await session.Send(new WhatsYourTimeCommand(77));
                 await session.Send(new WhatsYourTableVersionsCommand(77));
@@ -308,6 +315,28 @@ namespace ProtectorNet.Tests
 
                 await session.ReceivedPacket(PanelPacketType.WhatsYourTableVersions_Ack);
                 Assert.False(((OutgoingMessageQueue)queue).IsPendingResponse);
+                session.Dispose();
+                accepted.Close();
+            }
+        }
+
+        [Fact]
+        public async Task CommandsQueuedFromManyThreadsAreAllSent()
+        {
+            using (var client = new TcpClient())
+            {
+                client.Connect(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
+                var accepted = listener.AcceptSocket();
+                var session = AcceptedSession(accepted);
+                var queue = (BlockingCollection<TablePacket>)CommServerSetup.Field(CommServerSetup.Field(session, "outgoingMessageQueue"), "queue");
+
+                // Acknowledgements need no answer, so each goes out as soon as the one before it.
+                for (var round = 0; round < 200; round++)
+                {
+                    var start = new Barrier(4);
+                    await Task.WhenAll(Enumerable.Range(0, 4).Select(a => Task.Run(() => { start.SignalAndWait(); return session.Send(new EventAcknowledgeCommand(77)); })));
+                    Assert.Empty(queue);
+                }
                 session.Dispose();
                 accepted.Close();
             }

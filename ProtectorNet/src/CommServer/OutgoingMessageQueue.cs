@@ -51,7 +51,11 @@ namespace ProtectorNet.CommServer
 		IRealtimeNotificationReporter realtimeReporter = IOC.R<IRealtimeNotificationReporter>(true);
 
 		#region Sync Members
-		private object _queLock = new object();
+		/// <summary>
+		/// Held while a packet is queued, a response is handled or the resend timer fires, so the
+		/// flags below change on one thread at a time and only one of them sends.
+		/// </summary>
+		private SemaphoreSlim _queLock = new SemaphoreSlim(1, 1);
 		#endregion
 
 		/// <summary>
@@ -142,13 +146,21 @@ namespace ProtectorNet.CommServer
 					return CommandDeniedReason.TooManyCommandsInQue;
 				}
 				//Add to the queue
-				this.queue.Add(outgoingPacket);
-				// A send is started only when this packet is the only one queued and nothing is in
-				// flight. In every other case the ack handler or the send chain will reach it
-				// later.
-				if (this.isPendingResponse == false && this.isSending == false && this.queue.Count == 1)
+				await this._queLock.WaitAsync();
+				try
 				{
-					await this.SendNextCommandPiece();
+					this.queue.Add(outgoingPacket);
+					// A send is started only when this packet is the only one queued and nothing is in
+					// flight. In every other case the ack handler or the send chain will reach it
+					// later.
+					if (this.isPendingResponse == false && this.isSending == false && this.queue.Count == 1)
+					{
+						await this.SendNextCommandPiece();
+					}
+				}
+				finally
+				{
+					this._queLock.Release();
 				}
 				return CommandDeniedReason.Success;
 			}
@@ -166,13 +178,21 @@ namespace ProtectorNet.CommServer
 		/// </summary>
 		private async void TTLTimerElapsed(object state)
 		{
-			if(this.CanTimeOut)
+			await this._queLock.WaitAsync();
+			try
 			{
-				this.lastCommandTimedOut = true;
-				if (this.Panel.SendArgs.AcceptSocket != null && this.Panel.SendArgs.AcceptSocket.Connected)
-					await this.SendNextCommandPiece(true);
-				else
-					this.TearDownTimer();
+				if(this.CanTimeOut)
+				{
+					this.lastCommandTimedOut = true;
+					if (this.Panel.SendArgs.AcceptSocket != null && this.Panel.SendArgs.AcceptSocket.Connected)
+						await this.SendNextCommandPiece(true);
+					else
+						this.TearDownTimer();
+				}
+			}
+			finally
+			{
+				this._queLock.Release();
 			}
 			
 		}
@@ -343,26 +363,33 @@ namespace ProtectorNet.CommServer
 
 		private async Task AcceptPacketResult(bool result)
 		{
-			//Merk the packet as sent or not depending on the result
-			waitingOnResponseFor.AcknowledgementReceived = true;
-			waitingOnResponseFor.WasSuccessful = result;
+			await this._queLock.WaitAsync();
+			try
+			{
+				//Merk the packet as sent or not depending on the result
+				waitingOnResponseFor.AcknowledgementReceived = true;
+				waitingOnResponseFor.WasSuccessful = result;
 
-			// Success is reported only once every piece of the command is acknowledged. A failed
-			// piece reports failure right away, and the remaining pieces of that command are still
-			// sent.
-			if(waitingOnResponseFor.WasSuccessful == true && waitingOnResponseFor.AssocaitedCommand.AllPiecesAcknowledged)
-				this.RaiseCommandCompletedEvent(waitingOnResponseFor.AssocaitedCommand);
-			else if(waitingOnResponseFor.WasSuccessful == false)
-				this.RaiseCommandCompletedEvent(waitingOnResponseFor.AssocaitedCommand, "Failure to Send Packet in Command");
+				// Success is reported only once every piece of the command is acknowledged. A failed
+				// piece reports failure right away, and the remaining pieces of that command are still
+				// sent.
+				if(waitingOnResponseFor.WasSuccessful == true && waitingOnResponseFor.AssocaitedCommand.AllPiecesAcknowledged)
+					this.RaiseCommandCompletedEvent(waitingOnResponseFor.AssocaitedCommand);
+				else if(waitingOnResponseFor.WasSuccessful == false)
+					this.RaiseCommandCompletedEvent(waitingOnResponseFor.AssocaitedCommand, "Failure to Send Packet in Command");
 
-			//Unlock status
-			this.waitingOnResponseFor = null;
-			this.isPendingResponse = false;
-			this.TearDownTimer();
+				//Unlock status
+				this.waitingOnResponseFor = null;
+				this.isPendingResponse = false;
+				this.TearDownTimer();
 
-			this.isSending = false;
-			await this.SendNextCommandPiece();
-
+				this.isSending = false;
+				await this.SendNextCommandPiece();
+			}
+			finally
+			{
+				this._queLock.Release();
+			}
 		}
 		
 		/// <summary>
