@@ -181,6 +181,19 @@ namespace ProtectorNet.Tests
         }
 
         [Fact]
+        public void DisplayStatusReadsThePanelClockOneBcdByteAField()
+        {
+            var data = new byte[44];
+            System.Text.Encoding.ASCII.GetBytes("Door locked").CopyTo(data, 4);
+            new byte[] { 0x24, 0x03, 0x10, 0, 0x12, 0x30, 0x45 }.CopyTo(data, 37); // 2024-03-10, Sunday, 12:30:45
+
+            var status = SendMeDisplayStatusPanelCommand.PopulateFieldsFromData(data);
+
+            Assert.Equal(new DateTime(2024, 3, 10, 12, 30, 45), status.CurrentTime);
+            Assert.StartsWith("Door locked ", status.LcdDisplay);
+        }
+
+        [Fact]
         public async Task IOBoardInputBlockOneStartsAtInput32()
         {
             CommServerSetup.Init();

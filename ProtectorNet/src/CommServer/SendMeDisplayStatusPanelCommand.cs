@@ -61,14 +61,15 @@ namespace ProtectorNet.CommServer
 
 			// The display bytes are decoded as ASCII characters.
 			result.LcdDisplay = System.Text.Encoding.ASCII.GetString(line, 0, line.Length);
-			int year = BitConverter.ToInt32(data, 37);
-			int month = BitConverter.ToInt32(data, 38);
-			int day = BitConverter.ToInt32(data, 39);
+			// One byte per field, BCD as in the panel's clock (0x24 is 24), the year counted from 2000.
+			int year = 2000 + (data[37] >> 4) * 10 + (data[37] & 0xf);
+			int month = (data[38] >> 4) * 10 + (data[38] & 0xf);
+			int day = (data[39] >> 4) * 10 + (data[39] & 0xf);
 			byte dayOfWeek = data[40];
-			int hour = BitConverter.ToInt32(data, 41);
-			int minute = BitConverter.ToInt32(data, 42);
-			int second = BitConverter.ToInt32(data, 43);
-			// The last read spans bytes 43-46, so data needs at least 47 bytes.
+			int hour = (data[41] >> 4) * 10 + (data[41] & 0xf);
+			int minute = (data[42] >> 4) * 10 + (data[42] & 0xf);
+			int second = (data[43] >> 4) * 10 + (data[43] & 0xf);
+			// The last field is byte 43, so data needs at least 44 bytes.
 			result.CurrentTime = new DateTime(year, month, day, hour, minute, second);
 
 			return result;
