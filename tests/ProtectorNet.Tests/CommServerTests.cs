@@ -180,6 +180,21 @@ namespace ProtectorNet.Tests
             Assert.Equal("Front Door", login.PanelName);
         }
 
+        [Theory]
+        [InlineData(typeof(GoFireAlarmModeCommand), ServerPacketType.Go_Fire_Alarm_Mode, PanelPacketType.Go_Fire_Alarm_Mode_Ack)]
+        [InlineData(typeof(StopFireAlarmModeCommand), ServerPacketType.Stop_Fire_Alarm_Mode, PanelPacketType.Stop_Fire_Alarm_Mode_Ack)]
+        public void FireAlarmModeCommandsGoOutAsTheirOwnPacketType(Type type, ServerPacketType sent, PanelPacketType answer)
+        {
+            var session = Mock.Of<IPanelSession>(a => a.IsNewFormat == false);
+            var command = (CommandBase)Activator.CreateInstance(type);
+            command.PanelId = 5;
+
+            var packet = Assert.Single(command.ToServerCommand(session).Packets);
+
+            Assert.Equal((byte)sent, packet.GetBytes(session)[1]);
+            Assert.Equal(answer, packet.SuccessfullResponse);
+        }
+
         [Fact]
         public void DisplayStatusReadsThePanelClockOneBcdByteAField()
         {
