@@ -369,6 +369,75 @@ namespace ProtectorNet.Tests
                 accepted.Close();
             }
         }
+
+        [Fact]
+        public async Task ASendThatFailsLeavesNothingInFlight()
+        {
+            using (var client = new TcpClient())
+            {
+                client.Connect(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
+                var accepted = listener.AcceptSocket();
+                var session = AcceptedSession(accepted);
+                var queue = (OutgoingMessageQueue)CommServerSetup.Field(session, "outgoingMessageQueue");
+
+                // The send waits behind the one before it, and the socket closes meanwhile.
+                session.Reset.WaitOne();
+                var sending = Task.Run(() => queue.QueCommand(new WhatsYourTimeCommand(77)));
+                SpinWait.SpinUntil(() => (bool)CommServerSetup.Field(queue, "isSending"), 3000);
+                accepted.Close();
+                session.Reset.Set();
+
+                Assert.Equal(CommandDeniedReason.UnknownError, await sending);
+                Assert.False(queue.IsPendingResponse);
+                Assert.False((bool)CommServerSetup.Field(queue, "isSending"));
+                session.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// Keeps what an async void method throws, which on a timer thread would end the process.
+        /// </summary>
+        private class PostedExceptions : SynchronizationContext
+        {
+            internal readonly List<Exception> Thrown = new List<Exception>();
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                try { d(state); }
+                catch (Exception ex) { Thrown.Add(ex); }
+            }
+        }
+
+        [Fact]
+        public async Task AResendThatFailsDoesNotEscapeTheTimerTick()
+        {
+            using (var client = new TcpClient())
+            {
+                client.Connect(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
+                var accepted = listener.AcceptSocket();
+                var session = AcceptedSession(accepted);
+                var queue = CommServerSetup.Field(session, "outgoingMessageQueue");
+                await session.Send(new WhatsYourTimeCommand(77));
+                Assert.NotNull(Read(client.Client, 3000));
+
+                // The tick's resend waits behind the send before it, and the socket closes meanwhile.
+                session.Reset.WaitOne();
+                var posted = new PostedExceptions();
+                var tick = Task.Run(() =>
+                {
+                    SynchronizationContext.SetSynchronizationContext(posted);
+                    try { CommServerSetup.Call(queue, "TTLTimerElapsed", new object[] { queue }); }
+                    finally { SynchronizationContext.SetSynchronizationContext(null); }
+                });
+                SpinWait.SpinUntil(() => (bool)CommServerSetup.Field(queue, "isSending"), 3000);
+                accepted.Close();
+                session.Reset.Set();
+                await tick;
+
+                Assert.Empty(posted.Thrown);
+                session.Dispose();
+            }
+        }
     }
 
     public class CommServerStatusAndApbTests

@@ -173,8 +173,8 @@ namespace ProtectorNet.CommServer
 		}
 
 		/// <summary>
-		/// This is async void because a timer callback cannot await. Exceptions thrown here are not
-		/// observed by any caller.
+		/// This is async void because a timer callback cannot await, so an exception from the
+		/// resend is caught and logged here, as no caller would observe it.
 		/// </summary>
 		private async void TTLTimerElapsed(object state)
 		{
@@ -189,6 +189,10 @@ namespace ProtectorNet.CommServer
 					else
 						this.TearDownTimer();
 				}
+			}
+			catch(Exception ex)
+			{
+				log.Error("Error resending command", ex);
 			}
 			finally
 			{
@@ -286,7 +290,19 @@ namespace ProtectorNet.CommServer
 					// waitingOnResponseFor set.
 					this.isPendingResponse = true;
 					this.waitingOnResponseFor = toSend;
-					await this.Panel.Server.StartSend(this.Panel.SendArgs, outgoingData);
+					try
+					{
+						await this.Panel.Server.StartSend(this.Panel.SendArgs, outgoingData);
+					}
+					catch
+					{
+						// A send that throws leaves nothing in flight or awaited, so the next packet
+						// is not held behind it.
+						this.isSending = false;
+						this.isPendingResponse = false;
+						this.waitingOnResponseFor = null;
+						throw;
+					}
 					this.isSending = false;
 					// The timer is armed only after the send completes. Its 10000 ms period counts
 					// from the end of the send, not from when the send began.
@@ -298,7 +314,15 @@ namespace ProtectorNet.CommServer
 					this.isPendingResponse = false;
 					//Set it to sent straight away
 					toSend.AcknowledgementReceived = true;
-					await this.Panel.Server.StartSend(this.Panel.SendArgs, outgoingData);
+					try
+					{
+						await this.Panel.Server.StartSend(this.Panel.SendArgs, outgoingData);
+					}
+					catch
+					{
+						this.isSending = false;
+						throw;
+					}
 					this.isSending = false;
 					// Packets that need no ack are sent back to back through recursion. A long run
 					// of such packets nests one call deep for each packet.
