@@ -107,6 +107,7 @@ namespace ProtectorNet.CommServer
             // The id is copied once from the session, and only the PanelId setter changes it
             // afterwards.
             this.panelId = associatedPanel.PanelId;
+            this.CustomerId = (UInt32)(customer?.Id ?? 0);
         }
     }
 }

@@ -65,6 +65,7 @@ namespace ProtectorNet.CommServer
         {
             // The id is copied once, and the PanelId override returns this copy.
             this.panelId = associatedPanel.PanelId;
+            this.CustomerId = (uint)(customer?.Id ?? 0);
         }
 
 
