@@ -380,9 +380,9 @@ namespace ProtectorNet.WebServices.CustomerService
 
                     string password = null;
 
-                    if (!String.IsNullOrEmpty(request.Password))
+                    if (!String.IsNullOrEmpty(request.EmailPassword))
                     {
-                        password = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(request.Password));
+                        password = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(request.EmailPassword));
                     }
 
                     customer.EmailConfiguration = new EmailConfiguration()
