@@ -383,7 +383,7 @@ namespace ProtectorNet.Tests
                 // The send waits behind the one before it, and the socket closes meanwhile.
                 session.Reset.WaitOne();
                 var sending = Task.Run(() => queue.QueCommand(new WhatsYourTimeCommand(77)));
-                SpinWait.SpinUntil(() => (bool)CommServerSetup.Field(queue, "isSending"), 3000);
+                Assert.True(SpinWait.SpinUntil(() => (bool)CommServerSetup.Field(queue, "isSending"), 30000));
                 accepted.Close();
                 session.Reset.Set();
 
@@ -429,7 +429,7 @@ namespace ProtectorNet.Tests
                     try { CommServerSetup.Call(queue, "TTLTimerElapsed", new object[] { queue }); }
                     finally { SynchronizationContext.SetSynchronizationContext(null); }
                 });
-                SpinWait.SpinUntil(() => (bool)CommServerSetup.Field(queue, "isSending"), 3000);
+                Assert.True(SpinWait.SpinUntil(() => (bool)CommServerSetup.Field(queue, "isSending"), 30000));
                 accepted.Close();
                 session.Reset.Set();
                 await tick;
