@@ -56,12 +56,16 @@ namespace Valnebex.Web.Silverlight.Core.Tests
         [InlineData("Chrome", "", "Basic YW5uQHNpdGU6cCZzcz0x")]
         public void LoginKeepsTheCredentialsOutOfTheUrl(string browser, string expectedBody, string expectedAuthorization)
         {
-            // Only the request is checked: Mono's dispatcher cannot hand the reply to a UI thread.
+            // Only the request is checked: Mono's dispatcher cannot hand the reply to a UI thread, so
+            // the reply's callback throws. TryLogin runs under a context of its own, so that the
+            // callback is never posted to the test's context, which would fail the test with it.
             using (var server = new ReplyServer("<Response />", keepOpen: false))
             {
                 string previous = SourceHost.BasicUrl;
+                SynchronizationContext testContext = SynchronizationContext.Current;
                 SourceHost.BasicUrl = server.BaseUrl;
                 HtmlPage.BrowserInformation.ProductName = browser;
+                SynchronizationContext.SetSynchronizationContext(new QuietContext());
                 try
                 {
                     typeof(LoginService).GetMethod("TryLogin", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { "ann@site", "p&ss=1" });
@@ -69,6 +73,7 @@ namespace Valnebex.Web.Silverlight.Core.Tests
                 }
                 finally
                 {
+                    SynchronizationContext.SetSynchronizationContext(testContext);
                     HtmlPage.BrowserInformation.ProductName = string.Empty;
                     SourceHost.BasicUrl = previous;
                 }
@@ -174,6 +179,22 @@ namespace Valnebex.Web.Silverlight.Core.Tests
             public void OnEventUnsupportedResolution(ulong nContextId) { }
             public void OnEventUnsupportedFormat(ulong nContextId) { }
             public void OnEventUnauthorizedAction(ulong nContextId) { }
+        }
+
+        /// <summary>
+        /// Runs what is posted to it at once, as the current context, so that the request's later
+        /// steps post to it too, and drops what they throw.
+        /// </summary>
+        private sealed class QuietContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                SynchronizationContext previous = Current;
+                SetSynchronizationContext(this);
+                try { d(state); }
+                catch (Exception) { }
+                finally { SetSynchronizationContext(previous); }
+            }
         }
 
         /// <summary>
